@@ -1,0 +1,7 @@
+namespace Carbon.Core.Algorithms
+{
+  public interface IPredicate<T>
+  {
+    bool Invoke(T t);
+  }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+using Carbon.Core.Events;
+using Carbon.Core.Extensions;
+
+namespace Carbon.Core.AppFlow
+{
+    public abstract class ApplicationComponentMessageBroker : IApplicationComponent
+    {
+        /// <summary>
+        /// Default initial capacity of publisher- and subscriber- sets.
+        /// </summary>
+        const int kPubSubInitialSize = 8;
+        
+        private readonly AsynchronousEventSystem mExteriorEventSystem;
+        private readonly AsynchronousEventSystem mInteriorEventSystem;
+
+        private readonly List<IApplicationComponent> mComponents;
+        private readonly Dictionary<Type, List<Name>> mPublishers;
+        private readonly Dictionary<Type, List<Name>> mSubscribers;
+
+        protected AsynchronousEventSystem ExteriorEventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mExteriorEventSystem; }
+        protected AsynchronousEventSystem InteriorEventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mInteriorEventSystem; }
+        
+        IEventReceiver IApplicationComponent.Outbox { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mInteriorEventSystem; }
+
+        /// <summary>
+        /// Connect a (non-external) application component to this message broker.
+        /// The component will be subjected to message broker pump cycles.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Connect(IApplicationComponent component)
+        {
+            Debug.Assert(component != this);
+            
+            OnConnect(component);
+            mComponents.Add(component);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Disconnect(IApplicationComponent component)
+        {
+            OnDisconnect(component);
+            mComponents.RemoveSingle(component);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RegisterPublisher<TEvent>(Name publisher) where TEvent : ExternalEvent<TEvent>, new()
+        {
+            var tType = typeof(TEvent);
+            List<Name> subscribers;
+
+            if (!mPublishers.TryGetValue(tType, out subscribers))
+            {
+                subscribers = new List<Name>(kPubSubInitialSize);
+                mPublishers[tType] = subscribers;
+
+                var receiver = new EventReceiver<TEvent>(ForwardOut);
+                FilteredEventReceiver filteredReceiver = se => se == null || se.EventType == tType;
+                mInteriorEventSystem.RegisterEventReceiver(receiver, filteredReceiver);
+            }
+
+            Debug.Assert(!subscribers.Contains(publisher));
+            subscribers.Add(publisher);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void UnregisterPublisher<TEvent>(Name publisher) where TEvent : ExternalEvent<TEvent>, new()
+        {
+            var tType = typeof(TEvent);
+            List<Name> publishers;
+
+            if (!mPublishers.TryGetValue(tType, out publishers))
+            {
+                return;
+            }
+
+            Debug.Assert(publishers.Contains(publisher));
+            publishers.RemoveSingle(publisher);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RegisterSubscriber<TEvent>(Name subscriber) where TEvent : ExternalEvent<TEvent>, new()
+        {
+            var tType = typeof(TEvent);
+            List<Name> subscribers;
+
+            if (!mSubscribers.TryGetValue(tType, out subscribers))
+            {
+                subscribers = new List<Name>(kPubSubInitialSize);
+                mSubscribers[tType] = subscribers;
+
+                var receiver = new EventReceiver<TEvent>(ForwardIn);
+                FilteredEventReceiver filteredReceiver = se => se == null || se.EventType == tType;
+                mExteriorEventSystem.RegisterEventReceiver(receiver, filteredReceiver);
+            }
+
+            Debug.Assert(!subscribers.Contains(subscriber));
+            subscribers.Add(subscriber);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void UnregisterSubscriber<TEvent>(Name subscriber) where TEvent : ExternalEvent<TEvent>, new()
+        {
+            var tType = typeof(TEvent);
+            List<Name> subscribers;
+
+            if (!mSubscribers.TryGetValue(tType, out subscribers))
+            {
+                return;
+            }
+
+            Debug.Assert(subscribers.Contains(subscriber));
+            subscribers.RemoveSingle(subscriber);
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void ProcessReceivedEvents()
+        {
+            this.mExteriorEventSystem.ProcessPendingEvents();
+            foreach (var component in mComponents)
+            {
+                component.Update();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnConnect(IApplicationComponent component)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnDisconnect(IApplicationComponent component)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void ForwardOut<TEvent>(TEvent evt) where TEvent : ExternalEvent<TEvent>, new()
+        {
+            var subscribers = mSubscribers[typeof(TEvent)];
+            this.mExteriorEventSystem.Post(evt, subscribers);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void ForwardIn<TEvent>(TEvent evt) where TEvent : ExternalEvent<TEvent>, new()
+        {
+            this.mInteriorEventSystem.Post(evt, mPublishers[typeof(TEvent)]);
+        }
+    }
+}

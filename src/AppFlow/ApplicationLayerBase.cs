@@ -1,0 +1,295 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+using Carbon.Core.Events;
+using Carbon.Core.StateMachine;
+using Carbon.Core.Tools;
+
+namespace Carbon.Core.AppFlow
+{
+    /// <summary>
+    /// An application layer typically encompasses the time between two successive user inputs. Having a dedicated layer pattern allows us to
+    /// perform a set-up step as we transition from one user input to another and have a matching tear-down step.
+    /// </summary>
+    public abstract partial class ApplicationLayerBase : IApplicationLayer
+    {
+        public delegate void LayerDependencyLostDelegate(ApplicationLayerBase layer);
+
+        /// <summary>
+        /// For cases where a layer is reliant on another layer's presence. For example, a network layer being active depends on the protocol layer
+        /// being present. If a layer's dependency is lost it makes sense to bring the dependee back into a well-defined state.
+        /// </summary>
+        public List<LayerDependencyLostDelegate> OnDependencyLostCallback;
+
+        ApplicationLayerSystem mLayerSystem;
+        IEventSystem mEventSystem;
+        Stack<ApplicationLayerSetupTeardownPromise> mPromises;
+
+        /// <summary>
+        /// Whether or not the layer and its internal state is active, i.e. whether the logic is being executed.
+        /// </summary>
+        bool mActive;
+
+        /// <summary>
+        /// Designated state to transition to after the base layer is activated.
+        /// </summary>
+        ApplicationLayerStateBuilder mActivationStateBuilder;
+
+        const int kLayerEstimate = 5; // Start with 5 deep for initial Layer Advance
+
+        /// <summary>
+        /// What phase is this layer executing.
+        /// </summary>
+        public abstract ApplicationPhase Phase { get; }
+
+        /// <summary>
+        /// External-useful getter for logging.
+        /// </summary>
+        public abstract Type ConcreteType { get; }
+
+        /// <summary>
+        /// Factory method encapsulating logic to create initial data and the underlying state machine.
+        /// </summary>
+        protected abstract ApplicationLayerState CreateInitialState();
+
+        /// <summary>
+        /// Type of the currently active state in the internal state machine. Used in unit testing.
+        /// </summary>
+        public Type CurrentStateType { [MethodImpl(MethodImplOptions.NoInlining)] get => mStateMachine.Current.GetType(); }
+
+        public IEventReceiver Inbox { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mEventSystem; }
+
+        public IEventBroadcaster Outbox { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mEventSystem; }
+
+        #region - IApplicationLayer implementation -
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Setup(ApplicationLayerSystem layerSystem, IEventSystem eventSystem)
+        {
+            this.mLayerSystem = layerSystem;
+            this.mEventSystem = eventSystem;
+            this.mPromises = new Stack<ApplicationLayerSetupTeardownPromise>(kLayerEstimate);
+
+            this.OnSetup(layerSystem);
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Teardown()
+        {
+            this.OnTeardown();
+
+            this.mPromises.Clear();
+            this.mEventSystem = null;
+            this.mLayerSystem = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Activate()
+        {
+            Debug.Assert(!this.mActive);
+            this.mActive = true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Deactivate()
+        {
+            Debug.Assert(this.mActive);
+            this.mActive = false;
+            this.mPromises.Clear();
+        }
+
+        /// <summary>
+        /// Applies the layer base's OnUpdate logic, then the state machine logic IF the layer is active.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Update()
+        {
+            if (!this.mActive)
+            {
+                return;
+            }
+
+            this.OnUpdate();
+        }
+
+        /// <summary>
+        /// Applies the layer base's interrupt logic, then the state machine interrupt logic IF the layer is active.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Interrupt()
+        {
+            if (!this.mActive)
+            {
+                return;
+            }
+
+            this.OnInterrupt();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryInitiateAdvanceToPhase(ApplicationPhase proposedPhase)
+        {
+            if (!this.CanAdvanceToPhase(proposedPhase))
+            {
+                return false;
+            }
+
+            var descriptor = new ApplicationLayerTransitionDescriptor();
+
+            if (!this.mStateMachine.Current.ReadyToTransitionLayer())
+            {
+                return false;
+            }
+
+            this.mStateMachine.Current.PrepareTransitionToLayer(proposedPhase, out descriptor);
+
+            var layerBuilder = descriptor.AdvancingLayerBuilder;
+            var stateBuilder = descriptor.RetreatingStateBuilder;
+
+            if (layerBuilder == null)
+            {
+                Debugging.NotImplemented("Transition from invalid state");
+                return false;
+            }
+            
+            layerBuilder.ActiveState = stateBuilder;
+            this.mLayerSystem.Push(layerBuilder);
+
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryInitiateRetreat()
+        {
+            var descriptor = new ApplicationLayerTransitionDescriptor();
+
+            if (!this.mStateMachine.Current.ReadyToTransitionLayer())
+            {
+                // For example we might not allow to exit everything until a task has been persisted
+                return false;
+            }
+
+            this.mStateMachine.Current.PrepareTransitionToLayer(ApplicationPhase.Unknown, out descriptor);
+
+            var stateBuilder = descriptor.RetreatingStateBuilder;
+            if (stateBuilder != null)
+            {
+                mActivationStateBuilder = stateBuilder;
+            }
+            
+            this.mLayerSystem.Pop(1);
+
+            return true;
+        }
+        #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void PushPromise(ApplicationLayerSetupTeardownPromise.SetupDelegate enterCb, ApplicationLayerSetupTeardownPromise.TeardownDelegate exitCb, object promiseArg = null)
+        {
+            this.mPromises.Push(new ApplicationLayerSetupTeardownPromise(enterCb, exitCb, promiseArg));
+        }
+
+        /// <summary>
+        /// Iterates the outstanding Promises giving time to the layer to pop off Promise.Exit calls.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IEnumerator IterateTeardownPromises()
+        {
+            for (;mPromises.Count > 0;)
+            {
+                mPromises.Pop().ExecTeardown();
+                yield return null;
+            }
+        }
+
+        protected ApplicationLayerSystem LayerSystem { [MethodImpl(MethodImplOptions.NoInlining)] get => mLayerSystem; }
+
+        #region Layer Implementation Logic
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnSetup(ApplicationLayerSystem layerSystem)
+        {
+            var initialActiveState = CreateInitialState();
+            mStateMachine = new FiniteStateMachine<ApplicationLayerDataBase>(initialActiveState, this.mLayerSystem.SharedData);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnTeardown()
+        {
+            mStateMachine.CallExit();
+
+            while (mPromises.Count > 0)
+            {
+                var tdDelegate = mPromises.Pop();
+                tdDelegate.ExecTeardown();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnUpdate()
+        {
+            if (mPromises != null && mPromises.Count > 0)
+            {
+                mPromises.Pop().ExecSetup();
+            }
+            else
+            {
+                mStateMachine.Update();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnInterrupt()
+        {
+            mStateMachine.Interrupt();
+        }
+
+        // Child layers may lose their reason for living while their parent is still running. Broadcast the signal, so
+        // the child can decide what it wants to do.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void NotifyLayerDependencyLost()
+        {
+            foreach (var callback in OnDependencyLostCallback)
+            {
+                callback.Invoke(this);
+            }
+        }
+
+        /// <summary>
+        /// Determines whether a proposed application phase change is a valid one from the view of this layer
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual bool CanAdvanceToPhase(ApplicationPhase proposedPhase)
+        {
+            // Default implementation is permissive
+            return true;
+        }
+        
+        #endregion
+    }
+
+    /// <summary>
+    /// A promise of two calls, one on entering a layer and one when exiting.
+    /// This is a generic pattern which we use for example when transitioning between start-up and normal operation.
+    /// Can be used on layer creation or at runtime to detect common transition prefix and suffix patterns at runtime.
+    /// </summary>
+    public sealed partial class ApplicationLayerSetupTeardownPromise
+    {
+        public delegate void SetupDelegate(object arg);
+
+        public delegate void TeardownDelegate(object arg);
+
+        readonly SetupDelegate OnSetup;
+        readonly TeardownDelegate OnTeardown;
+        readonly object mArg;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ExecSetup() => OnSetup(mArg);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ExecTeardown() => OnTeardown(mArg);
+    }
+}

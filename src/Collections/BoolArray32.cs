@@ -1,0 +1,121 @@
+#define FEATURE_RELIABILITY_CONTRACTS
+using System;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Text;
+
+namespace Carbon.Core.Collections;
+
+public struct BoolArray32 : IEquatable<BoolArray32>, IComparable<BoolArray32>
+{
+	private const int kNumBits = 32;
+
+	private uint mData;
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public BoolArray32(uint flags)
+	{
+		mData = flags;
+	}
+
+	public ulong Flags
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return mData;
+		}
+	}
+
+	public bool this[int index]
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			uint num = (uint)(1 << index);
+			return (mData & num) != 0;
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set
+		{
+			uint num = (uint)(1 << index);
+			mData &= ~num;
+			if (value)
+			{
+				mData |= num;
+			}
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Clear()
+	{
+		mData = 0u;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public override string ToString()
+	{
+		StringBuilder stringBuilder = new StringBuilder(32);
+		uint num = 1u;
+		for (int i = 0; i < 32; i++)
+		{
+			stringBuilder.Append(((mData & num) != 0) ? "1" : ".");
+			num <<= 1;
+		}
+		return stringBuilder.ToString();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public override int GetHashCode()
+	{
+		return (int)mData;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public override bool Equals(object o)
+	{
+		return o is BoolArray32 && Equals((BoolArray32)o);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public bool Equals(BoolArray32 obj)
+	{
+		return mData == obj.mData;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public static bool operator ==(BoolArray32 a, BoolArray32 b)
+	{
+		return a.mData == b.mData;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public static bool operator !=(BoolArray32 a, BoolArray32 b)
+	{
+		return a.mData != b.mData;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public static BoolArray32 operator &(BoolArray32 a, BoolArray32 b)
+	{
+		BoolArray32 result = default(BoolArray32);
+		result.mData = a.mData & b.mData;
+		return result;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public static BoolArray32 operator |(BoolArray32 a, BoolArray32 b)
+	{
+		BoolArray32 result = default(BoolArray32);
+		result.mData = a.mData | b.mData;
+		return result;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public int CompareTo(BoolArray32 other)
+	{
+		return other.mData.CompareTo(mData);
+	}
+}

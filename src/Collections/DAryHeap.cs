@@ -1,0 +1,187 @@
+#define FEATURE_RELIABILITY_CONTRACTS
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+
+namespace Carbon.Core.Collections;
+
+public class DAryHeap<T> where T : IComparable<T>
+{
+	private int mD;
+
+	private Collection<T> mContents;
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	[Conditional("DEBUG")]
+	private static void AssertNotNullReferenceType(T item)
+	{
+		if (((object)default(T) == null) ? ((object)item == null) : item.Equals(default(T)))
+		{
+			throw new ArgumentException("item cannot be null nor the default value for DAryHeap<T>!");
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void SetD(int childrenPerLevel)
+	{
+		if (!mContents.Empty)
+		{
+			throw new InvalidOperationException("You cannot change D while there are elements in the heap!");
+		}
+		if (childrenPerLevel < 2)
+		{
+			throw new ArgumentOutOfRangeException("D> 2 no point");
+		}
+		mD = childrenPerLevel;
+	}
+
+	public int Count
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return mContents.Count;
+		}
+	}
+
+	public bool Empty
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return mContents.Empty;
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Insert(T item)
+	{
+		AssertNotNullReferenceType(item);
+		mContents.Add(item);
+		if (mContents.Count != 1)
+		{
+			PercolateFrom(mContents.Count - 1);
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Insert<TList>(TList collection) where TList : System.Collections.Generic.IList<T>
+	{
+		if (collection == null)
+		{
+			return;
+		}
+		for (int i = 0; i < collection.Count; i++)
+		{
+			T val = collection[i];
+			if (((object)default(T) == null) ? ((object)val == null) : val.Equals(default(T)))
+			{
+				throw new ArgumentException("You cannot have a null element in the DAryHeap!");
+			}
+		}
+		mContents.AddRange(collection);
+		for (int num = 1; num < mContents.Count; num++)
+		{
+			PercolateFrom(num);
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Clear()
+	{
+		mContents.Clear();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public T PopMin()
+	{
+		if (mContents.Count == 0)
+		{
+			throw new InvalidOperationException("No elements in heap!");
+		}
+		T result = mContents[0];
+		if (mContents.Count == 1)
+		{
+			mContents.Clear();
+			return result;
+		}
+		mContents[0] = mContents.Items[mContents.Count - 1];
+		mContents.RemoveAt(mContents.Count - 1);
+		int num = 0;
+		int num2;
+		while ((num2 = FindAndSwapSmallestChildIndex(num)) != num)
+		{
+			num = num2;
+		}
+		return result;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public T PeekMin()
+	{
+		if (mContents.Count == 0)
+		{
+			throw new InvalidOperationException("No elements in heap!");
+		}
+		return mContents[0];
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void PercolateFrom(int parentIndex)
+	{
+		T val = mContents[parentIndex];
+		int num = ParentIndex(parentIndex);
+		T val2 = mContents[num];
+		while (val2.CompareTo(val) > 0)
+		{
+			mContents[parentIndex] = val2;
+			if (num == 0)
+			{
+				parentIndex = num;
+				break;
+			}
+			parentIndex = num;
+			num = ParentIndex(parentIndex);
+			val2 = mContents[num];
+		}
+		mContents[parentIndex] = val;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private int FindAndSwapSmallestChildIndex(int parentIndex)
+	{
+		int num = parentIndex * mD + 1;
+		int num2 = Math.Min(num + mD - 1, mContents.Count - 1);
+		if (num >= mContents.Count)
+		{
+			return parentIndex;
+		}
+		int num3 = num;
+		for (int i = num + 1; i <= num2; i++)
+		{
+			if (mContents[i].CompareTo(mContents[num3]) < 0)
+			{
+				num3 = i;
+			}
+		}
+		T val = mContents[parentIndex];
+		T val2 = mContents[num3];
+		if (val.CompareTo(val2) > 0)
+		{
+			mContents[parentIndex] = val2;
+			mContents[num3] = val;
+			return num3;
+		}
+		return parentIndex;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private int ParentIndex(int index)
+	{
+		return (index - 1) / mD;
+	}
+}

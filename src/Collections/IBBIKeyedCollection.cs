@@ -1,0 +1,11 @@
+using System;
+
+namespace Carbon.Core.Collections
+{
+  public interface IBBIKeyedCollection
+  {
+    Type GetKeyType();
+
+    Type GetItemType();
+  }
+}

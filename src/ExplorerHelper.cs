@@ -1,0 +1,40 @@
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace Carbon.Core
+{
+    public static class ExplorerHelper
+    {
+        #region Globals
+
+        private const string kExplorerExecutable = "explorer.exe";
+
+        #endregion
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ExploreFolder(string path, bool makeRoot = false)
+        {
+            var psi                 = new ProcessStartInfo();
+            psi.FileName            = kExplorerExecutable;
+
+            path = makeRoot ? Path.GetFullPath(path) : Path.GetDirectoryName(path);
+            path = path?.Replace("\"", string.Empty);
+
+            psi.Arguments           = $"\"{path}\"";
+            psi.UseShellExecute     = true;
+            psi.CreateNoWindow      = true;
+
+            using (var process = Process.Start(psi))
+            {
+                // when the process has finished, clean up anyway.
+                // while an exception is never thrown, occasionally
+                // scripts running in editor will wait for the
+                // process to respond.
+                if (process != null && !process.HasExited) {
+                    process.Kill();
+                }
+            }
+        }
+    }
+}

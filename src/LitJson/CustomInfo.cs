@@ -1,0 +1,7 @@
+namespace LitJson
+{
+	internal struct CustomInfo
+	{
+		public string SerializedPropertyName;
+	}
+}

@@ -1,0 +1,14 @@
+namespace LitJson
+{
+	public enum JsonType
+	{
+		None,
+		Object,
+		Array,
+		String,
+		Int,
+		Long,
+		Double,
+		Boolean
+	}
+}

@@ -1,0 +1,26 @@
+namespace LitJson
+{
+	internal enum ParserToken
+	{
+		// Check if tokens are non-terminal
+		None = 65536,
+		Number,
+		True,
+		False,
+		Null,
+		CharSeq,
+		Char,
+		Text,
+		Object,
+		ObjectPrime,
+		Pair,
+		PairRest,
+		Array,
+		ArrayPrime,
+		Value,
+		ValueRest,
+		String,
+		End,
+		Epsilon
+	}
+}

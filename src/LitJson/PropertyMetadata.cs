@@ -1,0 +1,15 @@
+using System;
+using System.Reflection;
+
+namespace LitJson
+{
+	internal struct PropertyMetadata
+	{
+		public MemberInfo Info;
+		public bool IsField;
+		public Type Type;
+		public CustomInfo CustomInfo;
+		public JsonIgnore Ignore;
+		public int Precision;
+	}
+}

@@ -1,0 +1,7 @@
+namespace Carbon.Core.Numerics.Graph
+{
+  public interface IGraphComparer<TVertexType>
+  {
+    bool Compare(TVertexType fromVertex, TVertexType toVertex);
+  } 
+}

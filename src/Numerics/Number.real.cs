@@ -1,0 +1,116 @@
+using System.Runtime.CompilerServices;
+using Carbon.Core.Numerics.Q64;
+
+namespace Carbon.Core.Numerics
+{
+	public class RealCalculator : ICalculator<Real>
+	{
+		public Real PI
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get => Mathf.PI;
+		}
+
+		public Real Zero
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get => 0;
+		}
+
+		public Real One
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get => 1;
+		}
+
+		public Real MinValue
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get => Real.MinValue;
+		}
+
+		public Real MaxValue
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get => Real.MaxValue;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Add(Real a, Real b) => a + b;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Subtract(Real a, Real b) => a - b;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Multiply(Real a, Real b) => a * b;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Divide(Real a, Real b) => a / b;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Negate(Real value) => -value;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool Equals(Real a, Real b) => a == b;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool LessThan(Real a, Real b) => a < b;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool GreaterThan(Real a, Real b) => a > b;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real LeftShift(Real left, int right) => left << right;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real RightShift(Real left, int right) => left >> right;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Increment(Real value) => value + One;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Decrement(Real value) => value - One;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Sin(Real radians) => Mathf.Sin(radians);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Asin(Real radians) => Mathf.Asin(radians);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Cos(Real radians) => Mathf.Cos(radians);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Acos(Real radians) => Mathf.Acos(radians);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Tan(Real radians) => Mathf.Tan(radians);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Atan2(Real y, Real x) => Mathf.Atan2(y, x);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Pow(Real value, Real power) => Mathf.Pow(value, power);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Sqrt(Real value) => Mathf.Sqrt(value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real FromInt(int value) => value;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int ToInt(Real value) => (int)value;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public float ToFloat(Real value) => (float)value;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real ToReal(Real value) => value;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Min(Real a, Real b) => Mathf.Min(a, b);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Real Max(Real a, Real b) => Mathf.Max(a, b);
+	}
+}

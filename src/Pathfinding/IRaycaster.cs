@@ -1,0 +1,7 @@
+namespace Carbon.Core.Pathfinding
+{
+  public interface IRaycaster
+  {
+    RaycastResult Raycast(RaycastRequest request);
+  }
+}

@@ -1,0 +1,14 @@
+namespace Carbon.Core.Pathfinding
+{
+  public enum PathfindingType
+  {
+    Ground,
+    Air
+  }
+
+  public enum GridChangeType
+  {
+    Blocking,
+    Unblocking
+  }
+}

@@ -1,0 +1,7 @@
+namespace Carbon.Core.Pooling
+{
+  public interface IReleasable
+  {
+    void Release();
+  }
+}

@@ -1,0 +1,7 @@
+namespace Carbon.Core.Services
+{
+	public interface IDependentSubsystem
+	{
+		void AddSubsystemDependents(ServiceContext context);
+	}
+}

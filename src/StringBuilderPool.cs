@@ -1,0 +1,57 @@
+/*
+ * Hands out StringBuilders from a per-thread stack pool, each wrapped in a TempStringBuilder whose
+ * Dispose returns it to the same Pool field. Reserve takes a builder with Pool.Get and the caller
+ * gives it back by disposing the wrapper. Both Reserve overloads take from the pool the same way.
+ */
+using System.Runtime.CompilerServices;
+using System.Text;
+
+using Carbon.Core.Pooling;
+
+namespace Carbon.Core
+{
+
+    public static class StringBuilderPool
+    {
+        private const int kInitialStringBuilderPoolSize = 2;
+        private const int kGrowStringBuilderPoolSize = 10;
+        internal const int kInitialStringBuilderCapacity = 1000;
+
+        /// <summary>
+        /// Thread-static, so each thread has its own pool, and on a new thread this field is null
+        /// until it is assigned. It must be set on a thread before Reserve is called there.
+        /// </summary>
+        [System.ThreadStatic]
+        public static StackPool<StringBuilder> Pool;
+
+        /// <summary>
+        /// Reserves a StringBuilder object from the pool and returns a TempStringBuilder wrapper
+        /// that can be used to access it. The wrapper will automatically release its corresponding resource
+        /// once the current scope goes out of bounds.
+        /// </summary>
+        /// <returns>a TempStringBuilder</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static TempStringBuilder Reserve()
+        {
+            // Get runs on the current thread's pool, so the wrapper should be disposed on this
+            // same thread for the builder to come back here.
+            var sb = new TempStringBuilder(Pool.Get());
+
+            return sb;
+        }
+
+        /// <summary>
+        /// <para>Reserves a StringBuilder object from the pool and returns a TempStringBuilder wrapper
+        /// that can be used to access it. The wrapper will automatically release its corresponding
+        /// resource once the current scope goes out of bounds.</para>
+        /// </summary>
+        /// <returns>a TempStringBuilder</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static TempStringBuilder Reserve(bool suppressWarnings)
+        {
+            var sb = new TempStringBuilder(Pool.Get());
+
+            return sb;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Carbon.Core.Threading
+{
+	public delegate void ProfileStart (string scope);
+
+	public delegate void ProfileEnd ();
+}
