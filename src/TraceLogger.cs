@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Pooling;
+using Carbon.Core.Utility.Logging;
 
 namespace Carbon.Core
 {

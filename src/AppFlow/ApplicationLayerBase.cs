@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 
 using Carbon.Core.Events;
 using Carbon.Core.StateMachine;
-using Carbon.Core.Tools;
 
 namespace Carbon.Core.AppFlow
 {
@@ -151,7 +150,7 @@ namespace Carbon.Core.AppFlow
 
             if (layerBuilder == null)
             {
-                Debugging.NotImplemented("Transition from invalid state");
+                Debugging.Debug.NotImplemented("Transition from invalid state");
                 return false;
             }
             

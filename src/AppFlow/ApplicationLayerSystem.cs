@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Carbon.Core.AppFlow.Events;
 using Carbon.Core.Debugger;
 using Carbon.Core.Events;
-using Carbon.Core.Timer;
 
 namespace Carbon.Core.AppFlow
 {

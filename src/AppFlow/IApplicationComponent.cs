@@ -1,6 +1,5 @@
 using Carbon.Core.Assertion;
 using Carbon.Core.Events;
-using Carbon.Core.Utility.Common;
 using Carbon.Core.Utility.Logging;
 
 namespace Carbon.Core.AppFlow

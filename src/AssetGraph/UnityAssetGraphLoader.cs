@@ -158,7 +158,7 @@ namespace Carbon.Core.AssetGraph
                             // Handle references to an asset sitting inside a file
                             if (assetPath.EndsWith(kScriptableObjectFileExtension)) 
                             {
-                                Debugging.NotImplemented("Behaviour if scriptableObject references another Asset inside itself");
+                                Debugging.Debug.NotImplemented("Behaviour if scriptableObject references another Asset inside itself");
 
                                 const string pattern = @"^(?<id>[a-f,0-9]+)*";
                                 var rx = new Regex(pattern);

@@ -1,4 +1,3 @@
-using Carbon.Core.Input;
 
 namespace Carbon.Core.Events
 {

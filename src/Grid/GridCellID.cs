@@ -6,6 +6,7 @@
  * index gives None without logging.
  */
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Utility.Logging;
 using System;
 
 namespace Carbon.Core.Grid

@@ -6,6 +6,7 @@
  * advance it through a single variable.
  */
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Utility.Logging;
 using System;
 using System.Collections;
 using System.Collections.Generic;

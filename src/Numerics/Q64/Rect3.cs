@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Carbon.Core.Annotations;
 
 namespace Carbon.Core.Numerics.Q64
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Carbon.Core.Annotations;
 
 
 namespace Carbon.Core.Numerics.Q64
