@@ -47,7 +47,7 @@ namespace Carbon.Core
                 return mComponents.GetOrAdd(nextComponent, s => new ComponentNode
                 {
                     Parent = this,
-                    CanonicalComponent = mCanonicalizer.CanonicalizeComponent(mCanonicalizer.mRootPath + GetFullPath(), s),
+                    CanonicalComponent = mCanonicalizer.CanonicalizeComponent(GetFullPath(), s),
                     mCanonicalizer = mCanonicalizer
                 });
             }
@@ -68,12 +68,8 @@ namespace Carbon.Core
             [MethodImpl(MethodImplOptions.NoInlining)]
             private void BuildFullPath(StringBuilder builder)
             {
-                if (this != mCanonicalizer.mBeforeRootNode)
-                {
-                    Parent.BuildFullPath(builder);
-                    builder.Append(mCanonicalizer.mPathSystem.Separator);
-                    builder.Append(CanonicalComponent);
-                }
+                // A canonical component is the full path so far; the node before the root holds the root path
+                builder.Append(CanonicalComponent);
             }
         }
 
@@ -85,6 +81,21 @@ namespace Carbon.Core
         private string mRootPath = null;
         private bool mAllowEscape = false;
         protected abstract string CanonicalizeComponent(string directory, string component);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected Canonicalizer(PathSystemBase pathSystem, string rootPath = null, string beforeRootPath = null, bool allowEscape = false)
+        {
+            mPathSystem = pathSystem;
+            mRootPath = rootPath;
+            mBeforeRootPath = beforeRootPath;
+            mAllowEscape = allowEscape;
+        }
+
+        /// <summary>The root path that canonicalized paths start from.</summary>
+        public string OriginPath
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return mRootPath; }
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string Canonicalize(string path, TargetType targetType = TargetType.Default)
@@ -108,11 +119,11 @@ namespace Carbon.Core
 
             if (mBeforeRootNode == null)
             {
-                mBeforeRootNode = new ComponentNode { mCanonicalizer = this, CanonicalComponent = "" };
+                mBeforeRootNode = new ComponentNode { mCanonicalizer = this, CanonicalComponent = mRootPath ?? "" };
                 mPinnedNodes.Add(mBeforeRootNode);
             }
 
-            var result = mRootPath + mBeforeRootNode.Canonicalize(path);
+            var result = mBeforeRootNode.Canonicalize(path);
 
             if (targetType != TargetType.Default)
             {
@@ -152,6 +163,12 @@ namespace Carbon.Core
 
     public abstract class Canonicalizer<TPathSystem> : Canonicalizer, ICanonicalizer<TPathSystem> where TPathSystem : IPathSystem, new()
     {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected Canonicalizer(PathSystemBase pathSystem, string rootPath = null, string beforeRootPath = null, bool allowEscape = false)
+            : base(pathSystem, rootPath, beforeRootPath, allowEscape)
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Path<TPathSystem> Canonicalize(Path<TPathSystem> path, TargetType targetType = TargetType.Default)
         {

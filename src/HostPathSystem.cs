@@ -24,7 +24,7 @@ namespace Carbon.Core
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public HostPathSystem()
+        public HostPathSystem() : base(System.IO.Path.DirectorySeparatorChar)
         {
             mDefaultCanonicalizer = new HostFileSystemCanonicalizer(this);
         }

@@ -8,49 +8,89 @@ namespace Carbon.Core
   {
     Default,
     Preserve,
-    FileName,
+    File,
     Directory
   }
 
-  [Flags]
   public enum PathElementKind
   {
-    None = 0,
-    Root = 0x1,
-    RootUnambiguous = 0x3,
-    Separator = 0x4,
-    ComponentMask = 0xFF00,
-    Component = 0x100,
-    ComponentDirectory = 0x300,
-    ComponentFileName = 0x500,
-    ComponentThisDirectory = 0xB00,
-    ComponentParentDirectory = 0x1300
+    None,
+    Root,
+    SeparatorRun,
+    Component,
+    CurrentDirectory,
+    ParentDirectory
   }
 
-  [Flags]
-  public enum PathProperty
+  public enum RawComponentKind
   {
-    None = 0,
-    Absolute = 0x1,
-    Relative = 0x2,
-    HasDirectory = 0x10,
-    HasFileName = 0x20,
-    HasExtension = 0x40,
-    HasTrailingSeparator = 0x100,
-    RequiresTrailingSeparator = 0x200,
-    HasLeadingNavigation = 0x400,
-    HasIncompatibleCharacters = 0x800,
-    InvalidMask = 0xFF0000,
-    InvalidCharacters = 0x10000,
-    InvalidReservedComponent = 0x20000,
-    InvalidEmptyExtension = 0x40000,
-    InvalidFormat = 0x80000,
-    NonNormMask = 0x7FFF0000,
-    NonNormAlternativeSeparators = 0x1000000,
-    NonNormSeparators = 0x2000000,
-    NonNormEmpty = 0x8000000,
-    NonNormNavigation = 0x10000000,
-    NonNormPartialAbsolute = 0x20000000
+    None,
+    Root,
+    Separator,
+    CurrentDirectory,
+    ParentDirectory,
+    NamedOrInvalidName
+  }
+
+  /// <summary>One element of a path string: a root, a separator run, a navigation or a named component.</summary>
+  public struct PathElement
+  {
+    public int StartIndex;
+    public int Length;
+    public PathElementKind Kind;
+    public RawComponentKind RawComponentKind;
+    public bool? IsDirectory;
+    public bool IsValid;
+    public bool IsNormal;
+    public string Source;
+
+    public int EndIndex { get { return StartIndex + Length; } }
+    public bool IsRoot { get { return Kind == PathElementKind.Root; } }
+    public string Text { get { return Source.Substring(StartIndex, Length); } }
+  }
+
+  /// <summary>What a path, or one of its elements, is made of.</summary>
+  public struct PathProperty
+  {
+    public bool isValid;
+    public bool isNormal;
+    public bool hasRoot;
+    public bool hasLeadingNavigation;
+    public bool hasSpecialComponent;
+    public bool? isDirectory;
+    public RawComponentKind rawComponentKind;
+
+    public PathProperty(PathElement element)
+    {
+      isValid = element.IsValid;
+      isNormal = element.IsNormal;
+      hasRoot = element.Kind == PathElementKind.Root;
+      hasLeadingNavigation = false;
+      hasSpecialComponent = element.Kind == PathElementKind.CurrentDirectory || element.Kind == PathElementKind.ParentDirectory;
+      isDirectory = element.IsDirectory;
+      rawComponentKind = element.RawComponentKind;
+    }
+
+    // Elements match by their kind only
+    public static bool operator ==(PathProperty a, PathProperty b) { return a.rawComponentKind == b.rawComponentKind; }
+    public static bool operator !=(PathProperty a, PathProperty b) { return !(a == b); }
+    public override bool Equals(object obj) { return obj is PathProperty other && this == other; }
+    public override int GetHashCode() { return (int)rawComponentKind; }
+  }
+
+  public class PathException : Exception
+  {
+    public PathException(string message) : base(message) { }
+  }
+
+  public class PathSyntaxException : PathException
+  {
+    public PathSyntaxException(string message) : base(message) { }
+  }
+
+  public class PathNavigationException : PathException
+  {
+    public PathNavigationException(string message) : base(message) { }
   }
 
   public interface ICanonicalizer
@@ -67,7 +107,17 @@ namespace Carbon.Core
   public interface IPathSystem
   {
     char DefaultSeparator { get; }
+    char Separator { get; }
+    string RootElement { get; }
+    string CurrentDirectory { get; }
+    bool FileSystemCaseSensitveness { get; }
     StringComparer Comparer { get; }
+
+    void ToBuilder(StringBuilder builder, string path);
+    bool BytewiseEquals(string pathA, string pathB);
+    int BytewiseCompareTo(string pathA, string pathB);
+    string Unescape(string path);
+    IEnumerable<PathElement> SplitElementsIncludingRootStr(string path);
 
     string Combine(params string[] paths);
     void Combine(StringBuilder builder, string path, bool processNavigation = true);

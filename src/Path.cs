@@ -218,8 +218,7 @@ namespace Carbon.Core
                 directory = Path<TPathSystem>.Raw(sb.ToString());
                 sb.Clear();
             }
-            if (fileNameLength != mValue.Length)
-                sb.Append(mValue.Substring(directoryLength == 0 ? 0 : directoryLength + 1, fileNameLength == mValue.Length ? mValue.Length : fileNameLength));
+            sb.Append(mValue, fileNameStartIndex, fileNameLength);
             name = sb.ToString();
         }
 
@@ -238,14 +237,14 @@ namespace Carbon.Core
             }
             if (fileNameLength != 0)
             {
-                var nameEnd = fileNameLength == mValue.Length ? mValue.Length : directoryLength == 0 ? fileNameLength : directoryLength + 1 + fileNameLength;
-                sb.Append(mValue.Substring(directoryLength == 0 ? 0 : directoryLength + 1, extensionStartIndex == 0 ? nameEnd : nameEnd - (extensionStartIndex - fileNameStartIndex)));
+                var nameEnd = extensionStartIndex == -1 ? mValue.Length : extensionStartIndex;
+                sb.Append(mValue.Substring(fileNameStartIndex, nameEnd - fileNameStartIndex));
             }
             fileNameWithoutExtension = sb.ToString();
 
             sb.Clear();
-            if (extensionStartIndex != 0)
-                sb.Append(mValue.Substring((directoryLength == 0 ? 0 : directoryLength + 1) + extensionStartIndex));
+            if (extensionStartIndex != -1)
+                sb.Append(mValue.Substring(extensionStartIndex + 1));
 
             extension = sb.ToString();
         }
@@ -301,10 +300,7 @@ namespace Carbon.Core
         {
             var builder = new StringBuilder();
             System.Split(mValue, out int directoryLength, out int fileNameStartIndex, out int extensionStartIndex, out int fileNameLength);
-            if (directoryLength == 0)
-                builder.Append(mValue.Substring(fileNameStartIndex, fileNameLength));
-            else
-                builder.Append(mValue.Substring(directoryLength + 1 + fileNameStartIndex, fileNameLength));
+            builder.Append(mValue.Substring(fileNameStartIndex, fileNameLength));
             return builder.ToString();
         }
 
@@ -317,10 +313,7 @@ namespace Carbon.Core
         {
             var builder = new StringBuilder();
             System.Split(mValue, out int directoryLength, out int fileNameStartIndex, out int extensionStartIndex, out int fileNameLength);
-            if (directoryLength == 0)
-                builder.Append(mValue.Substring(fileNameStartIndex, extensionStartIndex - fileNameStartIndex));
-            else
-                builder.Append(mValue.Substring(directoryLength + 1 + fileNameStartIndex, extensionStartIndex - fileNameStartIndex));
+            builder.Append(mValue.Substring(fileNameStartIndex, (extensionStartIndex == -1 ? mValue.Length : extensionStartIndex) - fileNameStartIndex));
             return builder.ToString();
         }
 
@@ -333,12 +326,10 @@ namespace Carbon.Core
         {
             var builder = new StringBuilder();
             System.Split(mValue, out int directoryLength, out int fileNameStartIndex, out int extensionStartIndex, out int fileNameLength);
-            var stringLength = extensionStartIndex - (directoryLength == 0 ? 0 : directoryLength + 1);
-
-            if (stringLength == 0)
+            if (extensionStartIndex == -1)
                 return "";
 
-            builder.Append(mValue.Substring(directoryLength + 1 + stringLength, mValue.Length - (directoryLength + 1 + stringLength)));
+            builder.Append(mValue.Substring(extensionStartIndex + 1));
             return builder.ToString();
         }
 
@@ -353,7 +344,7 @@ namespace Carbon.Core
             if (rootPath.mValue.Length > mValue.Length)
                 return Path<TPathSystem>.Empty;
 
-            return Path<TPathSystem>.Raw(System.RelativeTo(mValue, rootPath.mValue, out var prefix));
+            return Path<TPathSystem>.Raw(System.RelativeTo(mValue, rootPath.mValue));
         }
 
         /// <summary>
@@ -588,6 +579,24 @@ namespace Carbon.Core
         public static Path<TPathSystem> Vfs(string otherPath, TargetType targetType = TargetType.Default)
         {
             return Raw(otherPath).Normalize(targetType: targetType);
+        }
+
+        /// <summary>The host folder the application runs from.</summary>
+        public static Path<TPathSystem> HostPath
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return MakeNormal(AppContext.BaseDirectory); }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Path<TPathSystem> operator /(Path<TPathSystem> path, string other)
+        {
+            return path.Combine(other);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static implicit operator string(Path<TPathSystem> path)
+        {
+            return path.mValue;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -12,7 +12,7 @@ namespace Carbon.Core
 				throw new ArgumentNullException("path1");
 			if (path2 == null)
 				throw new ArgumentNullException("path2");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.Combine(path1, path2);
 		}
 
@@ -25,7 +25,7 @@ namespace Carbon.Core
 				throw new ArgumentNullException("path2");
 			if (path3 == null)
 				throw new ArgumentNullException("path3");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.Combine(path1, path2, path3);
 		}
 
@@ -34,7 +34,7 @@ namespace Carbon.Core
 		{
 			if (path == null)
 				throw new ArgumentNullException("path");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.GetDirectory(path);
 		}
 
@@ -43,7 +43,7 @@ namespace Carbon.Core
 		{
 			if (path == null)
 				throw new ArgumentNullException("path");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.GetFileName(path);
 		}
 
@@ -52,7 +52,7 @@ namespace Carbon.Core
 		{
 			if (path == null)
 				throw new ArgumentNullException("path");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.GetFileNameWithoutExtension(path);
 		}
 
@@ -61,7 +61,7 @@ namespace Carbon.Core
 		{
 			if (path == null)
 				throw new ArgumentNullException("path");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.GetExtension(path);
 		}
 
@@ -72,7 +72,7 @@ namespace Carbon.Core
 				throw new ArgumentNullException("fullPath");
 			if (rootPath == null)
 				throw new ArgumentNullException("rootPath");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.RelativeTo(fullPath, rootPath);
 		}
 
@@ -81,7 +81,7 @@ namespace Carbon.Core
 		{
 			if (path == null)
 				throw new ArgumentNullException("path");
-			IPathSystem pathSystem = CarbonPathSystem.Instance;
+			IPathSystem pathSystem = HostPathSystem.Default;
 			return pathSystem.Normalize(path);
 		}
 	}

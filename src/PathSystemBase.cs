@@ -19,11 +19,19 @@ namespace Carbon.Core
 			this.mThisDirectory = ".";
 			this.mParentDirectory = "..";
 		}
+
+		protected PathSystemBase(char defaultSeparator) : this()
+		{
+			this.DefaultSeparator = defaultSeparator;
+		}
 		#region Properties
 
 		public StringComparer Comparer { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 		public char DefaultSeparator { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
 		public char[] AllSeparators { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+		public char Separator { [MethodImpl(MethodImplOptions.NoInlining)] get { return DefaultSeparator; } }
+		public string RootElement { [MethodImpl(MethodImplOptions.NoInlining)] get { return DefaultSeparator.ToString(); } }
+		public string CurrentDirectory { [MethodImpl(MethodImplOptions.NoInlining)] get { return mThisDirectory; } }
 
 		#endregion
 		#region Private Fields
@@ -250,6 +258,33 @@ namespace Carbon.Core
 			}
 		}
 
+		/// <summary>Appends the path as it stands, with one separator between it and what the builder holds.</summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void ToBuilder(StringBuilder builder, string path)
+		{
+			if (builder.Length != 0 && path.Length != 0 && !IsPathSeparator(builder[builder.Length - 1]))
+				builder.Append(DefaultSeparator);
+			builder.Append(path);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool BytewiseEquals(string pathA, string pathB)
+		{
+			return string.Equals(pathA, pathB, StringComparison.Ordinal);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int BytewiseCompareTo(string pathA, string pathB)
+		{
+			return string.CompareOrdinal(pathA, pathB);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string Unescape(string path)
+		{
+			return path;
+		}
+
 		#endregion
 		#region Equivalent
 
@@ -277,6 +312,8 @@ namespace Carbon.Core
 			bool isSeparator = (index == -1) || (IsPathSeparator(path[index]));
 			if (isSeparator)
 				return null;
+			while (index > 0 && !IsPathSeparator(path[index - 1]))
+				--index;
 			return path.Substring(0, index);
 		}
 
@@ -321,7 +358,7 @@ namespace Carbon.Core
 			{
 				if (--index == -1)
 					break;
-				if (path[index] == DefaultSeparator)
+				if (IsPathSeparator(path[index]))
 					break;
 			}
 			return path.Substring(index + 1, end - index);
@@ -347,13 +384,13 @@ namespace Carbon.Core
 			{
 				if (--index == -1)
 					break;
-				if (path[index] == DefaultSeparator)
+				if (IsPathSeparator(path[index]))
 					break;
 			}
 			fileNameStartIndex = index;
-			while (index < fileNameEndIndex)
+			for (index = fileNameEndIndex + 1; --index > fileNameStartIndex + 1; )
 			{
-				char c = path[++index];
+				char c = path[index];
 				if (c == mExtensionSeparator)
 				{
 					extensionStartIndex = index;
@@ -577,9 +614,8 @@ namespace Carbon.Core
 		{
 			if (path == null)
 				throw new ArgumentNullException("path");
-			int index = IndexOfLastElement(path, 0, path.Length);
-			bool isSeparator = (index == -1) || (IsPathSeparator(path[index]));
-			return !isSeparator;
+			Split(path, out int directoryLength, out _, out _, out _);
+			return directoryLength > 0;
 		}
 
 		#endregion
@@ -1017,6 +1053,21 @@ namespace Carbon.Core
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public IEnumerable<string> SplitStr(string path)
+		{
+			return Split(path);
+		}
+
+		/// <summary>The root and the named and navigation elements, without the separator runs.</summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public IEnumerable<PathElement> SplitElementsIncludingRootStr(string path)
+		{
+			foreach (PathElement element in SplitElements(path))
+				if (element.Kind != PathElementKind.SeparatorRun)
+					yield return element;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public SplitElementsEnumerable SplitElements(string path)
 		{
 			if (path == null)
@@ -1273,6 +1324,7 @@ namespace Carbon.Core
 		public abstract bool Equivalent(string pathA, int startIndexA, int countA, string pathB, int startIndexB, int countB);
 
 		public abstract bool IsPathSeparator(char c);
+		public abstract bool FileSystemCaseSensitveness { get; }
 		public abstract PathProperty IsValidName(string name, int startIndex, int count);
 
 		public abstract string ToPathString(string path);
