@@ -8,7 +8,8 @@ namespace Carbon.Core
     {
         #region Globals
 
-        private const string kExplorerExecutable = "explorer.exe";
+        /// <summary>The file browser that is started; a host without one can point this at its own.</summary>
+        public static string kExplorerExecutable = "explorer.exe";
 
         #endregion
 
@@ -31,7 +32,8 @@ namespace Carbon.Core
                 // while an exception is never thrown, occasionally
                 // scripts running in editor will wait for the
                 // process to respond.
-                if (process != null && !process.HasExited) {
+                // (the browser is given a moment to hand the folder on and exit before it is killed)
+                if (process != null && !process.WaitForExit(1000)) {
                     process.Kill();
                 }
             }

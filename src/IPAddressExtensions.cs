@@ -35,9 +35,9 @@ namespace Carbon.Core
             var networkInt = BitConverter.ToInt32(bytesNetwork, 0);
             var subnetMaskInt = BitConverter.ToInt32(bytesSubnet, 0);
 
-            if ((networkInt & classA) == (subnetMaskInt & classA))
+            if (subnetMaskInt == classA)
                 return IPAddressClass.ClassA;
-            else if ((networkInt & classB) == (subnetMaskInt & classB))
+            else if (subnetMaskInt == classB)
                 return IPAddressClass.ClassB;
             return IPAddressClass.ClassC;
         }
