@@ -172,4 +172,14 @@ namespace Carbon.Core.Numerics
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Number<TValue> Add(Number<TValue> a, Number<TValue> b) => sCalculator.Add(a.mValue, b.mValue);
 	}
+
+	/// <summary>
+	/// Hands each <see cref="Number{TValue}"/> the calculator of its value type.
+	/// </summary>
+	internal static class NumberManager<TValue> where TValue : struct, System.IEquatable<TValue>
+	{
+		public static readonly ICalculator<TValue> Calculator =
+			(ICalculator<TValue>)(typeof(TValue) == typeof(int) ? (object)new IntCalculator()
+				: typeof(TValue) == typeof(Q64.Real) ? new RealCalculator() : null);
+	}
 }

@@ -8,7 +8,7 @@ namespace Carbon.Core.Numerics
 		public Real PI
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			get => Mathf.PI;
+			get => Math.PI;
 		}
 
 		public Real Zero
@@ -72,28 +72,28 @@ namespace Carbon.Core.Numerics
 		public Real Decrement(Real value) => value - One;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Sin(Real radians) => Mathf.Sin(radians);
+		public Real Sin(Real radians) => Math.Sin(radians);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Asin(Real radians) => Mathf.Asin(radians);
+		public Real Asin(Real radians) => Math.Asin(radians);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Cos(Real radians) => Mathf.Cos(radians);
+		public Real Cos(Real radians) => Math.Cos(radians);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Acos(Real radians) => Mathf.Acos(radians);
+		public Real Acos(Real radians) => Math.Acos(radians);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Tan(Real radians) => Mathf.Tan(radians);
+		public Real Tan(Real radians) => Math.Tan(radians);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Atan2(Real y, Real x) => Mathf.Atan2(y, x);
+		public Real Atan2(Real y, Real x) => Math.Atan2(y, x);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Pow(Real value, Real power) => Mathf.Pow(value, power);
+		public Real Pow(Real value, Real power) => Math.Pow(value, power);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Sqrt(Real value) => Mathf.Sqrt(value);
+		public Real Sqrt(Real value) => Math.Sqrt(value);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Real FromInt(int value) => value;
@@ -108,9 +108,9 @@ namespace Carbon.Core.Numerics
 		public Real ToReal(Real value) => value;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Min(Real a, Real b) => Mathf.Min(a, b);
+		public Real Min(Real a, Real b) => Math.Min(a, b);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public Real Max(Real a, Real b) => Mathf.Max(a, b);
+		public Real Max(Real a, Real b) => Math.Max(a, b);
 	}
 }

@@ -11,11 +11,11 @@ namespace Carbon.Core.Numerics.Q64
         /// <summary>
         /// Global constants.
         /// </summary>
-        public static readonly Real OneFourth         = new Real(Real.kOneFourthScaled);
-        public static readonly Real Half              = new Real(Real.kHalfScaled);
-        public static readonly Real Two               = new Real(Real.kTwoScaled);
-        public static readonly Real Four              = new Real(Real.kFourScaled);
-        public static readonly Real NegativeOne       = new Real(-Real.kOneScaled);
+        public static readonly Real OneFourth         = new Real(Real.kOne >> 2);
+        public static readonly Real Half              = new Real(Real.kOne >> 1);
+        public static readonly Real Two               = new Real(Real.kTwo);
+        public static readonly Real Four              = new Real(Real.kTwo << 1);
+        public static readonly Real NegativeOne       = new Real(-Real.kOne);
         public static readonly Real OneTenth          = new Real(0x1999999A); // 0.1
         public static readonly Real OneHundredth      = new Real(0x28F5C28); // 0.01
         public static readonly Real OneThousandth     = new Real(0x418937); // 0.001
@@ -31,16 +31,24 @@ namespace Carbon.Core.Numerics.Q64
         public static readonly Real E                 = new Real(kE);
         public static readonly Real Log2E             = new Real(kLogBase2E);
         public static readonly Real LN2               = new Real(kLogBase2EInverse);
-        public static readonly Real MaxExponentOfTwo  = new Real(63L << Real.kDecimals);
-        public static readonly Real MinExponentOfTwo  = new Real(-63L << Real.kDecimals);
-        public static readonly Real SqrtMaxValue      = new Real((1L << (Real.kDecimals+((Real.kBits - Real.kDecimals)/2)-1)));
-        public static readonly int  SqrtMaxValueInt   = (1 << (Real.kDecimals+((Real.kBits - Real.kDecimals)/2)-1));
+        public static readonly Real MaxExponentOfTwo  = new Real(63L << Real.kFractionalBits);
+        public static readonly Real MinExponentOfTwo  = new Real(-63L << Real.kFractionalBits);
+        public static readonly Real SqrtMaxValue      = new Real((1L << (Real.kFractionalBits+((Real.kNumBits - Real.kFractionalBits)/2)-1)));
+        public static readonly int  SqrtMaxValueInt   = (1 << (Real.kFractionalBits+((Real.kNumBits - Real.kFractionalBits)/2)-1));
 
         public static readonly Real WorkingPrecision       = Real.Epsilon*32;
-        public static readonly Real WorkingPrecisionSq     = (Real.Epsilon.Squared()*1024);
-        public static readonly Real OneOverWorkingPrecision= (1/Real.Epsilon/32).Round();
+        public static readonly Real WorkingPrecisionSq     = (Real.Epsilon*Real.Epsilon*1024);
+        public static readonly Real OneOverWorkingPrecision= Round(1/(Real.Epsilon*32));
         public static readonly Real Log2Infinitesmal       = -63;
-        public static readonly Real Log2Epsilon            = (-2180970105L*5L)/2048;
+        public static readonly Real Log2Epsilon            = -Real.kFractionalBits;
+
+        // Polynomial of asin(p) = PI/2 - sqrt(1-p)*(a0 + a1*p + ... + a7*p^7), within 2e-8 (Abramowitz and Stegun 4.4.46).
+        private static readonly Real[] kAsinCoefficients =
+        {
+            Real.UnsafeFromDecimal(1.5707963050m), Real.UnsafeFromDecimal(-0.2145988016m), Real.UnsafeFromDecimal(0.0889789874m),
+            Real.UnsafeFromDecimal(-0.0501743046m), Real.UnsafeFromDecimal(0.0308918810m), Real.UnsafeFromDecimal(-0.0170881256m),
+            Real.UnsafeFromDecimal(0.0066700901m), Real.UnsafeFromDecimal(-0.0012624911m)
+        };
 
         private static readonly Real kQuickAtanCoeficient  = new Real(295147905179L);
 
@@ -50,8 +58,8 @@ namespace Carbon.Core.Numerics.Q64
         private const long kPiOver2                        = 6746518852;
         private const long kRadiansToDegrees               = 246083499207L;
         private const long kDegreesToRadians               = 74961320L;
-        private const long kLogBase2EInverse               = 29770464743L;
-        private const long kLogBase2E                      = 61963238507L;
+        private const long kLogBase2EInverse               = 2977044472L;
+        private const long kLogBase2E                      = 6196328019L;
 
         private const uint kMSB32BitMask_uint              = ((uint)(1) << 31);
         private const ulong kMSB32BitMask_ulong            = ((ulong)(1) << 31);
@@ -185,7 +193,7 @@ namespace Carbon.Core.Numerics.Q64
 
             public static readonly long[] Sin =
             {
-                1L << Real.kDecimals,
+                1L << Real.kFractionalBits,
                 0xF569F9,
                 0xDB7FD1,
                 0xBB254C,
@@ -202,9 +210,9 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)] public static int IntSign(Real value) { return (value >= 0 ? 1 : -1); }
         [MethodImpl(MethodImplOptions.NoInlining)] public static int IntAbs(int value) { if (value < 0) return -value; else return value; }
         [MethodImpl(MethodImplOptions.NoInlining)] public static Real Abs(Real value) { if (value < 0) return -value; else return value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] public static Real Floor(Real value) { return new Real(value.RawValue & ~Real.kFractionMask); }
-        [MethodImpl(MethodImplOptions.NoInlining)] public static Real Ceiling(Real value) { return Floor(value + new Real(Real.kFractionMask)); }
-        [MethodImpl(MethodImplOptions.NoInlining)] public static Real Round(Real value) { if (value < 0) return Floor(value + Half); else return Floor(value + Half - 0.000000001); }
+        [MethodImpl(MethodImplOptions.NoInlining)] public static Real Floor(Real value) { return new Real(value.RawValue & ~Real.kLowest32BitsMask); }
+        [MethodImpl(MethodImplOptions.NoInlining)] public static Real Ceiling(Real value) { return Floor(value + new Real(Real.kLowest32BitsMask)); }
+        [MethodImpl(MethodImplOptions.NoInlining)] public static Real Round(Real value) { if (value < 0) return Floor(value + Half); else return Floor(value + Half - Real.UnsafeFromDouble(0.000000001)); }
         [MethodImpl(MethodImplOptions.NoInlining)] public static Real Min(Real x, Real y) { return (x < y) ? x : y; }
         [MethodImpl(MethodImplOptions.NoInlining)] public static int Min(int x, int y) { return (x < y) ? x : y; }
         [MethodImpl(MethodImplOptions.NoInlining)] public static Real Max(Real x, Real y) { return (x > y) ? x : y; }
@@ -248,7 +256,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)] 
         public static Real Repeat(Real f, Real length)
         {
-            return f - (f / length).Floor * length;
+            return f - Floor(f / length) * length;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)] 
@@ -258,7 +266,7 @@ namespace Carbon.Core.Numerics.Q64
             {
                 Real swap = min; min = max; max = swap;
             }
-            return f - ((f - min) / (max - min)).Floor * (max -min);
+            return f - Floor((f - min) / (max - min)) * (max -min);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)] 
@@ -426,7 +434,7 @@ namespace Carbon.Core.Numerics.Q64
             // ReSharper disable once CompareOfFloatsByEqualityOperator
             if (value == Real.Zero)
             {
-                if (Real.IsNegative(exponent)) return Real.MinValue;
+                if (exponent < 0) return Real.MinValue;
                 else return Real.Zero;
             }
             // ReSharper disable once CompareOfFloatsByEqualityOperator
@@ -450,11 +458,13 @@ namespace Carbon.Core.Numerics.Q64
             {
                 return Exp2(exponent);
             }
+            bool reciprocal = exponent < 0;
             exponent = IntAbs(exponent); // Support for too low exponents failing.
             Real negative
                     = (
-                    Sign(value) == -1 && (0b01 & exponent) == 1) ? (-1).R() : (1).R();
-            return negative*Exp2(Log2(Abs(value))*exponent);
+                    Sign(value) == -1 && (0b01 & exponent) == 1) ? -1 : 1;
+            Real power = negative*Exp2(Log2(Abs(value))*exponent);
+            return reciprocal ? Real.One / power : power;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -479,83 +489,21 @@ namespace Carbon.Core.Numerics.Q64
             if (exponent < 0) return Real.One / Exp2(-exponent);
             
             // Separate integral and fractional part.
-            ulong intPart = (ulong)exponent.RawValue >> Real.kDecimals;
-            long fractionPart = exponent.RawValue & Real.kFractionMask;
+            long intPart = exponent.RawValue >> Real.kFractionalBits;
 
-            // Negative numbers, beyond a certain point, will always fail too.
-            if ((intPart & (kMSB32BitMask_ulong >> Real.kDecimals)) == (kMSB32BitMask_ulong >> Real.kDecimals))
-                return Real.MinValue;
- 
-            // An integral part of >=43 will always overflow too
-            if ((intPart >= 43 && Real.HasMultiply128))
-                return Real.MaxValue;
+            // An integral part of >=31 will always overflow.
+            if (intPart >= Real.kFractionalBits - 1) return Real.MaxValue;
 
-            // a & 0xFF00 0000 will result of this method returning 0.
-            // ReSharper disable once CompareOfFloatsByEqualityOperator
-            if ((intPart & kHighest32BitsMask) != 0) return Real.Zero;
-
-            // Lower than this amount will be zero.
-            if (intPart < 27 && fractionPart != 0)
+            // 2^fraction = e^(fraction*ln2), whose Taylor series is within the precision after a few terms.
+            Real x = Real.Frac(exponent) * LN2;
+            Real term = Real.One;
+            Real result = Real.One;
+            for (int i = 1; term.RawValue != 0; ++i)
             {
-                Real sign = Sign(exponent);
-                exponent    = Abs(exponent);
-                intPart     = (ulong)exponent.RawValue >> Real.kDecimals;
-                fractionPart = exponent.RawValue & Real.kFractionMask;
-                if (intPart == 0)
-                {
-                    int fractionInt = (int)(fractionPart << Real.kIntBits);
-                    const int cmpMask = (Math.LookupTable.kExpLookupSize-1) << (32-6); // 6 = log2(Math.LookupTable.kExpLookupSize)
-                    int maskedFraction = fractionInt & cmpMask;
-                    int exponenatialIndex = (int)((uint)maskedFraction >> (32 - 6));
-                    int remainderMask = 0b0111_1111_1111_1111_1111_1111_1111_1111;
-                    int remainderFraction = fractionInt & remainderMask;
-                    
-                    long v = LookupTable.Exp2[exponenatialIndex];
-
-                    // Subtract fraction remainder to make exp curve quadratic in min/max sections.
-                    // E.g. start off very linear, ending full curved.
-                    v -= remainderFraction >> 6;
-                    v *= fractionInt >> (32 - 10);
-                    v >>= 10;
-                    v = ((Real.kOneScaled*Real.kOneScaled) / (v << 1));
-                    if (exponenatialIndex <= 38)
-                    {
-                        return Real.FromRaw((ulong)v);
-                    }
-                    else
-                    {
-                        long exp = 0;
-                        fractionInt = (int)(fractionPart << Real.kIntBits) >> (32-24);
-                        exp <<= 24;
-                        exp |= fractionInt;
-                        return (sign == -1 ? ((Real.kOneScaled << 24) / exp).R() :  (Real.FromRaw((ulong)v)));
-                    }
-                }
+                term = term * x / i;
+                result += term;
             }
-
-            Real z = Floor(exponent);
-            Real x = exponent - z;
-
-            // ReSharper disable once CompareOfFloatsByEqualityOperator
-            if (x == Real.Zero) return Real.FromRaw(1UL << ((int)((ulong)z.RawValue >> Real.kDecimals) + Real.kDecimals));
-            
-            const uint kValOne = 0xFFFFFFFF >> (32-24);
-
-            // Shift the value to the higher 24 bits of an 32 bit sequence.
-            const int kShift = Real.kBits - 24;
-            ulong V = (ulong)(z.RawValue & ~Real.kFractionMask) << kShift;
-            int index = Math.Min((int)(x.RawValue << 32 - Real.kDecimals >> (32 - 4)), LookupTable.kExpLookupSize - 1);
-            
-            long Y = LookupTable.Exp2[index] << kShift;
-            V = (ulong)((long)V + ((long)Y >> 4));
-
-            ulong n = (uint)(V * 8002616 / 1000000 + 996438067);
-            ulong i = n >> 24;
-            uint x1 = (uint)(n & kValOne);
-            ulong tt = (kValOne + x1) >> 1;
-
-            V = (ulong)(i * ((((((ulong)(((0x1540 + tt) * tt * (ulong)10) / (ulong)(8 - i) + (ulong)15336) * tt) / (ulong)26890) * tt + (ulong)3066)) * tt >> Real.kBits - 25 + 2));
-            return Real.FromRaw((ulong)(V >> (Real.kBits - 25))) * 2;
+            return new Real(result.RawValue << (int)intPart);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -566,7 +514,7 @@ namespace Carbon.Core.Numerics.Q64
 
             if (argument.RawValue == 0) return Real.MinValue;
             argument = Math.Abs(argument);
-            bool isNegativeOrZero = Real.IsNegative(argument) || argument == Real.Zero;
+            bool isNegativeOrZero = argument < 0 || argument == Real.Zero;
             if (isNegativeOrZero)
             {
                 return Real.MinValue;
@@ -578,29 +526,24 @@ namespace Carbon.Core.Numerics.Q64
             // Exponent :(12), SignificandWithoutOne := 0101011010001011110101110001 100001010001111010111110
 
             // IntResult = 12
-            const ulong kLoMask = 0x7FFFFFFF >> Real.kDecimals;
+            long raw = argument.RawValue;
+            int intResult = 63 - System.Numerics.BitOperations.LeadingZeroCount((ulong)raw) - Real.kFractionalBits;
 
-            long vmask = (long)((ulong)argument.RawValue & Real.kMax32BitValue) >> (Real.kDecimals-1);
+            // The significand, normalized to [1, 2).
+            Real x0 = new Real(intResult >= 0 ? raw >> intResult : raw << -intResult);
 
-            ulong newVal = (ulong)(vmask >> 1) & ~kMSB32BitMask_ulong;
-            newVal <<= Real.kDecimals-1;
-            long intResult = ((long)newVal - Real.kOneScaled*31) >> Real.kDecimals;
-
-            // Pretty nasty shifting down and up again, but at least <64 bits of raw value is being used.
-            Real x0 = Real.FromRaw(((ulong)argument.RawValue >> (1+((int)intResult))) & kLoMask);
-
+            // Each squaring of the significand yields the next bit of its logarithm.
             long intPartSignificand = 0;
-            Real f = Real.Zero;
             for (int i = Real.kIterations-1; i >= 0; --i)
             {
-                f += LookupTable.Log2[i];
-                Real t = intPartSignificand + f;
-                Real msq = (t*t);
-                int c = msq.RawValue < x0.RawValue ? 1 : 0;
-                intPartSignificand += c << i;
-                f -= c * LookupTable.Log2[i];
+                x0 = x0 * x0;
+                if (x0 >= Two)
+                {
+                    x0 = new Real(x0.RawValue >> 1);
+                    intPartSignificand |= 1L << i;
+                }
             }
-            return Real.FromRaw(((ulong)intResult << Real.kDecimals) | (ulong)intPartSignificand);
+            return new Real(((long)intResult << Real.kFractionalBits) | intPartSignificand);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)] 
@@ -652,7 +595,11 @@ namespace Carbon.Core.Numerics.Q64
         public static Real Asin(Real a)
         {
             Real p = Abs(a);
-            Real asin = (-0.39m).R()*p*p + (1.29m).R()*p+HalfPI;
+            Real asin = Real.Zero;
+            for (int i = kAsinCoefficients.Length; i-- > 0; )
+            {
+                asin = asin*p + kAsinCoefficients[i];
+            }
             asin *= Sqrt(1 - p);
             asin -= HalfPI;
 
@@ -696,17 +643,12 @@ namespace Carbon.Core.Numerics.Q64
             Real atan;
             Real z = Abs(tan);
 
-            if (z > 1 && z < 2) // (0, 1)
+            // atan(z) = asin(z/sqrt(1+z^2)), taken on 1/z above one: atan(z) = PI/2 - atan(1/z).
+            Real w = z > 1 ? 1 / z : z;
+            atan = Asin(w / Sqrt(1 + w * w));
+            if (z > 1)
             {
-                atan = quarterpi + (kQuickAtanCoeficient * (z - 1));
-            }
-            else if (z >= 2 && z <= 3) // +-up to pi/2
-            {
-                atan = (2 * quarterpi) - ((1 / z) * kQuickAtanCoeficient * 4);
-            }
-            else
-            {
-                atan = Pow(kQuickAtanCoeficient, 2) * z;
+                atan = halfpi - atan;
             }
 
             if (tan < 0) // Negative
@@ -856,7 +798,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool QuadraticDiscriminantIsValid(Real a, Real b, Real c, out Real discriminant)
         {
-            discriminant = (b.Squared() - (a * c * Four));
+            discriminant = (b*b - (a * c * Four));
 
             if (discriminant < Real.Zero)
             {

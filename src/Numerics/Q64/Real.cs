@@ -509,13 +509,13 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool operator ==(Real x, Number<Real> y)
 		{
-			return x.RawValue == y.rawValue;
+			return x.RawValue == ((Real)y).RawValue;
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool operator ==(Number<Real> x, Real y)
 		{
-			return x.rawValue == y.RawValue;
+			return ((Real)x).RawValue == y.RawValue;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -527,13 +527,13 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool operator !=(Real x, Number<Real> y)
 		{
-			return x.RawValue != y.rawValue;
+			return x.RawValue != ((Real)y).RawValue;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool operator !=(Number<Real> x, Real y)
 		{
-			return x.rawValue != y.RawValue;
+			return ((Real)x).RawValue != y.RawValue;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -587,6 +587,51 @@ namespace Carbon.Core.Numerics.Q64
 		{
 			return x.RawValue < y.RawValue;
 		}
+
+		#endregion
+
+		#region conversions and forwards the other files call
+
+		/// <summary>
+		/// Iterations of the bit-by-bit and Newton loops in <see cref="Math"/>: one a fractional bit.
+		/// </summary>
+		internal const int kIterations = kFractionalBits;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static implicit operator Real(int value) => FromInt(value: value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static explicit operator Real(long value) => FromLong(value: value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static explicit operator int(Real value) => IntValue(number: value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static explicit operator long(Real value) => LongValue(number: value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static explicit operator float(Real value) => UnsafeFloatValue(number: value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Abs(Real value) => Math.Abs(value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Sign(Real value) => Math.Sign(value);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Min(Real x, Real y) => Math.Min(x, y);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Min(Real x, Real y, Real z) => Math.Min(Math.Min(x, y), z);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Max(Real x, Real y) => Math.Max(x, y);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Clamp(Real value, Real min, Real max) => Math.Clamp(value, min, max);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Lerp(Real from, Real to, Real t) => Math.Lerp(from, to, t);
 
 		#endregion
 	}
