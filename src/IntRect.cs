@@ -95,7 +95,7 @@ namespace Carbon.Core
         public Rect Scale(Real multiplier)
         {
             return new Rect(new Vector2(x * multiplier, y * multiplier),
-                            new Vector2(width * multiplier, height * multiplier));
+                            new Vector2((x + width) * multiplier, (y + height) * multiplier));
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

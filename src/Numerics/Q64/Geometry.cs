@@ -6,12 +6,15 @@ using Real = Carbon.Core.Numerics.Q64.Real;
 
 namespace Carbon.Core.Numerics.Q64
 {
-    public static class Geometry
+    public static partial class Geometry
     {
         public enum BoundaryOrientation
         {
             Positive = 1,
             Negative = -1,
+            RightExterior = Positive,
+            LeftExterior = Negative,
+            OnBoundary = 0,
         }
 
         public static readonly BoundaryOrientation[] BoundaryOrientationValues = new[] { BoundaryOrientation.Positive, BoundaryOrientation.Negative };
@@ -28,47 +31,31 @@ namespace Carbon.Core.Numerics.Q64
 
         #region Predicates
 
+        /// <summary>
+        /// Whether the circle overlaps the rect: the point of the rect closest to its center lies within its radius.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool PointInsideCircle(Vector2 point, Vector2 center, Real radius)
+        public static bool RectIntersectCircle(Rect rect, Circle circle)
         {
-            Validation.Assert(radius > Real.Zero);
-
-            return radius.SqrMagnitude() - Vector2.SqrMagnitude(point.x - center.x, point.y - center.y) > Real.Zero;
+            return RectIntersectCircle(rect, circle, out _);
         }
 
+        /// <summary>
+        /// As above; the penetration vector is how far the circle reaches into the rect, pointing out of it.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool PointInsideTangentCircle(Vector2 point, Vector2 pointThroughTangent, Orientation2 tangentDirection, Real radius)
+        public static bool RectIntersectCircle(Rect rect, Circle circle, out Vector2 penetrationVector)
         {
-            Validation.Assert(radius > Real.Zero, "Circle radius must be positive.");
+            var fromClosest = circle.Center - rect.PointInsideClosestTo(circle.Center);
+            var distanceSquared = fromClosest.LengthSquared;
+            var overlaps = distanceSquared < circle.Radius * circle.Radius;
 
-            var orthoGonalized = tangentDirection.InverseOrientation.SupportValue(point.To(pointThroughTangent));
-
-            var result = orthoGonalized < (radius.SqrMagnitude() - radius.SqrRep() + EqnSqrtQ64.SqrtToSqrtRelError1(radius.SqrMagnitude()));
-
-            return result;
+            penetrationVector = overlaps && distanceSquared > Real.Zero
+                ? fromClosest.Normalized * (circle.Radius - fromClosest.Length)
+                : Vector2.Zero;
+            return overlaps;
         }
-        #endregion
 
-        #region Projection
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Vector2 TangentPointInCircle(Vector2 center, Real radius, Vector2 pointAtTangentMeet, Geometry.BoundaryOrientation orientation)
-        {
-            //Compute the projection point
-            var tangentLineDirection = pointAtTangentMeet.Orthogonalized;
-
-            //tangentDirection = center - pointAtTangentMeet, thus -direction = pointAtTangentMeet - center
-            var centerToTangentMeet = tangentLineDirection.InverseOrientation.SupportValue(pointAtTangentMeet - center);
-
-            Validation.Assert(centerToTangentMeet.SqrRep() == 0L);
-
-            var intersectionPoint = pointAtTangentMeet + tangentLineDirection.Forward * (centerToTangentMeet + ((int)orientation) * ((radius.SqrMagnitude() - centerToTangentMeet.SqrMagnitude()).SquareRoot()));
-
-            Validation.Assert(Vector2.Dot((intersectionPoint - center), intersectionPoint.To(pointAtTangentMeet)) == 0 &&
-                       (intersectionPoint - center).SqrMagnitude == (intersectionPoint - pointAtTangentMeet).SqrMagnitude + radius.SqrRep());
-
-            return intersectionPoint;
-        }
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]

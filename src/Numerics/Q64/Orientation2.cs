@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 
-using Carbon.Core.IO.Streams;
-
 using Real = Carbon.Core.Numerics.Q64.Real;
 
 namespace Carbon.Core.Numerics.Q64
 {
-    public struct Orientation2 : IEquatable<Orientation2>, IBinaryStreamSerializable
+    public partial struct Orientation2 : IEquatable<Orientation2>
     {
         public static Orientation2 LocalForward = FromDirection(new Vector2(Real.One, Real.Zero));
         public static Orientation2 LocalLeft = FromDirection(new Vector2(Real.Zero, Real.One));
@@ -100,7 +98,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Vector2 NormalizeAndValidateVector(Vector2 directionVector)
         {
-            var magnitude = directionVector.Magnitude;
+            var magnitude = directionVector.Length;
 
             Vector2 normalized = directionVector / magnitude;
 
@@ -115,13 +113,13 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Orientation2 RotatedBy(Real angleRadians)
         {
-            return FromDirection(Forward * Real.Cos(angleRadians) + Left * Real.Sin(angleRadians));
+            return FromDirection(Forward * Math.Cos(angleRadians) + Left * Math.Sin(angleRadians));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real AngleTo(Orientation2 other)
         {
-            return Real.ACos(Vector2.Dot(Forward, other.Forward));
+            return Math.Acos(Forward.Dot(other.Forward));
         }
 
         public Vector2 RawForward
@@ -161,7 +159,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real SupportValue(Vector2 atPoint)
         {
-            return Vector2.Dot(mVector, atPoint);
+            return mVector.Dot(atPoint);
         }
 
         #endregion
@@ -214,7 +212,8 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector2 operator *(Orientation2 orientation, Vector2 vector)
         {
-            return orientation.mVector * vector;
+            Vector2 v = orientation.mVector;
+            return new Vector2(v.X * vector.X - v.Y * vector.Y, v.Y * vector.X + v.X * vector.Y);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -246,22 +245,6 @@ namespace Carbon.Core.Numerics.Q64
         public override int GetHashCode()
         {
             return mVector.GetHashCode();
-        }
-
-        #endregion
-
-        #region Binary Serialization
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Write(BinaryStreamWriter writer)
-        {
-            writer.Write(mVector);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Read(BinaryStreamReader reader)
-        {
-            reader.Read(out mVector);
         }
 
         #endregion

@@ -135,12 +135,12 @@ namespace Carbon.Core.Numerics.Q64
 		public Rect(Vector2 corner1, Vector2 corner2)
 		{
 			mMin = new Vector2(
-				   x: core.Min(corner1.X, corner2.X)
-				 , y: core.Min(corner1.Y, corner2.Y)
+				   x: Math.Min(corner1.X, corner2.X)
+				 , y: Math.Min(corner1.Y, corner2.Y)
 			);
 			mMax = new Vector2(
-				   x: core.Max(corner1.X, corner2.X)
-				 , y: core.Max(corner1.Y, corner2.Y)
+				   x: Math.Max(corner1.X, corner2.X)
+				 , y: Math.Max(corner1.Y, corner2.Y)
 			);
 		}
 
@@ -284,8 +284,8 @@ namespace Carbon.Core.Numerics.Q64
 		public Vector2 PointInsideClosestTo(Vector2 point)
 		{
 			return new Vector2(
-				   x: core.Clamp(point.X, mMin.X, mMax.X)
-				 , y: core.Clamp(point.Y, mMin.Y, mMax.Y)
+				   x: Math.Clamp(point.X, mMin.X, mMax.X)
+				 , y: Math.Clamp(point.Y, mMin.Y, mMax.Y)
 			);
 		}
 
@@ -303,23 +303,24 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool OverlapsCircle(Circle circle)
 		{
-			return CollisionDetection2D.AreOverlapping(circle, this);
+			return Geometry.RectIntersectCircle(this, circle);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool OverlapsCircle(Circle circle, out Vector2 penetrationVector)
 		{
-			return CollisionDetection2D.AreOverlapping(circle, this, out penetrationVector);
+			return Geometry.RectIntersectCircle(this, circle, out penetrationVector);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IntersectsLine(Vector2 pointInLine, Orientation2 lineDirection)
 		{
-			var segment = MaxSupportValue(lineDirection);
-			var opposingSegment = MinSupportValue(lineDirection);
+			var lineNormal = lineDirection.LeftwardOrientation;
+			var segment = MaxSupportValue(lineNormal);
+			var opposingSegment = MinSupportValue(lineNormal);
 
-			var f1 = segment - lineDirection.Dot(pointInLine);
-			var f2 = opposingSegment - lineDirection.Dot(pointInLine);
+			var f1 = segment - lineNormal.SupportValue(pointInLine);
+			var f2 = opposingSegment - lineNormal.SupportValue(pointInLine);
 
 			return f1.CompareTo(Real.Zero) != f2.CompareTo(Real.Zero);
 		}
@@ -328,15 +329,18 @@ namespace Carbon.Core.Numerics.Q64
 		public bool IntersectsSegment(Segment2 segment)
 		{
 			return
-					!segment.IsInPositiveSubspaceOf(Orientation2.DirectionPositiveX)
-				 && !segment.IsInPositiveSubspaceOf(Orientation2.DirectionPositiveY)
+					IntersectsLine(segment.From, segment.Direction)
+				 && !segment.IsInPositiveSubspaceOf(Orientation2.LocalForward, MaxSupportValue(Orientation2.LocalForward))
+				 && !segment.IsInPositiveSubspaceOf(Orientation2.LocalBack, MaxSupportValue(Orientation2.LocalBack))
+				 && !segment.IsInPositiveSubspaceOf(Orientation2.LocalLeft, MaxSupportValue(Orientation2.LocalLeft))
+				 && !segment.IsInPositiveSubspaceOf(Orientation2.LocalRight, MaxSupportValue(Orientation2.LocalRight))
 			;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Real MaxSupportValue(Orientation2 supportDirection)
 		{
-			return mMax.Dot(supportDirection);
+			return Math.Max(Math.Max(mMin.Dot(supportDirection), mMax.Dot(supportDirection)), Math.Max(MinMaxCorner.Dot(supportDirection), MaxMinCorner.Dot(supportDirection)));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -368,7 +372,7 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Real MinSupportValue(Orientation2 supportDirection)
 		{
-			return mMin.Dot(supportDirection);
+			return Math.Min(Math.Min(mMin.Dot(supportDirection), mMax.Dot(supportDirection)), Math.Min(MinMaxCorner.Dot(supportDirection), MaxMinCorner.Dot(supportDirection)));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -412,8 +416,8 @@ namespace Carbon.Core.Numerics.Q64
 		public Rect Clip(Rect rect)
 		{
 			return new Rect(
-				corner1: TransformNormalized(Normalize(Max))
-				, corner2: TransformNormalized(Normalize(Min))
+				corner1: PointInsideClosestTo(rect.Max)
+				, corner2: PointInsideClosestTo(rect.Min)
 			);
 		}
 

@@ -64,8 +64,8 @@ namespace Carbon.Core.Numerics.Q64
         public Geometry.BoundaryOrientation SideRelativeToNormal(Vector2 point)
         {
             var relative = point - From;
-            var rightPerp = Direction.RightSideNormal;
-            var dot = rightPerp.Dot(relative);
+            var rightPerp = Direction.RightwardOrientation;
+            var dot = rightPerp.SupportValue(relative);
 
             if (dot > 0)
                 return Geometry.BoundaryOrientation.RightExterior;
@@ -78,8 +78,8 @@ namespace Carbon.Core.Numerics.Q64
         public bool TryGetSideRelativeToNormal(Vector2 point, out Geometry.BoundaryOrientation side)
         {
             var relative = point - From;
-            var rightPerp = Direction.RightSideNormal;
-            var dot = rightPerp.Dot(relative);
+            var rightPerp = Direction.RightwardOrientation;
+            var dot = rightPerp.SupportValue(relative);
 
             if (dot > 0)
             {
@@ -123,10 +123,9 @@ namespace Carbon.Core.Numerics.Q64
 
             if (D < Real.Epsilon)
             {
-                var offset1 = Direction.RightSideNormal * 3;
-                var dist1 = DistanceToPoint(otherSegment.From + offset1);
-                var dist2 = DistanceToPoint(otherSegment.To + offset1);
-                var dist3 = DistanceToPoint((otherSegment.From + otherSegment.To) / 2 + offset1);
+                var dist1 = DistanceToPoint(otherSegment.From);
+                var dist2 = DistanceToPoint(otherSegment.To);
+                var dist3 = DistanceToPoint((otherSegment.From + otherSegment.To) / 2);
                 return Real.Min(dist1, dist2, dist3);
             }
 
@@ -206,10 +205,9 @@ namespace Carbon.Core.Numerics.Q64
 
             if (D < Real.Epsilon)
             {
-                var offset1 = Direction.RightSideNormal * 3;
-                var dist1 = DistanceToPointSquared(otherSegment.From + offset1);
-                var dist2 = DistanceToPointSquared(otherSegment.To + offset1);
-                var dist3 = DistanceToPointSquared((otherSegment.From + otherSegment.To) / 2 + offset1);
+                var dist1 = DistanceToPointSquared(otherSegment.From);
+                var dist2 = DistanceToPointSquared(otherSegment.To);
+                var dist3 = DistanceToPointSquared((otherSegment.From + otherSegment.To) / 2);
                 return Real.Min(dist1, dist2, dist3);
             }
 
@@ -266,6 +264,35 @@ namespace Carbon.Core.Numerics.Q64
         #endregion
 
 
+        /// <summary>
+        /// Signed area of the parallelogram of this segment and the point: positive when the point is to its left.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Real DirectionToCap(Vector2 point)
+        {
+            var direction = To - From;
+            var relative = point - From;
+            return direction.X * relative.Y - direction.Y * relative.X;
+        }
+
+        /// <summary>
+        /// Whether the whole segment lies beyond the given support value along the normal.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsInPositiveSubspaceOf(Orientation2 normal, Real supportValue) => normal.SupportValue(From) > supportValue && normal.SupportValue(To) > supportValue;
+
+        public Vector2 A
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => From;
+        }
+
+        public Vector2 B
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => To;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool PointIsSegmentEndpoint(Vector2 point) => point == From || point == To;
 
@@ -278,7 +305,7 @@ namespace Carbon.Core.Numerics.Q64
         public Orientation2 Direction
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => Orientation2.LookAtVectorFrom(From, To);
+            get => Orientation2.FromDirection(To - From);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -287,9 +314,9 @@ namespace Carbon.Core.Numerics.Q64
             switch (orientation)
             {
                 case Geometry.BoundaryOrientation.RightExterior: 
-                    return Direction.RightSideNormal;
+                    return Direction.RightwardOrientation;
                 case Geometry.BoundaryOrientation.LeftExterior:
-                    return Direction.LeftSideNormal;
+                    return Direction.LeftwardOrientation;
                 default: 
                     throw new ArgumentOutOfRangeException(nameof(orientation));
             }

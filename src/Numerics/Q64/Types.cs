@@ -615,10 +615,6 @@ namespace Carbon.Core.Numerics.Q64
 
     public partial struct Circle : IEquatable<Circle>
     {
-        public readonly Vector2 Center;
-        public readonly Real Radius;
-        public Real Diameter { [MethodImpl(MethodImplOptions.NoInlining)] get { return Radius * Real.Two; } }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Circle CreateTangentCircle(Vector2 pointThroughTangent,
                                                  Orientation2 tangentDirection,
@@ -644,13 +640,6 @@ namespace Carbon.Core.Numerics.Q64
                     Vector2.TranslateByOrientation(midPoint, radius, Orientation2.Down)
                 ),
                 radius);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public Circle(Vector2 center, Real radius)
-        {
-            this.Center = center;
-            this.Radius = radius;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -857,46 +846,6 @@ namespace Carbon.Core.Numerics.Q64
             return Encloses(other, out _);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public override bool Equals(object obj)
-        {
-            return obj is Circle circle && this.Equals(circle);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool Equals(Circle other)
-        {
-            return 
-                this.Center == other.Center && 
-                Radius.WithinEpsilonFarZero(other.Radius);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public override int GetHashCode()
-        {
-            unchecked
-            {
-                return (this.Center.GetHashCode() * 397) ^ this.Radius.GetHashCode();
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public override string ToString() { return $"(x:{Center.x}, y:{Center.y}), R: {Radius}"; }
-
-        public Rect BoundingRect
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get
-            {
-                var width = Radius * Real.Two;
-
-                return new Rect(
-                    x: (Center.x - Radius),
-                    y: (Center.y + Radius),
-                    width: width,
-                    height: width); 
-            }
-        }
     }
     #endregion
 }

@@ -8,8 +8,8 @@ namespace Carbon.Core.Numerics.Q64
 
         public static readonly Vector2 Zero = new Vector2(Real.Zero, Real.Zero);
         public static readonly Vector2 Forward = new Vector2(Real.Zero, Real.One);
-        public static readonly Vector2 Back = new Vector2(Real.Zero, Real.MinusOne);
-        public static readonly Vector2 Left = new Vector2(Real.MinusOne, Real.Zero);
+        public static readonly Vector2 Back = new Vector2(Real.Zero, Math.NegativeOne);
+        public static readonly Vector2 Left = new Vector2(Math.NegativeOne, Real.Zero);
         public static readonly Vector2 Right = new Vector2(Real.One, Real.Zero);
 
         public Real X;
@@ -32,7 +32,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector2 CreateFromInts(int x, int y)
         {
-            return new Vector2(new Real(x, 0), new Real(y, 0));
+            return new Vector2(Real.FromInt(x), Real.FromInt(y));
         }
 
         // ReSharper disable PossibleNullReferenceException
@@ -40,28 +40,13 @@ namespace Carbon.Core.Numerics.Q64
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             // ReSharper restore PossibleNullReferenceException
-            get => Algorithm.Sqrt(X * X + Y * Y, out bool _);
+            get => Math.Sqrt(X * X + Y * Y);
         }
 
         public Real LengthSquared
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => X * X + Y * Y;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool LongEnough()
-        {
-            try
-            {
-                DebugPlus.AssertCentimeters(X);
-                DebugPlus.AssertCentimeters(Y);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
         }
 
         // ReSharper disable PossibleNullReferenceException
@@ -133,7 +118,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Vector2 PerpendicularTowards(Vector2 towards)
         {
-            var perp = MathPlus.AlmostEquals(towards.X * X, -towards.Y * Y) ? Vector2.Zero : new Vector2(towards.Y, -towards.X);
+            var perp = Math.Approximately(towards.X * X, -towards.Y * Y) ? Vector2.Zero : new Vector2(towards.Y, -towards.X);
             // ReSharper disable once InvertIf
             if (Dot(perp) < Real.Zero)
                 return -perp;
@@ -166,14 +151,14 @@ namespace Carbon.Core.Numerics.Q64
         {
             // Credit:  http://answers.unity3d.com/questions/324297/which-transform-is-closer-to-a-point.html
             var projectedLength = ProjectionLengthAlong(direction);
-            return direction.ForwardVector * projectedLength;
+            return direction.Forward * projectedLength;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real ProjectionLengthAlong(Orientation2 direction)
         {
             // Credit:  http://answers.unity3d.com/questions/324297/which-transform-is-closer-to-a-point.html
-            return Dot(direction.ForwardVector);
+            return Dot(direction.Forward);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -76,21 +76,21 @@ namespace Carbon.Core.Numerics.Q64
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Real AngleBetween(Vector2 from, Vector2 to) => Algorithm.ACos(from.Normalized.Dot(to.Normalized), out _) * Real.RadiansToDegrees;
+        public static Real AngleBetween(Vector2 from, Vector2 to) => Math.Acos(from.Normalized.Dot(to.Normalized)) * Math.RadiansToDegrees;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector2 Rotate(Vector2 v, Real radians)
         {
             var x = v.X;
             var y = v.Y;
-            var cos = Algorithm.Cos(radians);
-            var sin = Algorithm.Sin(radians);
+            var cos = Math.Cos(radians);
+            var sin = Math.Sin(radians);
             return new Vector2(cos * x + sin * y, -sin * x + cos * y);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector2 PointOnCircle(Real radians, Real radius) =>
-            new Vector2(Algorithm.Sin(radians) * radius, Algorithm.Cos(radians) * radius);
+            new Vector2(Math.Sin(radians) * radius, Math.Cos(radians) * radius);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Real SqrDistance(Vector2 v1, Vector2 v2)
@@ -105,5 +105,28 @@ namespace Carbon.Core.Numerics.Q64
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode() => X.GetHashCode() ^ Y.GetHashCode();
+
+        // ** The names the other files call
+
+        public Real x
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get => X;
+            [MethodImpl(MethodImplOptions.NoInlining)] set => X = value;
+        }
+
+        public Real y
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get => Y;
+            [MethodImpl(MethodImplOptions.NoInlining)] set => Y = value;
+        }
+
+        public Real SqrMagnitude
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => LengthSquared;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Real Dot(Orientation2 direction) => Dot(direction.Forward);
     }
 }

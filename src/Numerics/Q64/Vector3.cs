@@ -36,29 +36,13 @@ namespace Carbon.Core.Numerics.Q64
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             // ReSharper restore PossibleNullReferenceException
-            get => Algorithm.Sqrt(X * X + Y * Y + Z * Z, out bool _);
+            get => Math.Sqrt(X * X + Y * Y + Z * Z);
         }
 
         public Real LengthSquared
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => X * X + Y * Y + Z * Z;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool LongEnough()
-        {
-            try
-            {
-                DebugPlus.AssertCentimeters(X);
-                DebugPlus.AssertCentimeters(Y);
-                DebugPlus.AssertCentimeters(Z);
-                return true;
-            }
-            catch
-            {
-                return false;
-            }
         }
 
         // ReSharper disable PossibleNullReferenceException

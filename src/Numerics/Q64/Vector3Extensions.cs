@@ -79,7 +79,7 @@ namespace Carbon.Core.Numerics.Q64
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static Real AngleBetween(Vector3 from, Vector3 to) => from.Normalized.Dot(to.Normalized).ArcCos() * 360;
+        public static Real AngleBetween(Vector3 from, Vector3 to) => Math.Acos(from.Normalized.Dot(to.Normalized)) * Math.RadiansToDegrees;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Real SignedAngleBetween(Vector3 from, Vector3 to, Vector3 planeNormal)
@@ -93,8 +93,8 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector3 Rotate(Vector3 v, Vector3 axis, Real radians)
         {
-            var sinTheta = radians.Sin();
-            var cosTheta = radians.Cos();
+            var sinTheta = Math.Sin(radians);
+            var cosTheta = Math.Cos(radians);
 
             var xx = axis.X * axis.X;
             var xy = axis.X * axis.Y;
@@ -113,9 +113,9 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector3 PointOnSphere(Real theta, Real phi, Real radius)
         {
-            var x = radius * theta.Sin() * phi.Cos();
-            var y = radius * theta.Sin() * phi.Sin();
-            var z = radius * theta.Cos();
+            var x = radius * Math.Sin(theta) * Math.Cos(phi);
+            var y = radius * Math.Sin(theta) * Math.Sin(phi);
+            var z = radius * Math.Cos(theta);
             return new Vector3(x, y, z);
         }
 
@@ -134,5 +134,25 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
             => X.GetHashCode() ^ Y.GetHashCode() ^ Z.GetHashCode();
+
+        // ** The names the other files call
+
+        public Real x
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get => X;
+            [MethodImpl(MethodImplOptions.NoInlining)] set => X = value;
+        }
+
+        public Real y
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get => Y;
+            [MethodImpl(MethodImplOptions.NoInlining)] set => Y = value;
+        }
+
+        public Real z
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)] get => Z;
+            [MethodImpl(MethodImplOptions.NoInlining)] set => Z = value;
+        }
     }
 }
