@@ -24,6 +24,9 @@ namespace Carbon.Core.AssetGraph
         {
             public readonly Node ErrorNode;
 
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            protected Error(Node errorNode) => this.ErrorNode = errorNode;
+
             /// <returns>The common term/brand for the error.</returns>
             public abstract string ErrorType();
 
@@ -43,6 +46,9 @@ namespace Carbon.Core.AssetGraph
             public readonly Node Original;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
+            public DuplicateGuidError(Node errorNode, Node original) : base(errorNode) => this.Original = original;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
             public override string ErrorType() => nameof(DuplicateGuidError);
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -55,6 +61,9 @@ namespace Carbon.Core.AssetGraph
         public partial class DuplicateFilenameError : Error
         {
             public readonly Node Original;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public DuplicateFilenameError(Node errorNode, Node original) : base(errorNode) => this.Original = original;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override string ErrorType() => nameof(DuplicateFilenameError);
@@ -71,6 +80,9 @@ namespace Carbon.Core.AssetGraph
             public readonly Node Original;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
+            public DuplicateFileContentError(Node errorNode, Node original) : base(errorNode) => this.Original = original;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
             public override string ErrorType() => nameof(DuplicateFileContentError);
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -82,6 +94,9 @@ namespace Carbon.Core.AssetGraph
         /// </summary>
         public partial class MissingAssetError : Error
         {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public MissingAssetError(Node errorNode) : base(errorNode) { }
+
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override string ErrorType() => nameof(MissingAssetError);
 
@@ -96,6 +111,13 @@ namespace Carbon.Core.AssetGraph
         {
             public readonly string Target;
             public readonly string Context;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public MissingReferenceError(Node errorNode, string target, string context) : base(errorNode)
+            {
+                this.Target = target;
+                this.Context = context;
+            }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override string ErrorType() => nameof(MissingReferenceError);
@@ -133,6 +155,15 @@ namespace Carbon.Core.AssetGraph
         private readonly List<Error> mErrors;
         private int mProcessedElements;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AssetGraph()
+        {
+            this.mNodes = new List<Node>();
+            this.mNodeDictionary = new Dictionary<string, Node>();
+            this.mEdges = new HashSet<GraphEdge>();
+            this.mErrors = new List<Error>();
+        }
+
         public float Progress { [MethodImpl(MethodImplOptions.NoInlining)] get => (float) (this.mProcessedElements) / (float) (this.TotalProcessingElements); }
 
         public List<Error> Errors { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mErrors; }
@@ -145,6 +176,15 @@ namespace Carbon.Core.AssetGraph
             public string Path { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
             public string AssetType { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
             public bool ShouldValidate { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Node(string id, string path, bool shouldValidate)
+            {
+                this.ID = id;
+                this.Path = path;
+                this.AssetType = System.IO.Path.GetExtension(path).TrimStart('.').ToLowerInvariant();
+                this.ShouldValidate = shouldValidate;
+            }
         }
 
         /// <summary>
@@ -251,16 +291,13 @@ namespace Carbon.Core.AssetGraph
             var nodesToValidate = new List<Node>();
             foreach (var node in this.mNodes)
             {
-                if (this.ErrorFilter?.Invoke(new MissingAssetError(node)) ?? true)
+                if (string.IsNullOrEmpty(node.ID) || (node.ShouldValidate && !File.Exists(node.Path)))
                 {
-                    if (string.IsNullOrEmpty(node.ID) || (node.ShouldValidate && !File.Exists(node.Path)))
-                    {
-                        this.AddError(new MissingAssetError(node));
-                    }
-                    else
-                    {
-                        nodesToValidate.Add(node);
-                    }
+                    this.AddError(new MissingAssetError(node));
+                }
+                else
+                {
+                    nodesToValidate.Add(node);
                 }
             }
 

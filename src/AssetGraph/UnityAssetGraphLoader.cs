@@ -10,7 +10,7 @@ namespace Carbon.Core.AssetGraph
     /// <summary>
     /// Crawls files in unity project directory and constructs an asset graph from them.
     /// Usage example:
-    ///     var loader = new UnityAssetGraphLoader()
+    ///     var loader = new UnityAssetGraphLoader(unityProjectRootFolder);
     ///     var assetGraph = loader.LoadAssets();
     /// </summary>
     public class UnityAssetGraphLoader
@@ -24,6 +24,14 @@ namespace Carbon.Core.AssetGraph
         public float LoadProgress { [MethodImpl(MethodImplOptions.NoInlining)] get => (float) this.mProgressSoFar / (float) this.mTotalProgress; }
 
         public AssetGraph AssetGraph { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mAssetGraph; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public UnityAssetGraphLoader(string unityProjectRootFolder)
+        {
+            this.mUnityProjectRootFolder = unityProjectRootFolder;
+            this.mAssetGraph = new AssetGraph();
+            this.mAssetGraph.ErrorFilter = this.FilterErrors;
+        }
         
         private const string kMetaFilePattern = "*.meta";
         private const string kMetaFileExtension = ".meta";
@@ -160,7 +168,7 @@ namespace Carbon.Core.AssetGraph
                             {
                                 Debugging.Debug.NotImplemented("Behaviour if scriptableObject references another Asset inside itself");
 
-                                const string pattern = @"^(?<id>[a-f,0-9]+)*";
+                                const string pattern = @"^(?<id>[a-f0-9]{32})$";
                                 var rx = new Regex(pattern);
                                 var match = rx.Match(value);
                                 if (match.Success)

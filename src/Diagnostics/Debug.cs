@@ -1,4 +1,4 @@
-// Debug: warnings and errors of the debug build, written to the console; NotImplemented throws.
+// Debug: warnings and errors of the debug build, written to the console; NotImplemented is a warning, as its callers carry on.
 using System;
 
 namespace Carbon.Core.Debugging
@@ -22,7 +22,7 @@ namespace Carbon.Core.Debugging
 
         public static void NotImplemented(string message)
         {
-            throw new NotImplementedException(message);
+            Warning("Not implemented: " + message);
         }
     }
 }
