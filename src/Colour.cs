@@ -43,7 +43,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public override string ToString() => $"RGBA({R}, {G}, {B}, {A})";
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public override int GetHashCode() => HashCode.CombineInline(R, G, B, A);
+        public override int GetHashCode() => System.HashCode.Combine(R, G, B, A);
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public override bool Equals(object obj) => obj is Colour other && this == other;
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

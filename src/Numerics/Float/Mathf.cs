@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 
 namespace Carbon.Core.Numerics.Float
 {
-	public static class Mathf
+	public static partial class Mathf
 	{
 		private static System.Random sRandomizer;
 
@@ -75,8 +75,5 @@ namespace Carbon.Core.Numerics.Float
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool Approximately(float oneValue, float otherValue) => Mathf.Abs(otherValue - oneValue) < Mathf.Max(1E-06f * Mathf.Max(Mathf.Abs(oneValue), Mathf.Abs(otherValue)), float.Epsilon * 8f);
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static bool BigEnough(float value, float powerOrder) => Power.BigEnough(value, powerOrder);
 	}
 }

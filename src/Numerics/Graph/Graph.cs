@@ -39,7 +39,7 @@ namespace Carbon.Core.Numerics.Graph
 	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void AddVertex(TVertexType vertexData)
         {
-            GraphVertex<TVertexType> newVertex = mVertexPool.Allocate();
+            GraphVertex<TVertexType> newVertex = mVertexPool.Reserve();
             newVertex.Data = vertexData;
 
             FindEdges(newVertex);
@@ -58,15 +58,6 @@ namespace Carbon.Core.Numerics.Graph
                 }
             }
         }
-    }
-
-    /// <summary>
-    /// Base class for graph construction comparison. Only provides a single \"Compare\" function, which will establish a vertex connection if returns true
-    /// </summary>
-    /// <typeparam name="TVertexType"></typeparam>
-    public interface IGraphComparer<TVertexType>
-    {
-        bool Compare(TVertexType fromVertex, TVertexType toVertex);
     }
 
     /// <summary>
@@ -124,8 +115,8 @@ namespace Carbon.Core.Numerics.Graph
 	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void GetMaximumCliqueForGraph(Graph<TVertexType> graph, Collection<TVertexType> maxClique, int cliqueLimit)
         {
-            Collection<GraphVertex<TVertexType>> totalSubgraph = mVertexCollectionPool.Allocate();
-            Collection< GraphVertex<TVertexType> > currentSubgraph = mVertexCollectionPool.Allocate();
+            Collection<GraphVertex<TVertexType>> totalSubgraph = mVertexCollectionPool.Reserve();
+            Collection< GraphVertex<TVertexType> > currentSubgraph = mVertexCollectionPool.Reserve();
             currentSubgraph.AddRange(graph.Vertices);
             maxClique.Clear();
 
@@ -170,7 +161,7 @@ namespace Carbon.Core.Numerics.Graph
                 foundLarger = true;
             }
 
-            Collection<GraphVertex<TVertexType>> neighbours = mVertexCollectionPool.Allocate();
+            Collection<GraphVertex<TVertexType>> neighbours = mVertexCollectionPool.Reserve();
             GraphVertex<TVertexType> currentVertex;
 
             mCliqueMap.Clear();

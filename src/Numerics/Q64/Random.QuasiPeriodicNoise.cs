@@ -12,6 +12,14 @@ namespace Carbon.Core.Numerics.Q64
 		private CubicWavelet[] mWavelets;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public QuasiPeriodicNoise(WaveletAttributes[] wavelets)
+		{
+			mWavelets = new CubicWavelet[wavelets.Length];
+			for (int i = 0; i < wavelets.Length; ++i)
+				mWavelets[i] = new CubicWavelet(wavelets[i].Amplitude, wavelets[i].Period);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Real SampleValueAt(Real time)
 		{
 			Real result = Real.Zero;
@@ -105,30 +113,30 @@ namespace Carbon.Core.Numerics.Q64
 			public Real SampleValueAt(Real time)
 			{
 				PrepareArgs(time, out Real interpolationTime, out Real interpolationInterval, out CubicHermiteInterpolation.ValueAndDerivative from, out CubicHermiteInterpolation.ValueAndDerivative to);
-				return CubicHermiteInterpolation.SampleValueAt(current: interpolationTime, from: from, to: to, interval: interpolationInterval);
+				return CubicHermiteInterpolation.InterpolateValue(from: from, to: to, intervalValue: interpolationTime, intervalLength: interpolationInterval);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public Real SampleDerivativeAt(Real time)
 			{
 				PrepareArgs(time, out Real interpolationTime, out Real interpolationInterval, out CubicHermiteInterpolation.ValueAndDerivative from, out CubicHermiteInterpolation.ValueAndDerivative to);
-				return CubicHermiteInterpolation.SampleDerivativeAt(current: interpolationTime, from: from, to: to, interval: interpolationInterval);
+				return CubicHermiteInterpolation.InterpolateDerivative(from: from, to: to, intervalValue: interpolationTime, intervalLength: interpolationInterval);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public Real SampleSecondDerivativeAt(Real time)
 			{
 				PrepareArgs(time, out Real interpolationTime, out Real interpolationInterval, out CubicHermiteInterpolation.ValueAndDerivative from, out CubicHermiteInterpolation.ValueAndDerivative to);
-				return CubicHermiteInterpolation.SampleSecondDerivativeAt(current: interpolationTime, from: from, to: to, interval: interpolationInterval);
+				return CubicHermiteInterpolation.InterpolateSecondDerivative(from: from, to: to, intervalValue: interpolationTime, intervalLength: interpolationInterval);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public void Sample(Real atTime, out Real value, out Real derivative, out Real secondDerivative)
 			{
 				PrepareArgs(atTime, out Real interpolationTime, out Real interpolationInterval, out CubicHermiteInterpolation.ValueAndDerivative from, out CubicHermiteInterpolation.ValueAndDerivative to);
-				value = CubicHermiteInterpolation.SampleValueAt(current: interpolationTime, from: from, to: to, interval: interpolationInterval);
-				derivative = CubicHermiteInterpolation.SampleDerivativeAt(current: interpolationTime, from: from, to: to, interval: interpolationInterval);
-				secondDerivative = CubicHermiteInterpolation.SampleSecondDerivativeAt(current: interpolationTime, from: from, to: to, interval: interpolationInterval);
+				value = CubicHermiteInterpolation.InterpolateValue(from: from, to: to, intervalValue: interpolationTime, intervalLength: interpolationInterval);
+				derivative = CubicHermiteInterpolation.InterpolateDerivative(from: from, to: to, intervalValue: interpolationTime, intervalLength: interpolationInterval);
+				secondDerivative = CubicHermiteInterpolation.InterpolateSecondDerivative(from: from, to: to, intervalValue: interpolationTime, intervalLength: interpolationInterval);
 			}
 		}
 	}

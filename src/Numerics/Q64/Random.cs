@@ -6,7 +6,7 @@ namespace Carbon.Core.Numerics.Q64
 {
 	public class Random
 	{
-		private ThreadAffinity mThreadAffinity = new ThreadAffinity();
+		private ThreadAffinity mThreadAffinity = ThreadAffinity.Create();
 		private System.Random mRandom = new System.Random();
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -18,7 +18,7 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int Next()
 		{
-			mThreadAffinity.AssertThreadAffinity();
+			mThreadAffinity.Validate();
 
 			return (int)Sample();
 		}
@@ -26,7 +26,7 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int Next(int max)
 		{
-			mThreadAffinity.AssertThreadAffinity();
+			mThreadAffinity.Validate();
 
 			return (int)((ulong)Sample() % (uint)max);
 		}
@@ -34,7 +34,7 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int Next(int min, int max)
 		{
-			mThreadAffinity.AssertThreadAffinity();
+			mThreadAffinity.Validate();
 			uint range = (uint)(max - min);
 			return range == 0 ? min : (int)((ulong)Sample() % range + (uint)min);
 		}
@@ -42,21 +42,21 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Real NextFixed64()
 		{
-			mThreadAffinity.AssertThreadAffinity();
+			mThreadAffinity.Validate();
 			return new Real((long)(Sample() | ((ulong)Sample() << 32)));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Real Next(Real max)
 		{
-			mThreadAffinity.AssertThreadAffinity();
+			mThreadAffinity.Validate();
 			return new Real((long)((ulong)Sample() % (ulong)max.RawValue));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Real Next(Real min, Real max)
 		{
-			mThreadAffinity.AssertThreadAffinity();
+			mThreadAffinity.Validate();
 			ulong range = (ulong)(max.RawValue - min.RawValue);
 			return range == 0 ? min : new Real((long)((ulong)Sample() % range + (ulong)min.RawValue));
 		}

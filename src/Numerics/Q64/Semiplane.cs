@@ -54,7 +54,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             var pointVector = point - Vector2.Zero;
             var pointProjection = pointVector.ProjectionAlong(NormalDirection);
-            var supportVector = NormalDirection.ForwardVector * SupportValue;
+            var supportVector = NormalDirection.Forward * SupportValue;
             var supportProjection = supportVector.ProjectionAlong(NormalDirection);
             if (pointProjection.ProjectionLengthAlong(NormalDirection) <= supportProjection.ProjectionLengthAlong(NormalDirection))
                 return supportVector;
@@ -65,7 +65,7 @@ namespace Carbon.Core.Numerics.Q64
         public Vector2 PointOnBoundaryClosestTo(Vector2 point, Real additionalGap)
         {
             var result = PointOnBoundaryClosestTo(point);
-            var offset = NormalDirection.ForwardVector * additionalGap;
+            var offset = NormalDirection.Forward * additionalGap;
             return result + offset;
         }
 
