@@ -90,17 +90,11 @@ namespace Carbon.Core
         {
             if (powerOfTen == 0) return 1;
 
-            int r = 0;
+            int r = 1;
 
-            if ((powerOfTen & 0xAAAAAAAA) != 0) r |= 1;
-
-            for (int i = 4; i >= 0 && powerOfTen > 1; --i)
+            for (uint i = 0; i < powerOfTen; ++i)
             {
-                if ((powerOfTen & sLogMasks[i]) != 0)
-                {
-                    powerOfTen >>= sPowerTable[i];
-                    r |= sPowerTable[i];
-                }
+                r *= 10;
             }
 
             return r;
@@ -133,13 +127,13 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static uint Make01(uint x)
         {
-            return x | (x >> 1) | (x >> 2) | (x >> 3) | (x >> 4) | (x >> 5);
+            return (x | (x >> 1) | (x >> 2) | (x >> 3) | (x >> 4) | (x >> 5)) & 1;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int Make01(int x)
         {
-            return x | (x >> 1) | (x >> 2) | (x >> 3) | (x >> 4) | (x >> 5);
+            return (x | (x >> 1) | (x >> 2) | (x >> 3) | (x >> 4) | (x >> 5)) & 1;
         }
     }
 }

@@ -59,6 +59,38 @@ namespace Carbon.Core.Algorithms
         public static void QuickSelect<TCollection, TComparable>(TCollection collection, int from, int to, int selectIndex, System.Comparison<TComparable> comparison)
             where TCollection : IList<TComparable>
         {
+            while (from < to)
+            {
+                // Partition around the middle element, moved to the end, then keep to the side that holds selectIndex.
+                SwapValues<TCollection, TComparable>(collection, from + (to - from) / 2, to);
+                int pivot = from;
+                for (int i = from; i < to; ++i)
+                {
+                    if (comparison(collection[i], collection[to]) < 0)
+                    {
+                        SwapValues<TCollection, TComparable>(collection, i, pivot++);
+                    }
+                }
+                SwapValues<TCollection, TComparable>(collection, pivot, to);
+
+                if (selectIndex < 0)
+                {
+                    QuickSelect(collection, from, pivot - 1, selectIndex, comparison);
+                    from = pivot + 1;
+                }
+                else if (selectIndex == pivot)
+                {
+                    return;
+                }
+                else if (selectIndex < pivot)
+                {
+                    to = pivot - 1;
+                }
+                else
+                {
+                    from = pivot + 1;
+                }
+            }
         }
 
         /// <summary>
@@ -73,6 +105,9 @@ namespace Carbon.Core.Algorithms
         public static void SwapValues<TCollection, TComparable>(TCollection collection, int i, int j)
             where TCollection : IList<TComparable>
         {
+            TComparable swap = collection[i];
+            collection[i] = collection[j];
+            collection[j] = swap;
         }
 
         /// <summary>
@@ -87,6 +122,16 @@ namespace Carbon.Core.Algorithms
         public static void InsertionSort<TCollection, TComparable>(TCollection array, System.Comparison<TComparable> comparison)
             where TCollection : IList<TComparable>
         {
+            for (int i = 1; i < array.Count; ++i)
+            {
+                TComparable item = array[i];
+                int j = i - 1;
+                for (; j >= 0 && comparison(array[j], item) > 0; --j)
+                {
+                    array[j + 1] = array[j];
+                }
+                array[j + 1] = item;
+            }
         }
     }
 }

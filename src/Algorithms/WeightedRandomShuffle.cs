@@ -50,7 +50,7 @@ namespace Carbon.Core.Algorithms
       // Go down the list of weights to pick the first one that is
       // below the sum of all weights outside of the history window
       Real sumOfWeightsOutsideHistoryWindow = CalcSumOfWeightsOutsideHistoryWindow();
-      Real weightedRandomSelection = random.NextReal() * sumOfWeightsOutsideHistoryWindow;
+      Real weightedRandomSelection = random.Next(Real.One) * sumOfWeightsOutsideHistoryWindow;
       for (int i = 0; i < mElementsByHighestWeightOrder.Count; ++i)
       {
         Element element = mElementsByHighestWeightOrder[i];
@@ -62,7 +62,7 @@ namespace Carbon.Core.Algorithms
         {
           while (mIndexHistory.Count >= mHistoryLength)
           {
-            mIndexHistory.RemoveAtFast(0);
+            mIndexHistory.RemoveAt(0);
           }
           mIndexHistory.Add(element.Index);
           return element.Value;

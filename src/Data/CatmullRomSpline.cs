@@ -69,25 +69,39 @@ namespace Carbon.Core.Data
         public int ControlPointCount
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return default; }
+            get { return mControlPoints == null ? 0 : mControlPoints.Count; }
         }
 
+        /// <summary>
+        /// A segment runs between the middle two of four consecutive control points; a looping spline wraps around.
+        /// </summary>
         public int SegmentCount
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return default; }
+            get { return mIsLooping ? ControlPointCount : (ControlPointCount > 3 ? ControlPointCount - 3 : 0); }
         }
 
+        /// <summary>
+        /// Length of a subsegment, counted over all segments, kNumDivisionsPerSegment to a segment.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real SegmentLength(int subsegmentIndex)
         {
-            return default;
+            return SegmentsPointsInfo[subsegmentIndex / kNumDivisionsPerSegment][subsegmentIndex % kNumDivisionsPerSegment].SubsegmentLength;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real TotalArcLength()
         {
-            return default;
+            Real length = Real.Zero;
+            for (int i = 0; i < SegmentsPointsInfo.Count; ++i)
+            {
+                foreach (SplineSubsegmentPointInfo subsegment in SegmentsPointsInfo[i])
+                {
+                    length += subsegment.SubsegmentLength;
+                }
+            }
+            return length;
         }
     }
 }

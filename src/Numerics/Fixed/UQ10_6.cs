@@ -55,7 +55,7 @@ namespace Carbon.Core.Numerics.Fixed
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static UQ10_6 operator -(UQ10_6 x, UQ10_6 y)
         {
-            return new UQ10_6((uint)(x.mRawValue - y.mRawValue));
+            return new UQ10_6(x.mRawValue > y.mRawValue ? (uint)(x.mRawValue - y.mRawValue) : 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
