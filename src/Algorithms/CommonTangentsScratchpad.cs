@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
+using Carbon.Core.Validation;
 
 namespace Carbon.Core.Algorithms
 {
@@ -16,13 +17,13 @@ namespace Carbon.Core.Algorithms
         /// Indices into the first polygon's vertex set where tangents both intersect.
         /// Indices at corresponding index with <see cref="TangentIndices2"/> specify a full tangent.
         /// </summary>
-        public readonly Collection<int> TangentIndices1;
+        public readonly Collection<int> TangentIndices1 = new Collection<int>();
 
         /// <summary>
         /// Indices into the second polygon's vertex set where tangents both intersect.
         /// Indices at corresponding index with <see cref="TangentIndices1"/> specify a full tangent.
         /// </summary>
-        public readonly Collection<int> TangentIndices2;
+        public readonly Collection<int> TangentIndices2 = new Collection<int>();
 
         /// <summary>
         /// The number of found tangents
@@ -32,19 +33,30 @@ namespace Carbon.Core.Algorithms
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return default;
+                return TangentIndices1.Count;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddUniqueIndicesPair(int index1, int index2)
         {
-
+            if (!ContainsIndicesPair(index1, index2))
+            {
+                TangentIndices1.Add(index1);
+                TangentIndices2.Add(index2);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ContainsIndicesPair(int index1, int index2)
         {
+            for (int i = 0; i < TangentIndices1.Count; ++i)
+            {
+                if (TangentIndices1[i] == index1 && TangentIndices2[i] == index2)
+                {
+                    return true;
+                }
+            }
             return false;
         }
 
@@ -54,7 +66,7 @@ namespace Carbon.Core.Algorithms
         public bool IsClear
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return false; }
+            get { return TangentIndices1.Count == 0 && TangentIndices2.Count == 0; }
         }
 
         /// <summary>
@@ -63,6 +75,8 @@ namespace Carbon.Core.Algorithms
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Clear()
         {
+            TangentIndices1.Clear();
+            TangentIndices2.Clear();
         }
 
         /// <summary>
@@ -72,6 +86,7 @@ namespace Carbon.Core.Algorithms
         [Conditional("DEBUG")]
         public void AssertItIsClear()
         {
+            Assert.True(IsClear);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
+using Carbon.Core.Validation;
 
 namespace Carbon.Core.Algorithms
 {
@@ -22,20 +23,20 @@ namespace Carbon.Core.Algorithms
         /// <summary>
         /// Indices into the original set of points which describe the convex hull.
         /// </summary> 
-        public readonly Collection<int> ConvexHullIndices;
+        public readonly Collection<int> ConvexHullIndices = new Collection<int>();
 
         /// <summary>
         /// Scratchpad used by the algorithm for nested calls to the support triangle helper algorithm.
         /// Pending vertices are reordered in place so that the left and right convex hull are received
         /// as contiguous subsets of this collection.
         /// </summary>
-        public Collection<int> PendingIndices;
+        public Collection<int> PendingIndices = new Collection<int>();
 
         /// <summary>
         /// Scratchpad used by the algorithm for nested calls to the support triangle helper algorithm.
         /// Pending vertices are separated so the support triangle vertex can be easily found.
         /// </summary>
-        public Collection<int> SubsetIndices;
+        public Collection<int> SubsetIndices = new Collection<int>();
 
         /// <summary>
         /// Prepare a convex hull scratchpad to recieve input and receive output.
@@ -43,6 +44,10 @@ namespace Carbon.Core.Algorithms
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Clear()
         {
+            OriginalRightMostIndex = -1;
+            ConvexHullIndices.Clear();
+            PendingIndices.Clear();
+            SubsetIndices.Clear();
         }
 
         /// <summary>
@@ -52,6 +57,7 @@ namespace Carbon.Core.Algorithms
         [Conditional("DEBUG")]
         public void AssertItIsClear()
         {
+            Assert.True(ConvexHullIndices.Count == 0 && PendingIndices.Count == 0 && SubsetIndices.Count == 0);
         }
     }
 }

@@ -94,6 +94,17 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 
 	private int mSize;
 
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public Collection() : this(0)
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public Collection(int capacity)
+	{
+		mItems = capacity > 0 ? new T[capacity] : EmptyArray<T>.Empty;
+	}
+
 	public virtual T[] Items
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -350,6 +361,12 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	public int IndexOf(T item)
 	{
 		return Array.IndexOf(mItems, item, 0, mSize);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public int IndexOf(Predicate<T> match)
+	{
+		return Array.FindIndex(mItems, 0, mSize, match);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -33,7 +33,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Contains(Vector2 point)
         {
-            return mSemiplanes.IndexOf(s => s.ContainsPoint(point)) < 0;
+            return mSemiplanes.IndexOf(s => !s.ContainsPoint(point)) < 0;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -45,7 +45,7 @@ namespace Carbon.Core.Numerics.Q64
             
             do
             {
-                if(points.IndexOf(p => mSemiplanes[i].ContainsPoint(p)) >= 0)
+                if(points.IndexOf(p => !mSemiplanes[i].ContainsPoint(p)) < 0)
                     continue;
             
                 return false;
@@ -54,109 +54,6 @@ namespace Carbon.Core.Numerics.Q64
             
             return true;
         }
-    }
-
-    public struct Cone2
-    {
-        public readonly Real Radius;
-
-        public readonly Vector2 Apex;
-        
-        public readonly InfiniteCone2 Arc;
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public Cone2(Real radius, Vector2 vertex, InfiniteCone2 arc)
-        {
-            if (radius.WithinEpsilon0(Real.Zero))
-                throw new Exception("Cone2: expected radius > 0");
-
-            Radius = radius;
-            Apex = vertex;
-            Arc = arc;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool Contains(Vector2 point)
-        {
-            return this.Radius > 0 && this.Arc.GetRegionForPoint(point - Apex) != 
-                InfiniteCone2.ExteriorRegion.None;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public Real MaxSupport(Orientation2 direction)
-        {
-            return direction.CosAlphaMinusBeta(Arc.RightExteriorNormal) > Real.Zero &&
-                   direction.CosAlphaMinusBeta(Arc.LeftExteriorNormal)  > Real.Zero ?
-                   Radius : Real.Zero;
-        }    
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public Real MinSupport(Orientation2 direction)
-        {
-            bool rightDirMatch= Arc.RightExteriorNormal.CosAlphaMinusBeta(direction) >= Real.Zero,
-                 leftDirMatch = Arc.LeftExteriorNormal.CosAlphaMinusBeta(direction) >= Real.Zero;
-
-            return rightDirMatch && leftDirMatch ? Radius : Real.Zero;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public Rect GetBoundingRect()
-        {
-            if (Arc.RightExteriorNormal.IsZero || Arc.LeftExteriorNormal.IsZero)
-                return Rect.Zero;
-
-            var circle = new Circle(Apex, Radius);
-            var extremeBoundaryPoint = circle.ProjectToCircle(Apex + 
-                Vector2.RightDir * Radius);
-
-            var boundingRect = Rect.CreateUninitialized(); 
-            
-            if (Arc.RightExteriorNormal.IsBetweenLeftAndRight(Orientation2.Down, 
-                Orientation2.Right))
-                boundingRect.OrientN(extremeBoundaryPoint);
-            
-            if (Arc.LeftExteriorNormal.IsBetweenLeftAndRight(Orientation2.Down, 
-                Orientation2.Right))
-                boundingRect.OrientN(extremeBoundaryPoint);
-            
-            extremeBoundaryPoint = circle.ProjectToCircle(Apex + 
-                Vector2.LeftDir * Radius);
-
-            if (Arc.RightExteriorNormal.IsBetweenLeftAndRight(Orientation2.Down, 
-                Orientation2.Left))
-                boundingRect.OrientW(extremeBoundaryPoint);
-            
-            if (Arc.LeftExteriorNormal.IsBetweenLeftAndRight(Orientation2.Down, 
-                Orientation2.Left))
-                boundingRect.OrientW(extremeBoundaryPoint);
-            
-            extremeBoundaryPoint = circle.ProjectToCircle(Apex +
-                Vector2.UpDir * Radius);
-
-            if (Arc.RightExteriorNormal.IsBetweenLeftAndRight(Orientation2.Left, 
-                Orientation2.Up))
-                boundingRect.OrientS(extremeBoundaryPoint);
-            
-            if (Arc.LeftExteriorNormal.IsBetweenLeftAndRight(Orientation2.Left, 
-                Orientation2.Up))
-                boundingRect.OrientS(extremeBoundaryPoint);
-            
-            extremeBoundaryPoint = circle.ProjectToCircle(Apex +
-                Vector2.DownDir * Radius);
-
-            if (Arc.RightExteriorNormal.IsBetweenLeftAndRight(Orientation2.Right, 
-                Orientation2.Down))
-                boundingRect.OrientS(extremeBoundaryPoint);
-            
-            if (Arc.LeftExteriorNormal.IsBetweenLeftAndRight(Orientation2.Right,
-                Orientation2.Down))
-                boundingRect.OrientS(extremeBoundaryPoint);
-
-            if (boundingRect.Surface.Area < 1.0e-6f)
-                return Rect.Zero;
-            
-            return boundingRect;
-        }        
     }
 
     public struct InfiniteCone2 : System.IEquatable<InfiniteCone2>
@@ -177,26 +74,26 @@ namespace Carbon.Core.Numerics.Q64
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return !RightExteriorNormal.IsZero;
+                return RightExteriorNormal.IsValid;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public InfiniteCone2(Orientation2 exteriorNormal1, Orientation2 exteriorNormal2)
         {
-            if (exteriorNormal1.IsZero || exteriorNormal2.IsZero || 
+            if (!exteriorNormal1.IsValid || !exteriorNormal2.IsValid || 
                 exteriorNormal1 == exteriorNormal2)
             {
-                RightExteriorNormal = Orientation2.Zero;
-                LeftExteriorNormal = Orientation2.Zero;
+                RightExteriorNormal = default;
+                LeftExteriorNormal = default;
 
                 return;
             }
 
-            System.Diagnostics.Debug.Assert(exteriorNormal1.IsNormalized);
-            System.Diagnostics.Debug.Assert(exteriorNormal2.IsNormalized);
+            System.Diagnostics.Debug.Assert(exteriorNormal1.IsValid);
+            System.Diagnostics.Debug.Assert(exteriorNormal2.IsValid);
 
-            if (exteriorNormal1.CosAlphaMinusBeta(exteriorNormal2) > Real.Zero)
+            if (exteriorNormal1.Forward.Dot(exteriorNormal2.Forward) > Real.Zero)
             {
                 RightExteriorNormal = exteriorNormal1;
                 LeftExteriorNormal  = exteriorNormal2;
@@ -211,11 +108,11 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public InfiniteCone2 GetPolarCone()
         {
-            return RightExteriorNormal.IsZero ||
-                   LeftExteriorNormal.IsZero  ? default : new InfiniteCone2
+            return !RightExteriorNormal.IsValid ||
+                   !LeftExteriorNormal.IsValid  ? default : new InfiniteCone2
             (
-                RightExteriorNormal.GetCounterClockwiseNormal(),
-                LeftExteriorNormal.GetClockwiseNormal()
+                RightExteriorNormal.LeftwardOrientation,
+                LeftExteriorNormal.RightwardOrientation
             );
         }
 

@@ -46,6 +46,12 @@ namespace Carbon.Core.Numerics.Q64
             }
         }
 
+        public Collection<Vector2> Points
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mVertices;
+        }
+
         public int VertexCount
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -72,7 +78,13 @@ namespace Carbon.Core.Numerics.Q64
         {
             Validation.Assert(points.Count >= 3);
 
-            ConvexHull2.SetConvexHullFromPoints(polygon.mVertices, points, scratchpad);
+            ConvexAlgorithms.FindConvexHullIndices(points, scratchpad);
+
+            polygon.ClearVertices();
+            foreach (int index in scratchpad.ConvexHullIndices)
+            {
+                polygon.mVertices.Add(points[index]);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -109,10 +121,10 @@ namespace Carbon.Core.Numerics.Q64
         public void SetFromRect(Rect rect)
         {
             mVertices.Clear();
-            mVertices.Add(rect.BottomLeft);
-            mVertices.Add(rect.BottomRight);
-            mVertices.Add(rect.TopRight);
-            mVertices.Add(rect.TopLeft);
+            mVertices.Add(rect.Min);
+            mVertices.Add(rect.MaxMinCorner);
+            mVertices.Add(rect.Max);
+            mVertices.Add(rect.MinMaxCorner);
         }
 
         /// <returns>The point that is farthest away from this convex in the given direction.</returns>
@@ -166,10 +178,10 @@ namespace Carbon.Core.Numerics.Q64
             //      or if all rect corners lie outside of one of the polygon's edges.
 
             bool touchesRectCorner =
-                ContainsPoint(rect.TopLeft) ||
-                ContainsPoint(rect.TopRight) ||
-                ContainsPoint(rect.BottomLeft) ||
-                ContainsPoint(rect.BottomRight);
+                ContainsPoint(rect.MinMaxCorner) ||
+                ContainsPoint(rect.Max) ||
+                ContainsPoint(rect.Min) ||
+                ContainsPoint(rect.MaxMinCorner);
 
             if (touchesRectCorner)
             {
@@ -194,26 +206,26 @@ namespace Carbon.Core.Numerics.Q64
                 {
                     leftmostX = vertex.x;
                 }
-                else if (vertex[0] > rightmostX)
+                else if (vertex.x > rightmostX)
                 {
-                    rightmostX = vertex[0];
+                    rightmostX = vertex.x;
                     RightMostIndex = i;
                 }
 
-                if (vertex[1] < bottommostY)
+                if (vertex.y < bottommostY)
                 {
-                    bottommostY = vertex[1];
+                    bottommostY = vertex.y;
                 }
-                else if (vertex[1] > topmostY)
+                else if (vertex.y > topmostY)
                 {
-                    topmostY = vertex[1];
+                    topmostY = vertex.y;
                 }
             }
 
-            bool boundsSeparated = leftmostX > rect.TopRight.x ||
-                                   rightmostX < rect.TopLeft.x ||
-                                   bottommostY > rect.TopLeft.y ||
-                                   topmostY < rect.BottomLeft.y;
+            bool boundsSeparated = leftmostX > rect.Max.x ||
+                                   rightmostX < rect.MinMaxCorner.x ||
+                                   bottommostY > rect.MinMaxCorner.y ||
+                                   topmostY < rect.Min.y;
 
             if (boundsSeparated)
             {
@@ -226,10 +238,10 @@ namespace Carbon.Core.Numerics.Q64
                 var edgeSupportValue = normal.SupportValue(mVertices[i]);
 
                 bool cornersOutside =
-                    normal.SupportValue(rect.TopLeft) > edgeSupportValue &&
-                    normal.SupportValue(rect.TopRight) > edgeSupportValue &&
-                    normal.SupportValue(rect.BottomLeft) > edgeSupportValue &&
-                    normal.SupportValue(rect.BottomRight) > edgeSupportValue;
+                    normal.SupportValue(rect.MinMaxCorner) > edgeSupportValue &&
+                    normal.SupportValue(rect.Max) > edgeSupportValue &&
+                    normal.SupportValue(rect.Min) > edgeSupportValue &&
+                    normal.SupportValue(rect.MaxMinCorner) > edgeSupportValue;
 
                 if (cornersOutside)
                 {
@@ -251,7 +263,7 @@ namespace Carbon.Core.Numerics.Q64
             Validation.Assert(VertexCount >= 3);
 
             const long magnifier = 1 << 12;
-            Segment2 segment = new Segment2(rayOrigin, rayOrigin + rayDirection.Forward * (magnifier * magnifier * magnifier));
+            Segment2 segment = new Segment2(rayOrigin, rayOrigin + rayDirection.Forward * (Real)magnifier);
 
             int backEdgeStartIndex = (LeftMostIndex + 1) % VertexCount;
 
@@ -320,7 +332,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real DistanceToPoint(Vector2 point)
         {
-            return SqrDistanceToPoint(point).SquareRoot();
+            return Math.Sqrt(SqrDistanceToPoint(point));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -337,10 +349,10 @@ namespace Carbon.Core.Numerics.Q64
             {
                 Vector2 vertex = this[i];
 
-                minDistanceSq = Real.Min(minDistanceSq, (segment.ClosestPointOnSegmentTo(vertex) - vertex).SqrMagnitude);
+                minDistanceSq = Real.Min(minDistanceSq, (segment.ClosestPointInSegmentTo(vertex) - vertex).SqrMagnitude);
             }
 
-            return minDistanceSq.SquareRoot();
+            return Math.Sqrt(minDistanceSq);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -454,27 +466,27 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Real SegmentSqDistanceFunction(Vector2 pointArg, Segment2 definingSegment)
         {
-            return definingSegment.ClosestPointOnSegmentTo(pointArg).To(pointArg).SqrMagnitude;
+            return (pointArg - definingSegment.ClosestPointInSegmentTo(pointArg)).SqrMagnitude;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Real PointSqDistanceFunction(Vector2 pointArg, Vector2 definingPoint)
         {
-            return pointArg.To(definingPoint).SqrMagnitude;
+            return (definingPoint - pointArg).SqrMagnitude;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Vector2 SegmentSqDistanceGradient(Vector2 pointArg, Segment2 definingSegment)
         {
-            Vector2 closestPointOnSegment = definingSegment.ClosestPointOnSegmentTo(pointArg);
+            Vector2 closestPointOnSegment = definingSegment.ClosestPointInSegmentTo(pointArg);
 
-            return (Real)2L * closestPointOnSegment.To(pointArg);
+            return (Real)2L * (pointArg - closestPointOnSegment);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Vector2 PointSqDistanceGradient(Vector2 pointArg, Vector2 definingPoint)
         {
-            return (Real)2L * pointArg.To(definingPoint);
+            return (Real)2L * (definingPoint - pointArg);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -494,12 +506,12 @@ namespace Carbon.Core.Numerics.Q64
 
                 if (!ContainsPoint(segment.A))
                 {
-                    minimumVertex = this[0].To(segment.ClosestPointOnSegmentTo(segment.A));
+                    minimumVertex = segment.ClosestPointInSegmentTo(segment.A) - this[0];
                 }
                 else
                 {
-                    minimumVertex = new Segment2(this[0], this[1]).ClosestPointOnSegmentTo(segment.B);
-                    minimumVertex = this[0].To(minimumVertex);
+                    minimumVertex = new Segment2(this[0], this[1]).ClosestPointInSegmentTo(segment.B);
+                    minimumVertex = minimumVertex - this[0];
 
                     globalMinimizerOnPolygon = true;
 
@@ -522,7 +534,7 @@ namespace Carbon.Core.Numerics.Q64
             globalMinimizerOnPolygon = false;
 
             //Try to find a vertex that will allow us to go further away from the minimizerArgument.
-            int minimizerVertex = SupportIndex(this[0].To(minimumVertex).Orientation);
+            int minimizerVertex = SupportIndex(Orientation2.FromDirection(minimumVertex - this[0]));
 
             Segment2 segmentFromMinimizer = new Segment2(this[minimizerVertex], minimumVertex);
 
@@ -540,7 +552,7 @@ namespace Carbon.Core.Numerics.Q64
                     continue;
                 }
 
-                Validation.Assert(gradientAtMinimizer.BinRepr <= 0L);
+                Validation.Assert(gradientAtMinimizer.RawValue <= 0L);
 
                 gradientAtMinimizer = segmentFromMinimizer.Direction.ReverseOrientation.SupportValue(this[minimizerVertex] - this[(minimizerVertex - 1 + VertexCount) % VertexCount]);
 
@@ -554,7 +566,7 @@ namespace Carbon.Core.Numerics.Q64
                     continue;
                 }
 
-                Validation.Assert(gradientAtMinimizer.BinRepr <= 0L);
+                Validation.Assert(gradientAtMinimizer.RawValue <= 0L);
 
                 minimizerVertex = segmentFromMinimizer.Direction.RightwardOrientation.SupportValue(this[minimizerVertex] - this[(minimizerVertex + 1) % VertexCount]) >= Real.Zero ? minimizerVertex : (minimizerVertex + 1) % VertexCount;
                 minimizerVertex = segmentFromMinimizer.Direction.RightwardOrientation.SupportValue(this[minimizerVertex] - this[(minimizerVertex - 1 + VertexCount) % VertexCount]) >= Real.Zero ? minimizerVertex : (minimizerVertex - 1 + VertexCount) % VertexCount;
@@ -589,7 +601,7 @@ namespace Carbon.Core.Numerics.Q64
                 ? tangentDirection.RightwardOrientation
                 : tangentDirection.LeftwardOrientation;
 
-            return new Semiplane(fromPoint, outwardNormal, outwardNormal.SupportValue(fromPoint));
+            return new Semiplane(outwardNormal, outwardNormal.SupportValue(fromPoint));
         }
 
         #endregion
@@ -642,12 +654,12 @@ namespace Carbon.Core.Numerics.Q64
 
             pointIsInside = ContainsPoint(point);
 
-            Vector2 closestPoint = Edge(0).ClosestPointOnSegmentTo(point);
+            Vector2 closestPoint = Edge(0).ClosestPointInSegmentTo(point);
             Real minDistanceSq = (closestPoint - point).SqrMagnitude;
 
             for (int i = 1; i < VertexCount; i++)
             {
-                Vector2 candidate = Edge(i).ClosestPointOnSegmentTo(point);
+                Vector2 candidate = Edge(i).ClosestPointInSegmentTo(point);
                 Real sqrDist = (candidate - point).SqrMagnitude;
 
                 if (sqrDist < minDistanceSq)
@@ -663,7 +675,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Segment2 Edge(int index)
         {
-            return Segment2.FromCap(this[index], this[(index + 1) % VertexCount]);
+            return new Segment2(this[index], this[(index + 1) % VertexCount]);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
