@@ -20,12 +20,12 @@ namespace Carbon.Core.VersionControl.Perforce
 		public static string kSubmit = "submit";
 		public static string kChange = "change";
 		public static string kFStat = "fstat";
-		public static string kFileLogFormat = "log -l \"{0}\"";
+		public static string kFileLogFormat = "filelog -l \"{0}\"";
 		/// <summary>
-		/// {0} is the entry limit and {1} is placed inside quotes, so 5 and x.txt give log -m 5 -l
+		/// {0} is the entry limit and {1} is placed inside quotes, so 5 and x.txt give filelog -m 5 -l
 		/// "x.txt".
 		/// </summary>
-		public static string kFileLogMaxFormat = "log -m {0} -l \"{1}\"";
+		public static string kFileLogMaxFormat = "filelog -m {0} -l \"{1}\"";
 		public static string kLoginStatus = "login -s";
 		public static string kLogin = "login";
 		public static string kOpenGuiFormat = "-Lprint:2 -p \"perforce.example:1666\" -c {0} -d merlin merlin://{1}\"";
@@ -40,8 +40,9 @@ namespace Carbon.Core.VersionControl.Perforce
 		/// description, with the status always written as pending.
 		/// </summary>
 		public static string kChangeInput = "Change: {0}\nClient:\t{1}\n\nUser:\t{2}\n\nStatus:\tpending\n\nDescription:\n\t{3}";
-		public static string kStreamsFormat = "streams -U {0} //...";
+		public static string kStreamsFormat = "streams //...";
 		public static string kCurrentStreamName = "currentStream";
+		public static string kClientSpec = "client -o";
 
 	}
 }

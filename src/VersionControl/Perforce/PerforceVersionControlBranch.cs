@@ -18,6 +18,15 @@ namespace Carbon.Core.VersionControl.Perforce
 		private string mParentPath;
 		private PerforceVersionControlBranch mParent;
 
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public PerforceVersionControlBranch(string name, string path, string type, string parentPath)
+		{
+			mName = name;
+			mPath = path;
+			mType = type;
+			mParentPath = parentPath;
+		}
+
 	    public string Name
 	    {
 		    [MethodImpl(MethodImplOptions.NoInlining)]

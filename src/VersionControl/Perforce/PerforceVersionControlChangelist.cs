@@ -5,9 +5,9 @@
  * cover running a p4 command with arguments and a path, building an argument string, and reading a
  * file's VersionControlStatus.
  */
+using System;
 using System.Runtime.CompilerServices;
 using Carbon.Core;
-using std = Carbon.Core.Std.Std;
 
 namespace Carbon.Core.VersionControl.Perforce
 {
@@ -18,6 +18,13 @@ namespace Carbon.Core.VersionControl.Perforce
 	{
 	    private int mNumber;
 		private string mDescription;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public PerforceVersionControlChangelist(int number, string description)
+		{
+			mNumber = number;
+			mDescription = description;
+		}
 	    
 		public int Number
 	    {
@@ -48,79 +55,107 @@ namespace Carbon.Core.VersionControl.Perforce
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public bool FileIsLocked(string path)
 		{
-			return default;
+			return GetFileStatus(path).OtherStatus == VersionControlOtherStatus.OtherLocked;
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public bool FileIsOpenedOrLockedByOther(string path)
 		{
-			return default;
+			return GetFileStatus(path).OtherStatus != VersionControlOtherStatus.OtherNone;
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult AddOrEditFile(string path)
 		{
-			return default;
+			return GetFileStatus(path).FileStatus == VersionControlFileStatus.Unversioned ? AddFile(path) : EditFile(path);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult AddFile(string path)
 		{
-			return default;
+			return ExecuteP4Command(PerforceConstants.kAdd, GetArguments(), path);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult RevertFile(string path)
 		{
-			return default;
+			return ExecuteP4Command(PerforceConstants.kRevert, GetArguments(), path);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult DeleteFile(string path)
 		{
-			return default;
+			return ExecuteP4Command(PerforceConstants.kDelete, GetArguments(), path);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult EditFile(string path)
 		{
-			return default;
+			return ExecuteP4Command(PerforceConstants.kEdit, GetArguments(), path);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult RenameFile(string originalFilePath, string newFilePath)
 		{
-			return default;
+			// The client renames only a file that is open for edit or add.
+			VersionControlResult result = EditFile(originalFilePath);
+			if (!result.Success())
+				return result;
+			return ExecuteP4Command(PerforceConstants.kRename, $"{GetArguments()} \"{originalFilePath}\"", newFilePath);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult Submit()
 		{
-			return default;
+			return ExecuteP4Command(PerforceConstants.kSubmit, GetArguments(), null);
 		}
 		
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public VersionControlResult DeleteChangelist()
 		{
-			return default;
+			return ExecuteP4Command(PerforceConstants.kChange, $"-d {mNumber.ToString()}", null);
 		}
 		
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		private VersionControlResult ExecuteP4Command(string command, string arguments, string path)
 		{
-			return default;
+			string quotedPath = path == null ? string.Empty : $" \"{path}\"";
+			int exitCode = PerforceVersionControlProvider.PerforceCommand(PerforceConstants.kP4, $"{command} {arguments}{quotedPath}", out string output, true);
+			return PerforceVersionControlProvider.Result(exitCode, output);
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		private string GetArguments()
 		{
-			return default;
+			// The default changelist is named "default" on the command line.
+			return mNumber == VersionControlConstants.kDefaultChangelist ? "-c default" : $"-c {mNumber.ToString()}";
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		private VersionControlStatus GetFileStatus(string path)
 		{
-			return default;
+			// fstat prints one "... <field> [value]" line a field; it fails for a file that is neither in the depot nor opened.
+			VersionControlFileStatus fileStatus = VersionControlFileStatus.Unversioned;
+			VersionControlOtherStatus otherStatus = VersionControlOtherStatus.OtherNone;
+			if (PerforceVersionControlProvider.PerforceCommand(PerforceConstants.kP4, $"{PerforceConstants.kFStat} \"{path}\"", out string output) != 0)
+				return new VersionControlStatus(path, fileStatus, otherStatus);
+			foreach (string line in output.Split('\n', StringSplitOptions.RemoveEmptyEntries))
+			{
+				string[] words = line.Split(' ');
+				string value = words.Length > 2 ? words[2] : null;
+				switch (words[1])
+				{
+					case "headAction": fileStatus = value.EndsWith(PerforceConstants.kDelete) ? fileStatus : VersionControlFileStatus.Tracked; break;
+					case "otherOpen": otherStatus = otherStatus == VersionControlOtherStatus.OtherNone ? VersionControlOtherStatus.OtherOpen : otherStatus; break;
+					case "otherLock": otherStatus = VersionControlOtherStatus.OtherLocked; break;
+					case "action":
+						fileStatus = value.EndsWith(PerforceConstants.kAdd) ? VersionControlFileStatus.OpenForAdd
+							: value.EndsWith(PerforceConstants.kDelete) ? VersionControlFileStatus.OpenForDelete
+							: VersionControlFileStatus.OpenForEdit;
+						break;
+				}
+			}
+			return new VersionControlStatus(path, fileStatus, otherStatus);
 		}
 	}
 }
