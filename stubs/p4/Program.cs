@@ -5,7 +5,7 @@
 // P4PORT environment variable. Refusals go to standard error with exit code 1.
 // State files, one record a line, fields split by tabs (a missing file is empty):
 //   client     the workspace spec: "Client:\t<name>", "Owner:\t<user>", "Root:\t<local root>", "Stream:\t<stream path>"
-//   tickets    <user> logged in
+//   tickets    <user> <login time, UTC ticks>: a session lasts 12 hours
 //   streams    <stream path> <type> <parent path or none> <name>
 //   changes    <number> <pending|submitted> <user> <client> <yyyy/MM/dd> <description, newlines as \n>
 //   opened     <depot file> <change, 0 = default> <action> <user> <client> <locked 0|1> <moved-from depot file or ->
@@ -50,7 +50,7 @@ static class Program
 		bool ok;
 		if (command == "login")
 			ok = Login(args.Contains("-s"));
-		else if (!Lines("tickets").Contains(sUser))
+		else if (Ticket() == null)
 			ok = Fail("Perforce password (P4PASSWD) invalid or unset.");
 		else
 		{
@@ -76,16 +76,25 @@ static class Program
 
 	static bool Login(bool status)
 	{
-		List<string> tickets = Lines("tickets");
+		TimeSpan? left = Ticket();
 		if (status)
 		{
-			if (!tickets.Contains(sUser))
+			if (left == null)
 				return Fail("Perforce password (P4PASSWD) invalid or unset.");
-			return Say($"User {sUser} ticket expires in 12 hours 0 minutes.");
+			return Say($"User {sUser} ticket expires in {left.Value.Hours} hours {left.Value.Minutes} minutes.");
 		}
-		if (!tickets.Contains(sUser))
-			Write("tickets", tickets.Append(sUser));
+		List<string[]> tickets = Records("tickets").Where(t => t[0] != sUser).ToList();
+		tickets.Add(new[] { sUser, DateTime.UtcNow.Ticks.ToString() });
+		WriteRecords("tickets", tickets);
 		return Say($"User {sUser} logged in.");
+	}
+
+	// The time left on the user's session, or null when there is none.
+	static TimeSpan? Ticket()
+	{
+		string[] ticket = Records("tickets").FirstOrDefault(t => t[0] == sUser);
+		TimeSpan left = ticket == null ? TimeSpan.Zero : TimeSpan.FromHours(12) - (DateTime.UtcNow - new DateTime(long.Parse(ticket[1])));
+		return left > TimeSpan.Zero ? left : null;
 	}
 
 	static bool Changes(string status, string user)
