@@ -2,6 +2,7 @@
  * Hands out StringBuilders from a per-thread stack pool, each wrapped in a TempStringBuilder whose
  * Dispose returns it to the same Pool field. Reserve takes a builder with Pool.Get and the caller
  * gives it back by disposing the wrapper. Both Reserve overloads take from the pool the same way.
+ * The pool of a thread is created on its first Reserve, and a returned builder is cleared.
  */
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -19,10 +20,17 @@ namespace Carbon.Core
 
         /// <summary>
         /// Thread-static, so each thread has its own pool, and on a new thread this field is null
-        /// until it is assigned. It must be set on a thread before Reserve is called there.
+        /// until the first Reserve there creates it.
         /// </summary>
         [System.ThreadStatic]
         public static StackPool<StringBuilder> Pool;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static StackPool<StringBuilder> GetPool()
+        {
+            return Pool ??= new StackPool<StringBuilder>(kInitialStringBuilderPoolSize, kGrowStringBuilderPoolSize,
+                () => new StringBuilder(kInitialStringBuilderCapacity), sb => sb.Clear());
+        }
 
         /// <summary>
         /// Reserves a StringBuilder object from the pool and returns a TempStringBuilder wrapper
@@ -35,7 +43,7 @@ namespace Carbon.Core
         {
             // Get runs on the current thread's pool, so the wrapper should be disposed on this
             // same thread for the builder to come back here.
-            var sb = new TempStringBuilder(Pool.Get());
+            var sb = new TempStringBuilder(GetPool().Get());
 
             return sb;
         }
@@ -49,7 +57,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static TempStringBuilder Reserve(bool suppressWarnings)
         {
-            var sb = new TempStringBuilder(Pool.Get());
+            var sb = new TempStringBuilder(GetPool().Get());
 
             return sb;
         }

@@ -94,6 +94,90 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 
 	private int mSize;
 
+	private readonly bool mFixedCapacity;
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public Collection()
+		: this(kDefaultCapacity)
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public Collection(int capacity, bool fixedCapacity = false)
+	{
+		mItems = capacity > 0 ? new T[capacity] : EmptyArray<T>.Empty;
+		mFixedCapacity = fixedCapacity;
+	}
+
+	/// <summary> The backing array; only the first Count entries are in use. </summary>
+	public T[] InternalArray
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return mItems;
+		}
+	}
+
+	public bool Empty
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return mSize == 0;
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public bool IsEmpty()
+	{
+		return mSize == 0;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Append(T item)
+	{
+		Add(item);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Append(IEnumerable<T> items)
+	{
+		AddRange(items);
+	}
+
+	/// <summary> Adds room for amount more items. </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Grow(int amount)
+	{
+		EnsureCapacity(mItems.Length + amount);
+	}
+
+	/// <summary> Removes the item at index by moving the last item into its place; the order is not kept. </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void RemoveAtFast(int index)
+	{
+		if ((uint)index >= (uint)mSize)
+		{
+			throw new ArgumentOutOfRangeException("index", index, "Index was out of range. Must be non-negative and less than the size of the collection.");
+		}
+		mSize--;
+		mItems[index] = mItems[mSize];
+		mItems[mSize] = default(T);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public bool RemoveSwapOut(T item)
+	{
+		int num = IndexOf(item);
+		if (num != -1)
+		{
+			RemoveAtFast(num);
+			return true;
+		}
+		return false;
+	}
+
 	public virtual T[] Items
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -223,7 +307,7 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		{
 			return;
 		}
-		if (mInternalItems == EmptyArray<T>.Empty)
+		if (mInternalItems == EmptyArray<T>.Empty && !mFixedCapacity)
 		{
 			InitializeCapacity(length);
 			Array.Copy(items, mItems, length);
@@ -770,10 +854,14 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void EnsureCapacity(int requiredCapacity)
+	public void EnsureCapacity(int requiredCapacity)
 	{
 		if (requiredCapacity > mItems.Length)
 		{
+			if (mFixedCapacity)
+			{
+				throw new InvalidOperationException("The collection has a fixed capacity and cannot grow!");
+			}
 			if (mItems.Length == 0)
 			{
 				InitializeCapacity(requiredCapacity);

@@ -34,6 +34,13 @@ public struct KeyValueTuple<TKey, TValue> : IEquatable<KeyValueTuple<TKey, TValu
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Deconstruct(out TKey key, out TValue value)
+	{
+		key = Key;
+		value = Value;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override int GetHashCode()
 	{
 		int result;

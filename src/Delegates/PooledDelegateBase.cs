@@ -40,13 +40,14 @@ namespace Carbon.Core.Delegates
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected static TDelegate Reserve()
 		{
-			return default;
+			return sDelegatePool.Reserve();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Release()
 		{
-			
+			OnPoolObjectReleased();
+			sDelegatePool.Release(this as TDelegate);
 		}
 	}
 }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
-using Carbon.Core.ExtensionMethods;
-using Carbon.Core.Utility.MathUtility;
+using System;
+using Carbon.Core.Debugging;
 
 namespace Carbon.Core.Pooling
 {
@@ -46,6 +46,120 @@ namespace Carbon.Core.Pooling
         private int mHighWaterMarkGrowth;
         private int mTotalManagedObjects;
         private string mName;
+        private readonly Action<T> mReleaseAction;
+
+        /// <summary> An empty pool; Initialize sizes and fills it. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public StackPool()
+            : this(0, 0, null, null)
+        {
+        }
+
+        /// <summary> An empty pool with room for capacity objects that the caller pushes itself; it does not grow. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public StackPool(int capacity)
+            : this(0, 0, null, null)
+        {
+            mStackPool = new Stack<T>(capacity);
+        }
+
+        /// <summary> A pool filled with poolSize objects that grows by highWaterMarkGrowth when it runs dry. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public StackPool(int poolSize, int highWaterMarkGrowth)
+            : this(poolSize, highWaterMarkGrowth, null, null)
+        {
+        }
+
+        /// <summary> An empty pool that grows by highWaterMarkGrowth and runs releaseAction on each released object. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public StackPool(int highWaterMarkGrowth, Action<T> releaseAction)
+            : this(0, highWaterMarkGrowth, null, releaseAction)
+        {
+        }
+
+        /// <summary> A pool filled with poolSize objects made by objectBuilder (by default the parameterless constructor of T). </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public StackPool(int poolSize, int highWaterMarkGrowth, ObjectBuilder objectBuilder, Action<T> releaseAction)
+        {
+            mName = typeof(T).Name;
+            mObjectBuilder = objectBuilder ?? Activator.CreateInstance<T>;
+            mReleaseAction = releaseAction;
+            Initialize(poolSize, highWaterMarkGrowth);
+        }
+
+        /// <summary> Total number of objects the pool manages, reserved or not. </summary>
+        public int Capacity
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mTotalManagedObjects;
+        }
+
+        public int MaxCapacity
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mTotalManagedObjects;
+        }
+
+        public int Count
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mStackPool.Count;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool IsEmpty()
+        {
+            return mStackPool.Count == 0;
+        }
+
+        /// <summary> Adds numToAdd new objects to the pool. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Grow(int numToAdd)
+        {
+            lock (mLock)
+            {
+                mTotalManagedObjects += numToAdd;
+                ExpandPool(numToAdd);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AssertIsClear()
+        {
+            System.Diagnostics.Debug.Assert(AllPooledObjectReturned(), "Pool " + Name + " still has reserved objects.");
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T Get() => Reserve();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T Take() => Reserve();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T Allocate() => Reserve();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public T Pop() => Reserve();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void GiveBack(T released) => Release(released);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Return(T released) => Release(released);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Push(T released) => Release(released);
+
+        /// <summary> Hands a new object to the pool, which then manages it. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Add(T added)
+        {
+            lock (mLock)
+            {
+                mTotalManagedObjects++;
+                mStackPool.Push(added);
+            }
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Initialize(int poolSize, int highWaterMarkGrowth, bool registerPoolMetrics = true)
@@ -167,6 +281,7 @@ namespace Carbon.Core.Pooling
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Release(T released)
         {
+            mReleaseAction?.Invoke(released);
             OnReleased(released);
             lock (mLock)
             {
@@ -182,6 +297,7 @@ namespace Carbon.Core.Pooling
             {
                 foreach (var released in reservedRange)
                 {
+                    mReleaseAction?.Invoke((T)released);
                     OnReleased((T)released);
                     mStackPool.Push((T)released);
                 }

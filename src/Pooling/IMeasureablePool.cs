@@ -1,0 +1,9 @@
+namespace Carbon.Core.Pooling
+{
+  /// <summary>
+  /// Marks a pool whose usage can be measured.
+  /// </summary>
+  public interface IMeasureablePool
+  {
+  }
+}
