@@ -18,6 +18,18 @@ namespace Carbon.Core
 
         #endregion
 
+        #region Construction
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public HierarchyBuilder()
+        {
+            mRecords    = new TRecord[] { new TRecord() };
+            mSections   = new SectionData[1];
+            Clear();
+        }
+
+        #endregion
+
         #region Public Interface
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -106,10 +118,10 @@ namespace Carbon.Core
                 }
             }
 
-            SetSection(offset + 1, sectionName, depth + 1, current);
+            SetSection(offset, sectionName, depth + 1, current);
 
-            mCurrent    = mTail = offset + 1;
-            mTail++;
+            mCurrent    = offset;
+            mTail       = offset + 1;
 
             OnPushSection(offset, current);
 

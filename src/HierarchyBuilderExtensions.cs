@@ -10,7 +10,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static HierarchySectionToken<TRecord> Section<TRecord>(this IHierarchyBuilder<TRecord> builder, string sectionName)
         {
-            builder.BeginSection(sectionName);
+            builder.Begin(sectionName);
             return new HierarchySectionToken<TRecord>(builder, sectionName);
         }
 
@@ -29,7 +29,7 @@ namespace Carbon.Core
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Dispose()
             {
-                Owner?.EndSection(SectionName);
+                Owner?.End(SectionName);
             }
         }
     }

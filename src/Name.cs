@@ -12,7 +12,7 @@ namespace Carbon.Core
         {
             mStringVal  = str;
             mHashCode   = StringHelper.GetHashCode(0, str);
-            mChecksum   = str.ComputeChecksum();
+            mChecksum   = str.GetChecksum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -30,6 +30,12 @@ namespace Carbon.Core
         public override int GetHashCode()
         {
             return mHashCode;
+        }
+
+        public string Text
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return mStringVal; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

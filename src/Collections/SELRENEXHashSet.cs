@@ -24,7 +24,45 @@ namespace Carbon.Core.Collections
 		private delegate void HashSetInitFunction(SELRENEXHashSet<T> hashset, int capacity);
 		#endregion
 
+		#region Construction
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public SELRENEXHashSet()
+		{
+		}
+
+		/// <summary> A set with room for capacity elements, corrected by the load factor. </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public SELRENEXHashSet(int capacity)
+		{
+			kInitializeMethod?.Invoke(this, CorrectCapacity(capacity));
+		}
+
+		/// <summary> As SELRENEXHashSet(capacity); the hint is not read. </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public SELRENEXHashSet(int capacity, int initializationHint)
+			: this(capacity)
+		{
+		}
+		#endregion
+
+		#region Public Methods
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsEmpty()
+		{
+			return Count == 0;
+		}
+		#endregion
+
 		#region Private Methods
+
+		/// <summary> Sizes a set through the public EnsureCapacity of this runtime's HashSet. </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static HashSetInitFunction GenerateCreateHashSetDelegate()
+		{
+			return (hashset, capacity) => hashset.EnsureCapacity(capacity);
+		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private int CorrectCapacity(int capacity)
@@ -112,7 +150,7 @@ namespace Carbon.Core.Collections
 
 		private static readonly string[] kInitializeFunctionNames;
 		private static readonly HashSetInitFunction kInitializeMethod;
-		private static float kDefaultLoadFactor;
+		private static float kDefaultLoadFactor = 1f;
 		#endregion
 	}
 }

@@ -74,6 +74,19 @@ namespace Carbon.Core.Collections
         private readonly IComparer<TKey> mComparer;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public SortedCollection()
+        {
+            mCollection = new Collection<KeyValuePair<TKey, TItem>>();
+            mComparer = sDefaultComparer;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsCompatibleKey(object key)
+        {
+            return key is TKey;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Enumerator GetEnumerator()
         {
             // Returns the struct enumerator, so foreach over the concrete type walks entries in
@@ -342,6 +355,12 @@ namespace Carbon.Core.Collections
         private partial class DictionaryEnumerator : IDictionaryEnumerator
         {
             private Collection<KeyValuePair<TKey, TItem>>.Enumerator mEnumerator;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal DictionaryEnumerator(Collection<KeyValuePair<TKey, TItem>>.Enumerator enumerator)
+            {
+                mEnumerator = enumerator;
+            }
 
             public object Current
             {
@@ -791,6 +810,12 @@ namespace Carbon.Core.Collections
             private SortedCollection<TKey, TItem> mOwner;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
+            internal KeyCollection(SortedCollection<TKey, TItem> owner)
+            {
+                mOwner = owner;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
             public Enumerator GetEnumerator()
             {
                 // Wraps the owner's list enumerator and projects each pair to its key, in list
@@ -975,6 +1000,12 @@ namespace Carbon.Core.Collections
         public partial class ValueCollection : ICollection<TItem>, ICollection
         {
             private SortedCollection<TKey, TItem> mOwner;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal ValueCollection(SortedCollection<TKey, TItem> owner)
+            {
+                mOwner = owner;
+            }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public Enumerator GetEnumerator()
