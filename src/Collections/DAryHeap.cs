@@ -11,9 +11,28 @@ namespace Carbon.Core.Collections;
 
 public class DAryHeap<T> where T : IComparable<T>
 {
+	private const int kDefaultChildrenPerParent = 4;
+
 	private int mD;
 
 	private Collection<T> mContents;
+
+	private readonly IComparer<T> mComparer;
+
+	/// <summary> A heap with four children per parent, sized for a full heap of levels levels below the root; a null comparer orders by T.CompareTo. </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public DAryHeap(IComparer<T> comparer, int levels)
+	{
+		mD = kDefaultChildrenPerParent;
+		mComparer = comparer ?? Comparer<T>.Default;
+		int capacity = 1;
+		for (int i = 0, levelSize = 1; i < levels; i++)
+		{
+			levelSize *= mD;
+			capacity += levelSize;
+		}
+		mContents = new Collection<T>(capacity);
+	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	[Conditional("DEBUG")]
@@ -136,7 +155,7 @@ public class DAryHeap<T> where T : IComparable<T>
 		T val = mContents[parentIndex];
 		int num = ParentIndex(parentIndex);
 		T val2 = mContents[num];
-		while (val2.CompareTo(val) > 0)
+		while (mComparer.Compare(val2, val) > 0)
 		{
 			mContents[parentIndex] = val2;
 			if (num == 0)
@@ -163,14 +182,14 @@ public class DAryHeap<T> where T : IComparable<T>
 		int num3 = num;
 		for (int i = num + 1; i <= num2; i++)
 		{
-			if (mContents[i].CompareTo(mContents[num3]) < 0)
+			if (mComparer.Compare(mContents[i], mContents[num3]) < 0)
 			{
 				num3 = i;
 			}
 		}
 		T val = mContents[parentIndex];
 		T val2 = mContents[num3];
-		if (val.CompareTo(val2) > 0)
+		if (mComparer.Compare(val, val2) > 0)
 		{
 			mContents[parentIndex] = val2;
 			mContents[num3] = val;

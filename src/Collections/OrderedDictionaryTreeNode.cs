@@ -28,6 +28,18 @@ namespace Carbon.Core.Collections
         /// </summary>
         private K mKey;
 
+        /// <summary>
+        /// Creates a node holding nodeObject under key; a root node has a null parent.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public OrderedDictionaryTreeNode(K key, V nodeObject, OrderedDictionaryTreeNode<K, V> parent)
+        {
+            mKey = key;
+            NodeObject = nodeObject;
+            mParent = parent;
+            mChildren = new SortedDictionary<K, OrderedDictionaryTreeNode<K, V>>();
+        }
+
         public K Key
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -38,7 +50,7 @@ namespace Carbon.Core.Collections
                 if (!Equals(mKey, value))
                 {
                     mKey = value;
-                    Assert.IsTrue(Parent == null || (!Parent.mChildren.ContainsKey(mKey)),SafeString.Format("Key {0} already exists", mKey));
+                    Assert.IsTrue(Parent == null || (!Parent.mChildren.ContainsKey(mKey)),string.Format("Key {0} already exists", mKey));
                 }
             }
         }
@@ -171,7 +183,7 @@ namespace Carbon.Core.Collections
             if (this.mChildren.ContainsKey(childNode.mKey))
             {
                 throw new ArgumentException(
-                    SafeString.Format("Directory {0} already exists in this path.", childNode.mKey));
+                    string.Format("Directory {0} already exists in this path.", childNode.mKey));
             }
 
             this.mChildren[childNode.mKey] = childNode;
@@ -190,7 +202,7 @@ namespace Carbon.Core.Collections
             if (this.mParent.mChildren.ContainsKey(newKey))
             {
                 throw new ArgumentException(
-                    SafeString.Format("Directory {0} already exists in this path.", newKey));
+                    string.Format("Directory {0} already exists in this path.", newKey));
             }
 
             this.mParent.mChildren.Remove(mKey);

@@ -140,7 +140,7 @@ namespace Carbon.Core.Collections.Extensions
         {
             if (fillCount < 0)
             {
-                fillCount = source.Items.Length;
+                fillCount = source.InternalArray.Length;
             }
             else if (fillCount < source.Count)
             {
@@ -176,7 +176,7 @@ namespace Carbon.Core.Collections.Extensions
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Shuffle<TValue>(this Collection<TValue> source, System.Random rand)
         {
-            var items = source.Items;
+            var items = source.InternalArray;
             int size = source.Count;
             for (int i = size - 1; i >= 0; --i)
             {
@@ -190,11 +190,11 @@ namespace Carbon.Core.Collections.Extensions
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Shuffle<TValue>(this Collection<TValue> source, Numerics.Q64.Random rand)
         {
-            var items = source.Items;
+            var items = source.InternalArray;
             int size = source.Count;
             for (int i = size - 1; i >= 0; --i)
             {
-                int randomIndex = rand.NextInRange(0, i + 1);
+                int randomIndex = rand.Next(0, i + 1);
                 var tempValue = items[randomIndex];
                 items[randomIndex] = items[i];
                 items[i] = tempValue;
