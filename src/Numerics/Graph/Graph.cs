@@ -12,6 +12,18 @@ namespace Carbon.Core.Numerics.Graph
         private readonly IGraphComparer<TVertexType>            mGraphComparer;
 
 	    [MethodImpl(MethodImplOptions.NoInlining)]
+	    public Graph() : this(null)
+        {
+        }
+
+	    [MethodImpl(MethodImplOptions.NoInlining)]
+	    public Graph(IGraphComparer<TVertexType> graphComparer)
+        {
+            mGraphComparer = graphComparer;
+            mVertexPool = new StackPool<GraphVertex<TVertexType>>(GraphConfig.kExpectedMaxGraphSize, GraphConfig.kGraphGrowthSize);
+        }
+
+	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void Initialize()
         {
         }
@@ -74,6 +86,13 @@ namespace Carbon.Core.Numerics.Graph
         private readonly ThresholdDelegate mDelegate;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public GraphThresholdComparer(ThresholdDelegate thresholdDelegate, TCompareType compareThreshold)
+        {
+            mDelegate = thresholdDelegate;
+            CompareThreshold = compareThreshold;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Compare(TVertexType fromVertex, TVertexType toVertex)
         {
             return mDelegate(fromVertex, toVertex, CompareThreshold);
@@ -90,7 +109,8 @@ namespace Carbon.Core.Numerics.Graph
         private readonly System.Collections.Generic.Dictionary<GraphVertex<TVertexType>, int>   mCliqueMap = new System.Collections.Generic.Dictionary<GraphVertex<TVertexType>, int>();
         private readonly Collection< GraphVertex<TVertexType> >                                 mVertexScratchPad = new Collection< GraphVertex<TVertexType> >();
         private readonly Collection< GraphVertex<TVertexType> >                                 mNeighboursScratchPad = new Collection< GraphVertex<TVertexType> >();
-        private readonly StackPool<Collection<GraphVertex<TVertexType>>>                        mVertexCollectionPool;
+        private readonly StackPool<Collection<GraphVertex<TVertexType>>>                        mVertexCollectionPool =
+            new StackPool<Collection<GraphVertex<TVertexType>>>(GraphConfig.kGraphGrowthSize, GraphConfig.kGraphGrowthSize);
 
 	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void Initialize()
