@@ -276,6 +276,12 @@ namespace Carbon.Core.Numerics.Q64
         }
 
         /// <summary>
+        /// Whether the point is to the left of the segment, as seen from From towards To.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool LeftOf(Vector2 point) => DirectionToCap(point) > Real.Zero;
+
+        /// <summary>
         /// Whether the whole segment lies beyond the given support value along the normal.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -42,6 +42,7 @@ namespace Carbon.Core.Tests.Numerics
             Near(1.57079633, up.AngleTo(Orientation2.LocalForward), 1e-6);
             Near(-1, up.RotatedBy(Math.HalfPI).Forward.x);
             Assert.Equal(3.0, D(up.SupportValue(V(5, 3))));
+            Assert.Equal((0.0, 1.0), (D(up.C), D(up.S)));
         }
 
         [Fact]
@@ -51,6 +52,8 @@ namespace Carbon.Core.Tests.Numerics
             Assert.Equal(1.0, D(segment.DistanceToPoint(V(0, 1))));
             Assert.Equal(V(2, 0), segment.ClosestPointInSegmentTo(V(5, 3)));
             Assert.Equal(V(1, 0), segment.Midpoint);
+            Assert.True(new Segment2(V(0, 1), V(1, 0)).LeftOf(new Vector2(Real.Tenth(8), Real.Tenth(8))));
+            Assert.False(segment.LeftOf(V(1, -1)));
             Assert.Equal(Geometry.BoundaryOrientation.RightExterior, segment.SideRelativeToNormal(V(1, -1)));
             Near(1, segment.DistanceToSegment(new Segment2(V(1, 1), V(1, 3))));
             // Parallel segments: measured without the shift by three units that the code once added.
@@ -88,6 +91,9 @@ namespace Carbon.Core.Tests.Numerics
         public void CircleAndIntRectBounds()
         {
             Assert.Equal(new Rect(V(1, 1), V(5, 5)), new Circle(V(3, 3), 2).BoundingRect);
+            var box = new Rect3(new Vector3(1, 1, 1), 1, 2, 3);
+            Assert.True(box.Contains(new Vector3(2, 3, 4)));
+            Assert.Equal(new Vector3(2, 1, 4), box.PointInsideClosestTo(new Vector3(5, 0, 4)));
 
             var a = new IntRect(0, 0, 4, 4);
             Assert.Equal(new IntRect(2, 2, 2, 2), IntRect.Intersect(a, new IntRect(2, 2, 4, 4)));
