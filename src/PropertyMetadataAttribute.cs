@@ -20,5 +20,14 @@ namespace Carbon.Core
         private   string    mCategory;
         private   string    mDescription;
         private   bool      mHideNested;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public PropertyMetadataAttribute(bool editable, string displayName, string category, string description)
+        {
+            mEditable = editable;
+            mDisplayName = displayName;
+            mCategory = category;
+            mDescription = description;
+        }
     }
 }

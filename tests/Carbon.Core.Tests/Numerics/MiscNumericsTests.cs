@@ -147,6 +147,9 @@ namespace Carbon.Core.Tests.Numerics
 
             Assert.Equal("b", SplineID.UpdateSplineID(new SplineID("a_b")).SplineName);
 
+            Assert.Equal(Colour.Red, Colour.FromRGBA(255, 0, 0, 255));
+            Assert.Equal("RGBA(0, 255, 255, 255)", Colour.Cyan.ToString());
+
             MapHelper.GetBilinearInterpolationParameters(new Vector2(Real.FromRational(5, 2), Real.FromRational(5, 4)), 1, 4, 4,
                 out int anchorX, out int anchorY, out Real u, out Real v);
             Assert.Equal((1, 0, 0.5, 0.75), (anchorX, anchorY, D(u), D(v)));
