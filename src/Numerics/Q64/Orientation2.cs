@@ -11,6 +11,10 @@ namespace Carbon.Core.Numerics.Q64
         public static Orientation2 LocalLeft = FromDirection(new Vector2(Real.Zero, Real.One));
         public static Orientation2 LocalBack = FromDirection(new Vector2(-Real.One, Real.Zero));
         public static Orientation2 LocalRight = FromDirection(new Vector2(Real.Zero, -Real.One));
+        public static readonly Orientation2 UpRight = FromDirection(new Vector2(Real.One, Real.One));
+        public static readonly Orientation2 UpLeft = FromDirection(new Vector2(-Real.One, Real.One));
+        public static readonly Orientation2 DownRight = FromDirection(new Vector2(Real.One, -Real.One));
+        public static readonly Orientation2 DownLeft = FromDirection(new Vector2(-Real.One, -Real.One));
 
         /// <summary>
         /// A normalized direction vector.
@@ -23,6 +27,15 @@ namespace Carbon.Core.Numerics.Q64
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => mVector != Vector2.Zero;
+        }
+
+        /// <summary>
+        /// True for the axis directions.
+        /// </summary>
+        public bool IsASCII8
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mVector.X == Real.Zero || mVector.Y == Real.Zero;
         }
 
         #endregion

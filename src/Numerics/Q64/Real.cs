@@ -317,6 +317,15 @@ namespace Carbon.Core.Numerics.Q64
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static Real Parse(string numberString)
+		{
+			if (!Real.TryParse(numberString, out Real value))
+				throw new FormatException($"'{numberString}' is not a number within the range of {nameof(Real)}.");
+
+			return value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static bool TryParse(string numberString, NumberStyles numberStyles, CultureInfo cultureInfo, out Real value)
 		{
 			if (object.ReferenceEquals((object)numberString, null))

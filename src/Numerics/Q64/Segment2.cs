@@ -276,6 +276,12 @@ namespace Carbon.Core.Numerics.Q64
         }
 
         /// <summary>
+        /// The point at the fraction t of the way from From to To.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Vector2 PointAt(Real t) => From + (To - From) * t;
+
+        /// <summary>
         /// Whether the point is to the left of the segment, as seen from From towards To.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
