@@ -1,8 +1,8 @@
 /*
  * Holds Type references created once by the static constructor, so other code can compare types by
  * reference instead of walking the type hierarchy. kListType and kCollectionType both hold the
- * open List<> type. kListGenericType, kCollectionGenericType and kSELRENEXCollectionType all hold
- * List<object>, so a comparison against any one of each group gives the same answer.
+ * open List<> type. kListGenericType, kCollectionGenericType and kSELRENEXCollectionType hold the
+ * open List<>, Collection<> and SELRENEXHashSet<> types, to compare with GetGenericTypeDefinition().
  */
 namespace Carbon.Core
 {
@@ -30,10 +30,10 @@ namespace Carbon.Core
 		static CommonTypeCache()
 		{
 			kListType = typeof(List<>);
-			kListGenericType = typeof(List<object>);
+			kListGenericType = typeof(List<>);
 			kCollectionType = typeof(List<>);
-			kCollectionGenericType = typeof(List<object>);
-			kSELRENEXCollectionType = typeof(List<object>);
+			kCollectionGenericType = typeof(Collections.Collection<>);
+			kSELRENEXCollectionType = typeof(Collections.SELRENEXHashSet<>);
 		}
 		#endregion
 	}

@@ -11,6 +11,14 @@ namespace Carbon.Core.Collections
 {
 	public class BoolArray
 	{
+		/// <summary> An array of length flags, all clear. </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public BoolArray(int length)
+		{
+			Length = length;
+			mData = new byte[(length + kBitsPerByte - 1) / kBitsPerByte];
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void CopyFrom(BoolArray other)
 		{

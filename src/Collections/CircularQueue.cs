@@ -21,6 +21,13 @@ public sealed class CircularQueue<T>
 
 	private Action<ICollection<T>> mObjectsRemoved;
 
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public CircularQueue()
+	{
+		mInternalList = new List<T>();
+		mWorkingBuffer = new List<T>();
+	}
+
 	public int Count
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]

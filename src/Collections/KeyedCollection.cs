@@ -252,7 +252,7 @@ public abstract class KeyedCollection<TKey, TItem> : Collection<TItem>, IBBIKeye
 		{
 			return true;
 		}
-		if (item != null)
+		if (item is System.Collections.Generic.IEnumerable<KeyValueTuple<TKey, TItem>>)
 		{
 			if (mComparer != null)
 			{

@@ -15,36 +15,46 @@ public class ProducerConsumerQueue<T>
 
 	private int mWriteIndex;
 
+	private const int kDefaultCapacity = 32;
+
+	/// <summary> A single-producer single-consumer ring of kDefaultCapacity values; one slot stays free to tell full from empty. </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public ProducerConsumerQueue()
+	{
+		mSlots = new T[kDefaultCapacity + 1];
+	}
+
+	/// <summary> Adds value unless maxBacklog values are already waiting or the ring is full. </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public bool TryProduce(int maxBacklog, T value)
+	{
+		return Count < maxBacklog && Enqueue(value);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public bool TryConsume(out T value)
+	{
+		return Dequeue(out value);
+	}
+
 	public int Count
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
-			return mSlots.Length - 1 - Thread.VolatileRead(ref mReadIndex) + Thread.VolatileRead(ref mWriteIndex);
+			return (Volatile.Read(ref mWriteIndex) - Volatile.Read(ref mReadIndex) + mSlots.Length) % mSlots.Length;
 		}
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public bool Enqueue(T value)
 	{
-		T obj = default(T);
-		if (obj == null)
-		{
-			if (value == null)
-			{
-				throw new ArgumentNullException("value", "You cannot enqueue null on ProducerConsumerQueue<T>!");
-			}
-		}
-		else if (value.Equals(default(T)))
-		{
-			throw new ArgumentNullException("value", "You cannot enqueue the default value of T on ProducerConsumerQueue<T>!");
-		}
 		if (!CanWrite())
 		{
 			return false;
 		}
 		mSlots[mWriteIndex] = value;
-		mWriteIndex = NormalizeIndex(mWriteIndex + 1);
+		Volatile.Write(ref mWriteIndex, NormalizeIndex(mWriteIndex + 1));
 		return true;
 	}
 
@@ -58,14 +68,14 @@ public class ProducerConsumerQueue<T>
 		}
 		value = mSlots[mReadIndex];
 		mSlots[mReadIndex] = default(T);
-		mReadIndex = NormalizeIndex(mReadIndex + 1);
+		Volatile.Write(ref mReadIndex, NormalizeIndex(mReadIndex + 1));
 		return true;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void Clear()
 	{
-		mReadIndex = default(T) == null ? mSlots.Length : 0;
+		mReadIndex = 0;
 		mWriteIndex = 0;
 		Array.Clear(mSlots, 0, mSlots.Length);
 	}
@@ -73,24 +83,13 @@ public class ProducerConsumerQueue<T>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private bool CanRead()
 	{
-		int num = mReadIndex - Thread.VolatileRead(ref mWriteIndex);
-		if (num != 1)
-		{
-			return num > 1;
-		}
-		return false;
+		return mReadIndex != Volatile.Read(ref mWriteIndex);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private bool CanWrite()
 	{
-		int readIndex = mReadIndex;
-		int num = mWriteIndex - readIndex;
-		if (num != -1)
-		{
-			return num < -1;
-		}
-		return false;
+		return NormalizeIndex(mWriteIndex + 1) != Volatile.Read(ref mReadIndex);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -11,6 +11,14 @@ namespace Carbon.Core.Collections
         private readonly IBox[] mItems;
         private int mItemsCount;
 
+        /// <summary> A collection with room for objects of capacity different types. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TypedObjectCollection(int capacity)
+        {
+            mBoxPool = new Dictionary<Type, IBox>();
+            mItems = new IBox[capacity];
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsEmpty()
         {
@@ -47,6 +55,10 @@ namespace Carbon.Core.Collections
             if (TryGetBox(obj, out var typedBox))
             {
                 typedBox.Item = obj;
+                if (Array.IndexOf(mItems, typedBox, 0, mItemsCount) < 0)
+                {
+                    mItems[mItemsCount++] = typedBox;
+                }
                 return this;
             }
             typedBox = new ManualBox<TObject> { Item = obj };

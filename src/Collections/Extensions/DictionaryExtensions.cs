@@ -48,7 +48,9 @@ namespace Carbon.Core.Collections.Extensions
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Reset()
             {
-                mDictionaryEnumerator = default(Dictionary<TKey, TValue>.Enumerator);
+                IEnumerator enumerator = mDictionaryEnumerator;
+                enumerator.Reset();
+                mDictionaryEnumerator = (Dictionary<TKey, TValue>.Enumerator)enumerator;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -99,7 +101,9 @@ namespace Carbon.Core.Collections.Extensions
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Reset()
             {
-                mDictionaryEnumerator = default(Dictionary<TKey, TValue>.Enumerator);
+                IEnumerator enumerator = mDictionaryEnumerator;
+                enumerator.Reset();
+                mDictionaryEnumerator = (Dictionary<TKey, TValue>.Enumerator)enumerator;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
