@@ -15,6 +15,15 @@ namespace Carbon.Core
 
         #endregion
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public PropertyMetadataAttribute(bool editable, string displayName, string category, string description)
+        {
+            mEditable = editable;
+            mDisplayName = displayName;
+            mCategory = category;
+            mDescription = description;
+        }
+
         private   bool      mEditable;
         private   string    mDisplayName;
         private   string    mCategory;

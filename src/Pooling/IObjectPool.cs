@@ -15,6 +15,8 @@ namespace Carbon.Core.Pooling
     /// ensuring that the native calls do not dispose of the query prematurely.
     /// </summary>
     bool AllPooledObjectReturned();
+
+    void Shutdown();
   }
 
   public interface IObjectPool<T>

@@ -1,7 +1,4 @@
 using System;
-using Carbon.Core.ExtensionMethods;
-using Carbon.Core.Utility;
-using Carbon.Core.Utility.MathUtility;
 using LitJson;
 
 namespace Carbon.Core.Pooling
@@ -45,7 +42,7 @@ namespace Carbon.Core.Pooling
         {
             if (ResolvedType == null)
             {
-                ResolvedType = TypeExtensions.LoadExactType(TypeDescriptor.Name);
+                ResolvedType = ReflectionTypeHelpers.TryGetTypeFromDescriptor(TypeDescriptor);
             }
         }
     }

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Carbon.Core.ExtensionMethods;
+using Carbon.Core.Debugging;
 using Carbon.Core.Services;
-using Carbon.Core.Utility.MathUtility;
+using TypePair = Carbon.Core.Collections.KeyValueTuple<System.Type, System.Type>;
 
 namespace Carbon.Core.Pooling
 {
@@ -17,6 +17,22 @@ namespace Carbon.Core.Pooling
 
         private readonly Dictionary<Type, PoolConfiguration> mPoolConfigs = new Dictionary<Type, PoolConfiguration>();
         private readonly int mDefaultPoolSize;
+
+        /// <summary> A manager whose pools hold PooledEventConstants.kDefaultPoolSize objects unless a configuration asks for more. </summary>
+        public PoolManager(IEnumerable<PoolConfiguration> poolConfigs)
+        {
+            mDefaultPoolSize = PooledEventConstants.kDefaultPoolSize;
+            foreach (var poolConfig in poolConfigs)
+            {
+                poolConfig.ResolveType();
+                mPoolConfigs[poolConfig.ResolvedType] = poolConfig;
+            }
+        }
+
+        public void AddPool<TObject>(StackPool<TObject> pool) where TObject : class
+        {
+            mPools[typeof(TObject)] = pool;
+        }
 
         public StackPool<TObject> CreateAndAddPool<TObject>() where TObject : class, IReleasable, new()
         {
@@ -132,9 +148,9 @@ namespace Carbon.Core.Pooling
         /// <summary> Incresed by 50% or an absolute value each time we hit the high water mark. </summary>
         private static int CalculatePoolGrowth(int poolSize)
         {
-            int growAmount = Mathf.FloorToInt(poolSize * 0.5f);
-            growAmount = Mathf.Max(growAmount, 10);
-            growAmount = Mathf.Min(growAmount, 100);
+            int growAmount = (int)Math.Floor(poolSize * 0.5f);
+            growAmount = Math.Max(growAmount, 10);
+            growAmount = Math.Min(growAmount, 100);
             return growAmount;
         }
         
