@@ -298,7 +298,7 @@ namespace Carbon.Core.Collections
         {
             foreach (OrderedDictionaryTreeNode<K, V> child in mChildren.Values)
             {
-                if (child.NodeObject == null || condition(child.NodeObject))
+                if (child.NodeObject != null && condition(child.NodeObject))
                 {
                     result = child;
                     return true;
@@ -320,7 +320,7 @@ namespace Carbon.Core.Collections
                 var current = stack.Pop();
                 if (current != this)
                 {
-                    if (current.NodeObject == null || condition(current.NodeObject))
+                    if (current.NodeObject != null && condition(current.NodeObject))
                     {
                         result = current;
                         return true;

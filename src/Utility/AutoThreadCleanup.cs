@@ -25,6 +25,12 @@ namespace Carbon.Core.Utility
 		{
 			public ThreadCleanup OnFinalize;
 			public HashSet<ThreadCleanup> CleanupSet;
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			~CleanupFinalizer()
+			{
+				OnFinalize?.Invoke();
+			}
 		}
 
 		private static LocalDataStoreSlot FinalizerSlot;
