@@ -202,6 +202,21 @@ namespace Carbon.Core.Tests.Collections
         }
 
         [Fact]
+        public void ShuffleAndFillChangeTheCollectionItself()
+        {
+            var c = new Collection<int>(8);
+            for (int i = 0; i < 8; i++) c.Add(i);
+            c.Shuffle(new Random(3));
+            Assert.NotEqual(new[] { 0, 1, 2, 3, 4, 5, 6, 7 }, c.Items);
+            var q64 = new Collection<int>(32);
+            for (int i = 0; i < 32; i++) q64.Add(i);
+            q64.Shuffle(new Carbon.Core.Numerics.Q64.Random());
+            Assert.NotEqual(System.Linq.Enumerable.Range(0, 32), q64.Items);
+            var filled = new Collection<int>(8) { 1 }.Fill(5);
+            Assert.Equal(new[] { 5, 5, 5, 5, 5, 5, 5, 5 }, filled.Items);
+        }
+
+        [Fact]
         public void CommonTypeCacheLetsArrayDereferenceMatchGenericLists()
         {
             Assert.Same(CommonTypeCache.kListGenericType, typeof(List<int>).GetGenericTypeDefinition());
