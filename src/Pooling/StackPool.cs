@@ -150,16 +150,8 @@ namespace Carbon.Core.Pooling
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Push(T released) => Release(released);
 
-        /// <summary> Hands a new object to the pool, which then manages it. </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Add(T added)
-        {
-            lock (mLock)
-            {
-                mTotalManagedObjects++;
-                mStackPool.Push(added);
-            }
-        }
+        public void Add(T released) => Release(released);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Initialize(int poolSize, int highWaterMarkGrowth, bool registerPoolMetrics = true)
