@@ -78,6 +78,13 @@ namespace Carbon.Core.Collections.Extensions
 
         #endregion
 
+        /// <summary> Removes the first occurrence of item; false when the list does not hold it. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool RemoveSingle<T>(this List<T> source, T item)
+        {
+            return source.Remove(item);
+        }
+
         #region Individual optimizations for unrolled loops of Contains
 
         [MethodImpl(MethodImplOptions.NoInlining)]
