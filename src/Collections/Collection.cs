@@ -153,29 +153,26 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		EnsureCapacity(mItems.Length + amount);
 	}
 
-	/// <summary> Removes the item at index by moving the last item into its place; the order is not kept. </summary>
+	/// <summary> Removes the item at index, keeping the order of the rest (WeightedRandomShuffle's history is a queue). </summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void RemoveAtFast(int index)
 	{
-		if ((uint)index >= (uint)mSize)
-		{
-			throw new ArgumentOutOfRangeException("index", index, "Index was out of range. Must be non-negative and less than the size of the collection.");
-		}
-		mSize--;
-		mItems[index] = mItems[mSize];
-		mItems[mSize] = default(T);
+		RemoveAt(index);
 	}
 
+	/// <summary> Removes item by moving the last item into its place; the order is not kept. </summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public bool RemoveSwapOut(T item)
 	{
 		int num = IndexOf(item);
-		if (num != -1)
+		if (num == -1)
 		{
-			RemoveAtFast(num);
-			return true;
+			return false;
 		}
-		return false;
+		mSize--;
+		mItems[num] = mItems[mSize];
+		mItems[mSize] = default(T);
+		return true;
 	}
 
 	public virtual T[] Items
