@@ -434,6 +434,12 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
+	public int IndexOf(Predicate<T> match)
+	{
+		return Array.FindIndex(mItems, 0, mSize, match);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
 	public virtual void Insert(int index, T item)
 	{
 		if ((uint)index > (uint)mSize)
