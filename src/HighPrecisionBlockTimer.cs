@@ -19,9 +19,16 @@ namespace Carbon.Core
             #region Constructors
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public BlockTimerContext(BlockClosedCallback callback)
+            public BlockTimerContext(BlockClosedCallback callback) : this(callback, TimeSpan.Zero)
+            {
+            }
+
+            /// <summary> The callback runs only for a block that lasts at least the threshold. </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public BlockTimerContext(BlockClosedCallback callback, TimeSpan threshold)
             {
                 mCallback   = callback;
+                mThreshold  = threshold;
                 mTimeStamp  = HighPrecisionTimer.GetTicks();
             }
 
@@ -44,7 +51,10 @@ namespace Carbon.Core
                     span = new TimeSpan(
                         (long) (HighPrecisionTimer.TicksToSeconds(now - then) * TimeSpan.TicksPerSecond));
                 }
-                mCallback(span);
+                if (span >= mThreshold)
+                {
+                    mCallback(span);
+                }
             }
 
             #endregion
@@ -53,6 +63,7 @@ namespace Carbon.Core
 
             private readonly BlockClosedCallback mCallback;
             private readonly long                mTimeStamp;
+            private readonly TimeSpan            mThreshold;
 
             #endregion
         }
@@ -67,6 +78,12 @@ namespace Carbon.Core
         public static BlockTimerContext BeginBlock(BlockClosedCallback callback = null)
         {
             return new BlockTimerContext(callback ?? kDefaultCallback);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static BlockTimerContext EnterClosedBlock(TimeSpan threshold, BlockClosedCallback callback = null)
+        {
+            return new BlockTimerContext(callback ?? kDefaultCallback, threshold);
         }
 
         #endregion

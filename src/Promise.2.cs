@@ -25,6 +25,11 @@ namespace Carbon.Core
 		event Action<string> RejectCallbacks;
 
 		/// <summary>
+		/// The data this promise was resolved with; default until Resolve.
+		/// </summary>
+		public T Data { get; private set; }
+
+		/// <summary>
 		/// Useful diagnostic function to get the callbacks of this promise at runtime.
 		/// </summary>
 		protected IEnumerable<Delegate> ResolveInvocationList
@@ -40,6 +45,7 @@ namespace Carbon.Core
 		{
 			lock (this)
 			{
+				Data = data;
 				// State callbacks run before the resolve callbacks. A state observer therefore
 				// sees Resolved before any OnDone handler has received the data.
 				SetState(PromiseState.Resolved);

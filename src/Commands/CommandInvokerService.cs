@@ -6,8 +6,8 @@ namespace Carbon.Core.Commands
 {
 	public class CommandInvokerService
 	{
-		private Stack<IUndoableCommand> mUndoStack;
-		private Stack<IUndoableCommand> mRedoStack;
+		private Stack<IUndoableCommand> mUndoStack = new Stack<IUndoableCommand>();
+		private Stack<IUndoableCommand> mRedoStack = new Stack<IUndoableCommand>();
 
 		public event EventHandler<CommandEventArgs> OnUndo;
 		public event EventHandler<CommandEventArgs> OnRedo;
@@ -47,7 +47,7 @@ namespace Carbon.Core.Commands
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ExecuteCommand(IUndoableCommand command)
 		{
-			command.Execute();
+			command.Do();
 			mRedoStack.Clear();
 			PushUndo(command);
 		}
@@ -65,6 +65,12 @@ namespace Carbon.Core.Commands
 	public class CommandEventArgs : EventArgs
 	{
 		private IUndoableCommand command;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public CommandEventArgs(IUndoableCommand command)
+		{
+			this.command = command;
+		}
 
 		public IUndoableCommand Command
 		{

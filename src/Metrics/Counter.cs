@@ -20,6 +20,15 @@ namespace Carbon.Core.Metrics
 
 		private int mWeightedWindowAverage;
 
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Counter(string name, int sampleWindowMilliseconds) : base(name)
+		{
+			mSamplingWindowMilliseconds = sampleWindowMilliseconds;
+			kMaxSampleSize = kWeightedSamples;
+			mValues = new int[kMaxSampleSize];
+			Reset();
+		}
+
 
 		public int CurrentWindowSum
 		{

@@ -5,6 +5,12 @@ namespace Carbon.Core.Metrics
     #region API
 
     public readonly string Name;
+
+    protected Metric(string name)
+    {
+      Name = name;
+    }
+
     public abstract int CurrentAverage { get; }
     public abstract int WeightedAverage { get; }
     public abstract MetricStats AllTime { get; }

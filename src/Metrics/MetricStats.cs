@@ -11,12 +11,12 @@ namespace Carbon.Core.Metrics
 		public int Max;
 		public long AggregateValue;
 
-		internal static readonly MetricStats kEmptyStats = default(MetricStats);
+		internal static readonly MetricStats kEmptyStats = new MetricStats(0, int.MaxValue, int.MinValue, 0);
 
 		public int StepAverage
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			get { return SampleCount == 0 ? Min : (int)(AggregateValue / SampleCount); }
+			get { return SampleCount == 0 ? 0 : (int)(AggregateValue / SampleCount); }
 		}
 
 		public float TrueAverage

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using Carbon.Core.Collections.CircularBuffers;
 
 namespace Carbon.Core.StateMachine
 {
@@ -47,6 +46,19 @@ namespace Carbon.Core.StateMachine
         private IState<TCommonData> mTargetState;
         private bool mIsSuspended;
         private TCommonData mFSMData;
+        private readonly TransitionToHandler<TCommonData> mTransitionToHandler;
+
+        private sealed class DefaultIdleState : StateBase<TCommonData>
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected StateMachineBase(TCommonData data, ConfigurationFlags flags = ConfigurationFlags.None)
+        {
+            mFSMData = data;
+            mFlags = flags;
+            mTransitionToHandler = state => mTargetState = state;
+        }
 
         /// Invoked just after a state is left and before the new state is entered.
         public event StateTransitionDelegate OnPreStateTransition;
@@ -96,7 +108,7 @@ namespace Carbon.Core.StateMachine
 
             OnStarted();
 
-            mCurrentState.Entered(null);
+            EnterState(mCurrentState);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -145,18 +157,16 @@ namespace Carbon.Core.StateMachine
                 }
                 else
                 {
-                    mTargetState.Exited(mCurrentState);
                     mTargetState = null;
                 }
             }
 
-            mCurrentState.Execute();
+            mCurrentState.Tick();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void ResetFSM()
         {
-            mCurrentState.Exited(mTargetState);
             TransitionStateTo(kDefaultIdleState);
         }
 
@@ -181,7 +191,6 @@ namespace Carbon.Core.StateMachine
             {
                 mTargetState = null;
             }
-            mCurrentState.Exited(newState);
             TransitionStateTo(newState);
         }
 
@@ -218,10 +227,11 @@ namespace Carbon.Core.StateMachine
         {
             IState<TCommonData> fromState = mCurrentState;
 
-            mCurrentState.Exited(toState);
+            mCurrentState.Exit();
             OnPreStateTransition?.Invoke(fromState, toState);
             mCurrentState = toState;
             mTargetState = null;
+            EnterState(toState);
 
             OnPostStateTransition?.Invoke(fromState, toState);
         }
@@ -229,8 +239,15 @@ namespace Carbon.Core.StateMachine
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExecuteStateTransition()
         {
-            mTargetState.Exited(mCurrentState);
             TransitionStateTo(mTargetState);
+        }
+
+        /// Hands the state the machine's transition handler, then enters it with the FSM data.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void EnterState(IState<TCommonData> state)
+        {
+            state.OnTransitionTo = mTransitionToHandler;
+            state.Enter(mFSMData);
         }
     }
 }

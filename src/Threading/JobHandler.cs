@@ -58,6 +58,22 @@ namespace Carbon.Core.Threading
         private Queue<TWorkCompleted> mCompletedWork;
 
         private object mLockObject;
+
+        public JobHandler(int maxAdditionalThreads, int workCapacity, DoWork doWork, ProcessCompletedWork processCompletedWork)
+        {
+            mMaxAdditionalThreads = maxAdditionalThreads;
+            mWorkCapacity = workCapacity;
+            mDoWorkCallback = doWork;
+            mCompletedWorkCallback = processCompletedWork;
+            mTasks = new TaskCollection();
+            mEvents = new Collection<System.Threading.ManualResetEvent>();
+            mEvents.Add(new System.Threading.ManualResetEvent(true));
+            mSchedules = new Collection<ManualResetTaskSchedule>();
+            mTaskMetricsScratchpad = new Collection<TaskCollection.TaskPerformanceMetrics>();
+            mPendingWork = new Queue<TWorkPending>(workCapacity);
+            mCompletedWork = new Queue<TWorkCompleted>(workCapacity);
+            mLockObject = new object();
+        }
         
         public void Shutdown()
         {
@@ -66,7 +82,7 @@ namespace Carbon.Core.Threading
             var shutdownSignals = new System.Threading.ManualResetEvent[mEvents.Count];
             for (int i = 0; i < mEvents.Count; ++i)
             {
-                shutdownSignals[i] = new System.Threading.ManualResetEvent(false);
+                shutdownSignals[i] = new System.Threading.ManualResetEvent(i >= mTasks.NumActiveTasks());
                 mEvents[i].Reset();
             }
             
@@ -147,7 +163,7 @@ namespace Carbon.Core.Threading
                 var shutdownSignals = new System.Threading.ManualResetEvent[mEvents.Count - desiredActiveTasks];
                 for (int i = desiredActiveTasks; i < mEvents.Count; ++i)
                 {
-                    shutdownSignals[i - desiredActiveTasks] = new System.Threading.ManualResetEvent(false);
+                    shutdownSignals[i - desiredActiveTasks] = new System.Threading.ManualResetEvent(i >= mTasks.NumActiveTasks());
                     mEvents[i].Reset();
                 }
 

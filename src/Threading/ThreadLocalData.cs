@@ -69,6 +69,19 @@ namespace Carbon.Core.Threading
         }
 
 
+        public ThreadLocalData(int maxThreads = kDefaultMaxThreads, bool trackAllValues = kDefaultTrackAllValues)
+        {
+            mNumSupportedThreads = maxThreads;
+            mTrackAllValues = trackAllValues;
+            mThreadIDs = new int[maxThreads];
+            mThreadData = new TDataContext[maxThreads];
+            for (int i = 0; i < maxThreads; ++i)
+            {
+                mThreadIDs[i] = kInvalidThreadID;
+                mThreadData[i] = new TDataContext { OwnerThreadID = kInvalidThreadID };
+            }
+        }
+
         public delegate void ValueCreatedHandler();
         
         /// <summary>

@@ -1,6 +1,0 @@
-namespace Carbon.Core.Threading
-{
-	public delegate void ProfileStart (string scope);
-
-	public delegate void ProfileEnd ();
-}
