@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Carbon.Core.Threading;
+using Xunit;
+
+namespace Carbon.Core.Tests.Runtime
+{
+    public class ThreadingTests
+    {
+        private static void OnOtherThread(Action action)
+        {
+            var thread = new Thread(() => action());
+            thread.Start();
+            thread.Join();
+        }
+
+        [Fact]
+        public void ThreadLocalDataKeepsOneValuePerThreadUpToItsSlots()
+        {
+            var data = new ThreadLocalData<int>();
+            data.Value = 3;
+            Exception third = null, unset = null;
+            OnOtherThread(() => data.Value = 5);
+            OnOtherThread(() =>
+            {
+                unset = Record.Exception(() => data.Value);
+                third = Record.Exception(() => data.Value = 7);
+            });
+
+            Assert.Equal(3, data.Value);
+            Assert.Equal(new[] { 3, 5 }, data.Values);
+            Assert.IsType<ThreadLocalData<int>.UninitializedValueException>(unset);
+            Assert.IsType<InvalidOperationException>(third);
+        }
+
+        [Fact]
+        public void ThreadAffinityFailsOnAnotherThreadUntilCleared()
+        {
+            var affinity = ThreadAffinity.Create();
+            affinity.Validate();
+            Exception other = null, claimed = null;
+            OnOtherThread(() => other = Record.Exception(() => affinity.Validate()));
+            affinity.ClearAffinity();
+            OnOtherThread(() => claimed = Record.Exception(() => affinity.SetAffinity()));
+
+            Assert.NotNull(other);
+            Assert.Null(claimed);
+            Assert.ThrowsAny<Exception>(() => affinity.Validate());
+        }
+
+        [Fact]
+        public void ThreadingSentinelReportsDelays()
+        {
+            using (var seen = new ManualResetEventSlim())
+            {
+                ThreadingSentinel.ThreadDelayDetectedHandler handler = delay => seen.Set();
+                ThreadingSentinel.ThreadPeriodMS = 1;
+                ThreadingSentinel.ThreadDelayMaxMS = -1;
+                ThreadingSentinel.OnThreadDelayDetected += handler;
+                ThreadingSentinel.Start();
+                bool detected = seen.Wait(5000);
+                ThreadingSentinel.Stop();
+                ThreadingSentinel.OnThreadDelayDetected -= handler;
+
+                Assert.True(detected);
+            }
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Carbon.Core.Metrics;
+using Xunit;
+
+namespace Carbon.Core.Tests.Runtime
+{
+    public class TimingTests
+    {
+        [Fact]
+        public void ClosedBlockReportsOnlyBlocksOverItsThreshold()
+        {
+            var spans = 0;
+            using (HighPrecisionBlockTimer.BeginBlock(span => spans++)) { }
+            using (HighPrecisionBlockTimer.EnterClosedBlock(TimeSpan.FromHours(1), span => spans += 10)) { }
+            using (HighPrecisionBlockTimer.EnterClosedBlock(TimeSpan.Zero, span => spans += 100)) { }
+
+            Assert.Equal(101, spans);
+        }
+
+        [Fact]
+        public void TimeReporterReportsAccumulatedTimersAsCsv()
+        {
+            var output = new StringWriter();
+            var listener = new TextWriterTraceListener(output);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try
+            {
+                TimeReporter.StartTiming("load");
+                Thread.Sleep(5);
+                TimeReporter.StopTiming("load", false);
+                TimeReporter.StartTiming("load");
+                TimeReporter.StopTiming("load");
+                TimeReporter.Report();
+                listener.Flush();
+            }
+            finally
+            {
+                System.Diagnostics.Trace.Listeners.Remove(listener);
+            }
+
+            string[] fields = output.ToString().Trim().Split(',');
+            Assert.Equal("load", fields[0]);
+            Assert.True(double.Parse(fields[1], System.Globalization.CultureInfo.InvariantCulture) >= 4);
+            Assert.Equal("2", fields[2]);
+        }
+
+        [Fact]
+        public void DebugSplitTimeStepsByTheFrequencyAndWrapsEachSecond()
+        {
+            DebugSplitTime.FrequencyHz = 60;
+            long before = DebugSplitTime.Now;
+            DebugSplitTime.DoTick();
+
+            Assert.Equal((before + 166666) % TimeSpan.TicksPerSecond, DebugSplitTime.Now);
+            Assert.Equal(60, DebugSplitTime.FrequencyHz);
+            Assert.Equal(TimeSpan.FromMilliseconds(20), DebugSplitTime.CalculateDelta(9900000, 100000));
+        }
+
+        [Fact]
+        public void WeekHelpersFindTheWeekAroundADate()
+        {
+            var date = new DateTime(2024, 5, 15);
+
+            Assert.Equal("2024-05-13_2024-05-19", date.FormatWeekRange());
+            Assert.Equal(new DateTime(2024, 5, 12), date.GetWeekStart(DayOfWeek.Sunday));
+            Assert.Equal(TimeSpan.FromDays(1), new DateTime(1970, 1, 2).TimeSinceEpoch());
+            Assert.Throws<ArgumentException>(() => date.FormatWeekRange(DayOfWeek.Sunday));
+        }
+
+        [Fact]
+        public void MetricsAggregateCountsAndMeasuresPerTick()
+        {
+            ApplicationMetrics.Initialize(1, 100);
+            try
+            {
+                var counter = ApplicationMetrics.Create<Counter>("frames", 100);
+                counter.Increment(3);
+                ApplicationMetrics.Update(250);
+
+                Assert.Equal(3, counter.Total);
+                Assert.Equal(0, counter.CurrentWindowSum);
+                Assert.Single(ApplicationMetrics.Metrics);
+                counter.Increment();
+                ApplicationMetrics.ResetAll();
+                Assert.Equal(0, counter.Total);
+            }
+            finally
+            {
+                ApplicationMetrics.Shutdown();
+            }
+        }
+    }
+}
