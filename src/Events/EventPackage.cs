@@ -1,6 +1,4 @@
 using System;
-using Carbon.Core.Components;
-using Carbon.Core.Utility.Validation;
 
 namespace Carbon.Core.Events
 {
@@ -28,17 +26,16 @@ namespace Carbon.Core.Events
     void RemoveAllHandlers();
   }
 
-  public interface IComponentAttachedEvent<TEntity> where TEntity : Entities.EntityType
-  {
-    /// <summary>
-    /// Which Entity the Component was attached to
-    /// </summary>
-    Entities.Entity<TEntity> AttachedToEntity { get; }
-  }
-
   public interface IEventBroadcaster
   {
     void Post(EventBase evt);
+  }
+
+  /// <summary>
+  /// An event bus: events posted to it reach the handlers added to it.
+  /// </summary>
+  public interface IEventSystem : IEventBroadcaster, IEventReceiver
+  {
   }
 
   public interface IConsistencyCheckedEventSystem : IEventSystem, IEventBroadcaster, IEventReceiver

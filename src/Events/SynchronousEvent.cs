@@ -11,7 +11,9 @@ namespace Carbon.Core.Events
     {
         private static readonly StackPool<TEvent> sPool = new StackPool<TEvent>(64, 16, () => new TEvent(), evt => evt.OnEventReleased());
 
-        protected abstract void OnEventReleased();
+        protected virtual void OnEventReleased()
+        {
+        }
 
         protected static TEvent Reserve()
         {
