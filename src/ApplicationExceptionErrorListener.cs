@@ -57,7 +57,7 @@ namespace Carbon.Core
 			{
 				ErrorReport.FileData file = new ErrorReport.FileData();
 
-				string logPath = ApplicationReporting.ExecutablePath + @"\" + ApplicationReporting.PlatformEnv;
+				string logPath = System.IO.Path.Combine( ApplicationReporting.ExecutablePath, ApplicationReporting.PlatformEnv );
 				if( File.Exists( logPath ) )
 				{
 					if( File.GetAttributes( logPath ) != FileAttributes.Directory )
@@ -99,7 +99,7 @@ namespace Carbon.Core
 				report.Files.Add( file );
 			}
 
-			mReporter.Report( report );
+			mReporter.PrepareAndSendReport( report );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -34,9 +34,9 @@ namespace Carbon.Core
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public string Encode()
 			{
-                // Encode reads the file at ExecutablePath\PlatformEnv rather than the one named by
-                // Name, and leaves the compressed bytes in Data.
-                string filePath = ApplicationReporting.ExecutablePath + @"\" + ApplicationReporting.PlatformEnv;
+                // Encode reads the file named by Name beside the executable, and leaves the
+                // compressed bytes in Data.
+                string filePath = System.IO.Path.Combine( ApplicationReporting.ExecutablePath, Name );
                 Data = File.ReadAllBytes( filePath );
                 using ( MemoryStream mem = new MemoryStream() )
                 using ( GZipStream stream = new GZipStream( mem, CompressionMode.Compress ) )

@@ -109,6 +109,19 @@ namespace Carbon.Core
         
         private static readonly NullTraceObject kNullObject = new NullTraceObject();
         private readonly Stack<ScopedTraceObject> mScopeStack;
+        private readonly StackPool<ScopedTraceObject> mScopePool;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TraceLogger(string traceName, Log.Channel rootChannel, char indentChar = kDefaultIndentationCharacter, int charsPerIndent = kDefaultIndentationLevel)
+        {
+            mTraceName = traceName;
+            mRootChannel = rootChannel;
+            mIndentChar = indentChar;
+            mCharsPerIndent = charsPerIndent;
+            mLock = new object();
+            mScopeStack = new Stack<ScopedTraceObject>(kInitialScopeStackAllocation);
+            mScopePool = new StackPool<ScopedTraceObject>(kInitialScopeStackAllocation, kInitialScopeStackAllocation);
+        }
 
         public static Log.Channel ChannelsToTrace
         {
@@ -145,7 +158,13 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IScopedTraceObject OpenScope(string scopeName)
         {
-            var scopedTrace = StackPool<ScopedTraceObject>.Request();
+            // A logger whose channel is not traced hands out the null scope, which traces nothing.
+            if ((sTraceChannels & mRootChannel) == 0)
+            {
+                return kNullObject;
+            }
+
+            var scopedTrace = mScopePool.Reserve();
             scopedTrace.Initialize(this, scopeName, new string(mIndentChar, (mScopeStack.Count + 1) * mCharsPerIndent));
             
             PushScope(scopedTrace);
@@ -176,7 +195,7 @@ namespace Carbon.Core
                 }
             }
 
-            StackPool<ScopedTraceObject>.Release();
+            mScopePool.Release(traceObj);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

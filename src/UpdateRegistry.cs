@@ -20,11 +20,11 @@ namespace Carbon.Core
         
         public static readonly Name sDefaultContextName;
 
-        private readonly Dictionary<Name, UpdateContext> mContexts;
+        private readonly Dictionary<Name, UpdateContext> mContexts = new Dictionary<Name, UpdateContext>();
 
-        private readonly Queue<KeyValueTuple<Name, IUpdate>> mPendingAdditions;
+        private readonly Queue<KeyValueTuple<Name, IUpdate>> mPendingAdditions = new Queue<KeyValueTuple<Name, IUpdate>>();
 
-        private readonly Queue<KeyValueTuple<Name, IUpdate>> mPendingRemovals;
+        private readonly Queue<KeyValueTuple<Name, IUpdate>> mPendingRemovals = new Queue<KeyValueTuple<Name, IUpdate>>();
 
         private ScopeBasedProfiler<UpdateRegistryProfilerCategories> mProfiler;
 
@@ -60,7 +60,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Register(IUpdate updateable, string contextName = null)
         {
-            var contextNameKey = Name.kEmpty;
+            var contextNameKey = Name.Empty;
 
             if (string.IsNullOrEmpty(contextName))
                 contextNameKey = sDefaultContextName;
@@ -74,7 +74,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Deregister(IUpdate updateable, string contextName = null)
         {
-            var contextNameKey = Name.kEmpty;
+            var contextNameKey = Name.Empty;
 
             if (string.IsNullOrEmpty(contextName))
                 contextNameKey = sDefaultContextName;
@@ -118,14 +118,16 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessAdditions(Name contextName)
         {
-            while (mPendingAdditions.Count > 0)
+            // Entries of other contexts go back in the queue, in their order, for their own update.
+            for (int pending = mPendingAdditions.Count; pending > 0; pending--)
             {
-                var (key, updateable) = mPendingAdditions.Peek();
+                var (key, updateable) = mPendingAdditions.Dequeue();
 
                 if (key != contextName)
-                    break;
-
-                mPendingAdditions.Dequeue();
+                {
+                    mPendingAdditions.Enqueue(new KeyValueTuple<Name, IUpdate>(key, updateable));
+                    continue;
+                }
 
                 if (mContexts.TryGetValue(key, out var context))
                 {
@@ -145,14 +147,16 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProcessRemovals(Name contextName)
         {
-            while (mPendingRemovals.Count > 0)
+            // Entries of other contexts go back in the queue, in their order, for their own update.
+            for (int pending = mPendingRemovals.Count; pending > 0; pending--)
             {
-                var (key, updateable) = mPendingRemovals.Peek();
+                var (key, updateable) = mPendingRemovals.Dequeue();
 
                 if (key != contextName)
-                    break;
-
-                mPendingRemovals.Dequeue();
+                {
+                    mPendingRemovals.Enqueue(new KeyValueTuple<Name, IUpdate>(key, updateable));
+                    continue;
+                }
 
                 if (mContexts.TryGetValue(key, out var context)) context.UpdateObjects.Remove(updateable);
             }

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
 using Carbon.Core.ExtensionMethods;
-using Carbon.Core.Utility.MathUtility;
+using Carbon.Core.Debugging;
 
 namespace Carbon.Core.Services
 {
@@ -164,7 +164,6 @@ namespace Carbon.Core.Services
                 initInfo = new InitInfo(service, GetDependencies(service.GetType()));
 
                 mInitList.Add(initInfo);
-                AddInitListEntry(service, true);
                 InitAddSubsystemDependencies(service);
             }
         }
@@ -183,7 +182,11 @@ namespace Carbon.Core.Services
                 return;
             }
 
-            if (mState == State.BindAndSetUp)
+            if (mState == State.Initialized)
+            {
+                mInitList.Add(new InitInfo(dependent));
+            }
+            else if (mState == State.BindAndSetUp)
             {
                 InitInfo initInfo = new InitInfo(dependent, GetDependencies(dependent.GetType()));
 
@@ -430,6 +433,38 @@ namespace Carbon.Core.Services
             mFirstSubsystemDependent = mInitList.Count;
         }
 
+        /// <summary>
+        /// Lets each subsystem add its dependents, binds and sets those up, sets up the child
+        /// contexts, then post-sets-up every dependent.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AddSubsystemInitList(Collection<InitInfo> initList)
+        {
+            mState = State.AddSubsystemDependents;
+            for (int i = 0; i < mFirstSubsystemDependent; i++)
+            {
+                (initList[i].Subject as IDependentSubsystem)?.AddSubsystemDependents(this);
+            }
+
+            for (int i = mFirstSubsystemDependent; i < initList.Count; i++)
+            {
+                object subject = initList[i].Subject;
+                InitBindAndSetUp(null, initList[i].Placeholder ? new InitInfo(subject, GetDependencies(subject.GetType())) : initList[i]);
+            }
+
+            foreach (ServiceContext child in mSubsystemChildContexts)
+            {
+                child.BindAndSetUp();
+            }
+
+            for (int i = 0; i < initList.Count; i++)
+            {
+                (initList[i].Subject as IPostSetUp)?.PostSetUp();
+            }
+
+            mState = State.BindAndSetUp;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitBindAndSetUp(Core.Collections.SELRENEXHashSet<object> notYetBoundServices, InitInfo initInfo)
         {
@@ -437,7 +472,7 @@ namespace Carbon.Core.Services
             InitSetUp(initInfo.Subject);
         }
 
-        /// <summary> Propagates unbind to dependents added after set up. </summary>
+        /// <summary> Tears down and unbinds every dependent, child contexts first, in the reverse order of set up. </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void TearDownAndUnbindDependents()
         {
@@ -451,9 +486,20 @@ namespace Carbon.Core.Services
 
             mState = State.TearDownAndUnbind;
 
-            for (int i = mInitList.Count - 1; i > mFirstSubsystemDependent; i--)
+            for (int i = mSubsystemChildContexts.Count - 1; i >= 0; i--)
+            {
+                mSubsystemChildContexts[i].TearDownAndUnbind();
+            }
+
+            for (int i = mInitList.Count - 1; i >= 0; i--)
+            {
+                (mInitList[i].Subject as IPostSetUp)?.PreTearDown();
+            }
+
+            for (int i = mInitList.Count - 1; i >= 0; i--)
             {
                 BindingInfo[] dependencies = GetDependencies(mInitList[i].Subject.GetType());
+                InitTearDown(mInitList[i].Subject);
                 InitUnbind(mInitList[i].Subject, dependencies);
             }
         }
@@ -482,10 +528,7 @@ namespace Carbon.Core.Services
             {
                 return;
             }
-            // In this case we assume, when calling AddSubsystemDependent next,
-            // that this context will discard the InitInfo added to the init list.
-            mInitList.Add(new InitInfo(dependent));
-
+            // The subject is already in this context's init list; a completed parent adds it as well.
             if (mParent != null && mParent.mState == State.SetUpComplete)
             {
                 mParent.AddSubsystemDependent(dependent);
@@ -569,6 +612,6 @@ namespace Carbon.Core.Services
 
         private readonly Collection<ServiceContext> mSubsystemChildContexts = new Collection<ServiceContext>(kMaxExpectedChildren);
 
-        private static readonly Type kIUseInterfaceType = typeof(IUseOther<>);
+        private static readonly Type kIUseInterfaceType = typeof(IUse<>);
     }
 }
