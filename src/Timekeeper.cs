@@ -13,7 +13,7 @@ namespace Carbon.Core
 {
     public static class Timekeeper
     {
-        public class Heat : Dictionary<string, Carbon.Core.Stopwatch>
+        public class Heat : Dictionary<string, System.Diagnostics.Stopwatch>
         {
             public string Name;
 
@@ -91,7 +91,7 @@ namespace Carbon.Core
             [MethodImpl(MethodImplOptions.NoInlining)]
             get 
             {
-                return sHeats.Values;
+                return sHeats.Values();
             }
         }
 

@@ -20,6 +20,32 @@ namespace Carbon.Core.Tests.Runtime
             Assert.Equal(101, spans);
         }
 
+        private static System.Collections.Generic.List<Timekeeper.Heat> Heats()
+        {
+            var heats = new System.Collections.Generic.List<Timekeeper.Heat>();
+            foreach (var heat in Timekeeper.Heats)
+                heats.Add(heat);
+            return heats;
+        }
+
+        [Fact]
+        public void TimekeeperHeatsTimeTheirNamedStopwatches()
+        {
+            var heat = Timekeeper.AddHeat("tests");
+            heat.Add("wait", new Stopwatch());
+
+            heat.Start("wait");
+            Thread.Sleep(2);
+            heat.Stop("wait");
+
+            Assert.Same(heat, Timekeeper.AddHeat("tests"));
+            Assert.True(heat["wait"].ElapsedTicks > 0);
+            Assert.Contains(heat, Heats());
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => Timekeeper.Start("missing"));
+            Timekeeper.RemoveHeat(heat);
+            Assert.DoesNotContain(heat, Heats());
+        }
+
         [Fact]
         public void TimeReporterReportsAccumulatedTimersAsCsv()
         {
