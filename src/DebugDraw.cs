@@ -60,6 +60,21 @@ namespace Carbon.Core
 		/// </summary>
 		public float SecondsToLive;
 
+		/// <summary>
+		/// A context is made for the calling thread with empty vertex and colour lists.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public DebugDrawContext( DebugDraw owner, DebugDraw.DrawCoordinates coordSpace, DebugDraw.DrawOpacity opacity, float secondsToLive )
+		{
+			mOwner = owner;
+			CoordSpace = coordSpace;
+			Opacity = opacity;
+			SecondsToLive = secondsToLive;
+			mVerts = new List<Vector3>( kDefaultInitialVertexCapacity );
+			mColors = new List<uint>( kDefaultInitialVertexCapacity );
+			ThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Dispose()
 		{
@@ -126,6 +141,12 @@ namespace Carbon.Core
 	public class DebugDrawPartialTickContext : IDisposable
 	{
 		private DebugDraw mDebugDraw;
+
+		[MethodImpl( MethodImplOptions.NoInlining )]
+		public DebugDrawPartialTickContext( DebugDraw debugDraw )
+		{
+			mDebugDraw = debugDraw;
+		}
 
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public void Dispose()
@@ -231,7 +252,7 @@ namespace Carbon.Core
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public DebugDrawPartialTickContext CreatePartialTickContext()
 		{
-			DebugDrawPartialTickContext ctx = new DebugDrawPartialTickContext();
+			DebugDrawPartialTickContext ctx = new DebugDrawPartialTickContext( this );
 
 			BeginPartialTick();
 

@@ -19,6 +19,12 @@ namespace Carbon.Core
     {
         private readonly Collection<ValidatorBase> mValidators = new Collection<ValidatorBase>();
         public readonly IReadOnlyCollection<ValidatorBase> Validators;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ValidationService()
+        {
+            Validators = new System.Collections.ObjectModel.ReadOnlyCollection<ValidatorBase>(mValidators);
+        }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddValidator(ValidatorBase validator)
