@@ -23,6 +23,15 @@ namespace Carbon.Core.Metrics
 
 		private readonly ProducerConsumerQueue<int> mSamples = new ProducerConsumerQueue<int>();
 
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Measure(string name, int sampleWindowMilliseconds) : base(name)
+		{
+			mLock = new object();
+			kMaxSampleSize = kWeightedSamples;
+			mValues = new MetricStats[kMaxSampleSize];
+			Reset();
+		}
+
 		public MetricStats Current
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
