@@ -67,5 +67,23 @@ namespace Carbon.Core.Tests.Runtime
                 Assert.True(detected);
             }
         }
+
+        [Fact]
+        public void JobHandlerRunsQueuedWorkAndHandsOnTheResults()
+        {
+            var results = new List<int>();
+            var jobs = new JobHandler<int, int, object>(1, 8,
+                (object state, int work, out int done) => { done = work * 2; return work != 0; },
+                (state, done) => results.Add(done));
+            foreach (int work in new[] { 1, 0, 2, 3 })
+                jobs.AddWork(work);
+
+            jobs.OnTaskUpdate();
+            Assert.Empty(results);
+            jobs.ProcessAllCompletedWork();
+
+            Assert.Equal(new[] { 2, 4, 6 }, results);
+            Assert.True(Task.Run(jobs.Shutdown).Wait(5000));
+        }
     }
 }
