@@ -31,7 +31,7 @@ namespace Carbon.Core.StateMachine
     /// in response to events some other subsystem passes along from the main thread and/or calling class that owns the FSM instance.
     /// 
     /// A pending transition of <see cref="StateMachineBase{TStateMachine,TCommonData}.CurrentState"/> is executed at most once per
-    /// <see cref="Tick"/>, before the current state's Execute call.
+    /// <see cref="Tick"/>, before the current state's Tick call.
     /// Multiple transitions per tick should be avoided when possible; as a tick's time interval in video game time is expected to be
     /// small.
     /// </remarks>
@@ -204,7 +204,7 @@ namespace Carbon.Core.StateMachine
         ///Called after <see cref="StateMachineBase{TStateMachine,TCommonData}.OnStarting"/> and by <see cref="StateMachineBase{TStateMachine,TCommonData}.StartFSM"/>
         ///</summary>
         ///<remarks>
-        /// After this executes the state machine will invoke Entered on
+        /// After this executes the state machine will invoke Enter on
         /// the entry state of a state machine.
         ///</remarks>
         [MethodImpl(MethodImplOptions.NoInlining)]
