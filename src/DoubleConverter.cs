@@ -114,6 +114,17 @@ namespace Carbon.Core
             // How many digits are *after* the decimal point
             int decimalPoint = 0;
 
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal ArbitraryDecimal(long x)
+            {
+                string text = x.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                digits = new byte[text.Length];
+                for (int i = 0; i < text.Length; i++)
+                {
+                    digits[i] = (byte)(text[i] - '0');
+                }
+            }
+
             [MethodImpl( MethodImplOptions.NoInlining )]
             internal void MultiplyBy(int amount)
             {
@@ -121,7 +132,7 @@ namespace Carbon.Core
                 // newDigits[i], where the next, more significant digit picks it up, so a final
                 // carry can land at index 0; with amount 2 or 5 a carry is at most 4, so one cell
                 // always holds it.
-                byte[] newDigits = new byte[digits.Length + 4];
+                byte[] newDigits = new byte[digits.Length + 1];
 
                 for (int i = digits.Length - 1; i >= 0; i--)
                 {
@@ -137,7 +148,6 @@ namespace Carbon.Core
                     byte[] tmp = new byte[newDigits.Length - 1];
                     Array.Copy(newDigits, 1, tmp, 0, tmp.Length);
                     newDigits = tmp;
-                    decimalPoint--;
                 }
                 digits = newDigits;
             }
@@ -154,10 +164,8 @@ namespace Carbon.Core
 
             /// <summary>
             /// Cut off any leading zeroes in the number (in terms of number of significant
-            /// digits). This is different from just removing zeroes from the start of the
-            /// array as it takes the decimal point into account. For example, to normalize
-            /// 0.008, we'd start with digits = { 8 } decimalPoint = 3; this method should
-            /// set decimalPoint = 1 without touching digits.
+            /// digits). They all stand before the decimal point, so the count of digits after
+            /// it stays.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void Normalize()
@@ -185,21 +193,19 @@ namespace Carbon.Core
                 byte[] tmp = new byte[newLength];
                 Array.Copy(digits, first, tmp, 0, newLength);
                 digits = tmp;
-
-                decimalPoint -= first;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override string ToString()
             {
                 Normalize();
-                // Three layouts: with digits {1,2,3}, a decimalPoint of -2 gives "0.00123", 5
+                // Three layouts: with digits {1,2,3}, a decimalPoint of 5 gives "0.00123", -2
                 // gives "12300", and 1 gives "12.3".
-                if (decimalPoint <= 0)
+                if (decimalPoint >= digits.Length)
                 {
                     StringBuilder builder = new StringBuilder(20);
                     builder.Append("0.");
-                    for (int i = 0; i < -decimalPoint; i++)
+                    for (int i = 0; i < decimalPoint - digits.Length; i++)
                     {
                         builder.Append("0");
                     }
@@ -216,14 +222,14 @@ namespace Carbon.Core
                     // Some digits before the decimal point
                     StringBuilder builder = new StringBuilder(20);
 
-                    if (decimalPoint >= digits.Length)
+                    if (decimalPoint <= 0)
                     {
                         foreach (byte b in digits)
                         {
                             builder.Append((char)('0' + b));
                         }
 
-                        builder.Append('0', decimalPoint - digits.Length);
+                        builder.Append('0', -decimalPoint);
                         return builder.ToString();
 
                     }

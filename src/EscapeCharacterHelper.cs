@@ -105,7 +105,9 @@ namespace Carbon.Core
                                 unescaped = '\r';
                                 break;
                             default:
-                                continue;
+                                // '>' and any other escaped char stand for themselves.
+                                unescaped = c;
+                                break;
                         }
 
                         chars[dest++] = unescaped;
@@ -134,8 +136,9 @@ namespace Carbon.Core
         public static string Escape(string input)
         {
             StringBuilder builder = null;
-            foreach (var c in input)
+            for (var i = 0; i < input.Length; i++)
             {
+                var c = input[i];
                 char? escapedChar;
                 switch (c)
                 {
@@ -157,11 +160,14 @@ namespace Carbon.Core
                 }
 
                 if (escapedChar == null)
+                {
+                    builder?.Append(c);
                     continue;
+                }
                 if (builder == null)
-                    builder = new StringBuilder(input);
+                    builder = new StringBuilder(input, 0, i, input.Length * 2);
 
-                builder.Replace(c, escapedChar.Value);
+                builder.Append('\\').Append(escapedChar.Value);
             }
 
             return builder != null ? builder.ToString() : input;

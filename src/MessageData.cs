@@ -18,6 +18,11 @@ namespace Carbon.Core
   public class MessageEventArgs
   {
     public readonly MessageData Message;
+
+    public MessageEventArgs(MessageData message)
+    {
+      Message = message;
+    }
   }
 
   public delegate void MessageEventHandler(object sender, MessageEventArgs args);

@@ -151,6 +151,8 @@ namespace Carbon.Core.Serialization
 
 			var charItr = 0;
 			var columnItr = 0;
+			// An empty column reads as empty text, not as the previous line's.
+			Array.Fill(columns, string.Empty);
 
 			while (charItr < line.Length)
 			{
@@ -179,7 +181,7 @@ namespace Carbon.Core.Serialization
 
 						var end = charItr;
 
-						columns[columnItr++] = line.Substring(begin, end - begin);
+						columns[columnItr] = line.Substring(begin, end - begin);
 					}
 						break;
 

@@ -24,6 +24,20 @@ namespace Carbon.Core.Serialization
             mSections[section.SectionName] = section;
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public INISection CreateNewSection(string name)
+        {
+            var section = new INISection(name);
+            AddSection(section);
+            return section;
+        }
+
+        public ICollection<string> SectionNames
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return Keys; }
+        }
+
         public ICollection<string> Keys
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -43,7 +43,8 @@ namespace Carbon.Core.Serialization
 				}
 				else
 				{
-					ParseKeyValuePair(currLine, currSection);
+					// A key before any [section] goes into the section with the empty name.
+					ParseKeyValuePair(currLine, currSection ?? (currSection = iniData.CreateNewSection(string.Empty)));
 				}
 			}
 		}
@@ -51,11 +52,11 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void WriteTo(TextWriter destination, INIData iniData)
 		{
-			foreach (var section in iniData)
+			foreach (var section in iniData.Values)
 			{
-				destination.WriteLine(string.Format("[{0}]", section.Name));
+				destination.WriteLine(string.Format("[{0}]", section.SectionName));
 
-				foreach (var kv in section.Values)
+				foreach (var kv in section)
 				{
 					destination.WriteLine(string.Format("{0}={1}", kv.Key, kv.Value));
 				}

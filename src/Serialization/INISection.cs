@@ -19,17 +19,23 @@ namespace Carbon.Core.Serialization
         public readonly string SectionName;
         private Dictionary<string, string> mNameToValues = new Dictionary<string, string>();
         private Dictionary<string, string> mNameToComments;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public INISection(string sectionName)
+        {
+            SectionName = sectionName;
+        }
 		
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DictionaryExtensions.KeyIterator<string, string> GetKeys()
         {
-            return mNameToValues.Keys;
+            return DictionaryExtensions.Keys(mNameToValues);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DictionaryExtensions.ValueIterator<string, string> GetValues()
         {
-            return mNameToValues.Values;
+            return DictionaryExtensions.Values(mNameToValues);
         }
 
         /// <summary>
@@ -95,6 +101,12 @@ namespace Carbon.Core.Serialization
         {
             // Unlike Dictionary.Add, a repeated key does not throw. For example, Add("w", "1")
             // then Add("w", "2") leaves one entry holding "2".
+            SetValue(key, value);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Insert(string key, string value)
+        {
             SetValue(key, value);
         }
 

@@ -38,5 +38,17 @@ namespace Carbon.Core.Serialization
 		{
 			mJsonWriter = new JsonWriter(writer) {PrettyPrint = true};
 		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public object Deserialize()
+		{
+			return JsonMapper.ToObject(mJsonReader);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Serialize(object obj)
+		{
+			JsonMapper.ToJson(obj, mJsonWriter);
+		}
 	}
 }

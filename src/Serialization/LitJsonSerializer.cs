@@ -26,7 +26,9 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override object Serialize(object originalObject)
 		{
-			return LitJson.JsonMapper.ToJson(originalObject);
+			var writer = new LitJson.JsonWriter { PrettyPrint = mPrettyPrint };
+			LitJson.JsonMapper.ToJson(originalObject, writer);
+			return writer.ToString();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -38,7 +40,7 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public object SerializeKeyValuePair(string key, object originalObject)
 		{
-			return LitJson.JsonMapper.ToJson(new KeyValuePair<string, object>(key, originalObject));
+			return Serialize(new KeyValuePair<string, object>(key, originalObject));
 		}
 	}
 }

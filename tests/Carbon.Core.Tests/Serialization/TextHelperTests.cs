@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+using Xunit;
+
+namespace Carbon.Core.Tests.Serialization
+{
+    public class TextHelperTests
+    {
+        [Theory]
+        [InlineData(0.1, "0.1000000000000000055511151231257827021181583404541015625")]
+        [InlineData(3.0, "3")]
+        [InlineData(0.5, "0.5")]
+        [InlineData(1e20, "100000000000000000000")]
+        [InlineData(-123.25, "-123.25")]
+        [InlineData(0.0078125, "0.0078125")]
+        public void DoubleConverterGivesTheExactDecimal(double value, string expected)
+        {
+            Assert.Equal(expected, DoubleConverter.ToExactString(value));
+        }
+
+        [Fact]
+        public void EscapeAndUnEscapeRoundTrip()
+        {
+            const string text = "a\nb\\c>d\r\\\\";
+            Assert.Equal("a\\nb\\\\c\\>d\\r\\\\\\\\", EscapeCharacterHelper.Escape(text));
+            Assert.Equal(text, EscapeCharacterHelper.UnEscape(EscapeCharacterHelper.Escape(text), out _));
+        }
+
+        [Fact]
+        public void UnEscapeKeepsTheRestAfterAnUnknownEscape()
+        {
+            Assert.Equal("axbc", EscapeCharacterHelper.UnEscape("a\\xbc", out var validated));
+            Assert.Equal("axbc", validated);
+        }
+
+        [Fact]
+        public void CaseInsensitiveComparerMatchesKeysOfAnyCase()
+        {
+            var map = new Dictionary<string, int>(CaseInsensitiveStringComparer.Comparer) { { "Key", 1 } };
+            Assert.Equal(1, map["kEY"]);
+        }
+
+        [Fact]
+        public void AesBufferRoundTrip()
+        {
+            byte[] key = Encoding.ASCII.GetBytes("0123456789abcdef"), iv = Encoding.ASCII.GetBytes("fedcba9876543210");
+            using var aes = Aes.Create();
+            var secret = aes.CreateEncryptor(key, iv).TransformFinalBlock(Encoding.UTF8.GetBytes("carbon"), 0, 6);
+            Assert.Equal("carbon", Encoding.UTF8.GetString(Crypto.DecryptBufferAES(secret, key, iv)));
+        }
+    }
+}
