@@ -14,6 +14,29 @@ namespace Carbon.Core
 
         public const int kInvalidCheckSum = 0;
 
+        [MethodImpl(MethodImplOptions.NoInlining)] public Checksum() { }
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public Checksum(int rawValue) => mSum = rawValue;
+
+        public int RawValue { [MethodImpl(MethodImplOptions.NoInlining)] get => mSum; }
+
+        public uint Value { [MethodImpl(MethodImplOptions.NoInlining)] get => unchecked((uint) mSum); }
+
+        // Append folds a value in as one Combine step; 8-byte values go in as two ints, low half first.
+        [MethodImpl(MethodImplOptions.NoInlining)] public void Append(int val) => mSum = unchecked((int) (((uint) mSum * kHashMultiplier) ^ (uint) val));
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public void Append(uint val) => Append(unchecked((int) val));
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public void Append(long val) { Append(unchecked((int) val)); Append((int) (val >> 32)); }
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public void Append(ulong val) => Append(unchecked((long) val));
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public void Append(float val) => Append(BitConverter.SingleToInt32Bits(val));
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public void Append(double val) => Append(BitConverter.DoubleToInt64Bits(val));
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public void Append(bool val) => Append(val ? 1 : 0);
+
         [MethodImpl(MethodImplOptions.NoInlining)] public void Add(int val) => mSum = unchecked(mSum + val);
 
         [MethodImpl(MethodImplOptions.NoInlining)] public void Add(Checksum checksum) => Add(checksum.GetChecksum());

@@ -4,7 +4,7 @@ using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Core
 {
-    public static class ChecksumExtensions
+    public static partial class ChecksumExtensions
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetChecksum(this string str)
@@ -20,14 +20,6 @@ namespace Carbon.Core
 
                 return (int) hash;
             }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int GetChecksum<TEntity>(this Entity<TEntity> entity)
-            where TEntity : EntityType
-        {
-            uint hash = (uint)Checksum.Combine(0, entity.Position.x, entity.Position.y, entity.Size.x, entity.Size.y, entity.Speed);
-            return (int)hash;
         }
     }
 }

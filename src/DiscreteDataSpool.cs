@@ -20,6 +20,13 @@ namespace Carbon.Core
     /// </summary>
     public sealed class DiscreteDataSpool
     {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DiscreteDataSpool(int capacity)
+        {
+            mBytes   = new byte[capacity];
+            mBacklog = new SortedCollection<ulong, RegionDescriptor>();
+        }
+
         #region Overrides
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -48,15 +55,25 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UnspoolRegion(RegionDescriptor region)
         {
-            if (mOffset != region.Offset || mHeadIndex != (region.mIndex + 1))
+            if (mOffset != region.Offset + region.Size || mHeadIndex != (region.mIndex + 1))
             {
                 if (region.mIndex > mHeadIndex || !mBacklog.TryAdd(region.mIndex, region))
                 {
                     throw new InvalidOperationException("Only unspools buffers in the order they were spooled.");
                 }
+
+                // Its space is freed once the regions spooled after it are unspooled.
+                return;
             }
 
             mOffset = region.Offset;
+            mHeadIndex--;
+            while (mHeadIndex > 0 && mBacklog.TryGetValue(mHeadIndex - 1, out region))
+            {
+                mBacklog.Remove(mHeadIndex - 1);
+                mOffset = region.Offset;
+                mHeadIndex--;
+            }
         }
 
         #endregion

@@ -9,7 +9,7 @@ using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Core.IO.Streams
 {
-	public class BinaryStreamWriter
+	public partial class BinaryStreamWriter
 	{
 		private const int kCharBufferSize = 32768;
 
@@ -61,6 +61,26 @@ namespace Carbon.Core.IO.Streams
 		private IBinaryPrimitiveWriter mPrimitiveWriter;
 		private bool mTypeSafe;
 		private byte[] mCharByteScratchpad;
+
+		/// <summary>
+		/// Writes to the stream.
+		/// </summary>
+		[ MethodImpl( MethodImplOptions.NoInlining ) ]
+		public BinaryStreamWriter( Stream stream )
+		{
+			mPrimitiveWriter = new BinaryPrimitiveWriter( stream );
+			mTypeSafe = kDefaultTypeSafe;
+		}
+
+		/// <summary>
+		/// Meter mode: counts the bytes and the checksum of what would be written, and writes nothing.
+		/// </summary>
+		[ MethodImpl( MethodImplOptions.NoInlining ) ]
+		public BinaryStreamWriter()
+		{
+			mPrimitiveWriter = new BinaryPrimitiveMeter();
+			mTypeSafe = kDefaultTypeSafe;
+		}
 
 		#region Accessors
 
@@ -309,67 +329,18 @@ namespace Carbon.Core.IO.Streams
 		}
 
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
-		public void WriteEntity< TSystem >( Entity< TSystem > value )
-			where TSystem : EntityType
-		{
-		    if ( value == null )
-		    {
-			    WriteUInt32( 0 );
-		    }
-		    else
-		    {
-				WriteUInt32( (uint)value.EntityID );
-		    }
-		}
-
-		[ MethodImpl( MethodImplOptions.NoInlining ) ]
-		public void WriteEntityArray< TSystem >( Entity< TSystem >[] values )
-			where TSystem : EntityType
-		{
-			WriteInt32( values.Length );
-			for ( int i = 0; i < values.Length; ++i )
-			{
-				WriteEntity( values[i] );
-			}
-		}
-
-		[ MethodImpl( MethodImplOptions.NoInlining ) ]
-		public void WriteEntityList< TSystem >( List< Entity< TSystem > > value )
-			where TSystem : EntityType
-		{
-			WriteInt32( value.Count );
-			for ( int i = 0; i < value.Count; ++i )
-			{
-				WriteEntity( value[i] );
-			}
-		}
-
-		[ MethodImpl( MethodImplOptions.NoInlining ) ]
-		public void WriteEntityCollection< TSystem >( Collection< Entity< TSystem > > value )
-			where TSystem : EntityType
-		{
-			var array = value.InternalArray;
-			WriteInt32( array.Length );
-
-			for ( int i = 0; i < array.Length; ++i )
-			{
-				WriteEntity( array[i] );
-			}
-		}
-
-		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public void WriteVector2r( Vector2 value )
 		{
-			WriteInt64( value.x.RawValue );
-			WriteInt64( value.y.RawValue );
+			WriteInt64( value.X.RawValue );
+			WriteInt64( value.Y.RawValue );
 		}
 
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public void WriteVector3r( Vector3 value )
 		{
-			WriteInt64( value.x.RawValue );
-			WriteInt64( value.y.RawValue );
-			WriteInt64( value.z.RawValue );
+			WriteInt64( value.X.RawValue );
+			WriteInt64( value.Y.RawValue );
+			WriteInt64( value.Z.RawValue );
 		}
 
 		#region IO Implementation
@@ -381,6 +352,14 @@ namespace Carbon.Core.IO.Streams
 			private BinaryWriter mWriter;
 
 			private Checksum mChecksum;
+
+			[ MethodImpl( MethodImplOptions.NoInlining ) ]
+			public BinaryPrimitiveWriter( Stream stream )
+			{
+				mStream = stream;
+				mWriter = new BinaryWriter( stream );
+				mChecksum = new Checksum();
+			}
 
 			public int Length
 			{
@@ -521,7 +500,7 @@ namespace Carbon.Core.IO.Streams
 			private uint mAccumulator;
 			private uint mHighWaterMark;
 
-			private Checksum mChecksum;
+			private Checksum mChecksum = new Checksum();
 
 			private uint Accumulator
 			{
