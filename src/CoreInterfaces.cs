@@ -46,11 +46,6 @@ namespace Carbon.Core
     T[] GetRawData();
   }
 
-  public interface IResettable
-  {
-    void Reset();
-  }
-
   public interface IScopedTraceObject : IDisposable
   {
     void Trace(string message);

@@ -5,6 +5,15 @@ namespace Carbon.Core.Serialization
 {
 	public class LitJsonSerializer : SerializerBase
 	{
+		// JsonMapper knows the engine types only through these converters.
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static LitJsonSerializer()
+		{
+			SerializationHelpers.RegisterImportersAndExporters();
+			SerializationHelpers.RegisterFixedPointImportersAndExporters();
+			SerializationHelpers.RegisterChecksumImportersAndExporters();
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public LitJsonSerializer()
 			: this(true, false)

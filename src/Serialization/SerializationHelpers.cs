@@ -26,6 +26,8 @@ namespace Carbon.Core.Serialization
 			ImportUtility.RegisterImporter<uint, BoolArray64>(ImportBoolArray64FromJSON);
 			ImportUtility.RegisterImporter<long, BoolArray64>(ImportBoolArray64FromJSON);
 			ImportUtility.RegisterImporter<string, BoolArray128>(ImportBoolArray128FromJSON);
+
+			ExportUtility.RegisterJsonIgnoreExporters(typeof(SerializationHelpers).Assembly);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -68,7 +70,8 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static BoolArray64 ImportBoolArray64FromJSON(int flags)
 		{
-			return new BoolArray64((uint)flags);
+			// A long written by the exporter reads back as an int when it fits, sign included.
+			return new BoolArray64((ulong)(long)flags);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static BoolArray64 ImportBoolArray64FromJSON(uint flags)
@@ -127,10 +130,9 @@ namespace Carbon.Core.Serialization
 		private static void ExportOrientation2ToJSON(Orientation2 obj, JsonWriter writer)
 		{
 			writer.WriteObjectStart();
-			writer.WritePropertyName("S");
-			ExportFixed64ToJSON(obj.S, writer);
-			writer.WritePropertyName("C");
-			ExportFixed64ToJSON(obj.C, writer);
+			// The reader maps keys to members, so the unit vector goes under the name of the one it can set.
+			writer.WritePropertyName("RawForward");
+			ExportVector2rToJSON(obj.RawForward, writer);
 			writer.WriteObjectEnd();
 		}
 

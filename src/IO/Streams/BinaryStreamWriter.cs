@@ -331,16 +331,16 @@ namespace Carbon.Core.IO.Streams
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public void WriteVector2r( Vector2 value )
 		{
-			WriteInt64( value.X.RawValue );
-			WriteInt64( value.Y.RawValue );
+			WriteInt64( value.x.RawValue );
+			WriteInt64( value.y.RawValue );
 		}
 
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public void WriteVector3r( Vector3 value )
 		{
-			WriteInt64( value.X.RawValue );
-			WriteInt64( value.Y.RawValue );
-			WriteInt64( value.Z.RawValue );
+			WriteInt64( value.x.RawValue );
+			WriteInt64( value.y.RawValue );
+			WriteInt64( value.z.RawValue );
 		}
 
 		#region IO Implementation
