@@ -50,10 +50,11 @@ namespace Carbon.Core.IO.Streams
 		public void WriteEntityCollection< TSystem >( Collection< Entity< TSystem > > value )
 			where TSystem : EntityType
 		{
+			// The internal array is the backing store: only its first Count items are live.
 			var array = value.InternalArray;
-			WriteInt32( array.Length );
+			WriteInt32( value.Count );
 
-			for ( int i = 0; i < array.Length; ++i )
+			for ( int i = 0; i < value.Count; ++i )
 			{
 				WriteEntity( array[i] );
 			}
