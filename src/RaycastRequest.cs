@@ -23,8 +23,8 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public RaycastRequest(Segment2 segment)
         {
-            this.From = segment.A;
-            this.To = segment.B;
+            this.From = segment.From;
+            this.To = segment.To;
         }
     }
 }

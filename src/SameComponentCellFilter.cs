@@ -20,13 +20,13 @@ namespace Carbon.Core
         public SameComponentCellFilter(GridCellID cellToMatch, Grid2SparseProperty<ushort> connectedComponents)
         {
             mConnectedComponents = connectedComponents;
-            mComponentToMatch = mConnectedComponents.Get(cellToMatch);
+            mComponentToMatch = mConnectedComponents.GetValueForCell(cellToMatch);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Filter(GridCellID cell)
         {
-             return mConnectedComponents.Get(cell) == mComponentToMatch;
+             return mConnectedComponents.GetValueForCell(cell) == mComponentToMatch;
         }
     }
 }

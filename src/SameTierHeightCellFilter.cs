@@ -6,18 +6,18 @@ namespace Carbon.Core
     // Filter for restricting neighbor comparisons to cells of the same tier/height
     public struct SameTierHeightCellFilter : IGridCellFilter
     {
-        private readonly Grid2Property<ushort> mTiers;
+        private readonly Grid2SparseProperty<ushort> mTiers;
         private readonly ushort mTierToMatch;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public SameTierHeightCellFilter(GridCellID cellToMatch, Grid2Property<ushort> tiers)
+        public SameTierHeightCellFilter(GridCellID cellToMatch, Grid2SparseProperty<ushort> tiers)
         {
             mTiers = tiers;
-            mTierToMatch = mTiers.Get(cellToMatch);
+            mTierToMatch = mTiers.GetValueForCell(cellToMatch);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public SameTierHeightCellFilter(ushort tierToMatch, Grid2Property<ushort> tiers)
+        public SameTierHeightCellFilter(ushort tierToMatch, Grid2SparseProperty<ushort> tiers)
         {
             mTierToMatch = tierToMatch;
             mTiers = tiers;
@@ -26,7 +26,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Filter(GridCellID cell)
         {
-            return mTiers.Get(cell) == mTierToMatch;
+            return mTiers.GetValueForCell(cell) == mTierToMatch;
         }
     }
 }

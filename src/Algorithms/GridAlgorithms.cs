@@ -79,7 +79,7 @@ namespace Carbon.Core.Algorithms
     {
       if (cell.CellIndex != IndexUtils.kInvalidIndex)
         Debug.Assert(cell.CellIndex < grid.TotalCells);
-      if (grid.GetCellID(cell.CellIndex) != cell)
+      if (!cell.IsValid || grid.GetCellID(cell.CellIndex) != cell)
         return;
       if (!fillScratchPad.TouchedCells.Add(cell))
         return;
@@ -90,7 +90,7 @@ namespace Carbon.Core.Algorithms
 
     public struct TriangleFloodFillIteration
     {
-      public const uint kAllDirectionsFlag = 127;
+      public const uint kAllDirectionsFlag = 255;
       public readonly GridCellID Cell;
       public readonly uint NeighboursToExplore;
 
@@ -107,29 +107,30 @@ namespace Carbon.Core.Algorithms
       where TGridFillRule : IGridFillRule
     {
       scratchpad.AssertIsClear();
-      if (!TryDiscover(startingCell, grid, scratchpad, fillRule, iterationDirectionOriginalGridCell: 4U, iterationReversedDirectionOriginalGridCell: 1U, out uint neighboursToExplore))
+      if (!TryDiscover(startingCell, grid, scratchpad, fillRule, iterationDirectionOriginalGridCell: TriangleFloodFillIteration.kAllDirectionsFlag, iterationReversedDirectionOriginalGridCell: 0U, out uint neighboursToExplore))
         return;
       while (scratchpad.Iterator.Count != 0)
       {
         GridAlgorithms.TriangleFloodFillIteration floodFillStep = scratchpad.Iterator.Pop();
-        scratchpad.ClosedCells.Add(floodFillStep.Cell);
+        if (!scratchpad.ClosedCells.Add(floodFillStep.Cell))
+          continue;
         scratchpad.FloodedCells.Add(floodFillStep.Cell);
         if (((int) floodFillStep.NeighboursToExplore & 1) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[0].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 8U, 16U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[0].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 16U, 16U, out _);
         if (((int) floodFillStep.NeighboursToExplore & 2) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[1].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 16U, 8U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[1].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 32U, 32U, out _);
         if (((int) floodFillStep.NeighboursToExplore & 4) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[2].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 64U, 32U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[2].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 64U, 64U, out _);
         if (((int) floodFillStep.NeighboursToExplore & 8) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[3].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 1U, 64U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[3].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 128U, 128U, out _);
         if (((int) floodFillStep.NeighboursToExplore & 16) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[4].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 2U, 128U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[4].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 1U, 1U, out _);
         if (((int) floodFillStep.NeighboursToExplore & 32) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[5].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 32U, 4U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[5].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 2U, 2U, out _);
         if (((int) floodFillStep.NeighboursToExplore & 64) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[6].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 128U, 2U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[6].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 4U, 4U, out _);
         if (((int) floodFillStep.NeighboursToExplore & 128) != 0)
-          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[7].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 4U, 32U, out _);
+          TryDiscover(GridAlgorithms.TriangleFloodFillNeighbourNeighbourOffsets[7].Process(floodFillStep.Cell, grid), grid, scratchpad, fillRule, 8U, 8U, out _);
       }
     }
 
@@ -168,9 +169,15 @@ namespace Carbon.Core.Algorithms
   {
     public readonly Stack<GridAlgorithms.TriangleFloodFillIteration> Iterator = new Stack<GridAlgorithms.TriangleFloodFillIteration>();
 
-    public readonly SELRENEXHashSet<GridCellID> ClosedCells = new SELRENEXHashSet<GridCellID>();
+    public readonly SELRENEXHashSet<GridCellID> ClosedCells;
 
-    public readonly Collection<GridCellID> FloodedCells = new Collection<GridCellID>();
+    public readonly Collection<GridCellID> FloodedCells;
+
+    public GridTriangleFloodFillScratchpad(uint expectedCapacity)
+    {
+      ClosedCells = new SELRENEXHashSet<GridCellID>((int)expectedCapacity);
+      FloodedCells = new Collection<GridCellID>((int)expectedCapacity);
+    }
 
     public void Clear()
     {

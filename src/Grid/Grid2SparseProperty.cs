@@ -11,6 +11,14 @@ namespace Carbon.Core.Grid
 		public readonly T DefaultValue;
 		private Dictionary< GridCellID, T > mValueMap;
 		private IEqualityComparer<T> mEqualityComparer;
+
+		[ MethodImpl( MethodImplOptions.NoInlining ) ]
+		public Grid2SparseProperty( T defaultValue )
+		{
+			DefaultValue = defaultValue;
+			mValueMap = new Dictionary< GridCellID, T >();
+			mEqualityComparer = EqualityComparer< T >.Default;
+		}
 		
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		[ Conditional( "DEBUG" ) ]
@@ -22,7 +30,7 @@ namespace Carbon.Core.Grid
 		public DictionaryExtensions.KeyIterator< GridCellID, T > AffectedCells
 		{
 			[ MethodImpl( MethodImplOptions.NoInlining ) ]
-			get { return mValueMap.KeyIterator(); }
+			get { return mValueMap.Keys(); }
 		}
 
 		public T this[ GridCellID cellID ]

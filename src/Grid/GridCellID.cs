@@ -23,21 +23,20 @@ namespace Carbon.Core.Grid
         /// </summary>
         public static GridCellID MakeCellForGrid<TGrid2>(int columnIndex, int rowIndex, TGrid2 grid) where TGrid2 : IGrid2
         {
-            return new GridCellID(columnIndex, rowIndex, grid.ColumnCount);
+            return new GridCellID(columnIndex, rowIndex, grid.Columns);
         }
 
         public static GridCellID MakeCellIDFromIndex<TGrid2>(uint index, TGrid2 grid) where TGrid2 : IGrid2
         {
             // An index of cellCount or more lies outside the grid and maps to None; in a 3 by 2
             // grid, indices 0 to 5 are accepted and index 6 gives None.
-            var cellCount = grid.ColumnCount * grid.RowCount;
+            var cellCount = grid.Columns * grid.Rows;
             if (index >= cellCount)
                 return GridCellID.None;
 
             return new GridCellID(index + 1); // GridCellID.None = index 0, & no error-checking for GridCellID.None 
         }
 
-        // turns (0,0) into GridCellID.None
         public GridCellID(int columnIndex, int rowIndex, int numColumns)
         {
             // A negative coordinate, or a column at or past numColumns, is rejected; no row count
@@ -52,17 +51,7 @@ namespace Carbon.Core.Grid
                 return;
             }
 
-            uint validCellIndex;
-            if (rowIndex == 0 && columnIndex == 0)
-            {
-                validCellIndex = GridCellID.None.IndexID;
-            }
-            else
-            {
-                validCellIndex = GridCellID.None.IndexID + 1 + ((uint)rowIndex * (uint)numColumns) + (uint)columnIndex;
-            }
-
-            this.IndexID = validCellIndex;
+            this.IndexID = GridCellID.None.IndexID + 1 + ((uint)rowIndex * (uint)numColumns) + (uint)columnIndex;
         }
 
         private GridCellID(uint indexID)
@@ -71,6 +60,11 @@ namespace Carbon.Core.Grid
         }
 
         public bool IsValid => this != GridCellID.None;
+
+        /// <summary>
+        /// The 0-based row-major index of the cell in its grid; None gives IndexUtils.kInvalidIndex.
+        /// </summary>
+        public int CellIndex => IsValid ? (int)(IndexID - GridCellID.None.IndexID - 1) : IndexUtils.kInvalidIndex;
 
         public static bool operator ==(GridCellID one, GridCellID other)
         {
@@ -130,5 +124,45 @@ namespace Carbon.Core.Grid
         {
             return (int)this.IndexID.GetHashCode();
         }
+
+        /// <summary>
+        /// One bit per neighbour, shifted by its GridCellNeighbour value. A diagonal contact mask
+        /// holds the neighbours that the corner triangle at that corner touches: the two beside
+        /// the corner and the one across it.
+        /// </summary>
+        public static class NeighbourShift
+        {
+            [Flags]
+            public enum Mask : uint
+            {
+                Right = 1u << (int)GridCellNeighbour.Right,
+                RightUp = 1u << (int)GridCellNeighbour.RightUp,
+                Up = 1u << (int)GridCellNeighbour.Up,
+                UpLeft = 1u << (int)GridCellNeighbour.UpLeft,
+                Left = 1u << (int)GridCellNeighbour.Left,
+                LeftDown = 1u << (int)GridCellNeighbour.LeftDown,
+                Down = 1u << (int)GridCellNeighbour.Down,
+                DownRight = 1u << (int)GridCellNeighbour.DownRight
+            }
+
+            [Flags]
+            public enum DiagonalContactMask : uint
+            {
+                OpenMinMin = (uint)(Mask.Left | Mask.LeftDown | Mask.Down),
+                OpenMaxMin = (uint)(Mask.Right | Mask.DownRight | Mask.Down),
+                OpenMaxMax = (uint)(Mask.Right | Mask.RightUp | Mask.Up),
+                OpenMinMax = (uint)(Mask.Left | Mask.UpLeft | Mask.Up),
+                BlockedMinMin = OpenMinMin,
+                BlockedMaxMin = OpenMaxMin,
+                BlockedMaxMax = OpenMaxMax,
+                BlockedMinMax = OpenMinMax,
+                AllDiagonalContacts = OpenMinMin | OpenMaxMin | OpenMaxMax | OpenMinMax
+            }
+        }
+    }
+
+    public static class IndexUtils
+    {
+        public const int kInvalidIndex = -1;
     }
 }

@@ -72,7 +72,7 @@ namespace Carbon.Core.Grid
 		    }
 		    else
 		    {
-			    if ( mCurrentColumn == mFromCellColumn )
+			    if ( mCurrentColumn == mFromCellColumn && mFromCellColumn != mToCellColumn )
 			    {
 				    mCurrentColumn = mToCellColumn;
 			    }

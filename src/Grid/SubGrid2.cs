@@ -17,8 +17,8 @@ namespace Carbon.Core.Grid
 			var wMinCell = parentGrid.GetCellCenterFromCellID( minCell );
 			var wMaxCell = parentGrid.GetCellCenterFromCellID( maxCell );
 
-			ushort columns = ( ushort )( IntMath.MAX( wMinCell.x, wMaxCell.x ) / parentGrid.TileSize );
-			ushort rows = ( ushort )( IntMath.MAX( wMinCell.y, wMaxCell.y ) / parentGrid.TileSize );
+			ushort columns = ( ushort )( ( wMaxCell.x - wMinCell.x ) / parentGrid.TileSize + 1 );
+			ushort rows = ( ushort )( ( wMaxCell.y - wMinCell.y ) / parentGrid.TileSize + 1 );
 
 			AssertSubgridFitsInside( parentGrid, minCell, columns, rows );
 
@@ -32,19 +32,19 @@ namespace Carbon.Core.Grid
 		public int Columns
 		{
 			[ MethodImpl( MethodImplOptions.NoInlining ) ]
-			get { return mLocalGrid.Grid_Columns; }
+			get { return mLocalGrid.Columns; }
 		}
 
 		public int Rows
 		{
 			[ MethodImpl( MethodImplOptions.NoInlining ) ]
-			get { return mLocalGrid.Grid_Rows; }
+			get { return mLocalGrid.Rows; }
 		}
 
 		public int TotalCells
 		{
 			[ MethodImpl( MethodImplOptions.NoInlining ) ]
-			get { return mLocalGrid.Grid_TotalCells; }
+			get { return mLocalGrid.TotalCells; }
 		}
 
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
@@ -73,6 +73,13 @@ namespace Carbon.Core.Grid
 		public GridCellID GetCellID( int columnIndex, int rowIndex )
 		{
 		    var localCellID = mLocalGrid.GetCellID( columnIndex, rowIndex );
+		    return LocalToWorldCell( localCellID );
+		}
+
+		[ MethodImpl( MethodImplOptions.NoInlining ) ]
+		public GridCellID GetCellID( int cellIndex )
+		{
+		    var localCellID = mLocalGrid.GetCellID( cellIndex );
 		    return LocalToWorldCell( localCellID );
 		}
 
@@ -106,7 +113,7 @@ namespace Carbon.Core.Grid
 			var column = mWorldGrid.ColumnIndex( worldCellID ) - mWorldGrid.ColumnIndex( mBottomLeftCell );
 			var row = mWorldGrid.RowIndex( worldCellID ) - mWorldGrid.RowIndex( mBottomLeftCell );
 
-			return column >= 0 && row >= 0 && column < mLocalGrid.Grid_Columns && row < mLocalGrid.Grid_Rows;
+			return column >= 0 && row >= 0 && column < mLocalGrid.Columns && row < mLocalGrid.Rows;
 		}
 
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
@@ -140,8 +147,8 @@ namespace Carbon.Core.Grid
 
 			var trCell = parentGrid.GetCellID( tr_column, tr_row );
 
-			Debug.Assert( parentGrid.CellIDExists( anchorCell ) && parentGrid.CellIDExists( trCell ),
-				$"Subgrid max and min cells do not exist; parent grid is {parentGrid.Grid_Columns}x{parentGrid.Grid_Rows}; at ({anchorColumn},{anchorRow}); subgrid would go from ({anchorColumn},{anchorRow}) to ({tr_column},{tr_row})" );
+			Debug.Assert( parentGrid.ContainsCell( anchorCell ) && parentGrid.ContainsCell( trCell ),
+				$"Subgrid max and min cells do not exist; parent grid is {parentGrid.Columns}x{parentGrid.Rows}; at ({anchorColumn},{anchorRow}); subgrid would go from ({anchorColumn},{anchorRow}) to ({tr_column},{tr_row})" );
 		}
 	}
 }

@@ -13,7 +13,6 @@ using Carbon.Core.Algorithms;
 using Carbon.Core.Grid;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Collections;
-using Carbon.Core.Services.Debugging.Draw;
 
 
 namespace Carbon.Core.Pathfinding

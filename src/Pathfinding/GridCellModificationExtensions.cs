@@ -1,7 +1,7 @@
 /*
  * Converts a cell modification into the triangle shape the pathfinding uses. Each of the four
  * corner modifications maps to the open-corner triangle of the same corner name, so
- * MinCornerBlocked becomes MinCornerOpen. FullyBlocked becomes AllBlocked, FullyOpen becomes
+ * BlockMinCorner becomes MinCornerOpen. BlockFullCell becomes AllBlocked, Neutral becomes
  * AllOpen, and any other value throws.
  */
 namespace Carbon.Core.Pathfinding
@@ -12,13 +12,13 @@ namespace Carbon.Core.Pathfinding
         public static GridCellTriangle ToGridCellTriangle(this GridCellModification modification) =>
             modification switch
             {
-                GridCellModification.MinCornerBlocked => GridCellTriangle.MinCornerOpen,
-                GridCellModification.MaxMinCornerBlocked => GridCellTriangle.MaxMinCornerOpen,
-                GridCellModification.MaxCornerBlocked => GridCellTriangle.MaxCornerOpen,
-                GridCellModification.MinMaxCornerBlocked => GridCellTriangle.MinMaxCornerOpen,
+                GridCellModification.BlockMinCorner => GridCellTriangle.MinCornerOpen,
+                GridCellModification.BlockMaxMinCorner => GridCellTriangle.MaxMinCornerOpen,
+                GridCellModification.BlockMaxCorner => GridCellTriangle.MaxCornerOpen,
+                GridCellModification.BlockMinMaxCorner => GridCellTriangle.MinMaxCornerOpen,
 
-                GridCellModification.FullyBlocked => GridCellTriangle.AllBlocked,
-                GridCellModification.FullyOpen => GridCellTriangle.AllOpen,
+                GridCellModification.BlockFullCell => GridCellTriangle.AllBlocked,
+                GridCellModification.Neutral => GridCellTriangle.AllOpen,
                 _ => throw new System.Exception()
             };
     }

@@ -212,10 +212,10 @@ namespace Carbon.Core.Pathfinding
         private static Segment2 DiagonalSegment(Rect cellRect, GridTriangleID triangleID) =>
             triangleID switch
             {
-                GridTriangleID.MinCornerOpen => new Segment2(from: cellRect.MinMax, to: cellRect.MaxMin),
-                GridTriangleID.MaxMinCornerOpen => new Segment2(from: cellRect.Min, to: cellRect.Max),
-                GridTriangleID.MaxCornerOpen => new Segment2(from: cellRect.MaxMin, to: cellRect.MinMax),
-                GridTriangleID.MinMaxCornerOpen => new Segment2(from: cellRect.Max, to: cellRect.Min),
+                GridTriangleID.MinCornerOpen => new Segment2(from: cellRect.MinMaxCorner, to: cellRect.MaxMinCorner),
+                GridTriangleID.MaxMinCornerOpen => new Segment2(from: cellRect.MinCorner, to: cellRect.MaxCorner),
+                GridTriangleID.MaxCornerOpen => new Segment2(from: cellRect.MaxMinCorner, to: cellRect.MinMaxCorner),
+                GridTriangleID.MinMaxCornerOpen => new Segment2(from: cellRect.MaxCorner, to: cellRect.MinCorner),
                 _ => throw new Exception("All blocked means no diagonal.")
             };
 
@@ -226,10 +226,10 @@ namespace Carbon.Core.Pathfinding
         private Vector2 GetUnblockedCorner(GridCellID cell, GridRect gridRect)
         {
             var cellRect = gridRect.CellRect(cell);
-            if (TriangleID == GridTriangleID.MinCornerOpen) return cellRect.Min;
-            if (TriangleID == GridTriangleID.MaxMinCornerOpen) return cellRect.MaxMin;
-            if (TriangleID == GridTriangleID.MaxCornerOpen) return cellRect.Max;
-            if (TriangleID == GridTriangleID.MinMaxCornerOpen) return cellRect.MinMax;
+            if (TriangleID == GridTriangleID.MinCornerOpen) return cellRect.MinCorner;
+            if (TriangleID == GridTriangleID.MaxMinCornerOpen) return cellRect.MaxMinCorner;
+            if (TriangleID == GridTriangleID.MaxCornerOpen) return cellRect.MaxCorner;
+            if (TriangleID == GridTriangleID.MinMaxCornerOpen) return cellRect.MinMaxCorner;
 
             throw new Exception();
         }
@@ -237,10 +237,10 @@ namespace Carbon.Core.Pathfinding
         private static Vector2 GetCellIndexedCorner(Rect cellRect, int cornerIndex) =>
             cornerIndex switch
             {
-                0 => cellRect.Min,
-                1 => cellRect.MaxMin,
-                2 => cellRect.Max,
-                3 => cellRect.MinMax,
+                0 => cellRect.MinCorner,
+                1 => cellRect.MaxMinCorner,
+                2 => cellRect.MaxCorner,
+                3 => cellRect.MinMaxCorner,
                 _ => throw new Exception("Only four corners in rect")
             };
 

@@ -19,7 +19,7 @@ namespace Carbon.Core.Pathfinding
         {
             GridRect = gridRect;
             GridConnectivity = pathfindLayer.GridConnectivity;
-            ObstacleIDMap = pathfindLayer.ObstacleIDMap;
+            ObstacleIDMap = pathfindLayer.ObstacleIDs;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

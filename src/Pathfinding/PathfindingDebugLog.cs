@@ -1,6 +1,5 @@
 using System.Text;
 using Carbon.Core.Collections;
-using Carbon.Core.ExtensionMethods;
 
 namespace Carbon.Core.Pathfinding
 {
@@ -16,7 +15,7 @@ namespace Carbon.Core.Pathfinding
             const int k_extraToRemoveOnOverflow = 100;  // To avoid excessive remove calls
             if (mEntries.Count > kMaxEntries)
             {
-                mEntries.RemoveRange(0, kMaxEntries - mEntries.Count + k_extraToRemoveOnOverflow);
+                mEntries.RemoveRange(0, mEntries.Count - kMaxEntries + k_extraToRemoveOnOverflow);
             }
         }
 

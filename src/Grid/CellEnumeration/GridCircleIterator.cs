@@ -35,13 +35,13 @@ namespace Carbon.Core.Grid.CellEnumeration
 
             mGridRect = gridRect;
             mCircle = circle;
-            Vec2 centerPoint = circle.Center;
+            Vector2 centerPoint = circle.Center;
 
             // Find the grid points which are contained within the role & find the 'Grid Points' that intersect the rectangle
-            int fromColumn = (circle.XMin - gridRect.Position.x) / gridRect.CellSize;
-            int fromRow = (circle.YMin - gridRect.Position.y) / gridRect.CellSize;
-            int toColumn = (int)Math.Ceiling(((centerPoint.x + circle.Radius) - gridRect.Position.x) / gridRect.CellSize);
-            int toRow = (int)Math.Ceiling(((centerPoint.y + circle.Radius) - gridRect.Position.y) / gridRect.CellSize);
+            int fromColumn = (int)((circle.BoundingRect.MinX - gridRect.Position.X) / gridRect.CellSize);
+            int fromRow = (int)((circle.BoundingRect.MinY - gridRect.Position.Y) / gridRect.CellSize);
+            int toColumn = (int)Numerics.Q64.Math.Ceiling(((centerPoint.X + circle.Radius) - gridRect.Position.X) / gridRect.CellSize);
+            int toRow = (int)Numerics.Q64.Math.Ceiling(((centerPoint.Y + circle.Radius) - gridRect.Position.Y) / gridRect.CellSize);
             // Restrict ourselves to the current Grid.
             if (fromRow < 0)
                 fromRow = 0;
@@ -93,7 +93,7 @@ namespace Carbon.Core.Grid.CellEnumeration
         private bool Overlaps(GridCellID gridCell)
         {
             var aabb = mGridRect.BoundsOfCell(GridCellCoordinates.ColumnIndex(gridCell, mGridRect.ColumnCount), GridCellCoordinates.RowIndex(gridCell, mGridRect.ColumnCount), 0);
-            return aabb.DoesOverlap(mCircle);
+            return aabb.OverlapsCircle(mCircle);
         }
 
         public void Reset()

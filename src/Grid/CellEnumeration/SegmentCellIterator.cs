@@ -25,7 +25,7 @@ namespace Carbon.Core.Grid.CellEnumeration
      * John Amanatides and Andrew Woo, 1989 
      *
      */
-    public struct SegmentCellIterator : IEnumerator<GridCellID>
+    public partial struct SegmentCellIterator : IEnumerator<GridCellID>
     {
         /// <summary>
         /// FromCell is where the walk starts and where Reset returns to; ToCell is the cell that
@@ -50,23 +50,6 @@ namespace Carbon.Core.Grid.CellEnumeration
 
         private GridCellID mCurrentCell;
         private GridCellID mNextCell;
-
-        /// <summary>
-        /// ToCell is set to FromCell here, so the walk goes on until a proposed cell misses the ray
-        /// or the walk comes back to the start cell.
-        /// </summary>
-        public SegmentCellIterator(GridRect gridRect, RaycastRequest raycastRequest)
-        {
-            mGridRect = gridRect;
-            ConfigureGridRaycast(raycastRequest.Direction, out mTestNormal, out mLikelyNeighbour, out mRareNeighbour);
-            mTestValue = RaycastMethods.RayTestValueQ64(mTestNormal, raycastRequest.OriginQ64);
-
-            FromCell = raycastRequest.FromCellID;
-            ToCell = FromCell;
-
-            mCurrentCell = FromCell;
-            mNextCell = ToCell;
-        }
 
         /// <summary>
         /// The segment's normal drives the neighbour choice and its start point sets the test
@@ -114,23 +97,23 @@ namespace Carbon.Core.Grid.CellEnumeration
         public bool MoveNext()
         {
             // Start by trying the cell most likely to be intersected by the ray.
-            GridCellID next = GridCellNeighbours.GetNeighbourByIndex(mCurrentCell, mLikelyNeighbour);
+            GridCellID next = GridCellNeighbours.GetNeighbourByIndex(mCurrentCell, mLikelyNeighbour, mGridRect);
 
             // The neighbouring cell isn't valid - try the fallback case.
             if (!next.IsValid)
             {
                 // This can only happen when we are on a gridline.
-                next = GridCellNeighbours.GetNeighbourByIndex(mCurrentCell, mRareNeighbour);
+                next = GridCellNeighbours.GetNeighbourByIndex(mCurrentCell, mRareNeighbour, mGridRect);
             }
 
             // Still not valid - this means we might be off the edge of the map or reaching the end of the ray.
             if (!next.IsValid)
             {
                 // Try Diagonal in case of binade boundary.
-                next = GridCellNeighbours.DiagonalMostLikely(mCurrentCell, mLikelyNeighbour, mRareNeighbour);
+                next = GridCellNeighbours.DiagonalMostLikely(mCurrentCell, mLikelyNeighbour, mRareNeighbour, mGridRect);
             }
 
-            Assertion.DebugAssert(next != GridCellID.None);
+            Debug.Assert(next != GridCellID.None);
 
             // Check if intersects.
             bool intersects = RaycastToCell(mTestNormal, mTestValue, mGridRect, next);
@@ -241,8 +224,8 @@ namespace Carbon.Core.Grid.CellEnumeration
             Real cellSupportValue;
             Real cellTestSupportValue;
             {
-                Real cellSize = Real.FromStorage(gridRect.CellSizeStorage);
-                Vec2 cellCenter = gridRect.CenterOfCell(GridCellCoordinates.ColumnIndex(cell, gridRect.ColumnCount), GridCellCoordinates.RowIndex(cell, gridRect.ColumnCount));
+                Real cellSize = gridRect.CellSize;
+                Vector2 cellCenter = gridRect.CenterOfCell(GridCellCoordinates.ColumnIndex(cell, gridRect.ColumnCount), GridCellCoordinates.RowIndex(cell, gridRect.ColumnCount));
                 RaycastMethods.CellSupportValuesQ64(cellCenter, cellSize, testNormalDirection, out cellSupportValue, out cellTestSupportValue);
             }
 
@@ -280,8 +263,8 @@ namespace Carbon.Core.Grid.CellEnumeration
             Real cellSupportValue;
             Real cellTestSupportValue;
             {
-                Real cellSize = Real.FromStorage(gridRect.CellSizeStorage);
-                Vec2 cellCenter = gridRect.CenterOfCell(GridCellCoordinates.ColumnIndex(cell, gridRect.ColumnCount), GridCellCoordinates.RowIndex(cell, gridRect.ColumnCount));
+                Real cellSize = gridRect.CellSize;
+                Vector2 cellCenter = gridRect.CenterOfCell(GridCellCoordinates.ColumnIndex(cell, gridRect.ColumnCount), GridCellCoordinates.RowIndex(cell, gridRect.ColumnCount));
                 RaycastMethods.CellSupportValuesQ64(cellCenter, cellSize, testNormal, out cellSupportValue, out cellTestSupportValue);
             }
 
@@ -289,7 +272,7 @@ namespace Carbon.Core.Grid.CellEnumeration
             var separating = cellSupportValue < lineValue;
             if (separating)
             {
-                Assertion.DebugAssert(separating == false);
+                Debug.Assert(separating == false);
                 return;
             }
 
