@@ -149,18 +149,18 @@ namespace Carbon.Core.Grid.CellEnumeration
         {
             if (rayDirection.IsASCII8)
             {
-                testNormal = rayDirection == Orientation2.Up || rayDirection == Orientation2.Down ? Orientation2.Up : Orientation2.Right;
-                if (rayDirection == Orientation2.Up)
+                testNormal = rayDirection == Orientation2.LocalLeft || rayDirection == Orientation2.LocalRight ? Orientation2.LocalLeft : Orientation2.LocalForward;
+                if (rayDirection == Orientation2.LocalLeft)
                 {
                     likelyNeighbour = GridCellNeighbour.North;
                     rareNeighbour = GridCellNeighbour.NorthEast;
                 }
-                else if (rayDirection == Orientation2.Right)
+                else if (rayDirection == Orientation2.LocalForward)
                 {
                     likelyNeighbour = GridCellNeighbour.East;
                     rareNeighbour = GridCellNeighbour.NorthEast;
                 }
-                else if (rayDirection == Orientation2.Down)
+                else if (rayDirection == Orientation2.LocalRight)
                 {
                     likelyNeighbour = GridCellNeighbour.South;
                     rareNeighbour = GridCellNeighbour.SouthWest;
@@ -204,7 +204,7 @@ namespace Carbon.Core.Grid.CellEnumeration
                 return;
             }
 
-            testNormal = Orientation2.Up;
+            testNormal = Orientation2.LocalLeft;
             likelyNeighbour = GridCellNeighbour.North;
             rareNeighbour = GridCellNeighbour.East;
         }
@@ -259,7 +259,7 @@ namespace Carbon.Core.Grid.CellEnumeration
         {
             Real lineSupportValue = RaycastMethods.SupportValue(lineNormal, gridRect.Position);
 
-            var testNormal = lineNormal == Orientation2.Up || lineNormal == Orientation2.Down ? Orientation2.Right : Orientation2.Up;
+            var testNormal = lineNormal == Orientation2.LocalLeft || lineNormal == Orientation2.LocalRight ? Orientation2.LocalForward : Orientation2.LocalLeft;
             Real cellSupportValue;
             Real cellTestSupportValue;
             {
