@@ -15,12 +15,6 @@ namespace Carbon.Core
 
         #endregion
 
-        private   bool      mEditable;
-        private   string    mDisplayName;
-        private   string    mCategory;
-        private   string    mDescription;
-        private   bool      mHideNested;
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PropertyMetadataAttribute(bool editable, string displayName, string category, string description)
         {
@@ -29,5 +23,11 @@ namespace Carbon.Core
             mCategory = category;
             mDescription = description;
         }
+
+        private   bool      mEditable;
+        private   string    mDisplayName;
+        private   string    mCategory;
+        private   string    mDescription;
+        private   bool      mHideNested;
     }
 }

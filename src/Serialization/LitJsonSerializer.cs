@@ -5,6 +5,15 @@ namespace Carbon.Core.Serialization
 {
 	public class LitJsonSerializer : SerializerBase
 	{
+		// JsonMapper knows the engine types only through these converters.
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static LitJsonSerializer()
+		{
+			SerializationHelpers.RegisterImportersAndExporters();
+			SerializationHelpers.RegisterFixedPointImportersAndExporters();
+			SerializationHelpers.RegisterChecksumImportersAndExporters();
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public LitJsonSerializer()
 			: this(true, false)
@@ -26,7 +35,9 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override object Serialize(object originalObject)
 		{
-			return LitJson.JsonMapper.ToJson(originalObject);
+			var writer = new LitJson.JsonWriter { PrettyPrint = mPrettyPrint };
+			LitJson.JsonMapper.ToJson(originalObject, writer);
+			return writer.ToString();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -38,7 +49,7 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public object SerializeKeyValuePair(string key, object originalObject)
 		{
-			return LitJson.JsonMapper.ToJson(new KeyValuePair<string, object>(key, originalObject));
+			return Serialize(new KeyValuePair<string, object>(key, originalObject));
 		}
 	}
 }
