@@ -1,11 +1,13 @@
 using System;
 using System.Runtime.CompilerServices;
 
+using Carbon.Core.IO.Streams;
+
 using Real = Carbon.Core.Numerics.Q64.Real;
 
 namespace Carbon.Core.Numerics.Q64
 {
-    public partial struct Orientation2 : IEquatable<Orientation2>
+    public struct Orientation2 : IEquatable<Orientation2>, IBinaryStreamSerializable
     {
         public static Orientation2 LocalForward = FromDirection(new Vector2(Real.One, Real.Zero));
         public static Orientation2 LocalLeft = FromDirection(new Vector2(Real.Zero, Real.One));
@@ -273,6 +275,22 @@ namespace Carbon.Core.Numerics.Q64
         public override int GetHashCode()
         {
             return mVector.GetHashCode();
+        }
+
+        #endregion
+
+        #region Binary Serialization
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Write(BinaryStreamWriter writer)
+        {
+            writer.WriteVector2r(mVector);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Read(BinaryStreamReader reader)
+        {
+            mVector = reader.ReadVector2r();
         }
 
         #endregion
