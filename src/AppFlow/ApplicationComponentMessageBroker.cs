@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 
 using Carbon.Core.Events;
 using Carbon.Core.Extensions;
+using Carbon.Core.Pooling;
 
 namespace Carbon.Core.AppFlow
 {
@@ -28,6 +29,18 @@ namespace Carbon.Core.AppFlow
         
         IEventReceiver IApplicationComponent.Outbox { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mInteriorEventSystem; }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected ApplicationComponentMessageBroker()
+        {
+            mExteriorEventSystem = new AsynchronousEventSystem();
+            mInteriorEventSystem = new AsynchronousEventSystem();
+            mComponents = new List<IApplicationComponent>();
+            mPublishers = new Dictionary<Type, List<Name>>();
+            mSubscribers = new Dictionary<Type, List<Name>>();
+        }
+
+        public abstract void Update();
+
         /// <summary>
         /// Connect a (non-external) application component to this message broker.
         /// The component will be subjected to message broker pump cycles.
@@ -46,6 +59,52 @@ namespace Carbon.Core.AppFlow
         {
             OnDisconnect(component);
             mComponents.RemoveSingle(component);
+        }
+
+        /// <summary>
+        /// Connects the broker itself: the deriving class hooks its handlers to the interior event system.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void Connect() => OnConnect(null);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void Disconnect() => OnDisconnect(null);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void ConnectToReceive<TEvent>(Carbon.Core.Events.EventHandler<TEvent> handler) where TEvent : EventBase
+        {
+            this.mInteriorEventSystem.AddHandler(handler);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void RemoveMessageConnection()
+        {
+            this.mInteriorEventSystem.RemoveAllHandlers();
+        }
+
+        /// <summary>
+        /// Posts a copy to the listeners of the broker's outbox; the caller releases the original.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void SendDirectorMessage(IExternalEvent evt)
+        {
+            this.mInteriorEventSystem.Post(evt.Clone());
+        }
+
+        /// <summary>
+        /// Posts a copy to the layers, which share the interior event system; the caller releases the original.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void SendLayerMessage(IExternalEvent evt)
+        {
+            this.mInteriorEventSystem.Post(evt.Clone());
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected static void ReleaseReference(ref IExternalEvent evt)
+        {
+            ((IReleasable)evt).Release();
+            evt = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -121,6 +180,7 @@ namespace Carbon.Core.AppFlow
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void ProcessReceivedEvents()
         {
+            this.mInteriorEventSystem.ProcessPendingEvents();
             this.mExteriorEventSystem.ProcessPendingEvents();
             foreach (var component in mComponents)
             {

@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
+using Carbon.Core.Assertion;
 using Carbon.Core.Events;
 using Carbon.Core.StateMachine;
+using Carbon.Core.Utility.Logging;
 
 namespace Carbon.Core.AppFlow
 {
@@ -21,11 +23,12 @@ namespace Carbon.Core.AppFlow
         /// For cases where a layer is reliant on another layer's presence. For example, a network layer being active depends on the protocol layer
         /// being present. If a layer's dependency is lost it makes sense to bring the dependee back into a well-defined state.
         /// </summary>
-        public List<LayerDependencyLostDelegate> OnDependencyLostCallback;
+        public event LayerDependencyLostDelegate OnDependencyLost;
 
         ApplicationLayerSystem mLayerSystem;
         IEventSystem mEventSystem;
         Stack<ApplicationLayerSetupTeardownPromise> mPromises;
+        ApplicationLayerStateMachine mStateMachine;
 
         /// <summary>
         /// Whether or not the layer and its internal state is active, i.e. whether the logic is being executed.
@@ -57,7 +60,7 @@ namespace Carbon.Core.AppFlow
         /// <summary>
         /// Type of the currently active state in the internal state machine. Used in unit testing.
         /// </summary>
-        public Type CurrentStateType { [MethodImpl(MethodImplOptions.NoInlining)] get => mStateMachine.Current.GetType(); }
+        public Type CurrentStateType { [MethodImpl(MethodImplOptions.NoInlining)] get => mStateMachine.CurrentState.GetType(); }
 
         public IEventReceiver Inbox { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mEventSystem; }
 
@@ -138,12 +141,12 @@ namespace Carbon.Core.AppFlow
 
             var descriptor = new ApplicationLayerTransitionDescriptor();
 
-            if (!this.mStateMachine.Current.ReadyToTransitionLayer())
+            if (!this.mStateMachine.CurrentApplicationState.ReadyToTransitionLayer())
             {
                 return false;
             }
 
-            this.mStateMachine.Current.PrepareTransitionToLayer(proposedPhase, out descriptor);
+            this.mStateMachine.CurrentApplicationState.PrepareTransitionToLayer(proposedPhase, out descriptor);
 
             var layerBuilder = descriptor.AdvancingLayerBuilder;
             var stateBuilder = descriptor.RetreatingStateBuilder;
@@ -153,8 +156,7 @@ namespace Carbon.Core.AppFlow
                 Debugging.Debug.NotImplemented("Transition from invalid state");
                 return false;
             }
-            
-            layerBuilder.ActiveState = stateBuilder;
+
             this.mLayerSystem.Push(layerBuilder);
 
             return true;
@@ -165,13 +167,13 @@ namespace Carbon.Core.AppFlow
         {
             var descriptor = new ApplicationLayerTransitionDescriptor();
 
-            if (!this.mStateMachine.Current.ReadyToTransitionLayer())
+            if (!this.mStateMachine.CurrentApplicationState.ReadyToTransitionLayer())
             {
                 // For example we might not allow to exit everything until a task has been persisted
                 return false;
             }
 
-            this.mStateMachine.Current.PrepareTransitionToLayer(ApplicationPhase.Unknown, out descriptor);
+            this.mStateMachine.CurrentApplicationState.PrepareTransitionToLayer(ApplicationPhase.Unknown, out descriptor);
 
             var stateBuilder = descriptor.RetreatingStateBuilder;
             if (stateBuilder != null)
@@ -183,6 +185,40 @@ namespace Carbon.Core.AppFlow
 
             return true;
         }
+        #endregion
+
+        #region - Calls of the layer system -
+
+        /// <summary>
+        /// Set up and not yet destroyed: the layer system may open it.
+        /// </summary>
+        public bool IsReady { [MethodImpl(MethodImplOptions.NoInlining)] get => mStateMachine != null; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool UnloadRequested() => mStateMachine.CurrentApplicationState.ReadyToTransitionLayer();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool DestroyRequested() => true;
+
+        /// <summary>
+        /// A request for no phase retreats from this layer; any other phase is advanced to. False when the current state refuses.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool BeginTransition((ApplicationPhase from, ApplicationPhase to) transition)
+        {
+            return transition.to == ApplicationPhase.None ? TryInitiateRetreat() : TryInitiateAdvanceToPhase(transition.to);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Uninitialize() => Teardown();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Destroy()
+        {
+            this.mActive = false;
+            this.mStateMachine = null;
+        }
+
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -212,13 +248,14 @@ namespace Carbon.Core.AppFlow
         protected virtual void OnSetup(ApplicationLayerSystem layerSystem)
         {
             var initialActiveState = CreateInitialState();
-            mStateMachine = new FiniteStateMachine<ApplicationLayerDataBase>(initialActiveState, this.mLayerSystem.SharedData);
+            mStateMachine = new ApplicationLayerStateMachine(this.mLayerSystem.SharedData);
+            mStateMachine.StartFSM(initialActiveState);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnTeardown()
         {
-            mStateMachine.CallExit();
+            mStateMachine.StopFSM();
 
             while (mPromises.Count > 0)
             {
@@ -236,7 +273,7 @@ namespace Carbon.Core.AppFlow
             }
             else
             {
-                mStateMachine.Update();
+                mStateMachine.Tick();
             }
         }
 
@@ -251,10 +288,7 @@ namespace Carbon.Core.AppFlow
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void NotifyLayerDependencyLost()
         {
-            foreach (var callback in OnDependencyLostCallback)
-            {
-                callback.Invoke(this);
-            }
+            OnDependencyLost?.Invoke(this);
         }
 
         /// <summary>
@@ -286,9 +320,109 @@ namespace Carbon.Core.AppFlow
         readonly object mArg;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public ApplicationLayerSetupTeardownPromise(SetupDelegate onSetup, TeardownDelegate onTeardown, object arg)
+        {
+            OnSetup = onSetup;
+            OnTeardown = onTeardown;
+            mArg = arg;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ExecSetup() => OnSetup(mArg);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ExecTeardown() => OnTeardown(mArg);
+    }
+
+    /// <summary>
+    /// Builder for an applayer - Used for now, while the application layers have unique signatures
+    /// If we found a natural pattern later we can revisit, currently the simplest implementation.
+    /// </summary>
+    public delegate ApplicationLayerBase ApplicationLayerBuilder();
+
+    /// <summary>
+    /// Delegate for initializing and returning the ApplicationLayerState for an ApplicationLayer
+    /// </summary>
+    public delegate ApplicationLayerState ApplicationLayerStateBuilder();
+
+    /// <summary>
+    /// Application phases are instances of key application states.
+    /// </summary>
+    public enum ApplicationPhase
+    {
+        None,
+        Unknown,
+        AppCommon,
+        Bootflow,
+        Hub,
+        Mode,
+        Simulation,
+    }
+
+    public interface IApplicationLayerSystem : IApplicationComponent
+    {
+        ApplicationPhase CurrentPhase { get; }
+
+        IApplicationLayer GetLayerForPhase(ApplicationPhase phase);
+
+        TApplicationLayer GetLayerForPhaseTyped<TApplicationLayer>(ApplicationPhase phase) where TApplicationLayer : class, IApplicationLayer;
+    }
+
+    // Runtime variant flavors what type of runtime the game is being executed in
+    public enum RuntimeVariant
+    {
+        Unknown,
+        Game,
+        Tool,
+        SmokeTest,
+        AssetValidator
+    }
+
+    /// <summary>
+    /// The entry point layer of application flow, providing the top
+    /// level state and services and the basis that all other
+    /// application layers are built upon.
+    /// </summary>
+    public interface IAppCommonLayer : IApplicationLayer
+    {
+        Services.ServiceContext GlobalServices { get; }
+
+        RuntimeVariant Runtime { get; }
+    }
+
+    /// <summary>
+    /// Entry point with global scope above the bootflow layer. Will
+    /// apply towards things of the hub and mode layer both. No simulation layer information is
+    /// present at this level.
+    /// </summary>
+    public interface IHubLayer : IApplicationLayer
+    {
+        Services.ServiceContext HubServices { get; }
+    }
+
+    /// <summary>
+    /// The mode layer is an entry point linking purely to GameModeConfigs and not otherwise a
+    /// specific game mode. It is a layer that is scoped over the largest area of the state machine
+    /// tree not to be actively replaced (unless the tree is shut down, In which case the mode layer
+    /// will be destroyed).
+    ///
+    /// The mode layer can house non-gameplay UI, global non-gameplay, but persistent, data, and should
+    /// serve as the "main menu" / root of the application not otherwise related to the SimLayer.
+    /// </summary>
+    public interface IModeLayer : IApplicationLayer
+    {
+        Name ModeVariant { get; }
+        Name ModeSubVariant { get; }
+
+        Services.ServiceContext ModeServices { get; }
+    }
+
+    /// <summary>
+    /// Entry point with the simulation layer.
+    /// </summary>
+    public interface ISimulationLayer : IApplicationLayer
+    {
+        Services.ServiceContext SimServices { get; }
+        Services.ServiceContext PresServices { get; }
     }
 }

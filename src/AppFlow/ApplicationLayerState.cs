@@ -26,6 +26,17 @@ namespace Carbon.Core.AppFlow
 
         readonly StateFlags mFlags;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected ApplicationLayerState(StateFlags flags = StateFlags.None)
+        {
+            mFlags = flags;
+        }
+
+        /// <summary>
+        /// The layer that runs this state: its event system is the state's inbox and outbox.
+        /// </summary>
+        protected ApplicationLayerBase Ladder { [MethodImpl(MethodImplOptions.NoInlining)] get => CommonData?.ParentLayer; }
+
         public bool SupportsLayerAdvance { [MethodImpl(MethodImplOptions.NoInlining)] get => (mFlags & StateFlags.LayerAdvance) != 0; }
 
         public bool SupportsLayerRetreat { [MethodImpl(MethodImplOptions.NoInlining)] get => (mFlags & StateFlags.LayerRetreat) != 0; }
@@ -35,7 +46,7 @@ namespace Carbon.Core.AppFlow
         public IEventReceiver Inbox {[MethodImpl(MethodImplOptions.NoInlining)] get => Ladder.Inbox; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void PostEvent(EventBase evt) => Outbox?.Send(evt);
+        protected void PostEvent(EventBase evt) => Outbox?.Post(evt);
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Interrupt() => OnInterrupt();
@@ -80,6 +91,15 @@ namespace Carbon.Core.AppFlow
         protected virtual bool CanAdvanceTo(ApplicationPhase proposedLayer)
         {
             return false;
+        }
+
+        /// <summary>
+        /// Builds the layer of the phase that <see cref="CanAdvanceTo"/> allowed.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected virtual void OnTransitionToLayer(ApplicationPhase phase, out ApplicationLayerBuilder advancingLayerBuilder)
+        {
+            advancingLayerBuilder = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -20,7 +20,7 @@ namespace Carbon.Core.AppFlow
 
         /// <inheritdoc />
         public ApplicationLayerStateMachine(ApplicationLayerDataBase data, ServiceContext autoBinder = null)
-            : base(data, ConfigurationFlags.AllowsProtectedTransitions)
+            : base(data, ConfigurationFlags.AllowsExternalTransitions | ConfigurationFlags.AllowsProtectedTransitions)
         {
             mAutoBinder = autoBinder;
         }

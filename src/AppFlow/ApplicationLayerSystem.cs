@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Carbon.Core.AppFlow.Events;
 using Carbon.Core.Debugger;
 using Carbon.Core.Events;
+using IMessageEvent = Carbon.Core.Events.IExternalEvent;
 
 namespace Carbon.Core.AppFlow
 {
@@ -58,6 +59,11 @@ namespace Carbon.Core.AppFlow
         private LayerContext mOpeningLayer = new LayerContext(ApplicationPhase.None, null);
         private LayerContext mClosingLayer = new LayerContext(ApplicationPhase.None, null);
         private ApplicationLayerBase mDisruptedLayer;
+
+        /// <summary>
+        /// The data that the states of every layer share; set before <see cref="Start"/>.
+        /// </summary>
+        public ApplicationLayerDataBase SharedData { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 
         ApplicationPhase IApplicationLayerSystem.CurrentPhase
         {
@@ -120,6 +126,36 @@ namespace Carbon.Core.AppFlow
         public void Start(AppCommonCreateDelegate createCb)
         {
             Connect();
+
+            ApplicationLayerBase layer = createCb();
+            layer.Setup(this, InteriorEventSystem);
+            mOpeningLayer = new LayerContext(layer.Phase, layer);
+        }
+
+        /// <summary>
+        /// Builds and sets up the layer that a state advances to; it opens once the transition-ready message is received.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Push(ApplicationLayerBuilder layerBuilder)
+        {
+            ApplicationLayerBase layer = layerBuilder();
+            layer.Setup(this, InteriorEventSystem);
+
+            IMessageEvent msgEvent = ApplicationLayerTransitionReadyEvent.GetEvent(layer);
+            SendLayerMessage(msgEvent);
+            ReleaseReference(ref msgEvent);
+        }
+
+        /// <summary>
+        /// Tears down the current layer (and so many more) that a state retreats from.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Pop(int count)
+        {
+            while (count-- > 0)
+            {
+                PopLayerContext(out var poppedContext);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -154,10 +190,11 @@ namespace Carbon.Core.AppFlow
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Update()
+        public override void Update()
         {
             using (var block = HighPrecisionBlockTimer.EnterClosedBlock(kTickLengthWarningThreshold, mUpdateWarningDelegate))
             {
+                ProcessReceivedEvents();
                 ProcessPendingLayerRequest();
                 ProcessPendingLayerClosing();
                 ProcessPendingLayerOpening();
@@ -189,10 +226,8 @@ namespace Carbon.Core.AppFlow
                 ApplicationPhase requestedPhase = mPhaseRequestQueue.Dequeue();
                 ApplicationPhase currentPhase = mCurrentLayer.Phase;
 
-                if (ValidateLayerTransitionRequest(currentPhase, requestedPhase) && mCurrentLayer.Layer.UnloadRequested())
+                if (ValidateLayerTransitionRequest(currentPhase, requestedPhase) && mCurrentLayer.Layer.UnloadRequested() && mCurrentLayer.Layer.BeginTransition((currentPhase, requestedPhase)))
                 {
-                    mCurrentLayer.Layer.BeginTransition((currentPhase, requestedPhase));
-
                     IMessageEvent msgEvent = ApplicationPhaseChangeResponseEvent.GetEvent(requestedPhase, true);
 
                     SendDirectorMessage(msgEvent);
@@ -243,7 +278,7 @@ namespace Carbon.Core.AppFlow
                             }
                             else
                             {
-                                closedContext = mCurrentLayer;
+                                closedContext = mClosingLayer;
                             }
 
                             if (closedContext.Layer != null)
@@ -290,7 +325,7 @@ namespace Carbon.Core.AppFlow
                     {
                         PushLayerContext(mOpeningLayer);
 
-                        IMessageEvent changedMsgEvent = ApplicationPhaseChangedEvent.GetEvent(mOpeningLayer.Phase, mCurrentLayer.Phase, false);
+                        IMessageEvent changedMsgEvent = ApplicationPhaseChangedEvent.GetEvent(mClosingLayer.Phase, mCurrentLayer.Phase, false);
                         
                         SendDirectorMessage(changedMsgEvent);
                         

@@ -24,5 +24,10 @@ namespace Carbon.Core.AppFlow
     /// </summary>
     void Connect(IApplicationComponent component);
     void Disconnect(IApplicationComponent component);
+
+    /// <summary>
+    /// One pump cycle of the component, given by the message broker it is connected to.
+    /// </summary>
+    void Update();
   }
 }

@@ -22,7 +22,7 @@ namespace Carbon.Core.AppFlow.Events
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ApplicationFocusChangedEvent GetEvent(bool focused)
         {
-            ApplicationFocusChangedEvent evt = Get();
+            ApplicationFocusChangedEvent evt = Reserve();
 
             evt.Focused = focused;
 

@@ -18,7 +18,7 @@ namespace Carbon.Core.AppFlow.Events
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ApplicationLayerTransitionReadyEvent GetEvent(ApplicationLayerBase newLayer)
         {
-            ApplicationLayerTransitionReadyEvent evt = Get();
+            ApplicationLayerTransitionReadyEvent evt = Reserve();
 
             evt.NewLayer = newLayer;
 

@@ -29,7 +29,7 @@ namespace Carbon.Core.AppFlow.Events
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ApplicationPhaseChangeEvent GetEvent(ApplicationPhase desiredPhase)
         {
-            ApplicationPhaseChangeEvent evt = Get();
+            ApplicationPhaseChangeEvent evt = Reserve();
 
             evt.DesiredPhase = desiredPhase;
 

@@ -36,7 +36,7 @@ namespace Carbon.Core.AppFlow.Events
         public static ApplicationPhaseChangeResponseEvent GetEvent(ApplicationPhase requestedPhase,
             bool requestAccepted)
         {
-            ApplicationPhaseChangeResponseEvent evt = Get();
+            ApplicationPhaseChangeResponseEvent evt = Reserve();
 
             evt.RequestedPhase = requestedPhase;
             evt.RequestAccepted = requestAccepted;

@@ -52,7 +52,7 @@ namespace Carbon.Core.AppFlow.Events
         public static ApplicationPhaseChangedEvent GetEvent(ApplicationPhase oldPhase, ApplicationPhase newPhase,
             bool errorEncoutered)
         {
-            ApplicationPhaseChangedEvent evt = Get();
+            ApplicationPhaseChangedEvent evt = Reserve();
 
             evt.OldPhase = oldPhase;
             evt.NewPhase = newPhase;

@@ -16,7 +16,7 @@ namespace Carbon.Core.AppFlow.Events
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ApplicationPhaseClosingEvent GetEvent()
         {
-            ApplicationPhaseClosingEvent evt = Get();
+            ApplicationPhaseClosingEvent evt = Reserve();
 
             return evt;
         }

@@ -16,7 +16,7 @@ namespace Carbon.Core.AppFlow.Events
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ApplicationPhaseExitEvent GetEvent()
         {
-            ApplicationPhaseExitEvent evt = Get();
+            ApplicationPhaseExitEvent evt = Reserve();
 
             return evt;
         }
