@@ -41,6 +41,9 @@ namespace Carbon.Core
                 }
                 else
                 {
+                    // A backslash that starts no "\n" stays.
+                    if (lastCharBackSlash)
+                        sStringBuilder.Append('\\');
                     sStringBuilder.Append(character);
                     lastCharBackSlash = false;
                 }

@@ -35,6 +35,12 @@ namespace Carbon.Core.Tests.Serialization
         }
 
         [Fact]
+        public void ConvertUnixLineEndingsKeepsOtherBackslashes()
+        {
+            Assert.Equal("a\r\nb\\x", EscapeCharacterHelper.ConvertUnixLineEndings("a\\nb\\x"));
+        }
+
+        [Fact]
         public void CaseInsensitiveComparerMatchesKeysOfAnyCase()
         {
             var map = new Dictionary<string, int>(CaseInsensitiveStringComparer.Comparer) { { "Key", 1 } };
