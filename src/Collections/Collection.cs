@@ -94,6 +94,87 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 
 	private int mSize;
 
+	private readonly bool mFixedCapacity;
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public Collection()
+		: this(kDefaultCapacity)
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public Collection(int capacity, bool fixedCapacity = false)
+	{
+		mItems = capacity > 0 ? new T[capacity] : EmptyArray<T>.Empty;
+		mFixedCapacity = fixedCapacity;
+	}
+
+	/// <summary> The backing array; only the first Count entries are in use. </summary>
+	public T[] InternalArray
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return mItems;
+		}
+	}
+
+	public bool Empty
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		get
+		{
+			return mSize == 0;
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public bool IsEmpty()
+	{
+		return mSize == 0;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Append(T item)
+	{
+		Add(item);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Append(IEnumerable<T> items)
+	{
+		AddRange(items);
+	}
+
+	/// <summary> Adds room for amount more items. </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Grow(int amount)
+	{
+		EnsureCapacity(mItems.Length + amount);
+	}
+
+	/// <summary> Removes the item at index, keeping the order of the rest (WeightedRandomShuffle's history is a queue). </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void RemoveAtFast(int index)
+	{
+		RemoveAt(index);
+	}
+
+	/// <summary> Removes item by moving the last item into its place; the order is not kept. </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public bool RemoveSwapOut(T item)
+	{
+		int num = IndexOf(item);
+		if (num == -1)
+		{
+			return false;
+		}
+		mSize--;
+		mItems[num] = mItems[mSize];
+		mItems[mSize] = default(T);
+		return true;
+	}
+
 	public virtual T[] Items
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -223,7 +304,7 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		{
 			return;
 		}
-		if (mInternalItems == EmptyArray<T>.Empty)
+		if (mInternalItems == EmptyArray<T>.Empty && !mFixedCapacity)
 		{
 			InitializeCapacity(length);
 			Array.Copy(items, mItems, length);
@@ -350,6 +431,12 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	public int IndexOf(T item)
 	{
 		return Array.IndexOf(mItems, item, 0, mSize);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public int IndexOf(Predicate<T> match)
+	{
+		return Array.FindIndex(mItems, 0, mSize, match);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -770,10 +857,14 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void EnsureCapacity(int requiredCapacity)
+	public void EnsureCapacity(int requiredCapacity)
 	{
 		if (requiredCapacity > mItems.Length)
 		{
+			if (mFixedCapacity)
+			{
+				throw new InvalidOperationException("The collection has a fixed capacity and cannot grow!");
+			}
 			if (mItems.Length == 0)
 			{
 				InitializeCapacity(requiredCapacity);

@@ -7,7 +7,7 @@ using LitJson;
 
 namespace Carbon.Core.Serialization
 {
-	public static class SerializationHelpers
+	public static partial class SerializationHelpers
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void RegisterImportersAndExporters()
@@ -26,13 +26,8 @@ namespace Carbon.Core.Serialization
 			ImportUtility.RegisterImporter<uint, BoolArray64>(ImportBoolArray64FromJSON);
 			ImportUtility.RegisterImporter<long, BoolArray64>(ImportBoolArray64FromJSON);
 			ImportUtility.RegisterImporter<string, BoolArray128>(ImportBoolArray128FromJSON);
-		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void RegisterEntityImportersAndExporters<TEntity>() where TEntity : EntityType
-		{
-			ExportUtility.RegisterExporter<Entity<TEntity>>(ExportEntityToJSON);
-			ImportUtility.RegisterImporter<int, Entity<TEntity>>(ImportEntityFromJSON<TEntity>);
+			ExportUtility.RegisterJsonIgnoreExporters(typeof(SerializationHelpers).Assembly);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -75,7 +70,8 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static BoolArray64 ImportBoolArray64FromJSON(int flags)
 		{
-			return new BoolArray64((uint)flags);
+			// A long written by the exporter reads back as an int when it fits, sign included.
+			return new BoolArray64((ulong)(long)flags);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static BoolArray64 ImportBoolArray64FromJSON(uint flags)
@@ -102,22 +98,6 @@ namespace Carbon.Core.Serialization
 				: 0UL;
 			var lowFlags = ulong.Parse(flags.Substring(splitIndex), System.Globalization.NumberStyles.HexNumber);
 			return new BoolArray128(lowFlags, highFlags);
-		}
-
-		#endregion
-
-		#region Entities
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static void ExportEntityToJSON<TEntity>(Entity<TEntity> entity, JsonWriter writer) where TEntity : EntityType
-		{
-			writer.Write(entity.Reference);
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static Entity<TEntity> ImportEntityFromJSON<TEntity>(int entityReference) where TEntity : EntityType
-		{
-			return entityReference;
 		}
 
 		#endregion
@@ -150,10 +130,9 @@ namespace Carbon.Core.Serialization
 		private static void ExportOrientation2ToJSON(Orientation2 obj, JsonWriter writer)
 		{
 			writer.WriteObjectStart();
-			writer.WritePropertyName("S");
-			ExportFixed64ToJSON(obj.S, writer);
-			writer.WritePropertyName("C");
-			ExportFixed64ToJSON(obj.C, writer);
+			// The reader maps keys to members, so the unit vector goes under the name of the one it can set.
+			writer.WritePropertyName("RawForward");
+			ExportVector2rToJSON(obj.RawForward, writer);
 			writer.WriteObjectEnd();
 		}
 

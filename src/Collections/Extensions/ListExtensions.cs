@@ -78,6 +78,13 @@ namespace Carbon.Core.Collections.Extensions
 
         #endregion
 
+        /// <summary> Removes the first occurrence of item; false when the list does not hold it. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool RemoveSingle<T>(this List<T> source, T item)
+        {
+            return source.Remove(item);
+        }
+
         #region Individual optimizations for unrolled loops of Contains
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -140,7 +147,7 @@ namespace Carbon.Core.Collections.Extensions
         {
             if (fillCount < 0)
             {
-                fillCount = source.Items.Length;
+                fillCount = source.InternalArray.Length;
             }
             else if (fillCount < source.Count)
             {
@@ -176,7 +183,7 @@ namespace Carbon.Core.Collections.Extensions
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Shuffle<TValue>(this Collection<TValue> source, System.Random rand)
         {
-            var items = source.Items;
+            var items = source.InternalArray;
             int size = source.Count;
             for (int i = size - 1; i >= 0; --i)
             {
@@ -190,11 +197,11 @@ namespace Carbon.Core.Collections.Extensions
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Shuffle<TValue>(this Collection<TValue> source, Numerics.Q64.Random rand)
         {
-            var items = source.Items;
+            var items = source.InternalArray;
             int size = source.Count;
             for (int i = size - 1; i >= 0; --i)
             {
-                int randomIndex = rand.NextInRange(0, i + 1);
+                int randomIndex = rand.Next(0, i + 1);
                 var tempValue = items[randomIndex];
                 items[randomIndex] = items[i];
                 items[i] = tempValue;

@@ -12,6 +12,18 @@ namespace Carbon.Core.Numerics.Graph
         private readonly IGraphComparer<TVertexType>            mGraphComparer;
 
 	    [MethodImpl(MethodImplOptions.NoInlining)]
+	    public Graph() : this(null)
+        {
+        }
+
+	    [MethodImpl(MethodImplOptions.NoInlining)]
+	    public Graph(IGraphComparer<TVertexType> graphComparer)
+        {
+            mGraphComparer = graphComparer;
+            mVertexPool = new StackPool<GraphVertex<TVertexType>>(GraphConfig.kExpectedMaxGraphSize, GraphConfig.kGraphGrowthSize);
+        }
+
+	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void Initialize()
         {
         }
@@ -39,7 +51,7 @@ namespace Carbon.Core.Numerics.Graph
 	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void AddVertex(TVertexType vertexData)
         {
-            GraphVertex<TVertexType> newVertex = mVertexPool.Allocate();
+            GraphVertex<TVertexType> newVertex = mVertexPool.Reserve();
             newVertex.Data = vertexData;
 
             FindEdges(newVertex);
@@ -61,15 +73,6 @@ namespace Carbon.Core.Numerics.Graph
     }
 
     /// <summary>
-    /// Base class for graph construction comparison. Only provides a single \"Compare\" function, which will establish a vertex connection if returns true
-    /// </summary>
-    /// <typeparam name="TVertexType"></typeparam>
-    public interface IGraphComparer<TVertexType>
-    {
-        bool Compare(TVertexType fromVertex, TVertexType toVertex);
-    }
-
-    /// <summary>
     /// Graph comparer which will create connections if two vertices are closer together than a specific threshold. Threshold can use any measure of distance
     /// since a comparison delegate provides the comaprison to threshold
     /// </summary>
@@ -81,6 +84,13 @@ namespace Carbon.Core.Numerics.Graph
 
         public delegate bool ThresholdDelegate(TVertexType fromVertex, TVertexType toVertex, TCompareType measure);
         private readonly ThresholdDelegate mDelegate;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GraphThresholdComparer(ThresholdDelegate thresholdDelegate, TCompareType compareThreshold)
+        {
+            mDelegate = thresholdDelegate;
+            CompareThreshold = compareThreshold;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Compare(TVertexType fromVertex, TVertexType toVertex)
@@ -99,7 +109,8 @@ namespace Carbon.Core.Numerics.Graph
         private readonly System.Collections.Generic.Dictionary<GraphVertex<TVertexType>, int>   mCliqueMap = new System.Collections.Generic.Dictionary<GraphVertex<TVertexType>, int>();
         private readonly Collection< GraphVertex<TVertexType> >                                 mVertexScratchPad = new Collection< GraphVertex<TVertexType> >();
         private readonly Collection< GraphVertex<TVertexType> >                                 mNeighboursScratchPad = new Collection< GraphVertex<TVertexType> >();
-        private readonly StackPool<Collection<GraphVertex<TVertexType>>>                        mVertexCollectionPool;
+        private readonly StackPool<Collection<GraphVertex<TVertexType>>>                        mVertexCollectionPool =
+            new StackPool<Collection<GraphVertex<TVertexType>>>(GraphConfig.kGraphGrowthSize, GraphConfig.kGraphGrowthSize);
 
 	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void Initialize()
@@ -124,8 +135,8 @@ namespace Carbon.Core.Numerics.Graph
 	    [MethodImpl(MethodImplOptions.NoInlining)]
 	    public void GetMaximumCliqueForGraph(Graph<TVertexType> graph, Collection<TVertexType> maxClique, int cliqueLimit)
         {
-            Collection<GraphVertex<TVertexType>> totalSubgraph = mVertexCollectionPool.Allocate();
-            Collection< GraphVertex<TVertexType> > currentSubgraph = mVertexCollectionPool.Allocate();
+            Collection<GraphVertex<TVertexType>> totalSubgraph = mVertexCollectionPool.Reserve();
+            Collection< GraphVertex<TVertexType> > currentSubgraph = mVertexCollectionPool.Reserve();
             currentSubgraph.AddRange(graph.Vertices);
             maxClique.Clear();
 
@@ -170,7 +181,7 @@ namespace Carbon.Core.Numerics.Graph
                 foundLarger = true;
             }
 
-            Collection<GraphVertex<TVertexType>> neighbours = mVertexCollectionPool.Allocate();
+            Collection<GraphVertex<TVertexType>> neighbours = mVertexCollectionPool.Reserve();
             GraphVertex<TVertexType> currentVertex;
 
             mCliqueMap.Clear();

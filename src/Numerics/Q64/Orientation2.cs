@@ -13,6 +13,10 @@ namespace Carbon.Core.Numerics.Q64
         public static Orientation2 LocalLeft = FromDirection(new Vector2(Real.Zero, Real.One));
         public static Orientation2 LocalBack = FromDirection(new Vector2(-Real.One, Real.Zero));
         public static Orientation2 LocalRight = FromDirection(new Vector2(Real.Zero, -Real.One));
+        public static readonly Orientation2 UpRight = FromDirection(new Vector2(Real.One, Real.One));
+        public static readonly Orientation2 UpLeft = FromDirection(new Vector2(-Real.One, Real.One));
+        public static readonly Orientation2 DownRight = FromDirection(new Vector2(Real.One, -Real.One));
+        public static readonly Orientation2 DownLeft = FromDirection(new Vector2(-Real.One, -Real.One));
 
         /// <summary>
         /// A normalized direction vector.
@@ -25,6 +29,15 @@ namespace Carbon.Core.Numerics.Q64
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => mVector != Vector2.Zero;
+        }
+
+        /// <summary>
+        /// True for the axis directions.
+        /// </summary>
+        public bool IsASCII8
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mVector.X == Real.Zero || mVector.Y == Real.Zero;
         }
 
         #endregion
@@ -100,7 +113,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static Vector2 NormalizeAndValidateVector(Vector2 directionVector)
         {
-            var magnitude = directionVector.Magnitude;
+            var magnitude = directionVector.Length;
 
             Vector2 normalized = directionVector / magnitude;
 
@@ -115,13 +128,13 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Orientation2 RotatedBy(Real angleRadians)
         {
-            return FromDirection(Forward * Real.Cos(angleRadians) + Left * Real.Sin(angleRadians));
+            return FromDirection(Forward * Math.Cos(angleRadians) + Left * Math.Sin(angleRadians));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real AngleTo(Orientation2 other)
         {
-            return Real.ACos(Vector2.Dot(Forward, other.Forward));
+            return Math.Acos(Forward.Dot(other.Forward));
         }
 
         public Vector2 RawForward
@@ -137,6 +150,21 @@ namespace Carbon.Core.Numerics.Q64
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => mVector;
+        }
+
+        /// <summary>
+        /// Sine and cosine of the orientation's angle: the components of the forward vector.
+        /// </summary>
+        public Real S
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mVector.Y;
+        }
+
+        public Real C
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get => mVector.X;
         }
 
         public Vector2 Back
@@ -161,7 +189,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Real SupportValue(Vector2 atPoint)
         {
-            return Vector2.Dot(mVector, atPoint);
+            return mVector.Dot(atPoint);
         }
 
         #endregion
@@ -214,7 +242,8 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Vector2 operator *(Orientation2 orientation, Vector2 vector)
         {
-            return orientation.mVector * vector;
+            Vector2 v = orientation.mVector;
+            return new Vector2(v.X * vector.X - v.Y * vector.Y, v.Y * vector.X + v.X * vector.Y);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -255,13 +284,13 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Write(BinaryStreamWriter writer)
         {
-            writer.Write(mVector);
+            writer.WriteVector2r(mVector);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Read(BinaryStreamReader reader)
         {
-            reader.Read(out mVector);
+            mVector = reader.ReadVector2r();
         }
 
         #endregion
