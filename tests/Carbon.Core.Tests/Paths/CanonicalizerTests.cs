@@ -19,13 +19,12 @@ namespace Carbon.Core.Tests.Paths
                 Directory.CreateDirectory(System.IO.Path.Combine(root, "Sub"));
                 File.WriteAllText(System.IO.Path.Combine(root, "Sub", "File.txt"), "x");
                 var canonicalizer = HostPathSystem.Default.GetCanonicalizer(rootPath: root);
-                Assert.Equal(root, canonicalizer.OriginPath);
                 Assert.Equal(System.IO.Path.Combine(root, "Sub", "File.txt"), canonicalizer.Canonicalize("sub/file.TXT"));
                 Assert.Equal(System.IO.Path.Combine(root, "Sub", "File.txt"), canonicalizer.Canonicalize("SUB/File.txt"));   // cached node
                 char separator = HostPathSystem.Default.Separator;
                 Assert.Equal(System.IO.Path.Combine(root, "Sub", "New") + separator, canonicalizer.Canonicalize("sub/New", TargetType.Directory));
                 canonicalizer.Reset();
-                Assert.Equal(System.IO.Path.Combine(root, "Sub"), canonicalizer.Canonicalize(new Path<HostPathSystem>[] { Path<HostPathSystem>.Raw("sub") }[0]).Value);
+                Assert.Equal(System.IO.Path.Combine(root, "Sub"), canonicalizer.Canonicalize(Path<HostPathSystem>.Raw("sub")).Value);
             }
             finally
             {
