@@ -8,6 +8,7 @@
  */
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
+using Carbon.Core.Threading;
 
 namespace Carbon.Core.Entities
 {
@@ -17,7 +18,7 @@ namespace Carbon.Core.Entities
         public static bool IsValid<TEntity>(this Entity<TEntity> entity)
             where TEntity : EntityType
         {
-            return false;
+            return EntitySystem<TEntity>.Instance.IsValid(entity);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -25,7 +26,8 @@ namespace Carbon.Core.Entities
             where TEntity : EntityType
             where TComponent : class
         {
-            return default;
+            EntitySystem<TEntity>.Instance.Affinity.Validate();
+            return GetComponentNoAffinityCheck(entity, componentID);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -33,14 +35,14 @@ namespace Carbon.Core.Entities
             where TEntity : EntityType
             where TComponent : class
         {
-            return default;
+            return EntitySystem<TEntity>.Instance.Components[entity.Index * EntitySystem<TEntity>.kMaxComponentCount + componentID.ComponentIndex] as TComponent;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ComponentIterator GetComponents<TEntity>(this Entity<TEntity> entity)
             where TEntity : EntityType
         {
-            return default;
+            return new ComponentIterator(entity.SlotData.ComponentFlags, EntitySystem<TEntity>.Instance.Components, entity.Index * EntitySystem<TEntity>.kMaxComponentCount);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -48,7 +50,7 @@ namespace Carbon.Core.Entities
             where TEntity : EntityType
             where TComponent : class
         {
-            return default;
+            return entity.SlotData.ComponentFlags[componentID.ComponentIndex];
         }
 
         /// <summary>
@@ -60,7 +62,11 @@ namespace Carbon.Core.Entities
             where TEntity : EntityType
             where TComponent : class
         {
-            
+            var system = EntitySystem<TEntity>.Instance;
+            var had = system.Slots[entity.Index].ComponentFlags;
+            system.Components[entity.Index * EntitySystem<TEntity>.kMaxComponentCount + componentID.ComponentIndex] = component;
+            system.Slots[entity.Index].ComponentFlags[componentID.ComponentIndex] = true;
+            EntitySystemLog<TEntity>.LogComponentAdd(entity, componentID, had, system.Slots[entity.Index].ComponentFlags);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -68,7 +74,11 @@ namespace Carbon.Core.Entities
             where TEntity : EntityType
             where TComponent : class
         {
-            
+            var system = EntitySystem<TEntity>.Instance;
+            var had = system.Slots[entity.Index].ComponentFlags;
+            system.Components[entity.Index * EntitySystem<TEntity>.kMaxComponentCount + componentID.ComponentIndex] = null;
+            system.Slots[entity.Index].ComponentFlags[componentID.ComponentIndex] = false;
+            EntitySystemLog<TEntity>.LogComponentRemove(entity, componentID, had, system.Slots[entity.Index].ComponentFlags);
         }
 
         /// <summary>
@@ -79,7 +89,12 @@ namespace Carbon.Core.Entities
         public static int GetChecksum<TEntity>(Collection<Entity<TEntity>> entityCollection)
             where TEntity : EntityType
         {
-            return default;
+            int checksum = 0;
+            foreach (var entity in entityCollection)
+            {
+                checksum = Checksum.Combine(checksum, entity.Reference);
+            }
+            return checksum;
         }
     }
 }

@@ -37,19 +37,16 @@ namespace Carbon.Core.Entities
 			// Create/Truncate text file for writing
 			//
 
-			sWriter = File.CreateText( @"D:\ECSLog_" + typeof(TEntity).Name + ".csv" );
+			sWriter = File.CreateText( EntitySystemLogHelper.GetDefaultPath( "ECSLog_" + typeof(TEntity).Name + ".csv", true ) );
 
 			//
-			// Start with headers in first field
+			// Start with headers, one a column, the entity's taking two
 			//
 
-			sWriter.Write( "Frame" );
-			sWriter.Write( kFieldSeparator );
-			sWriter.Write( kFieldSeparator );
-			sWriter.Write( kFieldSeparator );
-			sWriter.Write( kFieldSeparator );
+			WriteField( "Frame" );
 			WriteField( "Action" );
 			WriteField( "Entity" );
+			WriteField( "Generation" );
 			WriteField( "Types" );
 			WriteField( "Had" );
 			WriteField( "HasNow" );
