@@ -49,6 +49,11 @@ namespace Carbon.Core.Tests.Entities
 
                 Entity<Unit> fromReference = f.Reference;
                 Assert.Equal(f, fromReference);
+                var before = new Collection<Entity<Unit>>();
+                before.Add(e);
+                var after = new Collection<Entity<Unit>>();
+                after.Add(f);
+                Assert.NotEqual(EntityExtensions.GetChecksum(before), EntityExtensions.GetChecksum(after));
             }
             finally
             {
