@@ -88,6 +88,15 @@ namespace Carbon.Core.Tests.Collections
         }
 
         [Fact]
+        public void NamesOfEqualTextAreEqual()
+        {
+            Assert.Equal(new Name("abc"), new Name(new string("abc".ToCharArray())));
+            Assert.NotEqual(new Name("abc"), new Name("abd"));
+            Assert.Equal("abc", new Name("abc").Text);
+            Assert.Equal(Name.Empty, new Name(""));
+        }
+
+        [Fact]
         public void EnumHelperAndEnumeratedArray()
         {
             Assert.Equal("C", EnumHelper.ToString(Colour.C));
