@@ -57,7 +57,7 @@ namespace Carbon.Core
 
   public abstract class ValidatorBase
   {
-    public abstract ValidationResult ValidateIfAble(object context, object obj);
+    public abstract IEnumerable<(string, string)> Validate(object context, object obj);
   }
 
   public class SubsystemException : Exception

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Collections;
 using Carbon.Core.Services;
+using Carbon.Core.Utility;
 using Carbon.Core.Utility.Profiler;
 
 namespace Carbon.Core

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using Carbon.Core.Utility.Logging;
+using Xunit;
+
+namespace Carbon.Core.Tests.Runtime
+{
+    [Collection("Console")]
+    public class DiagnosticsTests
+    {
+        private sealed class TreeValidator : ValidatorBase
+        {
+            public override IEnumerable<(string, string)> Validate(object context, object obj)
+            {
+                if ((string)obj == "bad")
+                    yield return ("Tree", "bad");
+            }
+        }
+
+        [Fact]
+        public void TraceLoggerIndentsNestedScopesOfTracedChannels()
+        {
+            var output = new StringWriter();
+            TextWriter console = Console.Out;
+            var logger = new TraceLogger("load", Log.Channel.Default);
+            Console.SetOut(output);
+            try
+            {
+                logger.OpenScope("ignored").Dispose();
+                TraceLogger.TraceChannel(Log.Channel.Default, true);
+                using (IScopedTraceObject outer = logger.OpenScope("outer"))
+                {
+                    using (IScopedTraceObject inner = logger.OpenScope("inner"))
+                        inner.Trace("{0} items", 3);
+                    outer.Trace("done");
+                }
+            }
+            finally
+            {
+                TraceLogger.TraceChannel(Log.Channel.Default, false);
+                Console.SetOut(console);
+            }
+
+            string[] lines = output.ToString().Split(Environment.NewLine).Where(line => line.StartsWith("[Default]")).ToArray();
+            Assert.Equal(new[] { "[Default]   outer", "[Default]     inner", "[Default]     3 items", "[Default]   done" }, lines);
+            Assert.Null(logger.CurrentScope);
+        }
+
+        [Fact]
+        public void ValidationCountsTestsAndFilesFailuresPerValidator()
+        {
+            var service = new ValidationService();
+            var validator = new TreeValidator();
+            service.AddValidator(validator);
+            var failures = new Dictionary<object, List<ValidationResult>>();
+
+            ValidationBatchResult result = service.BatchValidate(null, new object[] { "good", "bad" }, failures);
+
+            Assert.Equal((1, 2, 1, true), (result.ValidatorsRan, result.TestsRan, result.TestsFailed, result.Error));
+            Assert.StartsWith("==ERROR==: 1 validator(s) ran 2 test(s)", result.Message);
+            Assert.StartsWith("FAILURE: Tree : bad", Assert.Single(failures[validator]).Message);
+            Assert.Same(validator, Assert.Single(service.Validators));
+        }
+    }
+}
