@@ -103,12 +103,19 @@ namespace Carbon.Core.Tests.Runtime
             try
             {
                 var counter = ApplicationMetrics.Create<Counter>("frames", 100);
+                var measure = ApplicationMetrics.Create<Measure>("load", 100);
                 counter.Increment(3);
+                measure.Set(5);
+                measure.Set(9);
                 ApplicationMetrics.Update(250);
+                Assert.Equal((2, 5, 9), (measure.AllTime.SampleCount, measure.AllTime.Min, measure.AllTime.Max));
+                measure.Set(0);
+                ApplicationMetrics.Update(101);
+                Assert.Equal((3, 0, 4), (measure.AllTime.SampleCount, measure.AllTime.Min, measure.AllTime.StepAverage));
 
                 Assert.Equal(3, counter.Total);
                 Assert.Equal(0, counter.CurrentWindowSum);
-                Assert.Single(ApplicationMetrics.Metrics);
+                Assert.Equal(2, System.Linq.Enumerable.Count(ApplicationMetrics.Metrics));
                 counter.Increment();
                 ApplicationMetrics.ResetAll();
                 Assert.Equal(0, counter.Total);
