@@ -77,7 +77,7 @@ namespace Carbon.Core.Pathfinding
         /// <summary>
         /// Runs the same tests as the overload above, in the same order, and also returns a contact
         /// point. The corner test returns the closest segment's From; the side test returns the
-        /// point on that segment nearest the centre, with ties settled by NearestToPolygonCenter.
+        /// point on that segment nearest the centre.
         /// AllBlocked returns true with the zero vector, so closestPoint only carries meaning for
         /// the corner-triangle cases.
         /// </summary>
@@ -109,7 +109,7 @@ namespace Carbon.Core.Pathfinding
 
             if (closestCircleSegment.LeftOf(circle.Center))
             {
-                closestPoint = closestCircleSegment.PointClosestTo(circle.Center, positionDeadlockBehavior: Segment2.ClosestPositionDeadlockBehavior.NearestToPolygonCenter);
+                closestPoint = closestCircleSegment.ClosestPointInSegmentTo(circle.Center);
                 return true;
             }
 
@@ -139,7 +139,7 @@ namespace Carbon.Core.Pathfinding
             }
 
             if (DiagonalSegment(cell, owningGridRect).LeftOf(testPoint))
-                closestPoint = DiagonalSegment(cell, owningGridRect).PointClosestTo(testPoint, positionDeadlockBehavior: Segment2.ClosestPositionDeadlockBehavior.NearestToPolygonCenter);
+                closestPoint = DiagonalSegment(cell, owningGridRect).ClosestPointInSegmentTo(testPoint);
             else
                 closestPoint = testPoint;
 
