@@ -22,7 +22,8 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private ArrayDereferenceConverter()
         {
-
+            OnGetElement = TryGetElement;
+            OnGetElementType = GetElementType;
         }
 
         #endregion
@@ -104,14 +105,13 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool TryGetElement(object elementOwner, string path, out object element)
         {
-            // Only numeric text is accepted. For example, "3" reads index 3 through
-            // Array.GetValue, while "abc" returns false with a null element. The owner is cast to
-            // Array, so an owner that is not an array throws InvalidCastException. An index out of
-            // range throws IndexOutOfRangeException.
+            // Only numeric text is accepted. For example, "3" reads index 3 through the owner's
+            // IList indexer (arrays and lists alike), while "abc" returns false with a null
+            // element. An index out of range throws.
             if (int.TryParse(path, out int index))
             {
-                Array array = (Array)elementOwner;
-                element = array.GetValue(index);
+                IList list = (IList)elementOwner;
+                element = list[index];
                 return true;
             }
 

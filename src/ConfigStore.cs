@@ -28,6 +28,15 @@ namespace Carbon.Core
         private readonly ReaderWriterLockSlim mUnregisteredVarsLock;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public ConfigStore()
+        {
+            mConfigVars = new Dictionary<string, IConfigVar>(kDefaultCapacity);
+            mConfigVarsLock = new ReaderWriterLockSlim();
+            mUnregisteredVarsCache = new Dictionary<string, string>(kDefaultCapacity);
+            mUnregisteredVarsLock = new ReaderWriterLockSlim();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ClearToDefaults()
         {
             mConfigVarsLock.EnterReadLock();
@@ -367,7 +376,7 @@ namespace Carbon.Core
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void GetCategoryAndName(string fullName, out string category, out string name)
+        internal void GetCategoryAndName(string fullName, out string category, out string name)
         {
             var separatorIndex = fullName.LastIndexOfAny(kCategorySeparatorCharacters);
             if (separatorIndex < 0)
@@ -407,6 +416,9 @@ namespace Carbon.Core
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static ConfigStore() { }
+        static ConfigStore()
+        {
+            kCategorySeparatorCharacters = new[] { '.' };
+        }
     }
 }

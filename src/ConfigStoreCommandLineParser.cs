@@ -70,6 +70,10 @@ namespace Carbon.Core
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static ConfigStoreCommandLineParser() { }
+        static ConfigStoreCommandLineParser()
+        {
+            kCommandLinePrefixCharacters = new[] { '-' };
+            kKeyValueSeparator = new[] { '=' };
+        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Carbon.Core.Logging;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Utility;
 using Root = ROOT.Root;
@@ -10,6 +9,10 @@ namespace Carbon.Core
 	public class ConfigBoolVar : ConfigVarBase<bool>
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ConfigBoolVar(string category, string name, bool defaultValue, string description)
+			: base(category, name, defaultValue, description) { }
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override bool Parse(string valueAsString)
 		{
 			return bool.Parse(valueAsString);
@@ -18,6 +21,15 @@ namespace Carbon.Core
 
 	public abstract class ConfigComparableVar<T> : ConfigVarBase<T> where T : IComparable<T>
 	{
+		public readonly T DebugMaxValue;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected ConfigComparableVar(string category, string name, T defaultValue, T debugMaxValue, string description)
+			: base(category, name, defaultValue, description)
+		{
+			DebugMaxValue = debugMaxValue;
+		}
+
 		public override T Value
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -30,13 +42,13 @@ namespace Carbon.Core
 			{
 				// Set the value even though we have a warning that is will be clamped.
 				// It may have no/limited effect, e.g. for min frame rates.
-				if (Default.CompareTo(value) > 0)
+				if (DefaultValue.CompareTo(value) > 0)
 				{
-					Logger.LogWarning(Root.Logs, "The value tried for configVar '{0}' ('{1}') is less than the set minimum value of '{2}'", Identity, value, Default);
+					Logger.LogWarning(Root.Logs, "The value tried for configVar '{0}' ('{1}') is less than the set minimum value of '{2}'", mFullName, value, DefaultValue);
 				}
 				else if (DebugMaxValue.CompareTo(value) < 0)
 				{
-					Logger.LogWarning(Root.Logs, "The value tried for configVar '{0}' ('{1}') is greater than the set maximum value of '{2}'", Identity, value, DebugMaxValue);
+					Logger.LogWarning(Root.Logs, "The value tried for configVar '{0}' ('{1}') is greater than the set maximum value of '{2}'", mFullName, value, DebugMaxValue);
 				}
 
 				base.Value = value;
@@ -47,6 +59,10 @@ namespace Carbon.Core
 	public class ConfigEnumVar<T> : ConfigVarBase<T> where T : IComparable, IFormattable, IConvertible
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ConfigEnumVar(string category, string name, T defaultValue, string description)
+			: base(category, name, defaultValue, description) { }
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override T Parse(string valueAsString)
 		{
 			return (T)Enum.Parse(typeof(T), valueAsString, true);
@@ -55,6 +71,10 @@ namespace Carbon.Core
 
 	public class ConfigFloatVar : ConfigComparableVar<float>
 	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ConfigFloatVar(string category, string name, float defaultValue, float debugMaxValue, string description)
+			: base(category, name, defaultValue, debugMaxValue, description) { }
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override float Parse(string valueAsString)
 		{
@@ -70,6 +90,10 @@ namespace Carbon.Core
 
 	public class ConfigIntVar : ConfigComparableVar<int>
 	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ConfigIntVar(string category, string name, int defaultValue, int debugMaxValue, string description)
+			: base(category, name, defaultValue, debugMaxValue, description) { }
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override int Parse(string valueAsString)
 		{
@@ -87,6 +111,10 @@ namespace Carbon.Core
     public class ConfigRealVar : ConfigComparableVar<Real>
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public ConfigRealVar(string category, string name, Real defaultValue, Real debugMaxValue, string description)
+            : base(category, name, defaultValue, debugMaxValue, description) { }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Real Parse(string valueAsString)
         {
             return Real.Parse(valueAsString);
@@ -101,21 +129,25 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override string GetDefaultValueAsString()
         {
-			return GetValueAsString(Default);
+			return GetValueAsString(DefaultValue);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetValueAsString(Real value)
         {		
-			if(0.0008 < Real.Abs(value) && Real.Abs(value) < 9223372.03)
-				return value.ToStringFixed(8);
+			if(0.0008 < Real.UnsafeDoubleValue(Real.Abs(value)) && Real.UnsafeDoubleValue(Real.Abs(value)) < 9223372.03)
+				return value.ToString("F8", System.Globalization.CultureInfo.InvariantCulture);
 			else
-				return value.ToString("F4");
+				return value.ToString("F4", System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
 	public class ConfigStringVar : ConfigVarBase<string>
 	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ConfigStringVar(string category, string name, string defaultValue, string description)
+			: base(category, name, defaultValue, description) { }
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string GetValueAsString()
 		{
@@ -125,7 +157,7 @@ namespace Carbon.Core
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string GetDefaultValueAsString()
 		{
-			return Default;
+			return DefaultValue;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -20,6 +20,17 @@ namespace Carbon.Core
         protected T mValue;
         public readonly T DefaultValue;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected ConfigVarBase(string category, string name, T defaultValue, string description)
+        {
+            mCategory = category;
+            mName = name;
+            mFullName = category + '.' + name;
+            mDescription = description;
+            DefaultValue = defaultValue;
+            mValue = defaultValue;
+        }
+
         protected abstract T Parse(string stringValue);
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -105,7 +116,10 @@ namespace Carbon.Core
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void OnValueChanged() { }
+        protected void OnValueChanged()
+        {
+            mConfigValueChanged?.Invoke();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static implicit operator T(ConfigVarBase<T> variable)

@@ -8,5 +8,26 @@ namespace Carbon.Core
 
     public GetElementDelegate OnGetElement;
     public GetElementTypeDelegate OnGetElementType;
+
+    private string mPath;
+
+    /// <summary>
+    /// Keeps the bracket text and returns the type of the element it names in the declaration type.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public System.Type GenerateDeclarationTypeFromPath(System.Type declarationType, string path)
+    {
+      mPath = path;
+      return OnGetElementType(declarationType, path);
+    }
+
+    /// <summary>
+    /// Reads the element named by the kept bracket text from its owner.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public void ResolveWithInstance(object elementOwner, object[] args, out object element)
+    {
+      OnGetElement(elementOwner, mPath, out element);
+    }
   }
 }

@@ -1,9 +1,9 @@
 /*
  * Handles a bracketed path segment. During type setup, it asks each converter factory in order for
  * a converter matching the current declaration type. It keeps the first converter whose
- * GenerateDeclarationTypeFromPath completes without throwing. During an instance walk, it forwards
- * the owner and the node name to that converter. The ref declarationType is not reassigned by this
- * node.
+ * GenerateDeclarationTypeFromPath completes without throwing, and passes that converter's element
+ * type on as the next node's declaration type. During an instance walk, it forwards the owner and
+ * the node name to that converter and passes the element on.
  */
 using Carbon.Core.Extensions;
 using System;
@@ -46,7 +46,7 @@ namespace Carbon.Core
                 // returns true.
                 try
                 {
-                    converter.GenerateDeclarationTypeFromPath(declarationType, NodeName);
+                    declarationType = converter.GenerateDeclarationTypeFromPath(declarationType, NodeName);
                     ActiveConverter = converter;
                     break;
                 }
@@ -77,12 +77,14 @@ namespace Carbon.Core
                 asd.SetValue(NodeName, asd.Length - 1);
                 object[] filteredArray = (object[])asd;
 
-                ActiveConverter.ResolveWithInstance(propertyInstance, filteredArray, out nodeOwner);
+                ActiveConverter.ResolveWithInstance(propertyInstance, filteredArray, out propertyInstance);
             }
             else
             {
-                ActiveConverter.ResolveWithInstance(propertyInstance, sWorkingPathDereferenceArray, out nodeOwner);
+                ActiveConverter.ResolveWithInstance(propertyInstance, sWorkingPathDereferenceArray, out propertyInstance);
             }
+
+            nodeOwner = propertyOwner;
 
             // Always returns true, so the path walk never stops at a dereference node.
             return true;

@@ -27,7 +27,8 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private IntDereferenceConverter()
         {
-
+            OnGetElement = TryGetElement;
+            OnGetElementType = GetElementType;
         }
 
         #endregion

@@ -1,8 +1,8 @@
 /*
  * Handles a named path segment. During setup it looks for a public property with the node name,
  * falling back to a public field wrapped by CreateFromField. It then passes that member's type on
- * to the next node. During a walk it reads the member from the owner and writes the same value
- * straight back.
+ * to the next node. During a walk it reads the member from the owner and, when the member is
+ * writable, writes the same value straight back.
  */
 using System;
 using System.Reflection;
@@ -64,7 +64,10 @@ namespace Carbon.Core
 			nodeOwner = propertyOwner;
 
             // We have to cache the non-boxed values
-            PropertyInfo.SetValue(propertyOwner, propertyInstance);
+            if (PropertyInfo.CanWrite)
+            {
+                PropertyInfo.SetValue(propertyOwner, propertyInstance);
+            }
 			return true;
 		}
 		#endregion

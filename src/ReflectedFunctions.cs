@@ -10,7 +10,6 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using ProtoBuf;
 
 #pragma warning disable 0219
 
@@ -42,7 +41,7 @@ namespace Carbon.Core {
             public static readonly string kName = kType.Name;
             public static readonly string kFullName = kType.FullName;
             public static readonly int kFullNameHashCode = kFullName == null ? 0 : kFullName.GetHashCode();
-            public static readonly int kFullNameChecksum = kFullNameHashCode.CalculateChecksum();
+            public static readonly int kFullNameChecksum = kFullName == null ? 0 : kFullName.GetChecksum();
         }
 
         private const int kDefaultTypeCacheSize = 5;
@@ -73,7 +72,7 @@ namespace Carbon.Core {
             if (genericArgs.Length > 1) {
                 unchecked {
                     for (var i = 1; i < genericArgs.Length; ++i) {
-                        keyHashCode += genericArgs[i].FullName.GetHashCode();
+                        keyHashCode = keyHashCode * 31 + genericArgs[i].FullName.GetHashCode();
                     }
                 }
             }
@@ -301,18 +300,28 @@ namespace Carbon.Core {
             }
 
             // Regular conversion
-            var genericArgTypeArray = typeDescriptor.GenericArguments.Convert(genArg => new { genericParamType = TryGetTypeFromDescriptor(genArg) }).ToArray();
+            var genericArgTypeArray = typeDescriptor.GenericArguments.Select(genArg => new { genericParamType = TryGetTypeFromDescriptor(genArg) }).ToArray();
 
             foreach (var item in TryGetTypesInAllLoadedAssemblies(t => t.Name == typeDescriptor.BaseName)) {
                 // For non-generic types like ints or strings
                 if (!item.IsGenericType && genericArgTypeArray.Length == 0) return item;
-                // For generic types with exact inherited binding flags specified in descriptor
-                if ((typeDescriptor.GenericDefinition || genericArgTypeArray.Length > 0) && item.IsGenericType) return item.MakeGenericType(genericArgTypeArray.Select(arg => arg.genericParamType).ToArray());
                 // For generic types defined generically i.e. SetCollection<T>
                 if (typeDescriptor.GenericDefinition && item.IsGenericType) return item.GetGenericTypeDefinition();
+                // For generic types with exact inherited binding flags specified in descriptor
+                if ((typeDescriptor.GenericDefinition || genericArgTypeArray.Length > 0) && item.IsGenericType) return item.MakeGenericType(genericArgTypeArray.Select(arg => arg.genericParamType).ToArray());
             }
 
             return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Type MakeGenericTypeWithGenericArguments(this Type type, TypeDescriptor[] genericArguments) {
+            // A generic definition gets the described arguments; any other type, or no arguments, stays as it is.
+            if (!type.IsGenericTypeDefinition || genericArguments.Length == 0) {
+                return type;
+            }
+
+            return type.MakeGenericType(genericArguments.Select(TryGetTypeFromDescriptor).ToArray());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -581,6 +590,14 @@ namespace Carbon.Core {
     }
 
     public sealed class SingleAppInstance : IDisposable {
+
+        /// <summary> Takes the named system mutex; only the instance that created it is the only instance. </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SingleAppInstance(string mutexName) {
+            mMutex = new Mutex(true, mutexName, out mMutexCreated);
+            mHasMutexAcquired = mMutexCreated;
+            mIsOnlyInstance = mMutexCreated;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose() {

@@ -153,9 +153,12 @@ namespace Carbon.Core
 					// Dereference syntax
 					if (path[pathIndex] == kDereferenceOpenSeparator)
 					{
-						// Add the previous property
-						PathNodes.Add(new PropertyPathNode()
-						{ NodeName = path.Substring(currentPathIndex, pathIndex - currentPathIndex) });
+						// Add the previous property, if any ("a[0][1]" has none before its second bracket)
+						if (pathIndex > currentPathIndex)
+						{
+							PathNodes.Add(new PropertyPathNode()
+							{ NodeName = path.Substring(currentPathIndex, pathIndex - currentPathIndex) });
+						}
 
 						// setup up the new pathIndex and continue with the while loop
 						currentPathIndex = ++pathIndex;
@@ -202,8 +205,8 @@ namespace Carbon.Core
 							mConverters = this.mConverters,
 						});
 
-						// Decrement the index back one so the close dereference string is not considered
-						pathIndex--;
+						// The next element starts after the close dereference string
+						currentPathIndex = pathIndex + 1;
 					}
 
 					++pathIndex;
@@ -255,15 +258,15 @@ namespace Carbon.Core
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ResolveWithInstance(Object pathOwner, out Object nodeOwner)
 		{
-			// Every node receives the root pathOwner as its first argument and currentOwner by
-			// reference. If a node returns false, the method returns with that node's nodeOwner
+			// Every node receives the current owner, the value the previous node resolved, as its
+			// first argument and currentOwner by reference. If a node returns false, the method returns with that node's nodeOwner
 			// and leaves LastGetResult unchanged. With no nodes, nodeOwner and LastGetResult are
 			// the root itself.
 			object currentOwner = pathOwner;
 
 			for (int i = 0; i < PathNodes.Count; i++)
 			{
-				if (!PathNodes[i].ResolveWithInstance(pathOwner, ref currentOwner, out nodeOwner))
+				if (!PathNodes[i].ResolveWithInstance(currentOwner, ref currentOwner, out nodeOwner))
 				{
 					return;
 				}

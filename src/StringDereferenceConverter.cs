@@ -25,7 +25,8 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         private StringDereferenceConverter()
         {
-
+            OnGetElement = TryGetElement;
+            OnGetElementType = GetElementType;
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 namespace Carbon.Core
@@ -11,6 +12,8 @@ namespace Carbon.Core
         public static readonly TypeDescriptor None = new TypeDescriptor(string.Empty, string.Empty);
 
         public const char kAssemblyQualifiedNameSplitter = ',';
+
+        private static readonly char[] kTypeNameSeparators = new[] { '.', '+' };
 
 
         /// <summary>
@@ -117,6 +120,96 @@ namespace Carbon.Core
         {
             AssemblyName = assemblyName;
             TypeFullName = typeFullName;
+        }
+
+        /// <summary>
+        /// Creates a descriptor from an assembly-qualified type name such as
+        /// "Ns.Name`1[[Ns.Arg, ArgAssembly]], Assembly"; a name without the assembly part leaves AssemblyName empty.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TypeDescriptor(string assemblyQualifiedName)
+        {
+            var splitterIndex = IndexOutsideBrackets(assemblyQualifiedName, kAssemblyQualifiedNameSplitter, 0);
+            TypeFullName = (splitterIndex < 0 ? assemblyQualifiedName : assemblyQualifiedName.Substring(0, splitterIndex)).Trim();
+            AssemblyName = splitterIndex < 0 ? string.Empty : assemblyQualifiedName.Substring(splitterIndex + 1).Trim();
+        }
+
+        /// <summary>
+        /// The full name without generic arguments, e.g. "System.Collections.Generic.List`1".
+        /// </summary>
+        public string FullName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                var argumentsStart = TypeFullName.IndexOf('[');
+                return argumentsStart < 0 ? TypeFullName : TypeFullName.Substring(0, argumentsStart);
+            }
+        }
+
+        /// <summary>
+        /// The name without namespace or declaring type, as Type.Name gives it, e.g. "List`1".
+        /// </summary>
+        public string BaseName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return FullName.Substring(FullName.LastIndexOfAny(kTypeNameSeparators) + 1); }
+        }
+
+        /// <summary>
+        /// True for an open generic type: named with its arity but without arguments, e.g. "System.Collections.Generic.List`1".
+        /// </summary>
+        public bool GenericDefinition
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return FullName.IndexOf('`') >= 0 && GenericArguments.Length == 0; }
+        }
+
+        /// <summary>
+        /// The descriptors of the generic arguments, written "[[A, AssemblyA],[B, AssemblyB]]" or "[A,B]".
+        /// </summary>
+        public TypeDescriptor[] GenericArguments
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                var arguments = new List<TypeDescriptor>();
+                var argumentStart = TypeFullName.IndexOf('[') + 1;
+                var argumentsEnd = TypeFullName.LastIndexOf(']');
+                while (argumentStart > 0 && argumentStart < argumentsEnd)
+                {
+                    var argumentEnd = IndexOutsideBrackets(TypeFullName, ',', argumentStart);
+                    if (argumentEnd < 0 || argumentEnd > argumentsEnd)
+                        argumentEnd = argumentsEnd;
+
+                    var argument = TypeFullName.Substring(argumentStart, argumentEnd - argumentStart).Trim();
+                    if (argument.Length > 1 && argument[0] == '[' && argument[argument.Length - 1] == ']')
+                        argument = argument.Substring(1, argument.Length - 2);
+                    if (argument.Length > 0)
+                        arguments.Add(new TypeDescriptor(argument));
+
+                    argumentStart = argumentEnd + 1;
+                }
+
+                return arguments.ToArray();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static int IndexOutsideBrackets(string text, char character, int startIndex)
+        {
+            var depth = 0;
+            for (var i = startIndex; i < text.Length; i++)
+            {
+                if (text[i] == '[')
+                    depth++;
+                else if (text[i] == ']')
+                    depth--;
+                else if (text[i] == character && depth == 0)
+                    return i;
+            }
+
+            return -1;
         }
 
         /// <summary>
