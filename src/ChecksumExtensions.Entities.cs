@@ -1,5 +1,5 @@
 /*
- * The Entity<T> checksum of ChecksumExtensions, kept apart until the entity handle is built.
+ * The Entity<T> checksum of ChecksumExtensions: the handle's index and generation.
  */
 using System.Runtime.CompilerServices;
 using Carbon.Core.Entities;
@@ -12,7 +12,7 @@ namespace Carbon.Core
         public static int GetChecksum<TEntity>(this Entity<TEntity> entity)
             where TEntity : EntityType
         {
-            uint hash = (uint)Checksum.Combine(0, entity.Position.x, entity.Position.y, entity.Size.x, entity.Size.y, entity.Speed);
+            uint hash = (uint)Checksum.Combine(0, entity.Index, entity.Generation);
             return (int)hash;
         }
     }
