@@ -140,7 +140,7 @@ namespace Carbon.Core
 				int currentPathIndex = pathIndex;
 
 				// Get the name of the current element and progress the index to the next dot separator
-				while (pathIndex != length && path[pathIndex] != kPathElementSeparator)
+				while (pathIndex < length && path[pathIndex] != kPathElementSeparator)
 				{
 					// A ']' met outside a bracket scan stops parsing with an error log. Any nodes
 					// already added stay in PathNodes.
@@ -205,7 +205,8 @@ namespace Carbon.Core
 							mConverters = this.mConverters,
 						});
 
-						// The next element starts after the close dereference string
+						// The next element starts after the close dereference string (past the end when
+						// the bracket is left open, which ends the scan)
 						currentPathIndex = pathIndex + 1;
 					}
 
@@ -259,8 +260,8 @@ namespace Carbon.Core
 		public void ResolveWithInstance(Object pathOwner, out Object nodeOwner)
 		{
 			// Every node receives the current owner, the value the previous node resolved, as its
-			// first argument and currentOwner by reference. If a node returns false, the method returns with that node's nodeOwner
-			// and leaves LastGetResult unchanged. With no nodes, nodeOwner and LastGetResult are
+			// first argument and currentOwner by reference. If a node returns false, the method
+			// returns with that node's nodeOwner and leaves LastGetResult unchanged. With no nodes, nodeOwner and LastGetResult are
 			// the root itself.
 			object currentOwner = pathOwner;
 

@@ -44,6 +44,7 @@ namespace Carbon.Core.Tests.Config
             var graph = new Graph();
             Assert.Equal("one", Resolve(graph, "items[1].b"));
             Assert.Equal(3, Resolve(graph, "grid[1][1]"));
+            Assert.Equal(11, Resolve(graph, "list[1"));
             Assert.Equal("seven", Resolve(graph, "ids[7]"));
             Assert.Equal(3, Resolve(graph, "list.Count"));
             Assert.Equal("first", Resolve(graph, "objects[0]"));
