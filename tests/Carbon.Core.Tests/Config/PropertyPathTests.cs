@@ -17,6 +17,7 @@ namespace Carbon.Core.Tests.Config
             public List<Inner> items = new List<Inner> { new Inner { b = "zero" }, new Inner { b = "one" } };
             public List<List<int>> grid = new List<List<int>> { new List<int> { 1 }, new List<int> { 2, 3 } };
             public Dictionary<int, string> ids = new Dictionary<int, string> { [7] = "seven" };
+            public Dictionary<string, int> scores = new Dictionary<string, int> { ["alice"] = 9 };
             public object[] objects = { "first", "second" };
         }
 
@@ -46,6 +47,7 @@ namespace Carbon.Core.Tests.Config
             Assert.Equal(3, Resolve(graph, "grid[1][1]"));
             Assert.Equal(11, Resolve(graph, "list[1"));
             Assert.Equal("seven", Resolve(graph, "ids[7]"));
+            Assert.Equal(9, Resolve(graph, "scores[alice]"));
             Assert.Equal(3, Resolve(graph, "list.Count"));
             Assert.Equal("first", Resolve(graph, "objects[0]"));
             Assert.Equal(new object[] { "first", "second" }, graph.objects);
