@@ -6,7 +6,7 @@ namespace Carbon.Core.Grid
 	public sealed class EntityOccupancyGridLayer< TEntity > : IGridLayer
 		where TEntity : EntityType
 	{
-		private Grid2SparseProperty< Entity< TEntity > > mGrid2EntityOccupants;
+		private Grid2SparseProperty< Entity< TEntity > > mGrid2EntityOccupants = new Grid2SparseProperty< Entity< TEntity > >( default );
 
 		public Grid2SparseProperty< Entity< TEntity > > Grid2EntityOccupants
 		{

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Carbon.Core.Entities;
 using Carbon.Core.Grid;
 using Carbon.Core.Grid.CellEnumeration;
 using Carbon.Core.Pathfinding;
@@ -103,6 +104,19 @@ namespace Carbon.Core.Tests.Grid
             while (column.MoveNext() && walked.Count < 10)
                 walked.Add((kGrid.ColumnIndex(column.Current), kGrid.RowIndex(column.Current)));
             Assert.Equal(new[] { (4, 1), (4, 2), (4, 3) }, walked);
+        }
+
+        private sealed class Unit : EntityType
+        {
+        }
+
+        [Fact]
+        public void OccupancyLayerRecordsTheEntityInACell()
+        {
+            var layer = new EntityOccupancyGridLayer<Unit>();
+            layer.Grid2EntityOccupants[kGrid.GetCellID(1, 1)] = new Entity<Unit> { Index = 3, Generation = 1 };
+            Assert.Equal(3, layer.Grid2EntityOccupants[kGrid.GetCellID(1, 1)].Index);
+            Assert.Equal(default(Entity<Unit>), layer.Grid2EntityOccupants[kGrid.GetCellID(2, 1)]);
         }
 
         [Fact]
