@@ -141,15 +141,16 @@ namespace Carbon.Core.Grid.CellEnumeration
         }
 
         /// <summary>
-        /// Axis directions, those for which IsASCII8 holds, use Up or Right as the normal, with the
-        /// rare neighbour on a diagonal. Each diagonal direction uses a diagonal normal, with the
-        /// rare neighbour on an axis. Any other direction falls back to Up, North and East.
+        /// Axis directions, those for which IsASCII8 holds, use the ray direction as the normal, with
+        /// the rare neighbour on a diagonal. Each diagonal direction uses the diagonal normal across
+        /// it, with the rare neighbour on an axis. Any other direction falls back to Up, North and
+        /// East.
         /// </summary>
         private static void ConfigureGridRaycast(Orientation2 rayDirection, out Orientation2 testNormal, out GridCellNeighbour likelyNeighbour, out GridCellNeighbour rareNeighbour)
         {
             if (rayDirection.IsASCII8)
             {
-                testNormal = rayDirection == Orientation2.LocalLeft || rayDirection == Orientation2.LocalRight ? Orientation2.LocalLeft : Orientation2.LocalForward;
+                testNormal = rayDirection;
                 if (rayDirection == Orientation2.LocalLeft)
                 {
                     likelyNeighbour = GridCellNeighbour.North;
@@ -191,7 +192,7 @@ namespace Carbon.Core.Grid.CellEnumeration
             }
             if (rayDirection == Orientation2.DownLeft)
             {
-                testNormal = Orientation2.UpRight;
+                testNormal = Orientation2.UpLeft;
                 likelyNeighbour = GridCellNeighbour.SouthWest;
                 rareNeighbour = GridCellNeighbour.South;
                 return;

@@ -57,15 +57,22 @@ namespace Carbon.Core.Tests.Grid
             Assert.Equal(new[] { (0, 1), (1, 0), (1, 1), (1, 2), (2, 1) }, Coordinates(touched));
         }
 
-        [Fact]
-        public void SegmentIteratorWalksFromTheStartCellToTheEndCell()
+        private static List<GridCellID> WalkSegment(Vector2 from, Vector2 to)
         {
-            var cells = new SegmentCellIterator(kRect, new Segment2(Point(5, 15), Point(35, 15)));
+            var cells = new SegmentCellIterator(kRect, new Segment2(from, to));
             var walked = new List<GridCellID> { cells.Current };
             while (cells.MoveNext())
                 walked.Add(cells.Current);
             walked.Add(cells.Current);
-            Assert.Equal(new[] { (0, 1), (1, 1), (2, 1), (3, 1) }, Coordinates(walked));
+            return walked;
+        }
+
+        [Fact]
+        public void SegmentIteratorWalksFromTheStartCellToTheEndCell()
+        {
+            Assert.Equal(new[] { (0, 1), (1, 1), (2, 1), (3, 1) }, Coordinates(WalkSegment(Point(5, 15), Point(35, 15))));
+            Assert.Equal(new[] { (2, 0), (2, 1), (2, 2), (2, 3) }, Coordinates(WalkSegment(Point(25, 35), Point(25, 5))));
+            Assert.Equal(new[] { (1, 1), (2, 2), (3, 3) }, Coordinates(WalkSegment(Point(35, 35), Point(15, 15))));
         }
 
         [Fact]
