@@ -129,6 +129,9 @@ namespace Carbon.Core.Grid
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		private GridCellID LocalToWorldCell( GridCellID cellID )
 		{
+			if ( !cellID.IsValid )
+				return GridCellID.None;
+
 			var worldColumnIndex = mWorldGrid.ColumnIndex( mBottomLeftCell ) + mLocalGrid.ColumnIndex( cellID );
 			var worldRowIndex = mWorldGrid.RowIndex( mBottomLeftCell ) + mLocalGrid.RowIndex( cellID );
 

@@ -62,6 +62,7 @@ namespace Carbon.Core.Tests.Grid
             Assert.Equal(kGrid.GetCellID(3, 4), subGrid.GetNeighbourCellID(kGrid.GetCellID(2, 3), GridCellNeighbour.RightUp));
             Assert.Equal((1, 2), (subGrid.ColumnIndex(kGrid.GetCellID(3, 5)), subGrid.RowIndex(kGrid.GetCellID(3, 5))));
             Assert.False(subGrid.Contains(kGrid.GetCellID(5, 3)));
+            Assert.Equal(GridCellID.None, subGrid.GetNeighbourCellID(kGrid.GetCellID(2, 4), GridCellNeighbour.Left));
         }
 
         [Fact]
