@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Carbon.Core.Entities;
 using Carbon.Core.Grid;
 using Carbon.Core.Grid.CellEnumeration;
 using Carbon.Core.Pathfinding;
@@ -61,6 +62,7 @@ namespace Carbon.Core.Tests.Grid
             Assert.Equal(kGrid.GetCellID(3, 4), subGrid.GetNeighbourCellID(kGrid.GetCellID(2, 3), GridCellNeighbour.RightUp));
             Assert.Equal((1, 2), (subGrid.ColumnIndex(kGrid.GetCellID(3, 5)), subGrid.RowIndex(kGrid.GetCellID(3, 5))));
             Assert.False(subGrid.Contains(kGrid.GetCellID(5, 3)));
+            Assert.Equal(GridCellID.None, subGrid.GetNeighbourCellID(kGrid.GetCellID(2, 4), GridCellNeighbour.Left));
         }
 
         [Fact]
@@ -103,6 +105,19 @@ namespace Carbon.Core.Tests.Grid
             while (column.MoveNext() && walked.Count < 10)
                 walked.Add((kGrid.ColumnIndex(column.Current), kGrid.RowIndex(column.Current)));
             Assert.Equal(new[] { (4, 1), (4, 2), (4, 3) }, walked);
+        }
+
+        private sealed class Unit : EntityType
+        {
+        }
+
+        [Fact]
+        public void OccupancyLayerRecordsTheEntityInACell()
+        {
+            var layer = new EntityOccupancyGridLayer<Unit>();
+            layer.Grid2EntityOccupants[kGrid.GetCellID(1, 1)] = new Entity<Unit> { Index = 3, Generation = 1 };
+            Assert.Equal(3, layer.Grid2EntityOccupants[kGrid.GetCellID(1, 1)].Index);
+            Assert.Equal(default(Entity<Unit>), layer.Grid2EntityOccupants[kGrid.GetCellID(2, 1)]);
         }
 
         [Fact]
