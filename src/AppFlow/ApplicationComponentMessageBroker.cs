@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 
 using Carbon.Core.Events;
+using Carbon.Core.Collections.Extensions;
 using Carbon.Core.Extensions;
 using Carbon.Core.Pooling;
 
