@@ -182,6 +182,7 @@ namespace Carbon.Core.AppFlow
             {
                 mCurrentLayer.Layer.Uninitialize();
                 mCurrentLayer.Layer.Destroy();
+                mCurrentLayer = new LayerContext(ApplicationPhase.None, null);
             }
 
             Disconnect();

@@ -149,6 +149,10 @@ namespace Carbon.Core.Tests.AppFlow
                 system.Update();
 
             Assert.True(terminated);
+            Assert.Equal(ApplicationPhase.None, ((IApplicationLayerSystem)system).CurrentPhase);
+
+            // The caller's own shutdown stops the system again: the closed layer is not torn down twice.
+            system.Stop();
             Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow" }, data.Log);
         }
     }
