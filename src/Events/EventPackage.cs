@@ -26,6 +26,14 @@ namespace Carbon.Core.Events
     void RemoveAllHandlers();
   }
 
+  public interface IComponentAttachedEvent<TEntity> where TEntity : Entities.EntityType
+  {
+    /// <summary>
+    /// Which Entity the Component was attached to
+    /// </summary>
+    Entities.Entity<TEntity> AttachedToEntity { get; }
+  }
+
   public interface IEventBroadcaster
   {
     void Post(EventBase evt);

@@ -12,6 +12,12 @@ namespace Carbon.Core.Tests.Runtime
     [Collection("Console")]
     public class DiagnosticsTests
     {
+        private sealed class Reporter : IErrorReporter
+        {
+            public ErrorReport Report;
+            public void PrepareAndSendReport(ErrorReport errorReport) => Report = errorReport;
+        }
+
         private sealed class TreeValidator : ValidatorBase
         {
             public override IEnumerable<(string, string)> Validate(object context, object obj)
@@ -48,6 +54,38 @@ namespace Carbon.Core.Tests.Runtime
             string[] lines = output.ToString().Split(Environment.NewLine).Where(line => line.StartsWith("[Default]")).ToArray();
             Assert.Equal(new[] { "[Default]   outer", "[Default]     inner", "[Default]     3 items", "[Default]   done" }, lines);
             Assert.Null(logger.CurrentScope);
+        }
+
+        [Fact]
+        public void UnhandledExceptionsAreReportedWithTheEnvironmentFile()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "platform.env"), "Database=\"Main\"\nusername=ann\nerrorkey=k1\n");
+            string path = ApplicationReporting.ExecutablePath, env = ApplicationReporting.PlatformEnv;
+            ApplicationReporting.ExecutablePath = dir;
+            ApplicationReporting.PlatformEnv = "platform.env";
+            var reporter = new Reporter();
+            var listener = new ApplicationExceptionErrorListener();
+            try
+            {
+                listener.Begin(reporter);
+                typeof(ApplicationExceptionErrorListener).GetMethod("OnException", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(listener, new object[] { null, new UnhandledExceptionEventArgs(new Exception("outer", new Exception("inner")), true) });
+                listener.End();
+
+                ErrorReport report = reporter.Report;
+                Assert.Equal("outer\r\ninner\r\n", report.Description);
+                Assert.Equal(new[] { "Main", "ann", "k1" }, new[] { report.Database, report.UserName, report.Key });
+                string encoded = Assert.Single(report.Files).Encode();
+                using (var unzip = new GZipStream(new MemoryStream(Convert.FromBase64String(encoded)), CompressionMode.Decompress))
+                using (var reader = new StreamReader(unzip))
+                    Assert.StartsWith("Database=", reader.ReadToEnd());
+            }
+            finally
+            {
+                ApplicationReporting.ExecutablePath = path;
+                ApplicationReporting.PlatformEnv = env;
+            }
         }
 
         [Fact]

@@ -25,6 +25,19 @@ namespace Carbon.Core.Tests.Runtime
         public static Tick Make() => Reserve();
     }
 
+    public sealed class WarmEntity : Carbon.Core.Entities.EntityType
+    {
+    }
+
+    public sealed class Warm : ExternalEvent<Warm>
+    {
+        public static int Made;
+
+        public Warm() => Made++;
+
+        public override Warm Clone() => new Warm();
+    }
+
     public enum TriggerID
     {
         Start = 3,
@@ -101,6 +114,14 @@ namespace Carbon.Core.Tests.Runtime
             Assert.NotSame(original, received);
             Assert.Equal(7, original.Value);
             original.Release();
+        }
+
+        [Fact]
+        public void WarmUpFillsThePoolsOfTheEventTypesInTheEntitysAssembly()
+        {
+            EventInitializationHelper.WarmUpEvents<WarmEntity>();
+
+            Assert.Equal(64, Warm.Made);
         }
 
         [Fact]
