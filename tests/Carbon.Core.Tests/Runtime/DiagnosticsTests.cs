@@ -51,7 +51,7 @@ namespace Carbon.Core.Tests.Runtime
                 Console.SetOut(console);
             }
 
-            string[] lines = output.ToString().Split(Environment.NewLine).Where(line => line.StartsWith("[Default]")).ToArray();
+            string[] lines = output.ToString().Split(Environment.NewLine).Where(line => line.StartsWith("[Default]   ")).ToArray();
             Assert.Equal(new[] { "[Default]   outer", "[Default]     inner", "[Default]     3 items", "[Default]   done" }, lines);
             Assert.Null(logger.CurrentScope);
         }

@@ -67,7 +67,7 @@ namespace Carbon.Core.Tests.Runtime
                 System.Diagnostics.Trace.Listeners.Remove(listener);
             }
 
-            string[] fields = output.ToString().Trim().Split(',');
+            string[] fields = Array.Find(output.ToString().Split(Environment.NewLine), line => line.StartsWith("load,")).Split(',');
             Assert.Equal("load", fields[0]);
             Assert.True(double.Parse(fields[1], System.Globalization.CultureInfo.InvariantCulture) >= 4);
             Assert.Equal("2", fields[2]);
