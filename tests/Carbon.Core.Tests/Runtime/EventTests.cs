@@ -122,6 +122,9 @@ namespace Carbon.Core.Tests.Runtime
             EventInitializationHelper.WarmUpEvents<WarmEntity>();
 
             Assert.Equal(64, Warm.Made);
+            Warm.InitializePool(100);
+            Warm.InitializePool(10);
+            Assert.Equal(100, Warm.Made);
         }
 
         [Fact]
