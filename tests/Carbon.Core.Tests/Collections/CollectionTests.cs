@@ -217,11 +217,10 @@ namespace Carbon.Core.Tests.Collections
         }
 
         [Fact]
-        public void CommonTypeCacheLetsArrayDereferenceMatchGenericLists()
+        public void ArrayDereferenceFindsTheElementTypeOfGenericListsThroughCommonTypeCache()
         {
-            Assert.Same(CommonTypeCache.kListGenericType, typeof(List<int>).GetGenericTypeDefinition());
-            Assert.Same(CommonTypeCache.kCollectionGenericType, typeof(Collection<int>).GetGenericTypeDefinition());
-            Assert.Same(CommonTypeCache.kSELRENEXCollectionType, typeof(SELRENEXHashSet<int>).GetGenericTypeDefinition());
+            Assert.Equal(typeof(int), ArrayDereferenceConverter.GetConverter(typeof(List<int>)).GenerateDeclarationTypeFromPath(typeof(List<int>), "[0]"));
+            Assert.Equal(typeof(string), ArrayDereferenceConverter.GetConverter(typeof(Collection<string>)).GenerateDeclarationTypeFromPath(typeof(Collection<string>), "[0]"));
         }
     }
 }
