@@ -133,25 +133,7 @@ namespace Carbon.Core.Pooling
         public T Get() => Reserve();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public T Take() => Reserve();
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public T Allocate() => Reserve();
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public T Pop() => Reserve();
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GiveBack(T released) => Release(released);
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Return(T released) => Release(released);
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Push(T released) => Release(released);
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Add(T released) => Release(released);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Initialize(int poolSize, int highWaterMarkGrowth, bool registerPoolMetrics = true)

@@ -34,13 +34,13 @@ namespace Carbon.Core.Tests.Collections
             var pool = new StackPool<StringBuilder>(2, 2, null, sb => ++cleared);
             Assert.Equal(2, pool.Capacity);
             var a = pool.Reserve();
-            var b = pool.Take();
+            var b = pool.Reserve();
             var c = pool.Get();
             Assert.Equal(4, pool.Capacity);
             Assert.Equal(1, pool.PoolSize);
             pool.Release(a);
             pool.GiveBack(b);
-            pool.Return(c);
+            pool.Release(c);
             Assert.Equal(3, cleared);
             Assert.True(pool.AllPooledObjectReturned());
             pool.Grow(3);
@@ -48,8 +48,8 @@ namespace Carbon.Core.Tests.Collections
 
             var caller = new StackPool<StringBuilder>(1);
             Assert.True(caller.IsEmpty());
-            caller.Push(new StringBuilder("x"));
-            Assert.Equal("x", caller.Pop().ToString());
+            caller.Release(new StringBuilder("x"));
+            Assert.Equal("x", caller.Reserve().ToString());
         }
 
         [Fact]
