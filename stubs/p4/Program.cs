@@ -1,6 +1,6 @@
 // Stand-in for the Perforce command-line client (p4) and its server, for machines that have neither.
 // It answers the commands that PerforceVersionControlProvider and PerforceVersionControlChangelist send:
-// login [-s], changes, change -i/-d, client -o, streams, add, edit, delete, revert, move/rename, submit,
+// login [-s], changes, change -i (new)/-d, client -o, streams, add, edit, delete, revert, move/rename, submit,
 // fstat and filelog, in the client's documented output forms, computed from a state folder named by the
 // P4PORT environment variable. Refusals go to standard error with exit code 1.
 // State files, one record a line, fields split by tabs (a missing file is empty):
@@ -65,7 +65,7 @@ static class Program
 				case "move": case "rename": ok = Move(Option(args, "-c"), args[0], args[1]); break;
 				case "submit": ok = Submit(Option(args, "-c")); break;
 				case "fstat": ok = FStat(args[0]); break;
-				case "filelog": ok = FileLog(Option(args, "-m"), args.Remove("-l"), args[0]); break;
+				case "filelog": ok = FileLog(Option(args, "-m"), args[^1]); break;
 				default: ok = Fail($"Unknown command.  Try 'p4 help' for info."); break;
 			}
 		}
@@ -148,23 +148,14 @@ static class Program
 		}
 		if (string.IsNullOrWhiteSpace(spec.GetValueOrDefault("Description")))
 			return Fail("Error in change specification.\nMissing required field 'Description'.");
-		string number = spec.GetValueOrDefault("Change", "new");
-		string description = Escape(spec["Description"]);
-		if (number == "new")
-		{
-			int next = changes.Select(c => int.Parse(c[0])).Append(0).Max() + 1;
-			string client = string.IsNullOrEmpty(spec.GetValueOrDefault("Client")) ? sClientName : spec["Client"];
-			string user = string.IsNullOrEmpty(spec.GetValueOrDefault("User")) ? sUser : spec["User"];
-			changes.Add(new[] { next.ToString(), "pending", user, client, Today(), description });
-			WriteRecords("changes", changes);
-			return Say($"Change {next} created.");
-		}
-		string[] existing = changes.FirstOrDefault(c => c[0] == number && c[1] == "pending");
-		if (existing == null)
-			return Fail($"Change {number} unknown.");
-		existing[5] = description;
+		if (spec.GetValueOrDefault("Change") != "new")
+			return Fail("Only new changes are taken.");
+		int next = changes.Select(c => int.Parse(c[0])).Append(0).Max() + 1;
+		string client = string.IsNullOrEmpty(spec.GetValueOrDefault("Client")) ? sClientName : spec["Client"];
+		string user = string.IsNullOrEmpty(spec.GetValueOrDefault("User")) ? sUser : spec["User"];
+		changes.Add(new[] { next.ToString(), "pending", user, client, Today(), Escape(spec["Description"]) });
 		WriteRecords("changes", changes);
-		return Say($"Change {number} updated.");
+		return Say($"Change {next} created.");
 	}
 
 	static bool ClientSpec()
@@ -175,14 +166,11 @@ static class Program
 		Say($"Root:\t{sClient.GetValueOrDefault("Root", "")}\n");
 		if (sClient.ContainsKey("Stream"))
 			Say($"Stream:\t{sClient["Stream"]}\n");
-		return Say($"View:\n\t{sClient.GetValueOrDefault("Stream", "//depot")}/... //{sClientName}/...");
+		return true;
 	}
 
 	static bool Streams(List<string> args)
 	{
-		// -U lists task streams unloaded with p4 unload; this server unloads none.
-		if (args.Remove("-U"))
-			return true;
 		List<string> patterns = args.Count > 0 ? args : new List<string> { "//..." };
 		foreach (string[] stream in Records("streams"))
 		{
@@ -225,8 +213,8 @@ static class Program
 
 	static bool Revert(string changeOption, List<string> files)
 	{
-		string change = changeOption == null ? null : ChangeNumber(changeOption);
-		if (changeOption != null && change == null)
+		string change = ChangeNumber(changeOption);
+		if (change == null)
 			return false;
 		List<string[]> opened = Records("opened");
 		foreach (string file in files)
@@ -235,7 +223,7 @@ static class Program
 			if (depotFile == null)
 				continue;
 			string[] ours = Ours(opened, depotFile);
-			if (ours == null || (change != null && ours[1] != change))
+			if (ours == null || ours[1] != change)
 			{
 				Fail($"{file} - file(s) not opened on this client.");
 				continue;
@@ -336,12 +324,9 @@ static class Program
 		if (head == null && ours == null)
 			return Fail($"{file} - no such file(s).");
 		Say($"... depotFile {depotFile}");
-		Say($"... clientFile {LocalFile(depotFile)}");
-		Say("... isMapped");
 		if (head != null)
 		{
 			Say($"... headAction {head[3]}");
-			Say("... headType text");
 			Say($"... headRev {head[1]}");
 			Say($"... headChange {head[2]}");
 			if (!head[3].EndsWith("delete"))
@@ -351,30 +336,17 @@ static class Program
 		{
 			Say($"... action {ours[2]}");
 			Say($"... change {(ours[1] == "0" ? "default" : ours[1])}");
-			Say("... type text");
 			Say($"... actionOwner {ours[3]}");
 		}
 		List<string[]> others = opened.Where(o => o[0] == depotFile && o[4] != sClientName).ToList();
-		for (int i = 0; i < others.Count; i++)
-		{
-			Say($"... otherOpen{i} {others[i][3]}@{others[i][4]}");
-			Say($"... otherAction{i} {others[i][2]}");
-			Say($"... otherChange{i} {(others[i][1] == "0" ? "default" : others[i][1])}");
-		}
 		if (others.Count > 0)
 			Say($"... otherOpen {others.Count}");
-		string[] otherLock = others.FirstOrDefault(o => o[5] == "1");
-		if (otherLock != null)
-		{
-			Say($"... otherLock0 {otherLock[3]}@{otherLock[4]}");
+		if (others.Any(o => o[5] == "1"))
 			Say("... otherLock");
-		}
-		if (ours != null && ours[5] == "1")
-			Say("... ourLock");
 		return true;
 	}
 
-	static bool FileLog(string max, bool longOutput, string file)
+	static bool FileLog(string max, string file)
 	{
 		string depotFile = DepotFile(file);
 		if (depotFile == null)
@@ -388,11 +360,8 @@ static class Program
 		foreach (string[] revision in revisions)
 		{
 			string description = Unescape(changes.FirstOrDefault(c => c[0] == revision[2])?[5] ?? "");
-			string head = $"... #{revision[1]} change {revision[2]} {revision[3]} on {revision[6]} by {revision[4]}@{revision[5]} (text)";
-			if (longOutput)
-				Say($"{head}\n\n\t{description.Replace("\n", "\n\t")}\n");
-			else
-				Say($"{head} '{(description.Length > 31 ? description.Substring(0, 31) : description).Replace('\n', ' ')}'");
+			// the long form (-l, which the provider always asks for): the full description on tab-indented lines
+			Say($"... #{revision[1]} change {revision[2]} {revision[3]} on {revision[6]} by {revision[4]}@{revision[5]} (text)\n\n\t{description.Replace("\n", "\n\t")}\n");
 		}
 		return true;
 	}
@@ -429,13 +398,6 @@ static class Program
 			return null;
 		}
 		return sClient.GetValueOrDefault("Stream", "//depot") + "/" + full.Substring(root.Length);
-	}
-
-	static string LocalFile(string depotFile)
-	{
-		string stream = sClient.GetValueOrDefault("Stream", "//depot") + "/";
-		string relative = depotFile.StartsWith(stream) ? depotFile.Substring(stream.Length) : depotFile.TrimStart('/');
-		return Path.Combine(sClient.GetValueOrDefault("Root", "/"), relative);
 	}
 
 	static string[] Ours(List<string[]> opened, string depotFile)
@@ -479,14 +441,9 @@ static class Program
 		return Lines(name).Select(l => l.Split('\t')).ToList();
 	}
 
-	static void Write(string name, IEnumerable<string> lines)
-	{
-		File.WriteAllLines(Path.Combine(sFolder, name), lines);
-	}
-
 	static void WriteRecords(string name, IEnumerable<string[]> records)
 	{
-		Write(name, records.Select(r => string.Join('\t', r)));
+		File.WriteAllLines(Path.Combine(sFolder, name), records.Select(r => string.Join('\t', r)));
 	}
 
 	static string Escape(string text) => text.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\t", " ");

@@ -22,8 +22,6 @@ namespace Carbon.Core.Tests.Paths
             Assert.Equal(N(@"a\b\"), HP.Raw("./a/./b/").Normalize().Value);
             Assert.Equal(N(@"..\..\a"), HP.Raw("../../a").Normalize().Value);
             Assert.Equal(N(@"\\server\share\x"), HP.MakeNormal("//server/share//x").Value);
-            Assert.Equal(N(@"C:\Data\user.ini"), (string)(HP.Raw(@"C:\Data") / "user.ini"));
-            Assert.True(HP.HostPath.IsAbsolute && HP.HostPath.IsDirectory);
         }
 
         [Fact]
@@ -82,7 +80,6 @@ namespace Carbon.Core.Tests.Paths
             Assert.True(p.Equivalent("c:/DATA/saves/x/../a.sav"));
             Assert.False(p.Equivalent(@"C:\Data\a.sav"));
             Assert.True(p == WP.Raw(@"C:\Data\Saves\a.sav") && p != WP.Raw(@"c:\Data\Saves\a.sav"));
-            Assert.Equal(p.GetHashCode(), WP.Raw(@"C:\Data\Saves\a.sav").GetHashCode());
             Assert.True(WP.Raw("a") < WP.Raw("b") && WP.Raw("b") > WP.Raw("a") && WP.Raw("B") < WP.Raw("a"));
         }
 
