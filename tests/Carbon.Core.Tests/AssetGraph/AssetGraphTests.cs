@@ -1,3 +1,4 @@
+// Tests of the asset graph: loading a small project folder written by the test, and validating its references.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

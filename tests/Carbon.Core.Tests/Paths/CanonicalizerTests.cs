@@ -75,6 +75,7 @@ namespace Carbon.Core.Tests.Paths
             finally
             {
                 ExplorerHelper.kExplorerExecutable = browser;
+                Environment.SetEnvironmentVariable("EXPLORER_STAND_IN_LOG", null);
                 Directory.Delete(folder);
                 File.Delete(log);
             }

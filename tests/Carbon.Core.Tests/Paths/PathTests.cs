@@ -86,7 +86,7 @@ namespace Carbon.Core.Tests.Paths
         [Fact]
         public void PathCompatStringCalls()
         {
-            Assert.Equal(N(@"a\c"), PathCompat.Combine("a", "b", ".."+ "/c"));
+            Assert.Equal(N(@"a\c"), PathCompat.Combine("a", "b", "../c"));
             Assert.Equal(N(@"a\c"), PathCompat.Normalize("a/b/../c"));
             Assert.Equal(N(@"x\"), PathCompat.GetDirectory(N(@"x\y.txt")));
             Assert.Equal("y.txt|y|txt", PathCompat.GetFileName("x/y.txt") + "|" + PathCompat.GetFileNameWithoutExtension("x/y.txt") + "|" + PathCompat.GetExtension("x/y.txt"));

@@ -1,3 +1,4 @@
+// Tests of the Perforce provider and changelist, run against the p4 and p4v stand-ins in stubs/.
 using System;
 using System.IO;
 using Carbon.Core.VersionControl;
@@ -28,6 +29,7 @@ namespace Carbon.Core.Tests.VersionControl
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("P4PORT", null);
             Directory.Delete(mState, true);
         }
 
