@@ -351,7 +351,7 @@ namespace Carbon.Core
 			if (path == null)
 				throw new ArgumentNullException("path");
 			int index = IndexOfLastElement(path, 0, path.Length);
-			if (index == -1)
+			if (index == -1 || IsPathSeparator(path[index]))
 				return null;
 			int end = index;
 			while (true)
@@ -377,7 +377,7 @@ namespace Carbon.Core
 			int fileNameLength;
 			int extensionStartIndex;
 			int index = IndexOfLastElement(path, 0, path.Length);
-			if (index == -1)
+			if (index == -1 || IsPathSeparator(path[index]))
 				return null;
 			fileNameEndIndex = index;
 			while (true)

@@ -63,6 +63,7 @@ namespace Carbon.Core.Tests.Paths
             var system = new WindowsPathSystem();
             Assert.Equal(@"C:\foo\", system.GetDirectory(@"C:\foo\bar.txt"));
             Assert.Equal("bar.txt", system.GetFileName("C:/foo/bar.txt"));
+            Assert.Null(system.GetFileName(@"foo\bar\") ?? system.GetFileNameWithoutExtension(@"foo\bar\"));   // a directory has no file name
             Assert.Equal("a.b", system.GetFileNameWithoutExtension("x/a.b.c"));
             Assert.Equal("c", system.GetExtension("x/a.b.c"));
             Assert.False(system.HasDirectory("bar.txt"));
