@@ -1,15 +1,11 @@
 // BoolArray128: 128 flags in two ulongs (A/LowFlags holds indices 0-63, B/HighFlags 64-127), the entity
 // component mask; shaped like BoolArray64.
-using System;
 using System.Runtime.CompilerServices;
-using System.Text;
 
 namespace Carbon.Core.Collections;
 
-public struct BoolArray128 : IEquatable<BoolArray128>
+public struct BoolArray128
 {
-	private const int kNumBits = 128;
-
 	public ulong A;
 
 	public ulong B;
@@ -94,46 +90,5 @@ public struct BoolArray128 : IEquatable<BoolArray128>
 	public static BoolArray128 operator ~(BoolArray128 a)
 	{
 		return new BoolArray128(~a.A, ~a.B);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public override string ToString()
-	{
-		StringBuilder stringBuilder = new StringBuilder(kNumBits);
-		for (int i = 0; i < kNumBits; i++)
-		{
-			stringBuilder.Append(this[i] ? "1" : ".");
-		}
-		return stringBuilder.ToString();
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public override int GetHashCode()
-	{
-		return A.GetHashCode() ^ B.GetHashCode();
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public override bool Equals(object o)
-	{
-		return o is BoolArray128 && Equals((BoolArray128)o);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public bool Equals(BoolArray128 obj)
-	{
-		return A == obj.A && B == obj.B;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static bool operator ==(BoolArray128 a, BoolArray128 b)
-	{
-		return a.Equals(b);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static bool operator !=(BoolArray128 a, BoolArray128 b)
-	{
-		return !a.Equals(b);
 	}
 }

@@ -49,18 +49,6 @@ public struct BoolArray32 : IEquatable<BoolArray32>, IComparable<BoolArray32>
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public ulong ToUInt64()
-	{
-		return mData;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void Set(bool value, int index)
-	{
-		this[index] = value;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void Clear()
 	{
 		mData = 0u;

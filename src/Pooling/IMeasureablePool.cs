@@ -1,3 +1,4 @@
+// IMeasureablePool: the marker interface that StackPool and PoolManager carry.
 namespace Carbon.Core.Pooling
 {
   /// <summary>

@@ -94,24 +94,6 @@ namespace Carbon.Core.Pooling
             get => mTotalManagedObjects;
         }
 
-        public int MaxCapacity
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get => mTotalManagedObjects;
-        }
-
-        public int Count
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get => mStackPool.Count;
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool IsEmpty()
-        {
-            return mStackPool.Count == 0;
-        }
-
         /// <summary> Adds numToAdd new objects to the pool. </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Grow(int numToAdd)
@@ -121,12 +103,6 @@ namespace Carbon.Core.Pooling
                 mTotalManagedObjects += numToAdd;
                 ExpandPool(numToAdd);
             }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void AssertIsClear()
-        {
-            System.Diagnostics.Debug.Assert(AllPooledObjectReturned(), "Pool " + Name + " still has reserved objects.");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -96,17 +96,19 @@ namespace Carbon.Core.Tests.Collections
                 Assert.True(q.TryConsume(out var v));
                 Assert.Equal(i, v);
             }
-            q.Enqueue(new object[0].Length);
-            q.Clear();
-            Assert.Equal(0, q.Count);
+            var strings = new ProducerConsumerQueue<string>();
+            strings.Clear();
+            Assert.True(strings.TryProduce(1, "x"));
+            Assert.True(strings.TryConsume(out var x));
+            Assert.Equal("x", x);
         }
 
         [Fact]
         public void BoolArraysSetTestAndCombineFlags()
         {
             var b32 = new BoolArray32();
-            b32.Set(true, 3);
-            Assert.Equal(8ul, b32.ToUInt64());
+            b32[3] = true;
+            Assert.StartsWith("...1.", b32.ToString());
             var b64 = new BoolArray64();
             b64[1] = true;
             Assert.StartsWith(".1..", b64.ToString());

@@ -35,11 +35,11 @@ namespace Carbon.Core.Tests.Collections
             Assert.Equal(2, pool.Capacity);
             var a = pool.Reserve();
             var b = pool.Reserve();
-            var c = pool.Get();
+            var c = pool.Reserve();
             Assert.Equal(4, pool.Capacity);
             Assert.Equal(1, pool.PoolSize);
             pool.Release(a);
-            pool.GiveBack(b);
+            pool.Release(b);
             pool.Release(c);
             Assert.Equal(3, cleared);
             Assert.True(pool.AllPooledObjectReturned());
@@ -47,7 +47,6 @@ namespace Carbon.Core.Tests.Collections
             Assert.Equal(7, pool.PoolSize);
 
             var caller = new StackPool<StringBuilder>(1);
-            Assert.True(caller.IsEmpty());
             caller.Release(new StringBuilder("x"));
             Assert.Equal("x", caller.Reserve().ToString());
         }

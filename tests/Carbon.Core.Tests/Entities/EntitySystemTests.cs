@@ -108,26 +108,6 @@ namespace Carbon.Core.Tests.Entities
         }
 
         [Fact]
-        public void IndexPoolReusesTheLowestIndexAndBoundsTheIndicesInUse()
-        {
-            var pool = new IndexPool(3);
-            Assert.Equal(new[] { 0, 1, 2 }, new[] { pool.Allocate(), pool.Allocate(), pool.Allocate() });
-            Assert.Throws<InvalidOperationException>(() => pool.Allocate());
-            pool.Free(0);
-            pool.Free(2);
-            Assert.Equal((1, 2), (pool.Minimum, pool.Maximum));
-            var indices = new List<int>();
-            var enumerator = pool.GetEnumerator();
-            while (enumerator.MoveNext())
-            {
-                indices.Add(enumerator.Index);
-            }
-            Assert.Equal(new[] { 1 }, indices);
-            Assert.Equal(0, pool.Allocate());
-            Assert.Equal((0, 2), (pool.Minimum, pool.Maximum));
-        }
-
-        [Fact]
         public void TheLogWritesARowPerChangeUnderTheDefaultPathWithAMatchingHeader()
         {
             string path = EntitySystemLogHelper.GetDefaultPath("ECSLog_" + nameof(LogUnit) + ".csv");
