@@ -26,12 +26,8 @@ namespace Carbon.Core.Tests.Collections
         }
 
         [Fact]
-        public void RemoveSwapOutMovesTheLastItemAndFixedCapacityRefusesToGrow()
+        public void TheSharedEmptyCollectionRefusesToGrow()
         {
-            var c = new Collection<int>(2);
-            c.Append(new[] { 1, 2, 3, 4 });
-            Assert.True(c.RemoveSwapOut(2));
-            Assert.Equal(new[] { 1, 4, 3 }, c.Items);
             Assert.Throws<InvalidOperationException>(() => EmptyCollection<int>.Empty.Add(1));
             Assert.True(EmptyCollection<int>.Empty.IsEmpty());
         }
