@@ -152,21 +152,6 @@ namespace Carbon.Core.Numerics.Q64
             get => mVector;
         }
 
-        /// <summary>
-        /// Sine and cosine of the orientation's angle: the components of the forward vector.
-        /// </summary>
-        public Real S
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get => mVector.Y;
-        }
-
-        public Real C
-        {
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            get => mVector.X;
-        }
-
         public Vector2 Back
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -616,9 +616,6 @@ namespace Carbon.Core.Numerics.Q64
 		public static explicit operator int(Real value) => IntValue(number: value);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static explicit operator long(Real value) => LongValue(number: value);
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static explicit operator float(Real value) => UnsafeFloatValue(number: value);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -47,7 +47,6 @@ namespace Carbon.Core.Numerics.Q64
         public Rect3(Vector3 corner, Real width, Real height, Real depth)
         {
             mMin = corner;
-            mMax = corner + new Vector3(width, height, depth);
             // Don't use the Width/Height/Depth properties, because we're not fully constructed yet.
             mMax = new Vector3(corner.X + width, corner.Y + height, corner.Z + depth);
         }

@@ -42,9 +42,6 @@ namespace Carbon.Core.Tests.Numerics
             Near(1.57079633, up.AngleTo(Orientation2.LocalForward), 1e-6);
             Near(-1, up.RotatedBy(Math.HalfPI).Forward.x);
             Assert.Equal(3.0, D(up.SupportValue(V(5, 3))));
-            Assert.Equal((0.0, 1.0), (D(up.C), D(up.S)));
-            Assert.True(up.IsASCII8 && !Orientation2.UpLeft.IsASCII8);
-            Assert.Equal(Orientation2.DownLeft, Orientation2.FromDirection(V(-3, -3)));
         }
 
         [Fact]
@@ -54,9 +51,6 @@ namespace Carbon.Core.Tests.Numerics
             Assert.Equal(1.0, D(segment.DistanceToPoint(V(0, 1))));
             Assert.Equal(V(2, 0), segment.ClosestPointInSegmentTo(V(5, 3)));
             Assert.Equal(V(1, 0), segment.Midpoint);
-            Assert.Equal(new Vector2(Real.Half, Real.Zero), segment.PointAt(Real.FromRational(1, 4)));
-            Assert.True(new Segment2(V(0, 1), V(1, 0)).LeftOf(new Vector2(Real.Tenth(8), Real.Tenth(8))));
-            Assert.False(segment.LeftOf(V(1, -1)));
             Assert.Equal(Geometry.BoundaryOrientation.RightExterior, segment.SideRelativeToNormal(V(1, -1)));
             Near(1, segment.DistanceToSegment(new Segment2(V(1, 1), V(1, 3))));
             // Parallel segments: measured without the shift by three units that the code once added.

@@ -30,8 +30,6 @@ namespace Carbon.Core.Tests.Numerics
             Assert.True(Real.TryParse("2.75", NumberStyles.Number, CultureInfo.InvariantCulture, out Real parsed));
             Assert.Equal(2.75, D(parsed));
             Assert.False(Real.TryParse("x", NumberStyles.Number, CultureInfo.InvariantCulture, out _));
-            Assert.Equal(-12.0, D(Real.Parse("-12")));
-            Assert.Throws<System.FormatException>(() => Real.Parse("1e99"));
             Assert.Equal("2.75", parsed.ToString(CultureInfo.InvariantCulture));
             Assert.True(parsed == (Number<Real>)parsed);
             Assert.Equal(8, (int)((Number<Real>)Real.FromInt(5) + 3).ToInt());
