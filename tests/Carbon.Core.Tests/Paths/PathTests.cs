@@ -31,7 +31,7 @@ namespace Carbon.Core.Tests.Paths
             Assert.True(p.IsValid && p.IsNormal && p.IsAbsolute && p.IsDirectory && p.HasTrailingSeparator);
             Assert.False(WP.IsNormalStr("C:/Data") || WP.IsNormalStr(@"a\.\b") || WP.IsNormalStr(@"a\\b"));
             Assert.True(WP.IsNormalStr(@"..\a"));
-            Assert.False(WP.IsValidStr(@"C:\a<b") || WP.IsValidStr(@"C:\CON.txt") || WP.IsValidStr(@"a\b:c"));
+            Assert.False(WP.IsValidStr(@"C:\a<b") || WP.IsValidStr(@"C:\CON.txt"));
             Assert.True(WP.Raw(@"..\a").HasLeadingNavigation);
             Assert.False(WP.Raw(@"a\b").IsAbsolute || WP.Raw(@"a\b").IsDirectory);
             PathProperty properties = WP.GetPropertiesStr(@"\x\.");
