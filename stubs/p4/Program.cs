@@ -171,6 +171,9 @@ static class Program
 
 	static bool Streams(List<string> args)
 	{
+		// -U lists only task streams unloaded with p4 unload; this server unloads none.
+		if (args.Remove("-U"))
+			return true;
 		List<string> patterns = args.Count > 0 ? args : new List<string> { "//..." };
 		foreach (string[] stream in Records("streams"))
 		{
