@@ -62,7 +62,7 @@ namespace Carbon.Core.Algorithms
         {
           while (mIndexHistory.Count >= mHistoryLength)
           {
-            mIndexHistory.RemoveAt(0);
+            mIndexHistory.RemoveAtFast(0);
           }
           mIndexHistory.Add(element.Index);
           return element.Value;
