@@ -24,6 +24,7 @@ namespace Carbon.Core.AppFlow
         private readonly List<IApplicationComponent> mComponents;
         private readonly Dictionary<Type, List<Name>> mPublishers;
         private readonly Dictionary<Type, List<Name>> mSubscribers;
+        private readonly HashSet<AsynchronousEvent> mForwardedEvents;
 
         protected AsynchronousEventSystem ExteriorEventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mExteriorEventSystem; }
         protected AsynchronousEventSystem InteriorEventSystem { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mInteriorEventSystem; }
@@ -38,6 +39,7 @@ namespace Carbon.Core.AppFlow
             mComponents = new List<IApplicationComponent>();
             mPublishers = new Dictionary<Type, List<Name>>();
             mSubscribers = new Dictionary<Type, List<Name>>();
+            mForwardedEvents = new HashSet<AsynchronousEvent>();
         }
 
         public abstract void Update();
@@ -202,14 +204,20 @@ namespace Carbon.Core.AppFlow
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ForwardOut<TEvent>(TEvent evt) where TEvent : ExternalEvent<TEvent>, new()
         {
+            // An event that the broker forwarded in is not sent back out.
+            if (mForwardedEvents.Remove(evt))
+                return;
             var subscribers = mSubscribers[typeof(TEvent)];
-            this.mExteriorEventSystem.Post(evt, subscribers);
+            mForwardedEvents.Add(this.mExteriorEventSystem.Post(evt, subscribers));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ForwardIn<TEvent>(TEvent evt) where TEvent : ExternalEvent<TEvent>, new()
         {
-            this.mInteriorEventSystem.Post(evt, mPublishers[typeof(TEvent)]);
+            // An event that the broker forwarded out is not sent back in.
+            if (mForwardedEvents.Remove(evt))
+                return;
+            mForwardedEvents.Add(this.mInteriorEventSystem.Post(evt, mPublishers[typeof(TEvent)]));
         }
     }
 }

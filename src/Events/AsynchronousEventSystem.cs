@@ -41,10 +41,12 @@ namespace Carbon.Core.Events
             }
         }
 
-        /// <summary> Posts a copy of an external event for the named recipients, so the caller keeps the original. </summary>
-        public void Post<TEvent>(TEvent evt, List<Name> recipients) where TEvent : ExternalEvent<TEvent>, new()
+        /// <summary> Posts a copy of an external event for the named recipients, so the caller keeps the original; returns the copy. </summary>
+        public TEvent Post<TEvent>(TEvent evt, List<Name> recipients) where TEvent : ExternalEvent<TEvent>, new()
         {
-            Post(evt.Clone());
+            TEvent copy = evt.Clone();
+            Post(copy);
+            return copy;
         }
 
         public void ProcessPendingEvents()

@@ -30,18 +30,24 @@ namespace Carbon.Core.Tests.AppFlow
         }
 
         [Fact]
-        public void AnEventPublishedOnTheInteriorBusReachesTheExteriorSubscribers()
+        public void APublishedEventReachesTheOtherBusOnceWithoutEchoing()
         {
             var broker = new Broker();
-            var received = new List<int>();
+            var interior = new List<int>();
+            var exterior = new List<int>();
             broker.RegisterPublisher<Ping>(new Name("source"));
             broker.RegisterSubscriber<Ping>(new Name("sink"));
-            broker.Exterior.AddHandler<Ping>(p => received.Add(p.Value));
+            broker.Interior.AddHandler<Ping>(p => interior.Add(p.Value));
+            broker.Exterior.AddHandler<Ping>(p => exterior.Add(p.Value));
 
             broker.Interior.Post(Ping.Make(7));
             broker.Update();
+            broker.Exterior.Post(Ping.Make(8));
+            for (int i = 0; i < 3; ++i)
+                broker.Update();
 
-            Assert.Equal(new[] { 7 }, received);
+            Assert.Equal(new[] { 7, 8 }, interior);
+            Assert.Equal(new[] { 7, 8 }, exterior);
         }
     }
 }

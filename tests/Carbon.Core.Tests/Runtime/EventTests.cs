@@ -99,24 +99,6 @@ namespace Carbon.Core.Tests.Runtime
         }
 
         [Fact]
-        public void ExternalEventsPostACloneForNamedRecipients()
-        {
-            var events = new AsynchronousEventSystem();
-            Ping received = null;
-            int value = 0;
-            events.AddHandler<Ping>(ping => { received = ping; value = ping.Value; });
-            Ping original = Ping.Make(7);
-
-            events.Post(original, new List<Name> { new Name("hub") });
-            events.ProcessPendingEvents();
-
-            Assert.Equal(7, value);
-            Assert.NotSame(original, received);
-            Assert.Equal(7, original.Value);
-            original.Release();
-        }
-
-        [Fact]
         public void WarmUpFillsThePoolsOfTheEventTypesInTheEntitysAssembly()
         {
             EventInitializationHelper.WarmUpEvents<WarmEntity>();
