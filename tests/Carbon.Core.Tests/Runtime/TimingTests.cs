@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Carbon.Core.Tests.Runtime
 {
+    [Collection("Console")]
     public class TimingTests
     {
         [Fact]
