@@ -206,7 +206,10 @@ namespace Carbon.Core.AppFlow
         {
             // An event that the broker forwarded in is not sent back out.
             if (mForwardedEvents.Remove(evt))
+            {
                 return;
+            }
+
             var subscribers = mSubscribers[typeof(TEvent)];
             mForwardedEvents.Add(this.mExteriorEventSystem.Post(evt, subscribers));
         }
@@ -216,7 +219,10 @@ namespace Carbon.Core.AppFlow
         {
             // An event that the broker forwarded out is not sent back in.
             if (mForwardedEvents.Remove(evt))
+            {
                 return;
+            }
+
             mForwardedEvents.Add(this.mInteriorEventSystem.Post(evt, mPublishers[typeof(TEvent)]));
         }
     }
