@@ -4,7 +4,7 @@ using Carbon.Core.Numerics.Q64;
 
 namespace Carbon.Core
 {
-    public static partial class ChecksumExtensions
+    public static class ChecksumExtensions
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetChecksum(this string str)
@@ -20,6 +20,14 @@ namespace Carbon.Core
 
                 return (int) hash;
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int GetChecksum<TEntity>(this Entity<TEntity> entity)
+            where TEntity : EntityType
+        {
+            uint hash = (uint)Checksum.Combine(0, entity.Index, entity.Generation);
+            return (int)hash;
         }
     }
 }

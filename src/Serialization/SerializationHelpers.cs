@@ -7,7 +7,7 @@ using LitJson;
 
 namespace Carbon.Core.Serialization
 {
-	public static partial class SerializationHelpers
+	public static class SerializationHelpers
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void RegisterImportersAndExporters()
@@ -28,6 +28,13 @@ namespace Carbon.Core.Serialization
 			ImportUtility.RegisterImporter<string, BoolArray128>(ImportBoolArray128FromJSON);
 
 			ExportUtility.RegisterJsonIgnoreExporters(typeof(SerializationHelpers).Assembly);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void RegisterEntityImportersAndExporters<TEntity>() where TEntity : EntityType
+		{
+			ExportUtility.RegisterExporter<Entity<TEntity>>(ExportEntityToJSON);
+			ImportUtility.RegisterImporter<int, Entity<TEntity>>(ImportEntityFromJSON<TEntity>);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -98,6 +105,22 @@ namespace Carbon.Core.Serialization
 				: 0UL;
 			var lowFlags = ulong.Parse(flags.Substring(splitIndex), System.Globalization.NumberStyles.HexNumber);
 			return new BoolArray128(lowFlags, highFlags);
+		}
+
+		#endregion
+
+		#region Entities
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void ExportEntityToJSON<TEntity>(Entity<TEntity> entity, JsonWriter writer) where TEntity : EntityType
+		{
+			writer.Write(entity.Reference);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static Entity<TEntity> ImportEntityFromJSON<TEntity>(int entityReference) where TEntity : EntityType
+		{
+			return entityReference;
 		}
 
 		#endregion
