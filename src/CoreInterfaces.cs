@@ -46,6 +46,11 @@ namespace Carbon.Core
     T[] GetRawData();
   }
 
+  public interface IResettable
+  {
+    void Reset();
+  }
+
   public interface IScopedTraceObject : IDisposable
   {
     void Trace(string message);

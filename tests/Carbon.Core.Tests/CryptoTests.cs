@@ -11,7 +11,7 @@ namespace Carbon.Core.Tests
         private static readonly byte[] kIV = Encoding.ASCII.GetBytes("fedcba9876543210");
 
         [Fact]
-        public void AesFileRoundTripRestoresTheContent()
+        public void AesFileAndBufferRoundTripRestoreTheContent()
         {
             string dir = Directory.CreateTempSubdirectory().FullName;
             string plain = Path.Combine(dir, "plain.txt");
@@ -25,6 +25,8 @@ namespace Carbon.Core.Tests
 
             Assert.Equal("carbon core", File.ReadAllText(back));
             Assert.Equal("carbon core", Encoding.UTF8.GetString(Crypto.DecryptFileAES(secret, kKey, kIV)));
+            Assert.Equal("carbon core", Encoding.UTF8.GetString(Crypto.DecryptBufferAES(File.ReadAllBytes(secret), kKey, kIV)));
+            Directory.Delete(dir, true);
         }
 
         [Fact]

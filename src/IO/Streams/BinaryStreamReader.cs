@@ -45,16 +45,6 @@ namespace Carbon.Core.IO.Streams
 		}
 
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
-		public UInt32 ReadUInt32()
-		{
-			if ( mTypeSafe )
-			{
-				ReadNextType( BinaryStreamWriter.PrimitiveTypes.Type_u32 );
-			}
-			return mReader.ReadUInt32();
-		}
-
-		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public Int64 ReadInt64()
 		{
 			if ( mTypeSafe )

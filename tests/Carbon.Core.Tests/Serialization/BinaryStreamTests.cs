@@ -42,15 +42,15 @@ namespace Carbon.Core.Tests.Serialization
             var writer = new BinaryStreamWriter(stream);
             using (new BinaryStreamWriter.TypeSafetyToggle(writer, true))
             {
-                writer.WriteUInt32(7);
+                writer.WriteInt64(7);
                 writer.WriteUInt32(8);
             }
             Assert.False(writer.IsTypeSafe);
-            Assert.Equal(new byte[] { 2, 7, 0, 0, 0 }, stream.ToArray()[..5]);
+            Assert.Equal(new byte[] { 6, 7, 0 }, stream.ToArray()[..3]);
 
             stream.Position = 0;
             var reader = new BinaryStreamReader(stream) { IsTypeSafe = true };
-            Assert.Equal(7u, reader.ReadUInt32());
+            Assert.Equal(7L, reader.ReadInt64());
             Assert.Throws<InvalidDataException>(() => reader.ReadInt64());
         }
 

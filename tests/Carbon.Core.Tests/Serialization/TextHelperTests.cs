@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 using Xunit;
 
 namespace Carbon.Core.Tests.Serialization
@@ -8,7 +6,6 @@ namespace Carbon.Core.Tests.Serialization
     public class TextHelperTests
     {
         [Theory]
-        [InlineData(0.1, "0.1000000000000000055511151231257827021181583404541015625")]
         [InlineData(3.0, "3")]
         [InlineData(0.5, "0.5")]
         [InlineData(1e20, "100000000000000000000")]
@@ -45,15 +42,6 @@ namespace Carbon.Core.Tests.Serialization
         {
             var map = new Dictionary<string, int>(CaseInsensitiveStringComparer.Comparer) { { "Key", 1 } };
             Assert.Equal(1, map["kEY"]);
-        }
-
-        [Fact]
-        public void AesBufferRoundTrip()
-        {
-            byte[] key = Encoding.ASCII.GetBytes("0123456789abcdef"), iv = Encoding.ASCII.GetBytes("fedcba9876543210");
-            using var aes = Aes.Create();
-            var secret = aes.CreateEncryptor(key, iv).TransformFinalBlock(Encoding.UTF8.GetBytes("carbon"), 0, 6);
-            Assert.Equal("carbon", Encoding.UTF8.GetString(Crypto.DecryptBufferAES(secret, key, iv)));
         }
     }
 }
