@@ -261,8 +261,8 @@ namespace Carbon.Core
 		{
 			// Every node receives the current owner, the value the previous node resolved, as its
 			// first argument and currentOwner by reference. If a node returns false, the method
-			// returns with that node's nodeOwner and leaves LastGetResult unchanged. With no nodes, nodeOwner and LastGetResult are
-			// the root itself.
+			// returns with that node's nodeOwner and leaves LastGetResult unchanged. With no
+			// nodes, nodeOwner and LastGetResult are the root itself.
 			object currentOwner = pathOwner;
 
 			for (int i = 0; i < PathNodes.Count; i++)
