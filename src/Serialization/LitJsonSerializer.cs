@@ -49,7 +49,7 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public object SerializeKeyValuePair(string key, object originalObject)
 		{
-			return Serialize(new KeyValuePair<string, object>(key, originalObject));
+			return LitJson.JsonMapper.ToJson(new KeyValuePair<string, object>(key, originalObject));
 		}
 	}
 }
