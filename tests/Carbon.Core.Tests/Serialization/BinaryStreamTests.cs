@@ -1,4 +1,6 @@
 using System.IO;
+using Carbon.Core.Collections;
+using Carbon.Core.Entities;
 using Carbon.Core.IO.Streams;
 using Carbon.Core.Numerics.Q64;
 using Xunit;
@@ -8,6 +10,8 @@ namespace Carbon.Core.Tests.Serialization
     public class BinaryStreamTests
     {
         private class ShapeFactory : DeserializationFactory<int, string> { }
+
+        public class StreamUnit : EntityType { }
 
         [Fact]
         public void WriterWritesValuesAndMeterCountsTheSame()
@@ -52,6 +56,16 @@ namespace Carbon.Core.Tests.Serialization
             var reader = new BinaryStreamReader(stream) { IsTypeSafe = true };
             Assert.Equal(7L, reader.ReadInt64());
             Assert.Throws<InvalidDataException>(() => reader.ReadInt64());
+        }
+
+        [Fact]
+        public void EntityCollectionWritesOnlyItsLiveItems()
+        {
+            var entities = new Collection<Entity<StreamUnit>>(8);
+            entities.Add(5);
+            var meter = new BinaryStreamWriter();
+            meter.WriteEntityCollection(entities);
+            Assert.Equal(8, meter.Length);
         }
 
         [Fact]
