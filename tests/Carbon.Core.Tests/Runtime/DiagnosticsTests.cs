@@ -56,6 +56,13 @@ namespace Carbon.Core.Tests.Runtime
             Assert.Null(logger.CurrentScope);
         }
 
+        private static string Decode(string encoded)
+        {
+            using (var unzip = new GZipStream(new MemoryStream(Convert.FromBase64String(encoded)), CompressionMode.Decompress))
+            using (var reader = new StreamReader(unzip))
+                return reader.ReadToEnd();
+        }
+
         [Fact]
         public void UnhandledExceptionsAreReportedWithTheEnvironmentFile()
         {
@@ -76,10 +83,9 @@ namespace Carbon.Core.Tests.Runtime
                 ErrorReport report = reporter.Report;
                 Assert.Equal("outer\r\ninner\r\n", report.Description);
                 Assert.Equal(new[] { "Main", "ann", "k1" }, new[] { report.Database, report.UserName, report.Key });
-                string encoded = Assert.Single(report.Files).Encode();
-                using (var unzip = new GZipStream(new MemoryStream(Convert.FromBase64String(encoded)), CompressionMode.Decompress))
-                using (var reader = new StreamReader(unzip))
-                    Assert.StartsWith("Database=", reader.ReadToEnd());
+                Assert.StartsWith("Database=", Decode(Assert.Single(report.Files).Encode()));
+                File.WriteAllText(Path.Combine(dir, "crash.log"), "stack");
+                Assert.Equal("stack", Decode(new ErrorReport.FileData { Name = "crash.log" }.Encode()));
             }
             finally
             {
