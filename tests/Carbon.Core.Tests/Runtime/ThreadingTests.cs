@@ -69,6 +69,27 @@ namespace Carbon.Core.Tests.Runtime
         }
 
         [Fact]
+        public void ThreadCleanupsRunOnceTheirThreadHasExited()
+        {
+            int cleaned = 0;
+            Carbon.Core.Utility.AutoThreadCleanup.ThreadCleanup removed = () => cleaned += 10;
+            OnOtherThread(() =>
+            {
+                Carbon.Core.Utility.AutoThreadCleanup.AddCleanup(() => Interlocked.Increment(ref cleaned));
+                Carbon.Core.Utility.AutoThreadCleanup.AddCleanup(removed);
+                Carbon.Core.Utility.AutoThreadCleanup.RemoveCleanup(removed);
+            });
+
+            for (int i = 0; i < 20 && Volatile.Read(ref cleaned) == 0; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            Assert.Equal(1, cleaned);
+        }
+
+        [Fact]
         public void JobHandlerRunsQueuedWorkAndHandsOnTheResults()
         {
             var results = new List<int>();
