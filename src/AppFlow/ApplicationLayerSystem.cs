@@ -129,6 +129,7 @@ namespace Carbon.Core.AppFlow
 
             ApplicationLayerBase layer = createCb();
             layer.Setup(this, InteriorEventSystem);
+            layer.OnDependencyLost += mLayerDependencyLostHandler;
             mOpeningLayer = new LayerContext(layer.Phase, layer);
         }
 
@@ -155,6 +156,12 @@ namespace Carbon.Core.AppFlow
             while (count-- > 0)
             {
                 PopLayerContext(out var poppedContext);
+
+                // A layer that lost its dependency is torn down by its retreat; Stop must not tear it down again.
+                if (poppedContext.Layer == mDisruptedLayer)
+                {
+                    mDisruptedLayer = null;
+                }
             }
         }
 

@@ -41,6 +41,8 @@ namespace Carbon.Core.Tests.AppFlow
                 ((FlowData)LayerSystem.SharedData).Log.Add("teardown " + Phase);
                 base.OnTeardown();
             }
+
+            public void LoseDependency() => NotifyLayerDependencyLost();
         }
 
         private class IdleState : ApplicationLayerState
@@ -132,6 +134,22 @@ namespace Carbon.Core.Tests.AppFlow
 
             for (int i = 0; i < 3; ++i)
                 system.Update();
+
+            Assert.Equal(ApplicationPhase.None, ((IApplicationLayerSystem)system).CurrentPhase);
+            Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow", "response None True" }, data.Log);
+        }
+
+        [Fact]
+        public void AFirstLayerThatLosesItsDependencyRetreatsAndIsTornDownOnce()
+        {
+            var data = new FlowData();
+            var system = StartSystem(data, () => new IdleState());
+            system.Update();
+
+            ((TestLayer)data.Layer).LoseDependency();
+            for (int i = 0; i < 3; ++i)
+                system.Update();
+            system.Stop();
 
             Assert.Equal(ApplicationPhase.None, ((IApplicationLayerSystem)system).CurrentPhase);
             Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow", "response None True" }, data.Log);
