@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using LitJson;
 
 namespace Carbon.Core
 {
@@ -9,6 +10,7 @@ namespace Carbon.Core
     /// </summary>
     public struct TypeDescriptor
     {
+        [JsonIgnore(JsonIgnore.Serializing | JsonIgnore.Deserializing)]
         public static readonly TypeDescriptor None = new TypeDescriptor(string.Empty, string.Empty);
 
         public const char kAssemblyQualifiedNameSplitter = ',';

@@ -2,7 +2,9 @@
  * Registers LitJson exporters. RegisterExporter forwards to JsonMapper. The mapper knows no
  * [JsonIgnore], so RegisterJsonIgnoreExporters gives each type of an assembly that marks a member
  * [JsonIgnore(JsonIgnore.Serializing)] an exporter that writes the type's other public fields and
- * readable properties, as the mapper would, and leaves the marked ones out.
+ * readable properties, as the mapper would, and leaves the marked ones out. A marked static member
+ * (TypeDescriptor.None, which the mapper would write into itself without end) also gets its type this exporter,
+ * which lists instance members only.
  */
 using System;
 using System.Linq;
@@ -28,7 +30,7 @@ namespace Carbon.Core.Serialization
 			var register = typeof(ExportUtility).GetMethod(nameof(RegisterJsonIgnoreExporter), BindingFlags.NonPublic | BindingFlags.Static);
 			foreach (var type in assembly.GetTypes())
 			{
-				if (!type.ContainsGenericParameters && type.GetMembers(kPublicInstance).Any(IsIgnoredWhenSerializing))
+				if (!type.ContainsGenericParameters && type.GetMembers(kPublicInstance | BindingFlags.Static).Any(IsIgnoredWhenSerializing))
 				{
 					register.MakeGenericMethod(type).Invoke(null, null);
 				}

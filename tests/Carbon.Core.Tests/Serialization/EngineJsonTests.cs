@@ -1,7 +1,7 @@
 using Carbon.Core.Collections;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Pooling;
 using Carbon.Core.Serialization;
-using LitJson;
 using Xunit;
 
 namespace Carbon.Core.Tests.Serialization
@@ -12,12 +12,6 @@ namespace Carbon.Core.Tests.Serialization
         {
             public Real R; public Vector2 V; public Vector3 W; public Orientation2 O;
             public BoolArray32 B32; public BoolArray64 B64; public BoolArray128 B128; public Checksum C;
-        }
-
-        public class Hidden
-        {
-            public int Shown = 1;
-            [JsonIgnore(JsonIgnore.Serializing | JsonIgnore.Deserializing)] public System.Type Skipped { get; set; } = typeof(int);
         }
 
         private static readonly LitJsonSerializer sSerializer = new LitJsonSerializer();
@@ -51,10 +45,16 @@ namespace Carbon.Core.Tests.Serialization
         }
 
         [Fact]
-        public void JsonIgnoreKeepsAMemberOutOfTheJson()
+        public void PoolConfigurationWritesWithoutItsJsonIgnoredMembers()
         {
-            ExportUtility.RegisterJsonIgnoreExporters(typeof(Hidden).Assembly);
-            Assert.Equal("{\"Shown\":1}", sSerializer.Serialize(new Hidden()));
+            var config = new PoolConfiguration { TypeDescriptor = new TypeDescriptor("Carbon.Core.Tests", typeof(Engine).FullName), PoolSize = 4 };
+            config.ResolveType();
+            var json = (string)sSerializer.Serialize(config);
+            Assert.DoesNotContain("ResolvedType", json);
+            Assert.DoesNotContain("None", json);
+
+            var back = sSerializer.Deserialize<PoolConfiguration>(json);
+            Assert.Equal((config.TypeDescriptor.TypeFullName, 4), (back.TypeDescriptor.TypeFullName, back.PoolSize));
         }
     }
 }
