@@ -1,16 +1,20 @@
 using System;
+using Carbon.Core.Entities;
 using Xunit;
 
 namespace Carbon.Core.Tests.Serialization
 {
     public class ChecksumAndSpoolTests
     {
+        public class ChecksumUnit : EntityType { }
+
         [Fact]
         public void ChecksumsAreStableAndOrderSensitive()
         {
             Assert.Equal(1602342303, "abc".GetChecksum());
             Assert.NotEqual(Checksum.Combine(1, 2), Checksum.Combine(2, 1));
             Assert.Equal(Checksum.Combine(1, 2), Checksum.Combine(new[] { 1, 2 }));
+            Assert.NotEqual(new Entity<ChecksumUnit> { Index = 1, Generation = 2 }.GetChecksum(), new Entity<ChecksumUnit> { Index = 2, Generation = 1 }.GetChecksum());
 
             var sum = new Checksum();
             sum.Add(3);

@@ -1,4 +1,5 @@
 using Carbon.Core.Collections;
+using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
 using Carbon.Core.Pooling;
 using Carbon.Core.Serialization;
@@ -13,6 +14,10 @@ namespace Carbon.Core.Tests.Serialization
             public Real R; public Vector2 V; public Vector3 W; public Orientation2 O;
             public BoolArray32 B32; public BoolArray64 B64; public BoolArray128 B128; public Checksum C;
         }
+
+        public class JsonUnit : EntityType { }
+
+        public class Squad { public Entity<JsonUnit> Leader; }
 
         private static readonly LitJsonSerializer sSerializer = new LitJsonSerializer();
 
@@ -42,6 +47,16 @@ namespace Carbon.Core.Tests.Serialization
         {
             var back = sSerializer.Deserialize<Engine>((string)sSerializer.Serialize(new Engine { B64 = new BoolArray64(ulong.MaxValue) }));
             Assert.Equal(ulong.MaxValue, back.B64.Flags);
+        }
+
+        [Fact]
+        public void RegisteredEntityConverterWritesTheReference()
+        {
+            SerializationHelpers.RegisterEntityImportersAndExporters<JsonUnit>();
+            Entity<JsonUnit> leader = (3 << 16) | 5;
+            var json = (string)sSerializer.Serialize(new Squad { Leader = leader });
+            Assert.Equal("{\"Leader\":" + leader.Reference + "}", json);
+            Assert.Equal(leader, sSerializer.Deserialize<Squad>(json).Leader);
         }
 
         [Fact]
