@@ -131,6 +131,15 @@ namespace Carbon.Core.Tests.Grid
             corridor[Cell(1, 1)] = GridCellTriangle.MinCornerOpen;
             Assert.Equal(new[] { (1, 0), (1, 1) }, TriangleFill(Cell(1, 0), new BlockedCellTriangleFillRule(corridor)));
             Assert.Equal(new[] { (1, 2) }, TriangleFill(Cell(1, 2), new BlockedCellTriangleFillRule(corridor)));
+
+            // Triangles that meet only at the corner point (2,2): the fill steps across it diagonally, both ways.
+            corridor[Cell(1, 2)] = GridCellTriangle.MaxMinCornerOpen;
+            corridor[Cell(2, 1)] = GridCellTriangle.MinMaxCornerOpen;
+            Assert.Equal(new[] { (1, 2), (2, 1) }, TriangleFill(Cell(1, 2), new BlockedCellTriangleFillRule(corridor)));
+            Assert.Equal(new[] { (1, 2), (2, 1) }, TriangleFill(Cell(2, 1), new BlockedCellTriangleFillRule(corridor)));
+            // A min-corner triangle right of an open cell touches it along their shared side.
+            corridor[Cell(2, 0)] = GridCellTriangle.MinCornerOpen;
+            Assert.Equal(new[] { (1, 0), (1, 1), (2, 0) }, TriangleFill(Cell(1, 0), new BlockedCellTriangleFillRule(corridor)));
         }
 
         [Fact]
