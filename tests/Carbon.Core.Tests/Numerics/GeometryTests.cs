@@ -102,6 +102,10 @@ namespace Carbon.Core.Tests.Numerics
             Assert.True(new IntVector2(1, 2).OpAll < new IntVector2(2, 3));
             Assert.False(new IntVector2(1, 5).OpAll < new IntVector2(2, 3));
             Assert.True(new IntVector2(1, 5).OpAny < new IntVector2(2, 3));
+
+            var segment = new IntLineSegment2(new IntVector2(1, 0), new IntVector2(3, 2));
+            Assert.Equal(new IntLineSegment2(new IntVector2(-1, 0), new IntVector2(-3, -2)), segment.Rotate90CW().Rotate90CW());
+            Assert.Equal(segment, segment.Rotate90CW().Rotate90CCW());
         }
     }
 }
