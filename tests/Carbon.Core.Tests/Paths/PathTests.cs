@@ -22,6 +22,7 @@ namespace Carbon.Core.Tests.Paths
             Assert.Equal(N(@"a\b\"), HP.Raw("./a/./b/").Normalize().Value);
             Assert.Equal(N(@"..\..\a"), HP.Raw("../../a").Normalize().Value);
             Assert.Equal(N(@"\\server\share\x"), HP.MakeNormal("//server/share//x").Value);
+            Assert.Equal(System.IO.Path.Combine(AppContext.BaseDirectory, "user.ini"), HP.HostPath / "user.ini");   // as Config_INI joins its default file
         }
 
         [Fact]
