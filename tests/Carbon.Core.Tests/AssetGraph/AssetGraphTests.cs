@@ -57,7 +57,9 @@ namespace Carbon.Core.Tests.AssetGraph
         [Fact]
         public void ValidateReportsTheDanglingReferenceAndTheDuplicateContentOnly()
         {
-            var graph = new UnityAssetGraphLoader(WriteProject()).LoadAssets();
+            string root = WriteProject();
+            var graph = new UnityAssetGraphLoader(root).LoadAssets();
+            File.Delete(Path.Combine(root, "Assets", "Sub", "Hero.prefab"));   // the loader's filter drops missing assets
 
             Assert.Equal(2, graph.Validate());
             var missing = Assert.IsType<Graph.MissingReferenceError>(graph.Errors.Single(e => e is Graph.MissingReferenceError));
