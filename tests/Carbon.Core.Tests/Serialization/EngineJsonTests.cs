@@ -1,7 +1,8 @@
 using Carbon.Core.Collections;
+using Carbon.Core.Entities;
 using Carbon.Core.Numerics.Q64;
+using Carbon.Core.Pooling;
 using Carbon.Core.Serialization;
-using LitJson;
 using Xunit;
 
 namespace Carbon.Core.Tests.Serialization
@@ -14,11 +15,9 @@ namespace Carbon.Core.Tests.Serialization
             public BoolArray32 B32; public BoolArray64 B64; public BoolArray128 B128; public Checksum C;
         }
 
-        public class Hidden
-        {
-            public int Shown = 1;
-            [JsonIgnore(JsonIgnore.Serializing | JsonIgnore.Deserializing)] public System.Type Skipped { get; set; } = typeof(int);
-        }
+        public class JsonUnit : EntityType { }
+
+        public class Squad { public Entity<JsonUnit> Leader; }
 
         private static readonly LitJsonSerializer sSerializer = new LitJsonSerializer();
 
@@ -51,10 +50,26 @@ namespace Carbon.Core.Tests.Serialization
         }
 
         [Fact]
-        public void JsonIgnoreKeepsAMemberOutOfTheJson()
+        public void RegisteredEntityConverterWritesTheReference()
         {
-            ExportUtility.RegisterJsonIgnoreExporters(typeof(Hidden).Assembly);
-            Assert.Equal("{\"Shown\":1}", sSerializer.Serialize(new Hidden()));
+            SerializationHelpers.RegisterEntityImportersAndExporters<JsonUnit>();
+            Entity<JsonUnit> leader = (3 << 16) | 5;
+            var json = (string)sSerializer.Serialize(new Squad { Leader = leader });
+            Assert.Equal("{\"Leader\":" + leader.Reference + "}", json);
+            Assert.Equal(leader, sSerializer.Deserialize<Squad>(json).Leader);
+        }
+
+        [Fact]
+        public void PoolConfigurationWritesWithoutItsJsonIgnoredMembers()
+        {
+            var config = new PoolConfiguration { TypeDescriptor = new TypeDescriptor("Carbon.Core.Tests", typeof(Engine).FullName), PoolSize = 4 };
+            config.ResolveType();
+            var json = (string)sSerializer.Serialize(config);
+            Assert.DoesNotContain("ResolvedType", json);
+            Assert.DoesNotContain("None", json);
+
+            var back = sSerializer.Deserialize<PoolConfiguration>(json);
+            Assert.Equal((config.TypeDescriptor.TypeFullName, 4), (back.TypeDescriptor.TypeFullName, back.PoolSize));
         }
     }
 }
