@@ -82,7 +82,7 @@ namespace Carbon.Core
                 }
             }
 
-            var output = new string(' ', length);
+            var output = escapedLength > 0 ? new string(' ', length) : input;
 
             if (escapedLength > 0)
             {

@@ -494,7 +494,7 @@ namespace Carbon.Core {
                 }
             }
 
-            if (collection is IEnumerable enumerable) {
+            if (!encounteredCollectionType && collection is IEnumerable enumerable) {
                 foreach (var item in enumerable) {
                     var caught = item;
                     onItem(ref caught);

@@ -13,7 +13,7 @@ namespace Carbon.Core.Collections
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void CapacityChangePolicy(int currentCapacity, int requiredCapacity, out int newCapacity)
         {
-            newCapacity = currentCapacity;
+            newCapacity = Count + requiredCapacity;
         }
     }
 }

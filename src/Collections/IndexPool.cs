@@ -69,6 +69,11 @@ namespace Carbon.Core.Collections
 			{
 				mMaximum--;
 			}
+
+			if( mMinimum == mMaximum )
+			{
+				mMinimum = mMaximum = 0;
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

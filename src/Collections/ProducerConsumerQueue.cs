@@ -49,6 +49,10 @@ public class ProducerConsumerQueue<T>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public bool Enqueue(T value)
 	{
+		if (value == null)
+		{
+			throw new ArgumentNullException("value", "You cannot enqueue null on ProducerConsumerQueue<T>!");
+		}
 		if (!CanWrite())
 		{
 			return false;

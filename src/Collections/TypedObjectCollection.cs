@@ -70,7 +70,7 @@ namespace Carbon.Core.Collections
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool TryGet<TObject>(out TObject typedObj)
         {
-            if (TryGetBox(default(TObject), out var typeBox))
+            if (TryGetBox(default(TObject), out var typeBox) && Array.IndexOf(mItems, typeBox, 0, mItemsCount) >= 0)
             {
                 typedObj = typeBox.Item;
                 return true;

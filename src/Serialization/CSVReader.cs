@@ -31,7 +31,8 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Open(Stream stream)
 		{
-			ColumnDelimeter = kDefaultDelimeter;
+			if (ColumnDelimeter == default(char))
+				ColumnDelimeter = kDefaultDelimeter;
 			mReader = new StreamReader(stream);
 			var fieldsRaw = mReader.ReadLine();
 			var fields = fieldsRaw.Split(ColumnDelimeter);
@@ -146,7 +147,6 @@ namespace Carbon.Core.Serialization
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ParseLineIntoColumns(string line, string[] columns)
 		{
-			const char kTokenBreaker = ',';
 			const char kQuotationSymbol = '"';
 
 			var charItr = 0;
@@ -158,7 +158,7 @@ namespace Carbon.Core.Serialization
 			{
 				switch (line[charItr])
 				{
-					case kTokenBreaker:
+					case var delimiter when delimiter == ColumnDelimeter:
 						++columnItr;
 						break;
 

@@ -26,10 +26,13 @@ namespace Carbon.Core.Tests.Collections
         }
 
         [Fact]
-        public void TheSharedEmptyCollectionRefusesToGrow()
+        public void FixedCapacityCollectionsRefuseToGrow()
         {
             Assert.Throws<InvalidOperationException>(() => EmptyCollection<int>.Empty.Add(1));
             Assert.True(EmptyCollection<int>.Empty.IsEmpty());
+            var full = new FixedCapacityCollection<int>(2) { 1, 2 };
+            Assert.Throws<InvalidOperationException>(() => full.Add(3));
+            Assert.Equal(2, full.Count);
         }
 
         [Fact]
@@ -94,6 +97,7 @@ namespace Carbon.Core.Tests.Collections
             }
             var strings = new ProducerConsumerQueue<string>();
             strings.Clear();
+            Assert.Throws<ArgumentNullException>(() => strings.Enqueue(null));
             Assert.True(strings.TryProduce(1, "x"));
             Assert.True(strings.TryConsume(out var x));
             Assert.Equal("x", x);
@@ -141,11 +145,23 @@ namespace Carbon.Core.Tests.Collections
             var c = new TypedObjectCollection(4).Add(5).Add("s");
             Assert.Equal("s", c.Get<string>());
             c.Clear();
+            Assert.False(c.TryGet<string>(out _));
             c.Add("t");
             var found = new Collection<string>();
             c.TryGetObjectsOfType(found);
             Assert.False(c.IsEmpty());
             Assert.Equal(new[] { "t" }, found.Items);
+        }
+
+        [Fact]
+        public void IndexPoolBoundsAreZeroOnceEveryIndexIsFreed()
+        {
+            var pool = new IndexPool(8);
+            for (int i = 0; i < 4; i++) pool.Allocate();
+            for (int i = 0; i < 4; i++) pool.Free(i);
+            Assert.Equal((0, 0), (pool.Minimum, pool.Maximum));
+            Assert.Equal(0, pool.Allocate());
+            Assert.Equal((0, 1), (pool.Minimum, pool.Maximum));
         }
 
         [Fact]

@@ -88,6 +88,15 @@ namespace Carbon.Core.Tests.Config
         }
 
         [Fact]
+        public void IterateOnCollectionTypesCallsBackEachItemOnce()
+        {
+            var seen = new List<object>();
+            Assert.True(ReflectionTypeHelpers.IterateOnCollectionTypes(new List<object> { "a", "b" }, (ref object item) => seen.Add(item)));
+            Assert.True(ReflectionTypeHelpers.IterateOnCollectionTypes(new Dictionary<string, int> { ["k"] = 1 }, (ref object item) => seen.Add(item)));
+            Assert.Equal(new object[] { "a", "b", "k", 1 }, seen);
+        }
+
+        [Fact]
         public void SingleAppInstanceHoldsTheNamedMutex()
         {
             var name = "Carbon.Core.Tests." + Guid.NewGuid().ToString("N");

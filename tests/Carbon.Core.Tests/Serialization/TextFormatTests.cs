@@ -72,6 +72,15 @@ namespace Carbon.Core.Tests.Serialization
         }
 
         [Fact]
+        public void CsvReaderSplitsTheHeaderAndLinesOnTheCallersDelimiter()
+        {
+            using var reader = new CSVReader<Row> { ColumnDelimeter = ';' };
+            reader.Open(new MemoryStream(Encoding.UTF8.GetBytes("A;B\n1;x,y\n")));
+            var row = reader.Read();
+            Assert.Equal((1, "x,y"), (row.A, row.B));
+        }
+
+        [Fact]
         public void CsvRejectsAHeaderWithoutASerializableField()
         {
             Assert.Throws<ArgumentException>(() => OpenCsv("A,Nope\n"));

@@ -22,6 +22,7 @@ namespace Carbon.Core.Tests.Serialization
             const string text = "a\nb\\c>d\r\\\\";
             Assert.Equal("a\\nb\\\\c\\>d\\r\\\\\\\\", EscapeCharacterHelper.Escape(text));
             Assert.Equal(text, EscapeCharacterHelper.UnEscape(EscapeCharacterHelper.Escape(text), out _));
+            Assert.Equal("plain", EscapeCharacterHelper.UnEscape("plain", out _));
         }
 
         [Fact]
