@@ -88,12 +88,15 @@ namespace Carbon.Core
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public void DrawLine( Vector3 v1, Vector3 v2, Real lineWidth, uint rgba )
 		{
+			AddLineQuad( v1, v2, lineWidth, rgba );
 		}
 
 		// rect
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DrawAxisAlignedRect( Rect rect, Real height, uint rgba_FillColor )
 		{
+			DrawFilledPolygon( new[] { VectorHelper.SimVector2ToSimVector3( rect.MinCorner, height ), VectorHelper.SimVector2ToSimVector3( rect.MaxMinCorner, height ),
+				VectorHelper.SimVector2ToSimVector3( rect.MaxCorner, height ), VectorHelper.SimVector2ToSimVector3( rect.MinMaxCorner, height ) }, rgba_FillColor );
 		}
 
 		/// <summary>
@@ -103,34 +106,89 @@ namespace Carbon.Core
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public void DrawAxisAlignedRect( Rect rect, Real height, uint rgba_FillColor, uint rgba_BorderColor, Real lineWidth )
 		{
+			DrawAxisAlignedRect( rect, height, rgba_FillColor );
+			foreach ( Segment2 edge in new[] { rect.BottomBoundary, rect.RightBoundary, rect.TopBoundary, rect.LeftBoundary } )
+			{
+				AddLineQuad( VectorHelper.SimVector2ToSimVector3( edge.From, height ), VectorHelper.SimVector2ToSimVector3( edge.To, height ), lineWidth, rgba_BorderColor );
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DrawRect( Vector3 bottomMidpoint, Orientation2 direction2D, Real length, Real width, Real lineWidth, uint rgba )
 		{
+			// The rect runs length along direction2D from bottomMidpoint, width / 2 to either side.
+			Vector3 forward = VectorHelper.SimVector2ToSimVector3( direction2D.Forward * length );
+			Vector3 left = VectorHelper.SimVector2ToSimVector3( direction2D.Left * ( width / 2 ) );
+			Vector3[] corners = { bottomMidpoint - left, bottomMidpoint - left + forward, bottomMidpoint + left + forward, bottomMidpoint + left };
+			for ( int i = 0; i < corners.Length; i++ )
+			{
+				AddLineQuad( corners[i], corners[( i + 1 ) % corners.Length], lineWidth, rgba );
+			}
 		}
 
 		// polygon
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DrawFilledPolygon( Vector3[] points, uint rgba )
 		{
+			// A fan from points[0]: points.Length - 2 triangles.
+			for ( int i = 2; i < points.Length; i++ )
+			{
+				mVerts.AddRange( new[] { points[0], points[i - 1], points[i] } );
+				mColors.AddRange( new[] { rgba, rgba, rgba } );
+			}
 		}
 
 		// circle/ellipse
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DrawCircle( Vector3 center, Real radius, Real lineWidth, uint rgba, int numVertices = 16 )
 		{
+			Vector3 previous = center + VectorHelper.SimVector2ToSimVector3( new Vector2( radius, Real.Zero ) );
+			for ( int i = 1; i <= numVertices; i++ )
+			{
+				Vector3 next = center + VectorHelper.SimVector2ToSimVector3( Orientation2.LocalForward.RotatedBy( Numerics.Q64.Math.TwoPI * i / numVertices ).Forward * radius );
+				AddLineQuad( previous, next, lineWidth, rgba );
+				previous = next;
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DrawFilledCircle( Vector3 center, Real radius, uint rgba, int numVertices = 16 )
 		{
+			Vector3 previous = center + VectorHelper.SimVector2ToSimVector3( new Vector2( radius, Real.Zero ) );
+			for ( int i = 1; i <= numVertices; i++ )
+			{
+				Vector3 next = center + VectorHelper.SimVector2ToSimVector3( Orientation2.LocalForward.RotatedBy( Numerics.Q64.Math.TwoPI * i / numVertices ).Forward * radius );
+				DrawFilledPolygon( new[] { center, previous, next }, rgba );
+				previous = next;
+			}
 		}
 
 		// cone
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void DrawCone( Vector3 apex, Orientation2 direction2D, Real radius, Real angleRadians, Real lineWidth, uint rgba, int numVertices = 16 )
 		{
+			// angleRadians is the whole opening, centred on direction2D: an edge from the apex, the
+			// arc, and an edge back to the apex.
+			Vector3 previous = apex;
+			for ( int i = 0; i <= numVertices; i++ )
+			{
+				Vector3 next = apex + VectorHelper.SimVector2ToSimVector3( direction2D.RotatedBy( angleRadians * i / numVertices - angleRadians / 2 ).Forward * radius );
+				AddLineQuad( previous, next, lineWidth, rgba );
+				previous = next;
+			}
+			AddLineQuad( previous, apex, lineWidth, rgba );
+		}
+
+		/// <summary>
+		/// Appends the line from v1 to v2 as a quad lineWidth wide in the ground plane: two
+		/// triangles, one colour per vertex.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void AddLineQuad( Vector3 v1, Vector3 v2, Real lineWidth, uint rgba )
+		{
+			Vector3 side = VectorHelper.SimVector2ToSimVector3( Orientation2.FromDirection( VectorHelper.Flatten( v2 - v1 ) ).Left * ( lineWidth / 2 ) );
+			mVerts.AddRange( new[] { v1 - side, v2 - side, v2 + side, v1 - side, v2 + side, v1 + side } );
+			mColors.AddRange( new[] { rgba, rgba, rgba, rgba, rgba, rgba } );
 		}
 	}
 

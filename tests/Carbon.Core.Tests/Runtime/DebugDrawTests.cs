@@ -33,13 +33,16 @@ namespace Carbon.Core.Tests.Runtime
             {
                 using (DebugDrawContext context = draw.CreateScopedDrawContext(DebugDraw.DrawCoordinates.ScreenSpace, DebugDraw.DrawOpacity.Transparent, 2))
                 {
-                    context.Vertices.Add(default(Vector3));
-                    context.Colors.Add(0xFF0000FF);
+                    context.DrawLine(new Vector3(0, 1, 0), new Vector3(4, 1, 0), 2, 0xFF0000FF);
+                    Assert.Equal(6, context.Vertices.Count);
+                    context.DrawFilledCircle(new Vector3(0, 1, 0), 3, 0xFF0000FF, 8);
+                    Assert.All(context.Colors, color => Assert.Equal(0xFF0000FFu, color));
+                    Assert.All(context.Vertices, vertex => Assert.Equal(Real.One, vertex.Y));
                     Assert.Equal(System.Environment.CurrentManagedThreadId, context.ThreadId);
                 }
             }
 
-            Assert.Equal(new[] { "begin partial", "end ScreenSpace Transparent 2 1 FF0000FF", "end partial" }, draw.Log);
+            Assert.Equal(new[] { "begin partial", "end ScreenSpace Transparent 2 30 FF0000FF", "end partial" }, draw.Log);
         }
     }
 }
