@@ -210,7 +210,7 @@ namespace Carbon.Core.AppFlow
                 return;
             }
 
-            var subscribers = mSubscribers[typeof(TEvent)];
+            var subscribers = mSubscribers.GetValueOrDefault(typeof(TEvent));
             mForwardedEvents.Add(this.mExteriorEventSystem.Post(evt, subscribers));
         }
 
@@ -223,7 +223,7 @@ namespace Carbon.Core.AppFlow
                 return;
             }
 
-            mForwardedEvents.Add(this.mInteriorEventSystem.Post(evt, mPublishers[typeof(TEvent)]));
+            mForwardedEvents.Add(this.mInteriorEventSystem.Post(evt, mPublishers.GetValueOrDefault(typeof(TEvent))));
         }
     }
 }

@@ -357,6 +357,7 @@ namespace Carbon.Core.AppFlow
         Hub,
         Mode,
         Simulation,
+        Invalid,
     }
 
     public interface IApplicationLayerSystem : IApplicationComponent

@@ -74,13 +74,13 @@ namespace Carbon.Core.AppFlow
         [MethodImpl(MethodImplOptions.NoInlining)]
         IApplicationLayer IApplicationLayerSystem.GetLayerForPhase(ApplicationPhase phase)
         {
-            return null;
+            return mCurrentLayer.Phase == phase ? mCurrentLayer.Layer : null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         TApplicationLayer IApplicationLayerSystem.GetLayerForPhaseTyped<TApplicationLayer>(ApplicationPhase phase)
         {
-            return null;
+            return mCurrentLayer.Phase == phase ? mCurrentLayer.Layer as TApplicationLayer : null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

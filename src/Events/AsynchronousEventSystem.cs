@@ -41,9 +41,14 @@ namespace Carbon.Core.Events
             }
         }
 
-        /// <summary> Posts a copy of an external event for the named recipients, so the caller keeps the original; returns the copy. </summary>
+        /// <summary> Posts a copy of an external event for the named recipients, so the caller keeps the original; returns the copy, or null when there are no recipients. </summary>
         public TEvent Post<TEvent>(TEvent evt, List<Name> recipients) where TEvent : ExternalEvent<TEvent>, new()
         {
+            if (recipients == null || recipients.Count == 0)
+            {
+                return null;
+            }
+
             TEvent copy = evt.Clone();
             Post(copy);
             return copy;

@@ -106,6 +106,10 @@ namespace Carbon.Core.Tests.AppFlow
                 system.Update();
 
             Assert.Equal(ApplicationPhase.Hub, ((IApplicationLayerSystem)system).CurrentPhase);
+            Assert.Same(data.Layer, ((IApplicationLayerSystem)system).GetLayerForPhase(ApplicationPhase.Hub));
+            Assert.Same(data.Layer, ((IApplicationLayerSystem)system).GetLayerForPhaseTyped<TestLayer>(ApplicationPhase.Hub));
+            Assert.Null(((IApplicationLayerSystem)system).GetLayerForPhaseTyped<IHubLayer>(ApplicationPhase.Hub));
+            Assert.Null(((IApplicationLayerSystem)system).GetLayerForPhase(ApplicationPhase.Bootflow));
             Assert.Equal(typeof(IdleState), data.Layer.CurrentStateType);
             Assert.Equal(new[] { "changed None Bootflow", "response Hub True", "teardown Bootflow", "changed Bootflow None", "changed Bootflow Hub" }, data.Log);
 
@@ -153,6 +157,12 @@ namespace Carbon.Core.Tests.AppFlow
 
             Assert.Equal(ApplicationPhase.None, ((IApplicationLayerSystem)system).CurrentPhase);
             Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow", "response None True" }, data.Log);
+        }
+
+        [Fact]
+        public void TheInvalidPhaseFollowsTheOtherPhasesSoTheirValuesStay()
+        {
+            Assert.Equal(ApplicationPhase.Simulation + 1, ApplicationPhase.Invalid);
         }
 
         [Fact]

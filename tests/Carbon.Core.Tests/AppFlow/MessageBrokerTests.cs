@@ -49,5 +49,25 @@ namespace Carbon.Core.Tests.AppFlow
             Assert.Equal(new[] { 7, 8 }, interior);
             Assert.Equal(new[] { 7, 8 }, exterior);
         }
+
+        [Fact]
+        public void AnEventWithoutSubscribersIsForwardedToNobody()
+        {
+            var broker = new Broker();
+            var exterior = new List<int>();
+            broker.RegisterPublisher<Ping>(new Name("source"));
+            broker.Exterior.AddHandler<Ping>(p => exterior.Add(p.Value));
+
+            // A lone publisher's event, then one after the only subscriber left.
+            broker.Interior.Post(Ping.Make(7));
+            broker.Update();
+            broker.RegisterSubscriber<Ping>(new Name("sink"));
+            broker.UnregisterSubscriber<Ping>(new Name("sink"));
+            broker.Interior.Post(Ping.Make(8));
+            broker.Update();
+            broker.Update();
+
+            Assert.Empty(exterior);
+        }
     }
 }
