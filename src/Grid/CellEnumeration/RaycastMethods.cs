@@ -1,7 +1,7 @@
 /*
  * Support values for SegmentCellIterator: a point's value along a normal is their dot product, and
  * a cell's is the largest value of its square along that normal. Values are measured from the
- * world origin.
+ * world origin, except a cell's test value, which is measured from the grid's position.
  */
 using Carbon.Core.Numerics.Q64;
 
@@ -29,13 +29,14 @@ namespace Carbon.Core.Grid.CellEnumeration
         public static Real RayTestValueQ64(Orientation2 normal, Vector2 rayOrigin) => normal.SupportValue(rayOrigin);
 
         /// <summary>
-        /// Both values are the largest support value of the cell square along the normal.
+        /// The largest support value of the cell square along the normal, and the same value
+        /// measured from the grid's position.
         /// </summary>
-        public static void CellSupportValuesQ64(Vector2 cellCenter, Real cellSize, Orientation2 normal, out Real cellSupportValue, out Real cellTestSupportValue)
+        public static void CellSupportValuesQ64(Vector2 cellCenter, Real cellSize, Orientation2 normal, Vector2 gridPosition, out Real cellSupportValue, out Real cellTestSupportValue)
         {
             var halfExtent = (Math.Abs(normal.Forward.X) + Math.Abs(normal.Forward.Y)) * cellSize * Real.Half;
             cellSupportValue = normal.SupportValue(cellCenter) + halfExtent;
-            cellTestSupportValue = cellSupportValue;
+            cellTestSupportValue = cellSupportValue - normal.SupportValue(gridPosition);
         }
     }
 }

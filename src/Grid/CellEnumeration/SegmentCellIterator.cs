@@ -227,7 +227,7 @@ namespace Carbon.Core.Grid.CellEnumeration
             {
                 Real cellSize = gridRect.CellSize;
                 Vector2 cellCenter = gridRect.CenterOfCell(GridCellCoordinates.ColumnIndex(cell, gridRect.ColumnCount), GridCellCoordinates.RowIndex(cell, gridRect.ColumnCount));
-                RaycastMethods.CellSupportValuesQ64(cellCenter, cellSize, testNormalDirection, out cellSupportValue, out cellTestSupportValue);
+                RaycastMethods.CellSupportValuesQ64(cellCenter, cellSize, testNormalDirection, gridRect.Position, out cellSupportValue, out cellTestSupportValue);
             }
 
             var squareSupportValue = testLineSupportValue + cellTestSupportValue;
@@ -266,7 +266,7 @@ namespace Carbon.Core.Grid.CellEnumeration
             {
                 Real cellSize = gridRect.CellSize;
                 Vector2 cellCenter = gridRect.CenterOfCell(GridCellCoordinates.ColumnIndex(cell, gridRect.ColumnCount), GridCellCoordinates.RowIndex(cell, gridRect.ColumnCount));
-                RaycastMethods.CellSupportValuesQ64(cellCenter, cellSize, testNormal, out cellSupportValue, out cellTestSupportValue);
+                RaycastMethods.CellSupportValuesQ64(cellCenter, cellSize, testNormal, gridRect.Position, out cellSupportValue, out cellTestSupportValue);
             }
 
             var squareSupportValue = lineSupportValue + cellTestSupportValue;

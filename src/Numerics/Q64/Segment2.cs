@@ -126,7 +126,9 @@ namespace Carbon.Core.Numerics.Q64
                 var dist1 = DistanceToPoint(otherSegment.From);
                 var dist2 = DistanceToPoint(otherSegment.To);
                 var dist3 = DistanceToPoint((otherSegment.From + otherSegment.To) / 2);
-                return Real.Min(dist1, dist2, dist3);
+                var dist4 = otherSegment.DistanceToPoint(From);
+                var dist5 = otherSegment.DistanceToPoint(To);
+                return Real.Min(Real.Min(dist1, dist2, dist3), dist4, dist5);
             }
 
             sN = (b * e - c * d);
@@ -175,7 +177,7 @@ namespace Carbon.Core.Numerics.Q64
             sc = sN == 0 ? 0 : sN / sD;
             tc = tN == 0 ? 0 : tN / tD;
 
-            var dp = w + (u * sc + v * tc);
+            var dp = w + (u * sc - v * tc);
 
             return dp.Length;
         }
@@ -208,7 +210,9 @@ namespace Carbon.Core.Numerics.Q64
                 var dist1 = DistanceToPointSquared(otherSegment.From);
                 var dist2 = DistanceToPointSquared(otherSegment.To);
                 var dist3 = DistanceToPointSquared((otherSegment.From + otherSegment.To) / 2);
-                return Real.Min(dist1, dist2, dist3);
+                var dist4 = otherSegment.DistanceToPointSquared(From);
+                var dist5 = otherSegment.DistanceToPointSquared(To);
+                return Real.Min(Real.Min(dist1, dist2, dist3), dist4, dist5);
             }
 
             sN = (b * e - c * d);
@@ -257,7 +261,7 @@ namespace Carbon.Core.Numerics.Q64
             sc = sN == 0 ? 0 : sN / sD;
             tc = tN == 0 ? 0 : tN / tD;
 
-            var dp = w + (u * sc + v * tc);
+            var dp = w + (u * sc - v * tc);
 
             return dp.LengthSquared;
         }

@@ -57,9 +57,9 @@ namespace Carbon.Core.Tests.Grid
             Assert.Equal(new[] { (0, 1), (1, 0), (1, 1), (1, 2), (2, 1) }, Coordinates(touched));
         }
 
-        private static List<GridCellID> WalkSegment(Vector2 from, Vector2 to)
+        private static List<GridCellID> WalkSegment(Vector2 from, Vector2 to, GridRect? rect = null)
         {
-            var cells = new SegmentCellIterator(kRect, new Segment2(from, to));
+            var cells = new SegmentCellIterator(rect ?? kRect, new Segment2(from, to));
             var walked = new List<GridCellID> { cells.Current };
             while (cells.MoveNext())
                 walked.Add(cells.Current);
@@ -73,6 +73,16 @@ namespace Carbon.Core.Tests.Grid
             Assert.Equal(new[] { (0, 1), (1, 1), (2, 1), (3, 1) }, Coordinates(WalkSegment(Point(5, 15), Point(35, 15))));
             Assert.Equal(new[] { (2, 0), (2, 1), (2, 2), (2, 3) }, Coordinates(WalkSegment(Point(25, 35), Point(25, 5))));
             Assert.Equal(new[] { (1, 1), (2, 2), (3, 3) }, Coordinates(WalkSegment(Point(35, 35), Point(15, 15))));
+        }
+
+        [Fact]
+        public void SegmentIteratorWalksTheSameCellsOnAGridAwayFromTheOrigin()
+        {
+            var position = Vector2.CreateFromInts(-20, -10);
+            var shifted = new GridRect(position, Real.One, kGrid);
+            var walks = new[] { (Point(5, 15), Point(35, 15)), (Point(25, 35), Point(25, 5)), (Point(5, 5), Point(35, 35)), (Point(35, 35), Point(15, 15)), (Point(5, 35), Point(35, 5)) };
+            foreach (var (from, to) in walks)
+                Assert.Equal(WalkSegment(from, to), WalkSegment(from + position, to + position, shifted));
         }
 
         [Fact]

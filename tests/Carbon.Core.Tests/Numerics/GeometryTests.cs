@@ -56,6 +56,14 @@ namespace Carbon.Core.Tests.Numerics
             // Parallel segments: measured without the shift by three units that the code once added.
             Near(1, segment.DistanceToSegment(new Segment2(V(0, 1), V(2, 1))));
             Near(1, segment.DistanceToSegmentSquared(new Segment2(V(0, -1), V(2, -1))));
+            // Crossing, separate and short-against-long parallel pairs.
+            var other = new Segment2(V(1, 1), V(5, 1));
+            Near(0, other.DistanceToSegment(new Segment2(V(3, 0), V(3, 2))));
+            Near(0, other.DistanceToSegmentSquared(new Segment2(V(3, 0), V(3, 2))));
+            Near(1, other.DistanceToSegment(new Segment2(V(3, 5), V(3, 2))));
+            Near(1, other.DistanceToSegmentSquared(new Segment2(V(3, 5), V(3, 2))));
+            Near(2, new Segment2(V(1, 1), V(2, 1)).DistanceToSegment(new Segment2(V(-9, 3), V(5, 3))));
+            Near(4, new Segment2(V(1, 1), V(2, 1)).DistanceToSegmentSquared(new Segment2(V(-9, 3), V(5, 3))));
 
             Assert.True(Geometry.SegmentsIntersect(new Segment2(V(0, 0), V(2, 2)), new Segment2(V(0, 2), V(2, 0)), out Vector2 crossing));
             Assert.Equal(V(1, 1), crossing);
