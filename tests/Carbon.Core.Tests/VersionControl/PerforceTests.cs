@@ -166,7 +166,7 @@ namespace Carbon.Core.Tests.VersionControl
             Assert.True(provider.OpenFileInGUI("a.txt").Success());
 
             string record = Path.Combine(mState, "p4v");
-            for (int i = 0; i < 400 && !File.Exists(record); i++)
+            for (int i = 0; i < 400 && !(File.Exists(record) && File.ReadAllText(record).EndsWith("\n")); i++)
                 System.Threading.Thread.Sleep(50);
             Assert.Contains("-c ws -d merlin merlin://a.txt", File.ReadAllText(record));
         }
