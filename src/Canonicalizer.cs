@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 
@@ -23,9 +24,12 @@ namespace Carbon.Core
             [MethodImpl(MethodImplOptions.NoInlining)]
             public string Canonicalize(string path)
             {
-                using (var e = PathSystem.SplitStr(path).GetEnumerator())
+                // SplitStr drops a root led by a separator, so without a root path such a path walks from its own root
+                var root = PathSystem.SplitElementsIncludingRootStr(path).FirstOrDefault();
+                var start = CanonicalComponent.Length == 0 && root.IsRoot && PathSystem.IsPathSeparator(path[0]) ? GetComponentNode(root.Text) : this;
+                using (var e = PathSystem.SplitStr(path.Substring(start == this ? 0 : root.Length)).GetEnumerator())
                 {
-                    return Canonicalize(e);
+                    return start.Canonicalize(e);
                 }
             }
 

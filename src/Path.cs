@@ -484,7 +484,7 @@ namespace Carbon.Core
             if (System.FileSystemCaseSensitveness != Path<TOtherPathSystem>.System.FileSystemCaseSensitveness)
                 throw new NotImplementedException("Source and destination path file system case sensitivity are different; this is currently unsupported.");
 
-            if (System is TOtherPathSystem)
+            if (System is TOtherPathSystem && System.Separator == Path<TOtherPathSystem>.System.Separator)
             {
                 if (targetType == TargetType.Default)
                     return Path<TPathSystem>.Raw(otherPath.Value);
@@ -502,7 +502,7 @@ namespace Carbon.Core
             if (System.FileSystemCaseSensitveness != vfs.FileSystemCaseSensitveness)
                 throw new NotImplementedException("Source and destination path file system case sensitivity are different; this is currently unsupported.");
 
-            if (System is TOtherPathSystem)
+            if (System is TOtherPathSystem && System.Separator == vfs.Separator)
             {
                 if (targetType == TargetType.Default)
                     return Path<TPathSystem>.Raw(otherPath);
@@ -564,7 +564,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Path<TPathSystem> MakeNormal(string path, bool allowLeadingNavigation = true, bool strictComponents = false, TargetType targetType = TargetType.Default)
         {
-            if (System.IsNormal(path))
+            if (targetType == TargetType.Default && System.IsNormal(path))
                 return new Path<TPathSystem>(path);
             return new Path<TPathSystem>(System.Normalize(path, allowLeadingNavigation: allowLeadingNavigation, strictComponents: strictComponents, targetType: targetType));
         }

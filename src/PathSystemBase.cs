@@ -829,7 +829,7 @@ namespace Carbon.Core
 				return string.Empty;
 			IPathSystem system = this;
 			PathProperty property = system.GetProperties(path, strictComponents);
-			if (property.isNormal && allowLeadingNavigation)
+			if (property.isNormal && allowLeadingNavigation && targetType == TargetType.Default)
 				return path;
 			return NormalizeNonNormal(path, allowLeadingNavigation, strictComponents, targetType);
 		}

@@ -33,6 +33,23 @@ namespace Carbon.Core.Tests.Paths
         }
 
         [Fact]
+        public void CanonicalizeAnAbsolutePathWithoutRootPath()
+        {
+            string root = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                Directory.CreateDirectory(System.IO.Path.Combine(root, "Assets", "Models"));
+                File.WriteAllText(System.IO.Path.Combine(root, "Assets", "Models", "Tree.OBJ"), "x");
+                string path = System.IO.Path.Combine(root, "assets", "models", "tree.OBJ");
+                Assert.Equal(System.IO.Path.Combine(root, "Assets", "Models", "Tree.OBJ"), HostPathSystem.Default.DefaultCanonicalizer.Canonicalize(path));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void CanonicalizeAsText()
         {
             var canonicalizer = new NormalizeCanonicalizer<WindowsPathSystem>();

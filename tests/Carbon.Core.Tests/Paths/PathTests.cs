@@ -26,6 +26,20 @@ namespace Carbon.Core.Tests.Paths
         }
 
         [Fact]
+        public void ConvertWindowsPathToHost()
+        {
+            Assert.Equal(N(@"levels\forest\map.lvl"), HP.ConvertFromStr<WindowsPathSystem>(@"levels\forest\map.lvl").Value);
+            Assert.Equal(N(@"levels\forest\map.lvl"), HP.ConvertFrom(WP.Raw(@"levels\forest\map.lvl")).Value);
+        }
+
+        [Fact]
+        public void NormalizeAnAlreadyNormalPathToDirectory()
+        {
+            Assert.Equal(@"game\data\", WP.MakeNormal(@"game\data", targetType: TargetType.Directory).Value);
+            Assert.Equal(@"game\data\", WP.Raw(@"game\data").Normalize(TargetType.Directory).Value);
+        }
+
+        [Fact]
         public void ValidityAndProperties()
         {
             var p = WP.Raw(@"C:\Data\Saves\");
