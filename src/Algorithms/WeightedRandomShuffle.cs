@@ -60,11 +60,14 @@ namespace Carbon.Core.Algorithms
         }
         if (weightedRandomSelection <= element.Weight)
         {
-          while (mIndexHistory.Count >= mHistoryLength)
+          if (mHistoryLength > 0)
           {
-            mIndexHistory.RemoveAtFast(0);
+            while (mIndexHistory.Count >= mHistoryLength)
+            {
+              mIndexHistory.RemoveAtFast(0);
+            }
+            mIndexHistory.Add(element.Index);
           }
-          mIndexHistory.Add(element.Index);
           return element.Value;
         }
 

@@ -111,6 +111,9 @@ namespace Carbon.Core.Tests.Numerics
             string first = shuffle.NextElement(random), second = shuffle.NextElement(random), third = shuffle.NextElement(random);
             Assert.Equal(3, new HashSet<string> { first, second, third }.Count);
             Assert.Equal(first, shuffle.NextElement(random));
+
+            shuffle.Init(contents, 0);
+            Assert.Contains(shuffle.NextElement(random), new[] { "a", "b", "c" });
         }
 
         [Fact]
