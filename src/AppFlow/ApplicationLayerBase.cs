@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.CompilerServices;
 
 using Carbon.Core.Assertion;
@@ -28,6 +29,11 @@ namespace Carbon.Core.AppFlow
         ApplicationLayerSystem mLayerSystem;
         IEventSystem mEventSystem;
         Stack<ApplicationLayerSetupTeardownPromise> mPromises;
+
+        /// <summary>
+        /// Number of promises, counted from the bottom of the stack, whose setup has been executed.
+        /// </summary>
+        int mSetupCount;
         ApplicationLayerStateMachine mStateMachine;
 
         /// <summary>
@@ -84,6 +90,7 @@ namespace Carbon.Core.AppFlow
             this.OnTeardown();
 
             this.mPromises.Clear();
+            this.mSetupCount = 0;
             this.mEventSystem = null;
             this.mLayerSystem = null;
         }
@@ -100,7 +107,6 @@ namespace Carbon.Core.AppFlow
         {
             Debug.Assert(this.mActive);
             this.mActive = false;
-            this.mPromises.Clear();
         }
 
         /// <summary>
@@ -236,6 +242,7 @@ namespace Carbon.Core.AppFlow
             for (;mPromises.Count > 0;)
             {
                 mPromises.Pop().ExecTeardown();
+                mSetupCount = Math.Min(mSetupCount, mPromises.Count);
                 yield return null;
             }
         }
@@ -267,9 +274,10 @@ namespace Carbon.Core.AppFlow
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnUpdate()
         {
-            if (mPromises != null && mPromises.Count > 0)
+            if (mPromises != null && mSetupCount < mPromises.Count)
             {
-                mPromises.Pop().ExecSetup();
+                mPromises.ElementAt(mPromises.Count - 1 - mSetupCount).ExecSetup();
+                mSetupCount++;
             }
             else
             {

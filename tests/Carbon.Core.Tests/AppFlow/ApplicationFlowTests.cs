@@ -183,5 +183,20 @@ namespace Carbon.Core.Tests.AppFlow
             system.Stop();
             Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow" }, data.Log);
         }
+
+        [Fact]
+        public void PromisesAreSetUpInOrderAndUndoneWhenTheLayerCloses()
+        {
+            var data = new FlowData();
+            var system = StartSystem(data, () => new WaitState(new RequestState(ApplicationPhase.Hub, true)));
+            data.Layer.PushPromise(arg => data.Log.Add("setup " + arg), arg => data.Log.Add("undo " + arg), "a");
+            data.Layer.PushPromise(arg => data.Log.Add("setup " + arg), arg => data.Log.Add("undo " + arg), "b");
+
+            for (int i = 0; i < 7; ++i)
+                system.Update();
+
+            Assert.Equal(ApplicationPhase.Hub, ((IApplicationLayerSystem)system).CurrentPhase);
+            Assert.Equal(new[] { "setup a", "setup b", "undo b", "undo a" }, data.Log.FindAll(line => line.StartsWith("setup") || line.StartsWith("undo")));
+        }
     }
 }
