@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 
@@ -215,7 +216,7 @@ namespace Carbon.Core.AssetGraph
         {
             foreach (var edge in this.mEdges)
             {
-                if (edge.To == toId)
+                if ((edge.From != null) && (edge.To == toId))
                 {
                     edges.Add(this.mNodeDictionary[edge.From]);
                 }
@@ -264,14 +265,17 @@ namespace Carbon.Core.AssetGraph
                 {
                     this.AddError(new DuplicateFilenameError(node, prevNode));
                 }
-                else if (uniqueGuids.TryGetValue(node.ID, out prevNode))
+                else if ((node.ID != null) && uniqueGuids.TryGetValue(node.ID, out prevNode))
                 {
                     this.AddError(new DuplicateGuidError(node, prevNode));
                 }
                 else
                 {
                     uniquePaths[node.Path] = node;
-                    uniqueGuids[node.ID] = node;
+                    if (node.ID != null)
+                    {
+                        uniqueGuids[node.ID] = node;
+                    }
                 }
 
                 ++this.mProcessedElements;
@@ -280,7 +284,7 @@ namespace Carbon.Core.AssetGraph
             // Check edges of the graph for any dangling references and any assets which failed to be loaded
             foreach (var edge in this.mEdges)
             {
-                if (!uniqueGuids.ContainsKey(edge.To))
+                if ((edge.From != null) && !uniqueGuids.ContainsKey(edge.To))
                 {
                     this.AddError(new MissingReferenceError(mNodeDictionary[edge.From], edge.To, edge.Context));
                 }
@@ -335,10 +339,10 @@ namespace Carbon.Core.AssetGraph
                 return false;
             }
 
-            var contentsA = File.ReadAllText(a.Path, Encoding.UTF8);
-            var contentsB = File.ReadAllText(b.Path, Encoding.UTF8);
+            var contentsA = File.ReadAllBytes(a.Path);
+            var contentsB = File.ReadAllBytes(b.Path);
 
-            return contentsA.EqualsInvariant(contentsB);
+            return contentsA.SequenceEqual(contentsB);
         }
     }
 }

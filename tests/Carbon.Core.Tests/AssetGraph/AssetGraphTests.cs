@@ -87,6 +87,12 @@ namespace Carbon.Core.Tests.AssetGraph
 
             graph.ErrorFilter = error => !(error is Graph.DuplicateGuidError);
             Assert.Equal(2, graph.Validate());
+
+            var unnamedGraph = new Graph();
+            var unnamed = new Graph.Node(null, Path.Combine(dir, "x.mat"), false);
+            unnamedGraph.Add(unnamed);
+            unnamedGraph.AddEdge(unnamed, "gone", "ctx");
+            Assert.Equal(1, unnamedGraph.Validate());
         }
     }
 }
