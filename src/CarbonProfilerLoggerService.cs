@@ -64,6 +64,9 @@ namespace Carbon.Core
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void ISetUp.TearDown()
 		{
+			CarbonProfilers.kProfilerAdded -= OnCarbonProfilerAdded;
+			CarbonProfilers.kProfilerRemoved -= OnProfilerRemoved;
+
 			if (mActivelyLoggedProfilers != null && mActivelyLoggedProfilers.Count > 0)
 			{
 				DedicatedLoggerService.Log("CarbonProfilerLogger shut down without ending the logging session!", LogType.Error);
