@@ -9,14 +9,14 @@ namespace Carbon.Core
         public static readonly CaseInsensitiveStringComparer Comparer = default;
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool Equals(string x, string y) => String.Equals(x.ToLower(), y.ToLower());
+        public bool Equals(string x, string y) => String.Equals(x, y, StringComparison.OrdinalIgnoreCase);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetHashCode(string obj)
         {
             unchecked
             {
-                return obj.ToLower().GetHashCode();
+                return StringComparer.OrdinalIgnoreCase.GetHashCode(obj);
             }
         }
     }

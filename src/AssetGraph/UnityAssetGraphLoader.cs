@@ -118,7 +118,7 @@ namespace Carbon.Core.AssetGraph
                 return false;
             }
 
-            var ext = fileExtension.ToLower();
+            var ext = fileExtension.ToLowerInvariant();
 
             return ext == kPrefabFileExtension
                 || ext == kSceneFileExtension
