@@ -70,7 +70,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
-            if (obj == null) return false;
+            if (!(obj is Checksum)) return false;
 
             return GetHashCode() == obj.GetHashCode();
         }
