@@ -351,6 +351,7 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		{
 			return;
 		}
+		Array.Clear(mItems, 0, mSize);
 		mSize = 0;
 		if (mItems.Length > 8)
 		{
@@ -596,6 +597,7 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 				Array.Copy(mItems, index + count, mItems, index, num2);
 			}
 			mSize -= count;
+			Array.Clear(mItems, mSize, count);
 		}
 	}
 
