@@ -239,7 +239,7 @@ namespace Carbon.Core.Collections
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool RemoveItemFromBucket(T item, Bucket bucket)
         {
-            if (bucket.ItemCount == 0) return true;
+            if (bucket.ItemCount == 0) return false;
             int start = bucket.Offset;
             int end = bucket.Offset + bucket.ItemCount - 1;
             for (int i = start; i <= end; ++i)
@@ -307,53 +307,46 @@ namespace Carbon.Core.Collections
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ExpandBucket(ref Bucket bucket)
         {
-            // If we are at the end of the array, allocate buckets until we fit our new case
+            // If we are at the end of the array, move the bucket to a new place that fits our new case
             int arrayLength = mItems.Length;
             int endOfBucket = bucket.Offset + bucket.ItemCount;
             int expandCapacity = bucket.Capacity;
             if (endOfBucket >= arrayLength)
             {
-                endOfBucket = 0;
-                Bucket newBucket = default(Bucket);
-                while (endOfBucket < arrayLength)
-                {
-                    endOfBucket += expandCapacity;
-                    newBucket = AllocateBucket(0, expandCapacity);
-                }
-                if (TransferItems(bucket, newBucket))
-                {
-                    mNextBucketOffset = bucket.Offset;
-                    bucket = newBucket;
-                    return true;
-                }
-                return false;
+                return RelocateBucket(ref bucket, bucket.Capacity + expandCapacity);
             }
             // Otherwise find a new place to transfer all our items
             endOfBucket = bucket.Offset + bucket.Capacity;
             // If we can't extend in either direction, we need to shift left to find space
-            if ((endOfBucket + expandCapacity >= arrayLength) || mItems[endOfBucket] != null)
+            if ((endOfBucket + expandCapacity >= arrayLength) || endOfBucket != mNextBucketOffset)
             {
-                endOfBucket = 0;
-                Bucket newBucket = default(Bucket);
-                while (endOfBucket < arrayLength)
-                {
-                    endOfBucket += mBucketInitialCapacity;
-                    newBucket = AllocateBucket(0, mBucketInitialCapacity);
-                }
-                return TransferItems(bucket, newBucket);
+                return RelocateBucket(ref bucket, bucket.Capacity + expandCapacity);
             }
             else
             {
                 mNextBucketOffset = endOfBucket + expandCapacity;
-                bucket = mBuckets[bucket.CellIndex] = new Bucket(bucket.CellIndex, endOfBucket, expandCapacity);
+                bucket = mBuckets[bucket.CellIndex] = new Bucket(bucket.CellIndex, bucket.Offset, bucket.Capacity + expandCapacity) { ItemCount = bucket.ItemCount };
                 return true;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool RelocateBucket(ref Bucket bucket, int capacity)
+        {
+            int offset = mNextBucketOffset;
+            if (offset + capacity > mItems.Length) return false;
+            Bucket newBucket = new Bucket(bucket.CellIndex, offset, capacity);
+            if (!TransferItems(bucket, newBucket)) return false;
+            mNextBucketOffset = offset + capacity;
+            newBucket.ItemCount = bucket.ItemCount;
+            bucket = newBucket;
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool TransferItems(Bucket from, Bucket to)
         {
-            if (to.Offset > from.Offset || (from.Offset + from.ItemCount) > (to.Offset + to.Capacity))
+            if (to.Offset < from.Offset || (from.Offset + from.ItemCount) > (to.Offset + to.Capacity))
                 throw new Exception("Bucket is being transfered to smaller position - this should never happen");
             int fromEnd = from.Offset + from.ItemCount;
             for (int i = from.Offset, j = to.Offset; i < fromEnd; ++i, ++j)
