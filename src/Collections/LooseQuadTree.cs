@@ -41,8 +41,8 @@ namespace Carbon.Core.Collections
             var paddingWidth = area.Width * looseness;
             var paddingHeight = area.Height * looseness;
 
-            var width = area.Width + paddingWidth;
-            var height = area.Height + paddingHeight;
+            var width = area.Width + paddingWidth + paddingWidth;
+            var height = area.Height + paddingHeight + paddingHeight;
 
             mLooseArea = new Rect(area.MinCorner - new Vector2(paddingWidth, paddingHeight), width, height);
             mLooseness = looseness;
@@ -102,7 +102,7 @@ namespace Carbon.Core.Collections
 
                     // Otherwise add the children because we know this can't be the lowest node due to padding
                     mNodeHasChildren[node.Index] = true;
-                    EnqueueChildAtPosition(node, rect.Min);
+                    EnqueueChildAtPosition(node, rect.Center);
                 }
 
                 // should never reach here due to above checks and algorithm
@@ -151,7 +151,7 @@ namespace Carbon.Core.Collections
                     }
 
                     // Otherwise add the children because we know this can't be the lowest node due to padding
-                    EnqueueChildAtPosition(node, rect.Min);
+                    EnqueueChildAtPosition(node, rect.Center);
                 }
 
                 // should never reach here due to above checks and algorithm
@@ -260,6 +260,13 @@ namespace Carbon.Core.Collections
         {
             if (!mLooseArea.OverlapsRect(rect))
                 return false;
+
+            var maxL = Math.Max(rect.Width, rect.Height);
+            if (maxL < mSmallestCellSize)
+                maxL = mSmallestCellSize;
+            var adjusted = maxL + maxL * mLooseness;
+            var adjustedV2 = new Vector2(adjusted, adjusted);
+            rect = new Rect(rect.Center - adjustedV2, rect.Center + adjustedV2);
 
             // Using a breath first search to look for the item
             {

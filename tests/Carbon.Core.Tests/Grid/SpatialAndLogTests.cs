@@ -30,6 +30,15 @@ namespace Carbon.Core.Tests.Grid
             Assert.True(tree.HasItemNearRect(2, far));
             Assert.False(tree.HasItemNearRect(2, small));
 
+            // A wide item is found from the far side of its min corner, and near the tree's max edge.
+            var wideFarSide = new Rect(corner: new Vector2(50, 50), width: 1, height: 1);
+            Assert.True(tree.InsertAtRect(4, new Rect(corner: new Vector2(31, 31), width: 20, height: 20)));
+            Assert.True(tree.HasItemNearRect(4, wideFarSide));
+            Assert.True(tree.InsertAtRect(5, new Rect(corner: new Vector2(62, 30), width: 2, height: 2)));
+            near.Clear();
+            tree.GatherItemsNearRect(near, new Rect(corner: new Vector2(65, 30), width: 1, height: 1));
+            Assert.Contains(5, near);
+
             Assert.True(tree.RemoveAtRect(1, small));
             Assert.False(tree.HasItemNearRect(1, small));
             tree.Clear();
