@@ -96,9 +96,9 @@ namespace Carbon.Core.Collections
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int CompareTo(OrderedDictionaryTreeNode<K, V> other)
         {
-            if (other != null && other.NodeObject is IComparable<V>)
+            if (other != null && NodeObject is IComparable<V>)
             {
-                return (other.NodeObject as IComparable<V>).CompareTo(NodeObject);
+                return (NodeObject as IComparable<V>).CompareTo(other.NodeObject);
             }
 
             return 0;
@@ -221,6 +221,12 @@ namespace Carbon.Core.Collections
             if (newParent == null)
             {
                 throw new ArgumentException("Properly select a tree node to reparent to");
+            }
+
+            if (newParent != this.mParent && newParent.mChildren.ContainsKey(Key))
+            {
+                throw new ArgumentException(
+                    string.Format("Directory {0} already exists in this path.", Key));
             }
 
             if (!this.mParent.mChildren.Remove(Key))

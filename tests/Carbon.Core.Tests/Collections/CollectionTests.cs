@@ -189,6 +189,9 @@ namespace Carbon.Core.Tests.Collections
             Assert.Equal(3, grandChild.Key);
             b.ReParentNode(empty);
             Assert.True(b.IsDescendantOf(empty));
+            var other = root.AddObjectAsNewChild(2, "x");
+            Assert.Throws<ArgumentException>(() => other.ReParentNode(empty));
+            Assert.True(empty.TryGetChild(2, out var kept) && kept == b);
         }
 
         [Fact]
