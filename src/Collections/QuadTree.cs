@@ -41,7 +41,14 @@ namespace Carbon.Core.Collections
             {
                 mNodeQueue.Clear();
                 Node root = Root;
-                EnqueueChildAtPosition(root, position);
+                Node node = root;
+                while (node.Depth < mMaxDepth)
+                {
+                    mNodeHasChildren[node.Index] = true;
+                    EnqueueChildAtPosition(node, position);
+                    node = mNodeQueue.Dequeue();
+                }
+                GetOrAddContent(node.Index).Add(item);
                 wasInserted = true;
             }
 
@@ -55,7 +62,7 @@ namespace Carbon.Core.Collections
             {
                 mNodeQueue.Clear();
                 Node root = Root;
-                EnqueueChildrenOverlappingRect(root, rect);
+                AddToDeepestNodeContaining(item, root, rect);
                 return true;
             }
 
@@ -69,7 +76,7 @@ namespace Carbon.Core.Collections
             {
                 mNodeQueue.Clear();
                 Node root = Root;
-                EnqueueChildrenOverlappingRect(root, circle.BoundingBox());
+                AddToDeepestNodeContaining(item, root, circle.BoundingBox());
                 return true;
             }
             return false;
@@ -434,7 +441,7 @@ namespace Carbon.Core.Collections
 
             // Otherwise, find the correct children to enqueue and return.
             Real halfSize = parent.HalfSize * Real.OneOverTwo;
-            Assert.IsTrue(halfSize == Real.One * 0.5f * mHalfSize);
+            Assert.IsTrue(halfSize == Real.One * 0.5f * parent.HalfSize);
 
             // Check each child to see if it overlaps.
             for (int corner = 0; corner < 4; ++corner)
@@ -461,13 +468,32 @@ namespace Carbon.Core.Collections
                 {
                     // Get the child index for the current depth and local index, and enqueue it.
                     int child = GetChildIndex(nodeIndex, childIndex);
-                    Assert.IsTrue(!IsStraddling(rect, new Node(child, parent.Depth + 1, center, halfSize)),
+                    Assert.IsTrue(!IsStraddling(childRect, parent),
                         "Store per child not node ");
 
                     Node node = new Node(child, parent.Depth + 1, center, halfSize);
                     mNodeQueue.Enqueue(node);
                 }
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AddToDeepestNodeContaining(T item, Node root, Rect rect)
+        {
+            Vector2 rectCenter;
+            rectCenter.X = rect.X;
+            rectCenter.Y = rect.Y;
+
+            Node node = root;
+            while (node.Depth < mMaxDepth && !IsStraddling(rect, node))
+            {
+                mNodeHasChildren[node.Index] = true;
+                mNodeQueue.Clear();
+                EnqueueChildAtPosition(node, rectCenter);
+                node = mNodeQueue.Dequeue();
+            }
+
+            GetOrAddContent(node.Index).Add(item);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -480,8 +506,8 @@ namespace Carbon.Core.Collections
         private static bool IsStraddling(Rect rect, Node node)
         {
             return (rect.X + rect.HalfSize > node.Center.X) &&
+                   (rect.X - rect.HalfSize < node.Center.X) ||
                    (rect.Y + rect.HalfSize > node.Center.Y) &&
-                   (rect.X - rect.HalfSize < node.Center.X) &&
                    (rect.Y - rect.HalfSize < node.Center.Y);
         }
 
