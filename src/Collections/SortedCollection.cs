@@ -367,9 +367,8 @@ namespace Carbon.Core.Collections
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get
                 {
-                    // Current yields the boxed KeyValuePair, not a DictionaryEntry; a caller who
-                    // needs a DictionaryEntry must read Entry.
-                    return mEnumerator.Current;
+                    // Current yields the same boxed DictionaryEntry as Entry.
+                    return Entry;
                 }
             }
 
@@ -427,12 +426,17 @@ namespace Carbon.Core.Collections
             {
                 if (IsCompatibleKey(key) == false)
                 {
-                    // An incompatible key yields null, but a compatible key that is absent reaches
-                    // the typed indexer and throws KeyNotFoundException.
+                    // An incompatible key yields null, and so does a compatible key that is absent.
                     return null;
                 }
 
-                return this[(TKey)key];
+                TItem value;
+                if (TryGetValue((TKey)key, out value) == false)
+                {
+                    return null;
+                }
+
+                return value;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

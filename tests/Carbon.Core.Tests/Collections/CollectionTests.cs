@@ -53,6 +53,11 @@ namespace Carbon.Core.Tests.Collections
             Assert.Equal(3, d["a"]);
             Assert.False(d.TryAdd("a", 9));
             Assert.True(((System.Collections.IDictionary)d).Contains("b"));
+            var entryKeys = new List<object>();
+            foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)d)
+                entryKeys.Add(entry.Key);
+            Assert.Equal(new object[] { "b", "a" }, entryKeys);
+            Assert.Null(((System.Collections.IDictionary)d)["zz"]);
         }
 
         [Fact]
