@@ -15,6 +15,8 @@ namespace Carbon.Core.Commands
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Undo()
 		{
+			if (mUndoStack.Count == 0)
+				return;
 			var currentCommand = mUndoStack.Pop();
 			currentCommand.Undo();
 			InvokeUndo(new CommandEventArgs(currentCommand));
@@ -25,6 +27,8 @@ namespace Carbon.Core.Commands
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Redo()
 		{
+			if (mRedoStack.Count == 0)
+				return;
 			var currentCommand = mRedoStack.Pop();
 			currentCommand.Redo();
 			InvokeRedo(new CommandEventArgs(currentCommand));

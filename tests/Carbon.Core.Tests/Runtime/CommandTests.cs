@@ -52,7 +52,8 @@ namespace Carbon.Core.Tests.Runtime
                 invoker.Undo();
 
             Assert.Equal(new[] { 0 }, target);
-            Assert.ThrowsAny<System.InvalidOperationException>(() => invoker.Undo());
+            invoker.Undo();
+            Assert.Equal(new[] { 0 }, target);
         }
     }
 }
