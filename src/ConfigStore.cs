@@ -134,13 +134,16 @@ namespace Carbon.Core
             mUnregisteredVarsLock.EnterWriteLock();
             try
             {
-                mUnregisteredVarsCache[variableName] = newValue;
+                configVar = GetVar(variableName);
+                if (configVar == null)
+                    mUnregisteredVarsCache[variableName] = newValue;
             }
             finally
             {
                 mUnregisteredVarsLock.ExitWriteLock();
             }
 
+            configVar?.SetValue(newValue);
             return true;
         }
 
