@@ -250,7 +250,7 @@ namespace Carbon.Core.Grid
 				var isBlocked = CurrentPathBlocking.Indexer[ mDownRampDxy.IntVecToDirectionAsIndex() + GetDiagonalRotationIndex() ];
 				CurrentPathBlocking.Indexer[ mDownRampDxy.IntVecToDirectionAsIndex() + GetDiagonalRotationIndex() ] = !isBlocked;
 
-				while ( mColumnIndex < mCellWalkCount )
+				while ( mColumnIndex < mPrimaryRowCellCount )
 				{
 					Current = mWalkCell;
 					mWalkCell = mWalkCell.TranslateBy( mColumnDxy );
@@ -258,7 +258,7 @@ namespace Carbon.Core.Grid
 
 					GetCurrentContourType();
 
-					if ( ( mIsDiagonal && mColumnIndex <= mCellWalkCount ) || mColumnIndex < mCellWalkCount )
+					if ( ( mIsDiagonal && mColumnIndex <= mPrimaryRowCellCount ) || mColumnIndex < mPrimaryRowCellCount )
 					{
 						return true;
 					}
