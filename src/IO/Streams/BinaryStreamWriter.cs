@@ -592,7 +592,6 @@ namespace Carbon.Core.IO.Streams
 			public void SeekToStart()
 			{
 				mChecksum = new Checksum();
-				mHighWaterMark = 0;
 				mAccumulator = 0;
 			}
 
