@@ -14,13 +14,16 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] GetCachedAddressBytes(this IPAddress address)
         {
-            if (!sByteArrayCache.TryGetValue(address, out var bytes))
+            lock (sByteArrayCache)
             {
-                bytes = address.GetAddressBytes();
-                sByteArrayCache.Add(address, bytes);
-            }
+                if (!sByteArrayCache.TryGetValue(address, out var bytes))
+                {
+                    bytes = address.GetAddressBytes();
+                    sByteArrayCache.Add(address, bytes);
+                }
 
-            return bytes;
+                return bytes;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
