@@ -65,11 +65,12 @@ namespace Carbon.Core
             {
                 if (nodeOwnerType.IsArray)
                 {
-                    indexer = nodeOwnerType.GetProperty("Item", new Type[1]
+                    indexer = typeof(IList<>).MakeGenericType(nodeOwnerType.GetElementType()).GetProperty("Item", new Type[1]
                     {
                         typeof(int)
                     });
                     sWorkingPathDereferenceArray[0] = int.Parse(path);
+                    mDereferenceGetter = indexer;
                     return indexer.PropertyType;
                 }
 
