@@ -13,7 +13,7 @@ namespace Carbon.Core.Metrics
 		private static int sMaxMetrics;
 		private static int sNumMetrics;
 
-		private static object sLock;
+		private static object sLock = new object();
 
 		private static int sTickIntervalMilliseconds;
 		private static int sMillisecondAccumulator;
@@ -47,7 +47,6 @@ namespace Carbon.Core.Metrics
 			sMetrics = null;
 			sNumMetrics = 0;
 			sMaxMetrics = 0;
-			sLock = null;
 		}
 
 		/// <summary>
@@ -61,9 +60,9 @@ namespace Carbon.Core.Metrics
 				var resultingMetric = (TMetric)System.Activator.CreateInstance(typeof(TMetric),
 					name, sampleWindowMilliseconds);
 
-				if (sNumMetrics >= sMetrics.Length)
+				if (sMetrics == null || sNumMetrics >= sMetrics.Length)
 				{
-					System.Array.Resize(ref sMetrics, sMetrics.Length * 2);
+					System.Array.Resize(ref sMetrics, sMetrics == null ? 1 : sMetrics.Length * 2);
 				}
 
 				sMetrics[sNumMetrics] = resultingMetric;

@@ -126,5 +126,19 @@ namespace Carbon.Core.Tests.Runtime
                 ApplicationMetrics.Shutdown();
             }
         }
+
+        [Fact]
+        public void MetricIsCreatedWithoutInitialize()
+        {
+            try
+            {
+                var counter = ApplicationMetrics.Create<Counter>("frames", 100);
+                Assert.Same(counter, System.Linq.Enumerable.Single(ApplicationMetrics.Metrics));
+            }
+            finally
+            {
+                ApplicationMetrics.Shutdown();
+            }
+        }
     }
 }
