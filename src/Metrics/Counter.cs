@@ -19,6 +19,7 @@ namespace Carbon.Core.Metrics
 		private MetricStats mAllTimeStats;
 
 		private int mWeightedWindowAverage;
+		private long mWeightedWindowSum;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public Counter(string name, int sampleWindowMilliseconds) : base(name)
@@ -93,8 +94,8 @@ namespace Carbon.Core.Metrics
 
 			mAllTimeStats.Add(mCurrentWindowStats);
 
-			mWeightedWindowAverage -= mWeightedWindowAverage / kWeightedSamples;
-			mWeightedWindowAverage += currValue / kWeightedSamples;
+			mWeightedWindowSum += currValue - mWeightedWindowSum / kWeightedSamples;
+			mWeightedWindowAverage = (int)(mWeightedWindowSum / kWeightedSamples);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -106,6 +107,7 @@ namespace Carbon.Core.Metrics
 			mCurrentWindowStats = MetricStats.kEmptyStats;
 			mAllTimeStats = MetricStats.kEmptyStats;
 			mWeightedWindowAverage = 0;
+			mWeightedWindowSum = 0;
 			System.Array.Clear(mValues, 0, mValues.Length);
 		}
 

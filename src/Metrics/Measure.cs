@@ -20,6 +20,7 @@ namespace Carbon.Core.Metrics
 		private int mValuesHeadIndex;
 		private readonly MetricStats[] mValues;
 		private int mWeightedWindowAverage;
+		private long mWeightedWindowSum;
 
 		private readonly ProducerConsumerQueue<int> mSamples = new ProducerConsumerQueue<int>();
 
@@ -87,8 +88,8 @@ namespace Carbon.Core.Metrics
 
 				var currAverage = currValue.SampleCount == 0 ? 0 : currValue.AggregateValue / currValue.SampleCount;
 
-				mWeightedWindowAverage -= mWeightedWindowAverage / kWeightedSamples;
-				mWeightedWindowAverage += (int)currAverage / kWeightedSamples;
+				mWeightedWindowSum += currAverage - mWeightedWindowSum / kWeightedSamples;
+				mWeightedWindowAverage = (int)(mWeightedWindowSum / kWeightedSamples);
 			}
 		}
 
@@ -102,6 +103,7 @@ namespace Carbon.Core.Metrics
 				mCurrentStats = MetricStats.kEmptyStats;
 				mAllTimeStats = MetricStats.kEmptyStats;
 				mWeightedWindowAverage = 0;
+				mWeightedWindowSum = 0;
 				System.Array.Clear(mValues, 0, mValues.Length);
 				while (mSamples.TryConsume(out _)) ;
 			}
