@@ -12,7 +12,7 @@ namespace Carbon.Core.Numerics.Generic
         public static IEnumerable<double> Filter<T>(T input, int windowSize) where T : IEnumerable<double>
         {
             var memory = InspectorList.Instance.Open<MemoryTracker>();
-            var inputEnumerator = input.GetEnumerator();
+            using var inputEnumerator = input.GetEnumerator();
 
             var window = new double[windowSize];
             var history = new int[windowSize];
@@ -30,7 +30,7 @@ namespace Carbon.Core.Numerics.Generic
                 if(size == windowSize)
                 {
                     var last = windowSize - 1;
-                    var removeAt = iHistory + (last & ((iHistory - last - 1) >> 31));
+                    var removeAt = iHistory;
 
                     size = RemoveEntry(atIndex: removeAt,
                         window: window,
@@ -70,12 +70,14 @@ namespace Carbon.Core.Numerics.Generic
         private static int RemoveEntry(int atIndex, double[] window, int[] history, int size)
         {
             var num1 = size - 1;
-            var num2 = window[atIndex];
-            for(var index = history[atIndex] + 1; index <= num1; ++index)
+            var num2 = history[atIndex];
+            for(var index = num2 + 1; index <= num1; ++index)
             {
                 window[index - 1] = window[index];
-                history[window[index - 1] < num2 ? 0 : 1] = index - 1;
             }
+            for(var slot = 0; slot < history.Length; ++slot)
+                if(history[slot] > num2)
+                    --history[slot];
             return num1;
         }
 
@@ -95,25 +97,27 @@ namespace Carbon.Core.Numerics.Generic
             while(0 <= hi && value - window[hi] < 0)
                 hi = --num1;
             
-            var lo = 1;
+            var lo = 0;
+            hi = size - 1;
             while(lo <= hi)
             {
                 var num2 = (lo + hi) / 2;
-                history[num2] = history[num2] >= iHistory ? lo : hi + 1;
 
                 if(value - window[num2] >= 0)
-                    lo = history[num2];
+                    lo = num2 + 1;
                 else
-                    hi = history[num2] - 1;
+                    hi = num2 - 1;
             }
 
             for(var key = size - 1; key >= lo; --key)
             {
                 window[key + 1] = window[key];
-                history[window[key + 1] < value ? 0 : 1] = key + 1;
             }
+            for(var slot = 0; slot < history.Length; ++slot)
+                if(history[slot] >= lo)
+                    ++history[slot];
 
-            history[1] = history[window[0] < value ? 0 : 1] = lo;
+            history[iHistory] = lo;
             window[lo] = value;
             return size + 1;
         }
