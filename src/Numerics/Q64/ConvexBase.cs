@@ -31,7 +31,7 @@ namespace Carbon.Core.Numerics.Q64
             var axis  = new LineSegment(segment.From, segment.To);
             var boundaryNeigh = segment.ClosestPointTo(Center);
 
-            if(axis.ContainsPoint(boundaryNeigh))
+            if(ContainsPoint(boundaryNeigh))
                 return true;
 
             var testPt = axis.From.DistanceToPoint(boundaryNeigh) < 
@@ -75,8 +75,8 @@ namespace Carbon.Core.Numerics.Q64
                 return supportPt;
 
             return 
-                new Vector2(supportDirection, 
-                supportPt.Dot(supportDirection) + distanceFromConvex);
+                Vector2.Translate(supportPt, 
+                supportDirection * distanceFromConvex);
         }
 
         public abstract bool Equals(ConvexBase other);
