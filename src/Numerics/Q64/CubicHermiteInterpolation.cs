@@ -122,8 +122,8 @@ namespace Carbon.Core.Numerics.Q64
 
             return new ValueAndDerivative()
             {
-                value = from.value * H_00(t) + from.derivative * H_10(t) + to.value * H_01(t) + to.derivative * H_11(t),
-                derivative = from.value * DH_00(t) + from.derivative * DH_10(t) + to.value * DH_01(t) + to.derivative * DH_11(t)
+                value = from.value * H_00(t) + from.derivative * intervalLength * H_10(t) + to.value * H_01(t) + to.derivative * intervalLength * H_11(t),
+                derivative = from.value * DH_00(t) / intervalLength + from.derivative * DH_10(t) + to.value * DH_01(t) / intervalLength + to.derivative * DH_11(t)
             };
         }
 
@@ -159,7 +159,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             Real t = intervalValue / intervalLength;
 
-            return from.value * H_00(t) + from.derivative * H_10(t) + to.value * H_01(t) + to.derivative * H_11(t);
+            return from.value * H_00(t) + from.derivative * intervalLength * H_10(t) + to.value * H_01(t) + to.derivative * intervalLength * H_11(t);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -170,7 +170,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             Real t = intervalValue / intervalLength;
 
-            return from.value * DH_00(t) + from.derivative * DH_10(t) + to.value * DH_01(t) + to.derivative * DH_11(t);
+            return from.value * DH_00(t) / intervalLength + from.derivative * DH_10(t) + to.value * DH_01(t) / intervalLength + to.derivative * DH_11(t);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -181,7 +181,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             Real t = intervalValue / intervalLength;
 
-            return from.value * DDH_00(t) + from.derivative * DDH_10(t) + to.value * DDH_01(t) + to.derivative * DDH_11(t);
+            return from.value * DDH_00(t) / (intervalLength * intervalLength) + from.derivative * DDH_10(t) / intervalLength + to.value * DDH_01(t) / (intervalLength * intervalLength) + to.derivative * DDH_11(t) / intervalLength;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

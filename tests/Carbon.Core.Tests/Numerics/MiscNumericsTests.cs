@@ -42,11 +42,11 @@ namespace Carbon.Core.Tests.Numerics
             var from = new CubicHermiteInterpolation.ValueAndDerivative { value = 0, derivative = 0 };
             var to = new CubicHermiteInterpolation.ValueAndDerivative { value = 1, derivative = 0 };
             Assert.Equal(0.5, D(CubicHermiteInterpolation.InterpolateValueRelative01(from, to, Real.Half)));
-            Assert.Equal(1.5, D(CubicHermiteInterpolation.InterpolateDerivative(from, to, 1, 2)));
+            Assert.Equal(0.75, D(CubicHermiteInterpolation.InterpolateDerivative(from, to, 1, 2)));
 
             var noise = new QuasiPeriodicNoise(new[] { new WaveletAttributes(2, 4), new WaveletAttributes(1, 8) });
             noise.Sample(0, out Real value, out Real derivative, out _);
-            Assert.Equal(1.625 + 0.78125, D(value));
+            Assert.Equal(3, D(value));
             Assert.Equal(D(value), D(noise.SampleValueAt(0)));
             Assert.Equal(D(derivative), D(noise.SampleDerivativeAt(0)));
         }
