@@ -66,8 +66,8 @@ namespace Carbon.Core.Numerics.Q64
             Real forwardSupportValue = normalizedDirection.Forward.x, leftSupportValue = normalizedDirection.Left.x;
             Real maxSupportValue = Real.Max(forwardSupportValue, leftSupportValue);
 
-            quadrantY = maxXQuadrant + (maxXQuadrant - 1) * (forwardSupportValue == maxSupportValue ? 1 : 0);
-            quadrantX = maxYQuadrant + (maxYQuadrant - 1) * (leftSupportValue == maxSupportValue ? 1 : 0);
+            quadrantY = maxYQuadrant + (maxYQuadrant - 1) * (forwardSupportValue == maxSupportValue ? 1 : 0);
+            quadrantX = maxXQuadrant + (maxXQuadrant - 1) * (leftSupportValue == maxSupportValue ? 1 : 0);
 
             return normalizedDirection.Forward.x > Real.Zero;
         }
