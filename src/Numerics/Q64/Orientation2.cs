@@ -63,7 +63,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Orientation2 BisectorOrientation(Orientation2 oneOrientation, Orientation2 otherOrientation)
         {
-            return FromDirection(oneOrientation.Forward + otherOrientation.Forward);
+            return FromDirectionOrDefault(oneOrientation.Forward + otherOrientation.Forward, oneOrientation.LeftwardOrientation);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
