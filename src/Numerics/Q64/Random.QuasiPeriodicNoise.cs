@@ -91,7 +91,7 @@ namespace Carbon.Core.Numerics.Q64
 				Real time = sampleTime + halfPeriod;
 				Real tmod = time % period;
 				interpolationTime = tmod;
-				interpolationInterval = period;
+				interpolationInterval = halfPeriod;
 
 				if (interpolationTime >= Real.Zero && interpolationTime <= Real.Half * period)
 				{
@@ -102,6 +102,7 @@ namespace Carbon.Core.Numerics.Q64
 				}
 				else
 				{
+					interpolationTime = tmod - halfPeriod;
 					from.value = Amplitude * Real.Half;
 					from.derivative = -Amplitude * Real.Two / period;
 					to.value = -Amplitude * Real.One;

@@ -46,7 +46,7 @@ namespace Carbon.Core.Tests.Numerics
 
             var noise = new QuasiPeriodicNoise(new[] { new WaveletAttributes(2, 4), new WaveletAttributes(1, 8) });
             noise.Sample(0, out Real value, out Real derivative, out _);
-            Assert.Equal(3, D(value));
+            Assert.Equal(1.5, D(value));
             Assert.Equal(D(value), D(noise.SampleValueAt(0)));
             Assert.Equal(D(derivative), D(noise.SampleDerivativeAt(0)));
         }
