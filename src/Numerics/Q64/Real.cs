@@ -335,7 +335,7 @@ namespace Carbon.Core.Numerics.Q64
 			decimal number;
 			if (!decimal.TryParse(numberString, numberStyles, cultureInfo, out number))
 				return false;
-			if (number > (decimal)kMaxDoubleValue || number < (decimal)kMinDoubleValue)
+			if (number > (decimal)kMaxRawValue / kOne || number < (decimal)kMinDoubleValue)
 				return false;
 			value = Real.UnsafeFromDecimal(value: number);
 			return true;
@@ -498,14 +498,14 @@ namespace Carbon.Core.Numerics.Q64
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Real operator <<(Real x, int y)
 		{
-			Real result = new Real(rawValue: x.RawValue * (int)System.Math.Pow(2, y));
+			Real result = new Real(rawValue: x.RawValue * (long)System.Math.Pow(2, y));
 			return result;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static Real operator >>(Real x, int y)
 		{
-			Real result = new Real(rawValue: x.RawValue / (int)System.Math.Pow(2, y));
+			Real result = new Real(rawValue: x.RawValue / (long)System.Math.Pow(2, y));
 			return result;
 		}
 

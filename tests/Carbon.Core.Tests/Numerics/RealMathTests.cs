@@ -22,6 +22,8 @@ namespace Carbon.Core.Tests.Numerics
             Assert.Equal(1.75, D(a / 2));
             Assert.Equal(0.5, D(a % 1));
             Assert.Equal(14.0, D(a << 2));
+            Assert.Equal(Real.One, Real.Epsilon << 32);
+            Assert.Equal(Real.Epsilon, Real.One >> 32);
             Assert.True(a > 3 && a < 4 && -a < 0);
             Assert.Equal(3, (int)a);
             Assert.Equal(0.25, D(Real.Hundredth(25)));
@@ -30,6 +32,7 @@ namespace Carbon.Core.Tests.Numerics
             Assert.True(Real.TryParse("2.75", NumberStyles.Number, CultureInfo.InvariantCulture, out Real parsed));
             Assert.Equal(2.75, D(parsed));
             Assert.False(Real.TryParse("x", NumberStyles.Number, CultureInfo.InvariantCulture, out _));
+            Assert.False(Real.TryParse("2147483648", NumberStyles.Number, CultureInfo.InvariantCulture, out _));
             Assert.Equal("2.75", parsed.ToString(CultureInfo.InvariantCulture));
             Assert.True(parsed == (Number<Real>)parsed);
             Assert.Equal(8, (int)((Number<Real>)Real.FromInt(5) + 3).ToInt());
