@@ -57,7 +57,7 @@ namespace Carbon.Core.Numerics.Q64
             var supportVector = NormalDirection.Forward * SupportValue;
             var supportProjection = supportVector.ProjectionAlong(NormalDirection);
             if (pointProjection.ProjectionLengthAlong(NormalDirection) <= supportProjection.ProjectionLengthAlong(NormalDirection))
-                return supportVector;
+                return pointVector - pointProjection + supportVector;
             return pointVector - pointProjection + supportVector;
         }
 

@@ -127,6 +127,7 @@ namespace Carbon.Core.Tests.Numerics
             var semiplane = new Semiplane(Orientation2.LocalLeft, V(5, 2));
             Assert.Equal(2.0, D(semiplane.SupportValue));
             Assert.Equal(3.0, D(semiplane.DistanceToPoint(V(1, 5))));
+            Assert.Equal(2.0, D(semiplane.DistanceToPoint(V(1, 0))));
 
             var cone = new InfiniteCone2(Orientation2.LocalRight, Orientation2.LocalBack);
             Assert.Equal(InfiniteCone2.ExteriorRegion.Both, cone.GetRegionForPoint(V(1, 1)));
