@@ -121,8 +121,8 @@ namespace Carbon.Core.Pathfinding
             int qtCount = queryPolygon.Count;
             weldPoints[0] = queryPolygon.Get(q1Pot > q1Min ? q1Pot : q1Pot - qtCount);
             weldPoints[1] = queryPolygon.Get(q2Pot < q2Min ? q2Pot : q2Pot - qtCount);
-            weldPoints[2] = potentialBlocker1.Get(b1Pot < b1Min ? b1Min : b1Pot - b1Min);
-            weldPoints[3] = potentialBlocker2.Get(b2Pot < b2Min ? b2Min : b2Pot - b2Min);
+            weldPoints[2] = potentialBlocker1.Get(b1Pot < b1Min ? b1Min : b1Pot);
+            weldPoints[3] = potentialBlocker2.Get(b2Pot < b2Min ? b2Min : b2Pot);
             if (ConvexPolygon.BuildSegment(DualSortingFunction.SortClockwise, weldPoints[0], weldPoints[1],
                     weldPoints[2], out ConvexPolygon shadowPotential, dontCheck: true)
                 && ConvexPolygon.BuildSegment(DualSortingFunction.SortClockwise, weldPoints[0], weldPoints[1],
