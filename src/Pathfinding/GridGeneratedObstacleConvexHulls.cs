@@ -110,11 +110,20 @@ namespace Carbon.Core.Pathfinding
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RegisterUnregisteredConvexPolygon(UInt16 obstacleID, Collection<Vector2> positions)
+        {
+            // IDs that already hold a hull keep it.
+            if (!mObstacleToConvexHull.ContainsKey(obstacleID))
+                RegisterGeneratedConvexPolygon(obstacleID, positions);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DeregisterConvexPolygon(UInt16 obstacleID, ConvexWithBounds returningPoly)
         {
             // Visibility is removed before the polygon is cleared and pooled, while it still holds
             // the corners the computator knew.
             VisibilityComputator.RemoveVisibilityFor(obstacleID);
+            mObstacleToConvexHull.Remove(obstacleID);
             var returningConvexPolygon = returningPoly.ConvexPolygon;
             ReturnPolygon(ref returningConvexPolygon);
         }
@@ -127,6 +136,7 @@ namespace Carbon.Core.Pathfinding
         public void UpdateConvexHullsFromGridChanges(GridRect gridRect, PathfindingGridLayer pathfindLayer,
                                                      HashSet<UInt16> affectedObstacles)
         {
+            bool fullScanDone = false;
             foreach (var affected in affectedObstacles)
             {
                 // IDs that are not physical obstacles get no hull.
@@ -136,20 +146,23 @@ namespace Carbon.Core.Pathfinding
                 if (TryGetConvexHull(affected, out var oldHull))
                 {
                     // An obstacle that already has a hull is rebuilt from just the cells the
-                    // change tracker recorded for it, and only afterwards is the old hull
-                    // deregistered.
+                    // change tracker recorded for it, after the old hull is deregistered.
                     var newCells = ObstacleChangeTracker.CellChangesPerObstacle[affected];
 
+                    DeregisterConvexPolygon(affected, new ConvexWithBounds(oldHull));
                     OldConvexHullCreator.FindConvexHulls(newCells, gridRect, pathfindLayer, mPositionScratchpad,
                                                          mConvexHullScratchpad, RegisterGeneratedConvexPolygon);
-                    DeregisterConvexPolygon(affected, new ConvexWithBounds(oldHull));
                 }
                 else
                 {
-                    // With no hull on record the whole rectangle is scanned again, the same pass
-                    // GenerateConvexHullsFromGrid runs.
-                    OldConvexHullCreator.FindConvexHulls(gridRect, pathfindLayer, mPositionScratchpad, mFillScratchpad,
-                                                         mConvexHullScratchpad, RegisterGeneratedConvexPolygon);
+                    // With no hull on record the whole rectangle is scanned again once per update,
+                    // registering only IDs that hold no hull yet.
+                    if (!fullScanDone)
+                    {
+                        fullScanDone = true;
+                        OldConvexHullCreator.FindConvexHulls(gridRect, pathfindLayer, mPositionScratchpad, mFillScratchpad,
+                                                             mConvexHullScratchpad, RegisterUnregisteredConvexPolygon);
+                    }
                 }
             }
         }
