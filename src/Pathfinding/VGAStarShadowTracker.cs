@@ -140,12 +140,12 @@ namespace Carbon.Core.Pathfinding
         }
 
         /// <summary>
-        /// Returns true at the first convex sub-polygon in mConvexHulls that contains the position;
+        /// Returns true at the first tracked shadow that contains the position;
         /// when none contains it, the result is false.
         /// </summary>
         public bool IsPositionObscured(Vector2 position)
         {
-            foreach (var obstacleShadow in mConvexHulls.ConvexSubPolygons)
+            foreach (var obstacleShadow in mShadows.Values)
                 if (obstacleShadow.Contains(position))
                     return true;
             return false;
