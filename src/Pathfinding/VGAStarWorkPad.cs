@@ -171,6 +171,9 @@ namespace Carbon.Core.Pathfinding
         public void TeardownWorkPad()
         {
             // Reset runs while the collections still exist; only then are the references dropped.
+            if (OpenNodes == null)
+                return;
+
             Reset();
 
             AllNodes = null;
@@ -378,7 +381,7 @@ namespace Carbon.Core.Pathfinding
                 edge.ComputationPair.Clear();
                 // Every edge is emptied of both pairs and returned, then AllEdges is cleared
                 // below.
-                edge.GenerationPair.Clear();
+                edge.GenerationPair?.Clear();
                 mNodePool.ReturnEdge(edge);
             }
 
