@@ -84,7 +84,7 @@ namespace Carbon.Core.Pathfinding
                 bool consumeSegment = segment.Distance == Real.MaxValue;
                 // When certain conditions are met, certain segments are ignored in this check.
                 if (!isTraversable && !consumeSegment) {
-                    var pathRadius = Real.One;
+                    var pathRadius = Real.MaxValue;
                     mGapPartition.TryQuerySegment(segment, mGapAccumulator);
                     foreach (var intersection in mGapAccumulator) {
                         pathRadius = Real.Min(
@@ -122,8 +122,11 @@ namespace Carbon.Core.Pathfinding
                 mGapPartition.TryQuerySegmentExclusive(new Segment2(p1.A * Real.Four, p2.A * Real.Four), mGapAccumulator);
                 var foundSmaller = false;
                 foreach (var gap in mGapAccumulator) {
-                    foundSmaller = foundSmaller || gap.Radius < neededPathRadius;
-                    if (foundSmaller) { segment = gap.Orientation.OffsetCounterClockwise(node.Position, false); }
+                    if (gap.Radius < neededPathRadius) {
+                        foundSmaller = true;
+                        segment = gap.Orientation.OffsetCounterClockwise(node.Position, false);
+                        break;
+                    }
                 }
                 mGapAccumulator.Clear();
                 if (foundSmaller) { return true; }
