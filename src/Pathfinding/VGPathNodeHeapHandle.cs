@@ -36,7 +36,7 @@ namespace Carbon.Core.Pathfinding
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(VGPathNodeHeapHandle other)
         {
-            return ReferenceEquals(Node, other.Node) && Node.RunningCost == other.Node.RunningCost;
+            return ReferenceEquals(Node, other.Node) && InsertedWithCost == other.InsertedWithCost;
         }
     }
 }
