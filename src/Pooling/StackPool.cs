@@ -219,6 +219,7 @@ namespace Carbon.Core.Pooling
                 {
                     Debug.LogWarning(string.Format("Expanding {0} pool", GetType().Name));
                     mStackPool.Push(mObjectBuilder());
+                    mTotalManagedObjects++;
                 }
 
                 reserved = mStackPool.Pop();
