@@ -34,7 +34,7 @@ namespace Carbon.Core
 		/// </summary>
 		protected IEnumerable<Delegate> ResolveInvocationList
 		{
-			get => ResolveCallbacks.GetInvocationList();
+			get => ResolveCallbacks?.GetInvocationList() ?? new Delegate[0];
 		}
 
 		/// <summary>
@@ -52,14 +52,18 @@ namespace Carbon.Core
 
 				// Exceptions thrown by resolve callbacks are caught here and do not reach the
 				// caller of Resolve.
-				try
-				{
-					if (ResolveCallbacks != null)
-						ResolveCallbacks(data);
-				}
-				catch (Exception e)
-				{
-				}
+				if (ResolveCallbacks != null)
+					foreach (Action<T> callback in ResolveCallbacks.GetInvocationList())
+					{
+						try
+						{
+							callback(data);
+						}
+						catch (Exception e)
+						{
+							System.Diagnostics.Trace.TraceError(e.ToString());
+						}
+					}
 			}
 			return this;
 		}

@@ -26,6 +26,19 @@ namespace Carbon.Core.Tests.Runtime
         }
 
         [Fact]
+        public void ResolveRunsTheLaterCallbacksWhenOneThrows()
+        {
+            var promise = new Promise<int>();
+            int done = 0;
+            promise.OnDone(value => throw new System.InvalidOperationException());
+            promise.OnDone(value => done = value);
+
+            promise.Resolve(7);
+
+            Assert.Equal(7, done);
+        }
+
+        [Fact]
         public void WhenRejectsWithTheFirstRejection()
         {
             var first = new Promise<int>();
