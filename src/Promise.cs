@@ -10,6 +10,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace Carbon.Core
 {
@@ -222,8 +223,7 @@ namespace Carbon.Core
 						}
 						else
 						{
-							count--;
-							if (count == 0 && whenPromise.State == PromiseState.Pending)
+							if (Interlocked.Decrement(ref count) == 0 && whenPromise.State == PromiseState.Pending)
 							{
 								whenPromise.Resolve(proms.Length);
 							}
