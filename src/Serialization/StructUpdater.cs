@@ -44,7 +44,7 @@ namespace Carbon.Core.Serialization
 			var fStringBytes = System.Text.Encoding.ASCII.GetBytes(fString);
 			var (remainingAcc, _) = Split(acc, 128 + (fStringBytes.Length * 8));
 
-			var tType = typeof(T);
+			var tType = version < latestVersion ? typeRegistry[version] : typeof(T);
 			var fields = tType.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
 
 			var datas = new object[fields.Length];
@@ -56,10 +56,15 @@ namespace Carbon.Core.Serialization
 			// if this version has a defined conversion method, run it
 			if (version < latestVersion)
 			{
-				var reconstructed = Activator.CreateInstance(typeRegistry[version], datas);
+				object reconstructed = Activator.CreateInstance(typeRegistry[version], datas);
 
-				var convert = typeof(T).GetMethod(kUpgradeMethodName);
-				convertedValue = (T)convert.Invoke(null, new[] { reconstructed });
+				for (var v = version + 1; v <= latestVersion; v++)
+				{
+					var stepType = v == latestVersion ? typeof(T) : typeRegistry[v];
+					var convert = stepType.GetMethod(kUpgradeMethodName);
+					reconstructed = convert.Invoke(null, new[] { reconstructed });
+				}
+				convertedValue = (T)reconstructed;
 			}
 			else
 			{
