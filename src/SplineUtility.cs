@@ -57,14 +57,16 @@ namespace Carbon.Core
         {
             var closestParam = spline.GetClosestParametrizedPoint(testPoint);
             var i = closestParam.SegmentIdx;
-            return spline[i + 3];
+            if (i < 0)
+                return new Vector3(Real.Infinity, Real.Infinity, Real.Infinity);
+            return CatmullRomSpline.GetPoint(spline[i + 0], spline[i + 1], spline[i + 2], spline[i + 3], closestParam.Parameter);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Real GetSignedSplineDistance(ParametrizedSplinePoint p1, ParametrizedSplinePoint p2)
         {
             Real sign = p1 - p2;
-            return sign / sign.Abs();
+            return sign;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -149,7 +151,7 @@ namespace Carbon.Core
                     if (separator > 0)
                         if ((z + 1) % separator == 0)
                         {
-                            if (indexCountSpecia < 30)
+                            if (indexCountSpecia < 30 && indexCountSpecia + 3 < spline.Count)
                             {
                                 var normal =  Vector2.ToSide(spline[indexCountSpecia + 1], spline[indexCountSpecia + 2]);
                                 var bsp = CatmullRomSpline.GetPoint(spline[indexCountSpecia + 0], spline[indexCountSpecia + 1], spline[indexCountSpecia + 2], spline[indexCountSpecia + 3], p);
@@ -159,7 +161,7 @@ namespace Carbon.Core
                                 ++indexCountSpecia;
                             }
                         }
-                        else
+                        else if (indexCountSpecia + 3 < spline.Count)
                         {
                             Vector3 pLeft = CatmullRomSpline.GetPoint(spline[0], spline[1], spline[2], spline[3], p);
 
@@ -282,7 +284,7 @@ namespace Carbon.Core
                     if (separator > 0)
                         if ((z + 1) % separator == 0)
                         {
-                            if (indexCountSpecia < 30)
+                            if (indexCountSpecia < 30 && indexCountSpecia + 3 < spline.Count)
                             {
                                 var normal =  Vector2.ToSide(spline[indexCountSpecia + 1], spline[indexCountSpecia + 2]);
                                 var bsp = CatmullRomSpline.GetPoint(spline[indexCountSpecia + 0], spline[indexCountSpecia + 1], spline[indexCountSpecia + 2], spline[indexCountSpecia + 3], p);
@@ -290,12 +292,13 @@ namespace Carbon.Core
                                 var vert1 = bsp - width * normal;
                                 verts.Add(vert0);
                                 verts.Add(vert1);
+                                verts.Add(spline[indexCountSpecia + 2]);
 
                                 colors.Add(rgbaColour);
                                 ++indexCountSpecia;
                             }
                         }
-                        else
+                        else if (indexCountSpecia + 3 < spline.Count)
                         {
                             Vector3 pLeft = CatmullRomSpline.GetPoint(spline[0], spline[1], spline[2], spline[3], p);
                             
@@ -310,6 +313,7 @@ namespace Carbon.Core
                             Vector3 p2 = pLeft + offset * (pRight0 - pLeft) / 2 + halfWidth * norm;
                             verts.Add(p1);
                             verts.Add(p2);
+                            verts.Add(pRight0);
                             colors.Add(rgbaColour);
                         }
                     ++j;
