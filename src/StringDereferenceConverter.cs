@@ -76,7 +76,19 @@ namespace Carbon.Core
             // The bracket text is passed as the key unchanged. For example, the path
             // "scores[alice]" looks up the key "alice" with no quotes and no trimming.
             sWorkingPathDereferenceArray[0] = path;
-            element = mDereferenceGetter.GetValue(elementOwner, sWorkingPathDereferenceArray);
+            try
+            {
+                element = mDereferenceGetter.GetValue(elementOwner, sWorkingPathDereferenceArray);
+            }
+            catch (TargetInvocationException e)
+            {
+                if (e.InnerException is KeyNotFoundException)
+                {
+                    element = null;
+                    return false;
+                }
+                throw;
+            }
 
             return true;
         }

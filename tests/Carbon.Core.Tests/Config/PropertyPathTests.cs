@@ -48,6 +48,7 @@ namespace Carbon.Core.Tests.Config
             Assert.Equal(11, Resolve(graph, "list[1"));
             Assert.Equal("seven", Resolve(graph, "ids[7]"));
             Assert.Equal(9, Resolve(graph, "scores[alice]"));
+            Assert.Null(Resolve(graph, "scores[bob]"));
             Assert.Equal(3, Resolve(graph, "list.Count"));
             Assert.Equal("first", Resolve(graph, "objects[0]"));
             Assert.Equal(new object[] { "first", "second" }, graph.objects);
