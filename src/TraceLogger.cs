@@ -63,7 +63,7 @@ namespace Carbon.Core
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Trace(string message)
             {
-                mOwner.DoTrace(BuildTraceString(message));
+                mOwner.DoTrace($"{mPrefix}{message}");
             }
             
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -43,6 +43,7 @@ namespace Carbon.Core.Tests.Runtime
                     using (IScopedTraceObject inner = logger.OpenScope("inner"))
                         inner.Trace("{0} items", 3);
                     outer.Trace("done");
+                    outer.Trace("{done}");
                 }
             }
             finally
@@ -52,7 +53,7 @@ namespace Carbon.Core.Tests.Runtime
             }
 
             string[] lines = output.ToString().Split(Environment.NewLine).Where(line => line.StartsWith("[Default]   ")).ToArray();
-            Assert.Equal(new[] { "[Default]   outer", "[Default]     inner", "[Default]     3 items", "[Default]   done" }, lines);
+            Assert.Equal(new[] { "[Default]   outer", "[Default]     inner", "[Default]     3 items", "[Default]   done", "[Default]   {done}" }, lines);
             Assert.Null(logger.CurrentScope);
         }
 
