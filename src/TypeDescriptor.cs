@@ -74,7 +74,7 @@ namespace Carbon.Core
             "System.Runtime.Serialization.Formatters",
             "System.Runtime.Serialization.Primitives",
             "System.Runtime.Serialization.Json",
-            "System.Runtime.System.Runtime.Serialization.Xml",
+            "System.Runtime.Serialization.Xml",
             "System.Security.Cryptography.OpenSsl",
             "System.Text.RegularExpressions",
             "System.Text.Encoding.CodePages",
