@@ -28,7 +28,7 @@ namespace Carbon.Core.VersionControl.Perforce
 		public static string kFileLogMaxFormat = "filelog -m {0} -l \"{1}\"";
 		public static string kLoginStatus = "login -s";
 		public static string kLogin = "login";
-		public static string kOpenGuiFormat = "-Lprint:2 -p \"perforce.example:1666\" -c {0} -d merlin merlin://{1}\"";
+		public static string kOpenGuiFormat = "-Lprint:2 -p \"perforce.example:1666\" -c {0} -d merlin \"merlin://{1}\"";
 		/// <summary>
 		/// {0} is the user whose pending changelists are listed.
 		/// </summary>
