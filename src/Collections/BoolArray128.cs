@@ -49,20 +49,20 @@ public struct BoolArray128
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
-			ulong num = (ulong)(1L << index);
-			return ((index < 64 ? A : B) & num) != 0;
+			ulong mask = (ulong)(1L << index);
+			return ((index < 64 ? A : B) & mask) != 0;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
-			ulong num = (ulong)(1L << index);
+			ulong mask = (ulong)(1L << index);
 			if (index < 64)
 			{
-				A = value ? (A | num) : (A & ~num);
+				A = value ? (A | mask) : (A & ~mask);
 			}
 			else
 			{
-				B = value ? (B | num) : (B & ~num);
+				B = value ? (B | mask) : (B & ~mask);
 			}
 		}
 	}

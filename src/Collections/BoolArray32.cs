@@ -33,17 +33,17 @@ public struct BoolArray32 : IEquatable<BoolArray32>, IComparable<BoolArray32>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
-			uint num = (uint)(1 << index);
-			return (mData & num) != 0;
+			uint mask = (uint)(1 << index);
+			return (mData & mask) != 0;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
-			uint num = (uint)(1 << index);
-			mData &= ~num;
+			uint mask = (uint)(1 << index);
+			mData &= ~mask;
 			if (value)
 			{
-				mData |= num;
+				mData |= mask;
 			}
 		}
 	}
@@ -57,12 +57,12 @@ public struct BoolArray32 : IEquatable<BoolArray32>, IComparable<BoolArray32>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override string ToString()
 	{
-		StringBuilder stringBuilder = new StringBuilder(32);
-		uint num = 1u;
-		for (int i = 0; i < 32; i++)
+		StringBuilder stringBuilder = new StringBuilder(kNumBits);
+		uint mask = 1u;
+		for (int i = 0; i < kNumBits; i++)
 		{
-			stringBuilder.Append(((mData & num) != 0) ? "1" : ".");
-			num <<= 1;
+			stringBuilder.Append(((mData & mask) != 0) ? "1" : ".");
+			mask <<= 1;
 		}
 		return stringBuilder.ToString();
 	}

@@ -32,17 +32,17 @@ public struct BoolArray64 : IEquatable<BoolArray64>, IComparable<BoolArray64>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
-			ulong num = (ulong)(1L << index);
-			return (mData & num) != 0;
+			ulong mask = (ulong)(1L << index);
+			return (mData & mask) != 0;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		set
 		{
-			ulong num = (ulong)(1L << index);
-			mData &= ~num;
+			ulong mask = (ulong)(1L << index);
+			mData &= ~mask;
 			if (value)
 			{
-				mData |= num;
+				mData |= mask;
 			}
 		}
 	}
@@ -50,9 +50,9 @@ public struct BoolArray64 : IEquatable<BoolArray64>, IComparable<BoolArray64>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static bool Matches(BoolArray64 flags, BoolArray64 allOf, BoolArray64 noneOf)
 	{
-		ulong num = allOf.mData & flags.mData ^ allOf.mData;
-		ulong num2 = noneOf.mData & flags.mData;
-		return num == 0 && num2 == 0;
+		ulong missingAllOf = allOf.mData & flags.mData ^ allOf.mData;
+		ulong presentNoneOf = noneOf.mData & flags.mData;
+		return missingAllOf == 0 && presentNoneOf == 0;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -64,12 +64,12 @@ public struct BoolArray64 : IEquatable<BoolArray64>, IComparable<BoolArray64>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override string ToString()
 	{
-		StringBuilder stringBuilder = new StringBuilder(64);
-		ulong num = 1uL;
-		for (int i = 0; i < 64; i++)
+		StringBuilder stringBuilder = new StringBuilder(kNumBits);
+		ulong mask = 1uL;
+		for (int i = 0; i < kNumBits; i++)
 		{
-			stringBuilder.Append(((mData & num) != 0L) ? "1" : ".");
-			num <<= 1;
+			stringBuilder.Append(((mData & mask) != 0L) ? "1" : ".");
+			mask <<= 1;
 		}
 		return stringBuilder.ToString();
 	}

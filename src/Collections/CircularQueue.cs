@@ -132,12 +132,12 @@ public sealed class CircularQueue<T>
 			}
 			return true;
 		}
-		bool flag = false;
+		bool changed = false;
 		for (int i = 0; i < mInternalList.Count; i++)
 		{
 			if (!object.Equals(mInternalList[i], mWorkingBuffer[i]))
 			{
-				flag = true;
+				changed = true;
 				break;
 			}
 		}
@@ -146,7 +146,7 @@ public sealed class CircularQueue<T>
 		{
 			mCurIndex = 0;
 		}
-		return flag;
+		return changed;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -164,13 +164,13 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public bool RemoveSwapOut(T item)
 	{
-		int num = IndexOf(item);
-		if (num == -1)
+		int index = IndexOf(item);
+		if (index == -1)
 		{
 			return false;
 		}
 		mSize--;
-		mItems[num] = mItems[mSize];
+		mItems[index] = mItems[mSize];
 		mItems[mSize] = default(T);
 		return true;
 	}
@@ -265,14 +265,14 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public virtual void AddRange<TCollection>(TCollection items) where TCollection : System.Collections.Generic.ICollection<T>
 	{
-		int num = items.Count;
-		if (num < 1)
+		int count = items.Count;
+		if (count < 1)
 		{
 			return;
 		}
-		if (num + mSize >= mItems.Length)
+		if (count + mSize >= mItems.Length)
 		{
-			CapacityChangePolicy(mItems.Length, num, out var newCapacity);
+			CapacityChangePolicy(mItems.Length, count, out var newCapacity);
 			EnsureCapacity(newCapacity);
 		}
 		foreach (T item in items)
@@ -311,10 +311,10 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 			mSize = length;
 			return;
 		}
-		int num = mItems.Length;
-		if (length + mSize >= num)
+		int capacity = mItems.Length;
+		if (length + mSize >= capacity)
 		{
-			CapacityChangePolicy(num, length, out var newCapacity);
+			CapacityChangePolicy(capacity, length, out var newCapacity);
 			EnsureCapacity(newCapacity);
 		}
 		for (int i = 0; i < length; i++)
@@ -335,10 +335,10 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public virtual bool Remove(T item)
 	{
-		int num = IndexOf(item);
-		if (num != -1)
+		int index = IndexOf(item);
+		if (index != -1)
 		{
-			RemoveAt(num);
+			RemoveAt(index);
 			return true;
 		}
 		return false;
@@ -353,16 +353,16 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		}
 		Array.Clear(mItems, 0, mSize);
 		mSize = 0;
-		if (mItems.Length > 8)
+		if (mItems.Length > kDefaultCapacity)
 		{
-			int num = 8;
-			while (num < mItems.Length / 2)
+			int capacity = kDefaultCapacity;
+			while (capacity < mItems.Length / 2)
 			{
-				num *= 2;
+				capacity *= 2;
 			}
-			if (num < mItems.Length)
+			if (capacity < mItems.Length)
 			{
-				mItems = new T[num];
+				mItems = new T[capacity];
 			}
 		}
 	}
@@ -499,10 +499,10 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		{
 			return;
 		}
-		int num = mItems.Length;
-		if (num - mSize < itemCount)
+		int capacity = mItems.Length;
+		if (capacity - mSize < itemCount)
 		{
-			CapacityChangePolicy(num, itemCount, out var newCapacity);
+			CapacityChangePolicy(capacity, itemCount, out var newCapacity);
 			EnsureCapacity(newCapacity);
 		}
 		if (index < mSize)
@@ -535,10 +535,10 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		{
 			throw new ArgumentNullException("items");
 		}
-		int num = mItems.Length;
-		if (num - mSize < items.Count)
+		int capacity = mItems.Length;
+		if (capacity - mSize < items.Count)
 		{
-			CapacityChangePolicy(num, items.Count, out var newCapacity);
+			CapacityChangePolicy(capacity, items.Count, out var newCapacity);
 			EnsureCapacity(newCapacity);
 		}
 		if (index < mSize)
@@ -559,13 +559,13 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		{
 			throw new ArgumentOutOfRangeException("index", index, "Index was out of range. Must be non-negative and less than the size of the collection.");
 		}
-		int num = mSize - 1;
-		if (index < num)
+		int lastIndex = mSize - 1;
+		if (index < lastIndex)
 		{
-			Array.Copy(mItems, index + 1, mItems, index, num - index);
+			Array.Copy(mItems, index + 1, mItems, index, lastIndex - index);
 		}
-		mSize = num;
-		mItems[num] = default(T);
+		mSize = lastIndex;
+		mItems[lastIndex] = default(T);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -581,20 +581,20 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		}
 		if (count == 1)
 		{
-			int num = mSize - 1;
-			if (index < num)
+			int lastIndex = mSize - 1;
+			if (index < lastIndex)
 			{
-				Array.Copy(mItems, index + 1, mItems, index, num - index);
+				Array.Copy(mItems, index + 1, mItems, index, lastIndex - index);
 			}
-			mSize = num;
-			mItems[num] = default(T);
+			mSize = lastIndex;
+			mItems[lastIndex] = default(T);
 		}
 		else
 		{
-			int num2 = mSize - (index + count);
-			if (num2 != 0)
+			int tailCount = mSize - (index + count);
+			if (tailCount != 0)
 			{
-				Array.Copy(mItems, index + count, mItems, index, num2);
+				Array.Copy(mItems, index + count, mItems, index, tailCount);
 			}
 			mSize -= count;
 			Array.Clear(mItems, mSize, count);
@@ -615,22 +615,22 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		}
 		for (int i = mSize - 1; i > 0; i--)
 		{
-			int num = 0;
+			int lastSwap = 0;
 			for (int j = 0; j < i; j++)
 			{
 				if (Comparer<T>.Default.Compare(mItems[j], mItems[j + 1]) > 0)
 				{
-					T val = mItems[j];
+					T swap = mItems[j];
 					mItems[j] = mItems[j + 1];
-					mItems[j + 1] = val;
-					num = j;
+					mItems[j + 1] = swap;
+					lastSwap = j;
 				}
 			}
-			if (num == 0)
+			if (lastSwap == 0)
 			{
 				break;
 			}
-			i = num + 1;
+			i = lastSwap + 1;
 		}
 	}
 
@@ -658,24 +658,24 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 			Array.Sort(mItems, index, count);
 			return;
 		}
-		for (int num = index + count - 1; num > index; num--)
+		for (int end = index + count - 1; end > index; end--)
 		{
-			int num2 = index;
-			for (int i = index; i < num; i++)
+			int lastSwap = index;
+			for (int i = index; i < end; i++)
 			{
 				if (Comparer<T>.Default.Compare(mItems[i], mItems[i + 1]) > 0)
 				{
-					T val = mItems[i];
+					T swap = mItems[i];
 					mItems[i] = mItems[i + 1];
-					mItems[i + 1] = val;
-					num2 = i;
+					mItems[i + 1] = swap;
+					lastSwap = i;
 				}
 			}
-			if (num2 == index)
+			if (lastSwap == index)
 			{
 				break;
 			}
-			num = num2 + 1;
+			end = lastSwap + 1;
 		}
 	}
 
@@ -705,24 +705,24 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 				Array.Sort(mItems, index, count);
 				return;
 			}
-			for (int num = index + count - 1; num > index; num--)
+			for (int end = index + count - 1; end > index; end--)
 			{
-				int num2 = index;
-				for (int i = index; i < num; i++)
+				int lastSwap = index;
+				for (int i = index; i < end; i++)
 				{
 					if (Comparer<T>.Default.Compare(mItems[i], mItems[i + 1]) > 0)
 					{
-						T val = mItems[i];
+						T swap = mItems[i];
 						mItems[i] = mItems[i + 1];
-						mItems[i + 1] = val;
-						num2 = i;
+						mItems[i + 1] = swap;
+						lastSwap = i;
 					}
 				}
-				if (num2 == index)
+				if (lastSwap == index)
 				{
 					break;
 				}
-				num = num2 + 1;
+				end = lastSwap + 1;
 			}
 		}
 		else if (count > 5)
@@ -731,24 +731,24 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		}
 		else
 		{
-			for (int num3 = index + count - 1; num3 > index; num3--)
+			for (int end = index + count - 1; end > index; end--)
 			{
-				int num4 = index;
-				for (int j = index; j < num3; j++)
+				int lastSwap = index;
+				for (int j = index; j < end; j++)
 				{
 					if (comparer.Compare(mItems[j], mItems[j + 1]) > 0)
 					{
-						T val2 = mItems[j];
+						T swap = mItems[j];
 						mItems[j] = mItems[j + 1];
-						mItems[j + 1] = val2;
-						num4 = j;
+						mItems[j + 1] = swap;
+						lastSwap = j;
 					}
 				}
-				if (num4 == index)
+				if (lastSwap == index)
 				{
 					break;
 				}
-				num3 = num4 + 1;
+				end = lastSwap + 1;
 			}
 		}
 	}
@@ -772,22 +772,22 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		}
 		for (int i = mSize - 1; i > 0; i--)
 		{
-			int num = 0;
+			int lastSwap = 0;
 			for (int j = 0; j < i; j++)
 			{
 				if (comparer.Compare(mItems[j], mItems[j + 1]) > 0)
 				{
-					T val = mItems[j];
+					T swap = mItems[j];
 					mItems[j] = mItems[j + 1];
-					mItems[j + 1] = val;
-					num = j;
+					mItems[j + 1] = swap;
+					lastSwap = j;
 				}
 			}
-			if (num == 0)
+			if (lastSwap == 0)
 			{
 				break;
 			}
-			i = num + 1;
+			i = lastSwap + 1;
 		}
 	}
 
@@ -823,10 +823,10 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 			{
 				throw new ArgumentOutOfRangeException("Capacity cannot be less than the Count of the collection!");
 			}
-			int num = ((value > 0) ? value : 1);
-			if (num != mItems.Length)
+			int newCapacity = ((value > 0) ? value : 1);
+			if (newCapacity != mItems.Length)
 			{
-				T[] array = new T[num];
+				T[] array = new T[newCapacity];
 				if (mSize > 0)
 				{
 					Array.Copy(mItems, array, mSize);
@@ -849,12 +849,12 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 		}
 		else
 		{
-			int num = 8;
-			while (requestedCapacity > num)
+			int capacity = kDefaultCapacity;
+			while (requestedCapacity > capacity)
 			{
-				num *= 2;
+				capacity *= 2;
 			}
-			mItems = new T[num];
+			mItems = new T[capacity];
 		}
 	}
 
@@ -872,30 +872,30 @@ public class Collection<T> : System.Collections.Generic.IList<T>, System.Collect
 				InitializeCapacity(requiredCapacity);
 				return;
 			}
-			int num = 1;
-			while (requiredCapacity > num)
+			int capacity = 1;
+			while (requiredCapacity > capacity)
 			{
-				num <<= 1;
+				capacity <<= 1;
 			}
-			Capacity = num;
+			Capacity = capacity;
 		}
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	protected virtual void CapacityChangePolicy(int currentCapacity, int requiredCapacity, out int newCapacity)
 	{
-		int num = currentCapacity;
-		if (num == 0)
+		int capacity = currentCapacity;
+		if (capacity == 0)
 		{
-			num = 8;
+			capacity = kDefaultCapacity;
 		}
-		if (num * 2 < num + requiredCapacity)
+		if (capacity * 2 < capacity + requiredCapacity)
 		{
-			newCapacity = num + requiredCapacity;
+			newCapacity = capacity + requiredCapacity;
 		}
 		else
 		{
-			newCapacity = num * 2;
+			newCapacity = capacity * 2;
 		}
 	}
 	

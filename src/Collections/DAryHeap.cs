@@ -96,16 +96,16 @@ public class DAryHeap<T> where T : IComparable<T>
 		}
 		for (int i = 0; i < collection.Count; i++)
 		{
-			T val = collection[i];
-			if (((object)default(T) == null) ? ((object)val == null) : val.Equals(default(T)))
+			T item = collection[i];
+			if (((object)default(T) == null) ? ((object)item == null) : item.Equals(default(T)))
 			{
 				throw new ArgumentException("You cannot have a null element in the DAryHeap!");
 			}
 		}
 		mContents.AddRange(collection);
-		for (int num = 1; num < mContents.Count; num++)
+		for (int i = 1; i < mContents.Count; i++)
 		{
-			PercolateFrom(num);
+			PercolateFrom(i);
 		}
 	}
 
@@ -130,11 +130,11 @@ public class DAryHeap<T> where T : IComparable<T>
 		}
 		mContents[0] = mContents.Items[mContents.Count - 1];
 		mContents.RemoveAt(mContents.Count - 1);
-		int num = 0;
-		int num2;
-		while ((num2 = FindAndSwapSmallestChildIndex(num)) != num)
+		int index = 0;
+		int nextIndex;
+		while ((nextIndex = FindAndSwapSmallestChildIndex(index)) != index)
 		{
-			num = num2;
+			index = nextIndex;
 		}
 		return result;
 	}
@@ -150,50 +150,50 @@ public class DAryHeap<T> where T : IComparable<T>
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void PercolateFrom(int parentIndex)
+	private void PercolateFrom(int index)
 	{
-		T val = mContents[parentIndex];
-		int num = ParentIndex(parentIndex);
-		T val2 = mContents[num];
-		while (mComparer.Compare(val2, val) > 0)
+		T item = mContents[index];
+		int parentIndex = ParentIndex(index);
+		T parent = mContents[parentIndex];
+		while (mComparer.Compare(parent, item) > 0)
 		{
-			mContents[parentIndex] = val2;
-			if (num == 0)
+			mContents[index] = parent;
+			if (parentIndex == 0)
 			{
-				parentIndex = num;
+				index = parentIndex;
 				break;
 			}
-			parentIndex = num;
-			num = ParentIndex(parentIndex);
-			val2 = mContents[num];
+			index = parentIndex;
+			parentIndex = ParentIndex(index);
+			parent = mContents[parentIndex];
 		}
-		mContents[parentIndex] = val;
+		mContents[index] = item;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private int FindAndSwapSmallestChildIndex(int parentIndex)
 	{
-		int num = parentIndex * mD + 1;
-		int num2 = Math.Min(num + mD - 1, mContents.Count - 1);
-		if (num >= mContents.Count)
+		int firstChild = parentIndex * mD + 1;
+		int lastChild = Math.Min(firstChild + mD - 1, mContents.Count - 1);
+		if (firstChild >= mContents.Count)
 		{
 			return parentIndex;
 		}
-		int num3 = num;
-		for (int i = num + 1; i <= num2; i++)
+		int smallestChild = firstChild;
+		for (int i = firstChild + 1; i <= lastChild; i++)
 		{
-			if (mComparer.Compare(mContents[i], mContents[num3]) < 0)
+			if (mComparer.Compare(mContents[i], mContents[smallestChild]) < 0)
 			{
-				num3 = i;
+				smallestChild = i;
 			}
 		}
-		T val = mContents[parentIndex];
-		T val2 = mContents[num3];
-		if (mComparer.Compare(val, val2) > 0)
+		T parent = mContents[parentIndex];
+		T smallest = mContents[smallestChild];
+		if (mComparer.Compare(parent, smallest) > 0)
 		{
-			mContents[parentIndex] = val2;
-			mContents[num3] = val;
-			return num3;
+			mContents[parentIndex] = smallest;
+			mContents[smallestChild] = parent;
+			return smallestChild;
 		}
 		return parentIndex;
 	}

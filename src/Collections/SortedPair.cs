@@ -31,9 +31,9 @@ public struct SortedPair<T> : IComparable<SortedPair<T>>, IEquatable<SortedPair<
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public bool Equals(SortedPair<T> other)
 	{
-		int num = First.CompareTo(other.First);
-		int num2 = Second.CompareTo(other.Second);
-		return num == 0 && num2 == 0;
+		int firstComparison = First.CompareTo(other.First);
+		int secondComparison = Second.CompareTo(other.Second);
+		return firstComparison == 0 && secondComparison == 0;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -49,17 +49,17 @@ public struct SortedPair<T> : IComparable<SortedPair<T>>, IEquatable<SortedPair<
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static bool operator ==(SortedPair<T> a, SortedPair<T> b)
 	{
-		int num = a.First.CompareTo(b.First);
-		int num2 = a.Second.CompareTo(b.Second);
-		return num == 0 && num2 == 0;
+		int firstComparison = a.First.CompareTo(b.First);
+		int secondComparison = a.Second.CompareTo(b.Second);
+		return firstComparison == 0 && secondComparison == 0;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static bool operator !=(SortedPair<T> a, SortedPair<T> b)
 	{
-		int num = a.First.CompareTo(b.First);
-		int num2 = a.Second.CompareTo(b.Second);
-		return num != 0 || num2 != 0;
+		int firstComparison = a.First.CompareTo(b.First);
+		int secondComparison = a.Second.CompareTo(b.Second);
+		return firstComparison != 0 || secondComparison != 0;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -71,9 +71,9 @@ public struct SortedPair<T> : IComparable<SortedPair<T>>, IEquatable<SortedPair<
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public int CompareTo(SortedPair<T> other)
 	{
-		int num = First.CompareTo(other.First);
-		int num2 = Second.CompareTo(other.Second);
-		return num != 0 ? num : num2;
+		int firstComparison = First.CompareTo(other.First);
+		int secondComparison = Second.CompareTo(other.Second);
+		return firstComparison != 0 ? firstComparison : secondComparison;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
