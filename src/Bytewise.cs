@@ -62,7 +62,7 @@ namespace Carbon.Core
         {
             if (BitConverter.IsLittleEndian)
             {
-                return unchecked((ulong)
+                return unchecked(
                        ((val >> 56) |
                        ((val << 40) & 0x00FF000000000000) |
                        ((val << 24) & 0x0000FF0000000000) |
@@ -80,7 +80,7 @@ namespace Carbon.Core
         {
             if (BitConverter.IsLittleEndian)
             {
-                return unchecked((long)
+                return unchecked(
                        (((val >> 56) & 0x00000000000000FF) |
                        ((val << 40) & 0x00FF000000000000) |
                        ((val << 24) & 0x0000FF0000000000) |

@@ -8,7 +8,7 @@ namespace Carbon.Core
         private const int kHashMultiplier = 65599;
         public const int kHashInitialValue = unchecked((int) 0x811c9dc5);
 
-        private int mSum = unchecked((int) 0x811c9dc5);
+        private int mSum = kHashInitialValue;
 
         public int Sum { [MethodImpl(MethodImplOptions.NoInlining)] get => mSum; }
 
@@ -46,7 +46,7 @@ namespace Carbon.Core
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Reset()
         {
-            mSum = unchecked((int) 0x811c9dc5);
+            mSum = kHashInitialValue;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

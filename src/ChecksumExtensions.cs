@@ -26,8 +26,7 @@ namespace Carbon.Core
         public static int GetChecksum<TEntity>(this Entity<TEntity> entity)
             where TEntity : EntityType
         {
-            uint hash = (uint)Checksum.Combine(0, entity.Index, entity.Generation);
-            return (int)hash;
+            return Checksum.Combine(0, entity.Index, entity.Generation);
         }
     }
 }

@@ -62,8 +62,7 @@ namespace Carbon.Core
             // underlying type is int; otherwise the compiled delegate throws InvalidCastException
             // when called. For int-based enums the hash is the numeric value, so a member with
             // value 3 hashes to 3.
-            var sourceExpression = Expression.Convert(casterObj, typeof(int));
-            var body = sourceExpression;
+            var body = Expression.Convert(casterObj, typeof(int));
             return Expression.Lambda<Func<TEnum, int>>(body, sourceExpressions).Compile();
         }
 

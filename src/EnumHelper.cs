@@ -67,7 +67,6 @@ namespace Carbon.Core
 				{
 					TEnum value = kValues[i];
 					// The names are fetched again in the same order, so name i pairs with value i.
-					var kNames = Enum.GetNames(typeof(TEnum));
 					string name = kNames[i];
 					// Two names sharing one value, or one name repeated, make Dictionary.Add throw
 					// inside the static constructor. Any later use of Get<TEnum> then throws

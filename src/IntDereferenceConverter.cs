@@ -65,7 +65,7 @@ namespace Carbon.Core
             {
                 if (nodeOwnerType.IsArray)
                 {
-                    indexer = typeof(IList<>).MakeGenericType(nodeOwnerType.GetElementType()).GetProperty("Item", new Type[1]
+                    indexer = typeof(IList<>).MakeGenericType(nodeOwnerType.GetElementType()).GetProperty(SELRENEXPropertyPath.kDereferenceOverloadField, new Type[1]
                     {
                         typeof(int)
                     });

@@ -266,8 +266,7 @@ namespace Carbon.Core.AppFlow
 
             while (mPromises.Count > 0)
             {
-                var tdDelegate = mPromises.Pop();
-                tdDelegate.ExecTeardown();
+                mPromises.Pop().ExecTeardown();
             }
         }
 

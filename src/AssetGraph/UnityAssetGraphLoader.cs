@@ -59,7 +59,7 @@ namespace Carbon.Core.AssetGraph
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AssetGraph LoadAssets()
         {
-            var metaFilePaths = Directory.GetFiles(this.mUnityProjectRootFolder, "*.meta", SearchOption.AllDirectories);
+            var metaFilePaths = Directory.GetFiles(this.mUnityProjectRootFolder, kMetaFilePattern, SearchOption.AllDirectories);
             mTotalProgress = 0;
 
             foreach (var metaFilePath in metaFilePaths)

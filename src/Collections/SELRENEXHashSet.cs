@@ -143,7 +143,7 @@ namespace Carbon.Core.Collections
 
                     // The reciprocal of the average actual-to-requested ratio; for example, if
                     // every sample doubled, the sum is 34 and the factor is 0.5.
-                    kDefaultLoadFactor = ((float)kCount) / ((float)capacitySum);
+                    kDefaultLoadFactor = ((float)kCount) / capacitySum;
                 }
             }
 		}

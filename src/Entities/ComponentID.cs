@@ -83,9 +83,9 @@ namespace Carbon.Core.Entities
 			// Combine hash results with OR
 			//
 
-			return (int)(	( ~this.ComponentIndex & 0x0A6 ) |
+			return 	( ~this.ComponentIndex & 0x0A6 ) |
 							( ( this.ComponentIndex & 0x151 ) << 8 ) |
-							( ( this.ComponentIndex >> 4 ) & 0x07 ) );
+							( ( this.ComponentIndex >> 4 ) & 0x07 );
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -122,7 +122,7 @@ namespace Carbon.Core.Grid
 
         public override int GetHashCode()
         {
-            return (int)this.IndexID.GetHashCode();
+            return this.IndexID.GetHashCode();
         }
 
         /// <summary>

@@ -40,13 +40,13 @@ namespace Carbon.Core.Metrics
 		public int CurrentPerSecond
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			get { return (int)(CurrentWindowSum * (1000f / mSamplingWindowMilliseconds)); }
+			get { return (int)(CurrentWindowSum * (ApplicationMetrics.kMillisecondsPerSecond / (float)mSamplingWindowMilliseconds)); }
 		}
 
 		public int CurrentPerMinute
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			get { return (int)(CurrentWindowSum * (60000f / mSamplingWindowMilliseconds)); }
+			get { return (int)(CurrentWindowSum * (ApplicationMetrics.kMillisecondsPerMinute / (float)mSamplingWindowMilliseconds)); }
 		}
 
 		public long Total
