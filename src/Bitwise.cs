@@ -102,7 +102,7 @@ namespace Carbon.Core
 
         // flag ByteSize default 4
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static uint CircularShiftLeft(uint valueToShift, uint shiftAmmount, uint flagByteSize = 4)
+        public static uint CircularShiftLeft(uint valueToShift, uint shiftAmount, uint flagByteSize = 4)
         {
             // For any integer n, the value n mod 32 is in the range [0, 31].
 
@@ -112,16 +112,16 @@ namespace Carbon.Core
             // and a shift 33 bits is the same as shifting by one bit, and so on.
 
             uint mask = (uint)(((int)flagByteSize) * 8 - 1);
-            shiftAmmount &= mask;
-            return (valueToShift << (int)shiftAmmount) | (valueToShift >> (int)(-shiftAmmount & mask));
+            shiftAmount &= mask;
+            return (valueToShift << (int)shiftAmount) | (valueToShift >> (int)(-shiftAmount & mask));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static uint CircularShiftRight(uint valueToShift, uint shiftAmmount, uint flagByteSize = 4)
+        public static uint CircularShiftRight(uint valueToShift, uint shiftAmount, uint flagByteSize = 4)
         {
             uint mask = (uint)(((int)flagByteSize) * 8 - 1);
-            shiftAmmount &= mask;
-            return (valueToShift >> (int)shiftAmmount) | (valueToShift << (int)(-shiftAmmount & mask));
+            shiftAmount &= mask;
+            return (valueToShift >> (int)shiftAmount) | (valueToShift << (int)(-shiftAmount & mask));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -58,9 +58,9 @@ namespace Carbon.Core
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void RegisterInitialValue(string initalValueAsString)
+        public void RegisterInitialValue(string initialValue)
         {
-            mValue = Parse(initalValueAsString);
+            mValue = Parse(initialValue);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

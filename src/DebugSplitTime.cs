@@ -10,7 +10,7 @@ namespace Carbon.Core
 {
     public static class DebugSplitTime
     {
-        private static long sTicksPerSecond = 16;
+        private static long sTicksPerFrame = 16;
         private static long sNow = 0;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -18,7 +18,7 @@ namespace Carbon.Core
         {
             // At 60 Hz the step is 166,666, so after 60 calls the counter is 9,999,960 and the
             // 61st call wraps it to 166,626.
-            sNow += sTicksPerSecond;
+            sNow += sTicksPerFrame;
             sNow %= TimeSpan.TicksPerSecond;
         }
 
@@ -27,7 +27,7 @@ namespace Carbon.Core
             [MethodImpl( MethodImplOptions.NoInlining )]
             get
             {
-                return (int) (TimeSpan.TicksPerSecond / sTicksPerSecond);
+                return (int) (TimeSpan.TicksPerSecond / sTicksPerFrame);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining )]
@@ -35,7 +35,7 @@ namespace Carbon.Core
             {
                 // The step is 10,000,000 / value, truncated; 60 Hz gives 166,666, and the getter's
                 // integer division turns that back into 60.
-                sTicksPerSecond = (long) (TimeSpan.TicksPerSecond / (1.0 * value));
+                sTicksPerFrame = (long) (TimeSpan.TicksPerSecond / (1.0 * value));
             }
         }
 

@@ -73,9 +73,9 @@ namespace Carbon.Core
             {
                 // When the owner is exactly object[], the array from CastToArray gets NodeName in
                 // its last slot and is used as the argument list instead.
-                Array asd = propertyOwner.CastToArray();
-                asd.SetValue(NodeName, asd.Length - 1);
-                object[] filteredArray = (object[])asd;
+                Array ownerArray = propertyOwner.CastToArray();
+                ownerArray.SetValue(NodeName, ownerArray.Length - 1);
+                object[] filteredArray = (object[])ownerArray;
 
                 ActiveConverter.ResolveWithInstance(propertyInstance, filteredArray, out propertyInstance);
             }

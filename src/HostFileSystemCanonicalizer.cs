@@ -41,9 +41,9 @@ namespace Carbon.Core
             }
             else
             {
-                var dir = SystemIO.Directory.Exists(directory) ? SystemIO.Directory.GetDirectories(directory, component, kFindAnyCase) : Array.Empty<string>();
-                if (dir.Length != 0)
-                    return SystemIO.Path.GetFullPath(dir[0]);
+                var directories = SystemIO.Directory.Exists(directory) ? SystemIO.Directory.GetDirectories(directory, component, kFindAnyCase) : Array.Empty<string>();
+                if (directories.Length != 0)
+                    return SystemIO.Path.GetFullPath(directories[0]);
 
                 var files = SystemIO.Directory.Exists(directory) ? SystemIO.Directory.GetFiles(directory, component, kFindAnyCase) : Array.Empty<string>();
                 if (files.Length == 0)

@@ -62,12 +62,12 @@ namespace Carbon.Core
         {
             var addrBytes = address.GetCachedAddressBytes();
             var maskBytes = subnetMask.GetCachedAddressBytes();
-            var broadcast = new byte[addrBytes.Length];
+            var network = new byte[addrBytes.Length];
 
-            for (int i = 0; i < broadcast.Length; i++)
-                broadcast[i] = (byte) (addrBytes[i] & maskBytes[i]);
-            IPAddress broadcastAddress = new IPAddress(broadcast);
-            return broadcastAddress;
+            for (int i = 0; i < network.Length; i++)
+                network[i] = (byte) (addrBytes[i] & maskBytes[i]);
+            IPAddress networkAddress = new IPAddress(network);
+            return networkAddress;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -183,19 +183,19 @@ namespace Carbon.Core.Algorithms
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static Orientation2 SharedVertexTangentHelper(ConvexPolygon containedPolygon, int tagentIndex, ConvexPolygon tangentBuddy, 
+        private static Orientation2 SharedVertexTangentHelper(ConvexPolygon containedPolygon, int tangentIndex, ConvexPolygon tangentBuddy, 
             bool wantSeparation)
         {
             // Of the two edges at the shared vertex, take the one whose exterior normal has the buddy beyond it
             // (separation) or within it (containing both).
-            Vector2 vertex = containedPolygon[tagentIndex];
-            Orientation2 normal = GetExteriorTangentNormalDirection(containedPolygon, tagentIndex, TangentDirection.CounterClockwise);
+            Vector2 vertex = containedPolygon[tangentIndex];
+            Orientation2 normal = GetExteriorTangentNormalDirection(containedPolygon, tangentIndex, TangentDirection.CounterClockwise);
             bool buddyBeyond = Math.GreaterThanOrApproximately(tangentBuddy.MinSupportValue(normal), normal.SupportValue(vertex));
             bool buddyWithin = Math.SmallerThanOrApproximately(tangentBuddy.MaxSupportValue(normal), normal.SupportValue(vertex));
 
             return (wantSeparation ? buddyBeyond : buddyWithin)
                 ? normal
-                : GetExteriorTangentNormalDirection(containedPolygon, tagentIndex, TangentDirection.Clockwise);
+                : GetExteriorTangentNormalDirection(containedPolygon, tangentIndex, TangentDirection.Clockwise);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -114,20 +114,20 @@ namespace Carbon.Core.AppFlow
         public void RegisterPublisher<TEvent>(Name publisher) where TEvent : ExternalEvent<TEvent>, new()
         {
             var tType = typeof(TEvent);
-            List<Name> subscribers;
+            List<Name> publishers;
 
-            if (!mPublishers.TryGetValue(tType, out subscribers))
+            if (!mPublishers.TryGetValue(tType, out publishers))
             {
-                subscribers = new List<Name>(kPubSubInitialSize);
-                mPublishers[tType] = subscribers;
+                publishers = new List<Name>(kPubSubInitialSize);
+                mPublishers[tType] = publishers;
 
                 var receiver = new EventReceiver<TEvent>(ForwardOut);
                 FilteredEventReceiver filteredReceiver = se => se == null || se.EventType == tType;
                 mInteriorEventSystem.RegisterEventReceiver(receiver, filteredReceiver);
             }
 
-            Debug.Assert(!subscribers.Contains(publisher));
-            subscribers.Add(publisher);
+            Debug.Assert(!publishers.Contains(publisher));
+            publishers.Add(publisher);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -296,11 +296,11 @@ namespace Carbon.Core.AppFlow
                             }
                         }
 
-                        LayerContext oldMClosingContext = mClosingLayer;
+                        LayerContext oldClosingContext = mClosingLayer;
 
                         // If the layers are the same then we are returning to the previous state. OpeningLayer has some setup happening in the constructor,
                         // clear it out if it's returning to the closed context
-                        if (oldMClosingContext.Phase == mOpeningLayer.Phase)
+                        if (oldClosingContext.Phase == mOpeningLayer.Phase)
                         {
                             mOpeningLayer.Layer.Uninitialize();
                             mOpeningLayer.Layer.Destroy();
@@ -309,7 +309,7 @@ namespace Carbon.Core.AppFlow
 
                         mClosingLayer = new LayerContext(mClosingLayer.Phase, null);
 
-                        IMessageEvent msgEvent = ApplicationPhaseChangedEvent.GetEvent(oldMClosingContext.Phase, mCurrentLayer.Phase, oldMClosingContext.Phase == mCurrentLayer.Phase);
+                        IMessageEvent msgEvent = ApplicationPhaseChangedEvent.GetEvent(oldClosingContext.Phase, mCurrentLayer.Phase, oldClosingContext.Phase == mCurrentLayer.Phase);
                         
                         SendDirectorMessage(msgEvent);
                         

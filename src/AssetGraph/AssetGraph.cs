@@ -212,13 +212,13 @@ namespace Carbon.Core.AssetGraph
         /// Finds all the nodes which have an edge pointing to <paramref name="toId"/>.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void FindNodesTo(string toId, List<Node> edges)
+        public void FindNodesTo(string toId, List<Node> nodes)
         {
             foreach (var edge in this.mEdges)
             {
                 if ((edge.From != null) && (edge.To == toId))
                 {
-                    edges.Add(this.mNodeDictionary[edge.From]);
+                    nodes.Add(this.mNodeDictionary[edge.From]);
                 }
             }
         }

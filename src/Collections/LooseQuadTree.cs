@@ -373,16 +373,16 @@ namespace Carbon.Core.Collections
                 if (rect.Min.X < parent.Center.X)
                 {
                     var index = GetChildIndex(parent.Index, 0);
-                    var origin = new Vector2(parent.Center.X - nextHalfSize, parent.Center.Y - nextHalfSize);
-                    var child = new Node(index, nextDepth, origin, nextHalfSize, nextPadding);
+                    var center = new Vector2(parent.Center.X - nextHalfSize, parent.Center.Y - nextHalfSize);
+                    var child = new Node(index, nextDepth, center, nextHalfSize, nextPadding);
                     mNodeQueue.Enqueue(child);
                 }
 
                 if (rect.Max.X >= parent.Center.X)
                 {
                     var index = GetChildIndex(parent.Index, 1);
-                    var origin = new Vector2(parent.Center.X + nextHalfSize, parent.Center.Y - nextHalfSize);
-                    var child = new Node(index, nextDepth, origin, nextHalfSize, nextPadding);
+                    var center = new Vector2(parent.Center.X + nextHalfSize, parent.Center.Y - nextHalfSize);
+                    var child = new Node(index, nextDepth, center, nextHalfSize, nextPadding);
                     mNodeQueue.Enqueue(child);
                 }
             }
@@ -392,16 +392,16 @@ namespace Carbon.Core.Collections
                 if (rect.Min.X < parent.Center.X)
                 {
                     var index = GetChildIndex(parent.Index, 2);
-                    var origin = new Vector2(parent.Center.X - nextHalfSize, parent.Center.Y + nextHalfSize);
-                    var child = new Node(index, nextDepth, origin, nextHalfSize, nextPadding);
+                    var center = new Vector2(parent.Center.X - nextHalfSize, parent.Center.Y + nextHalfSize);
+                    var child = new Node(index, nextDepth, center, nextHalfSize, nextPadding);
                     mNodeQueue.Enqueue(child);
                 }
 
                 if (rect.Max.X >= parent.Center.X)
                 {
                     var index = GetChildIndex(parent.Index, 3);
-                    var origin = new Vector2(parent.Center.X + nextHalfSize, parent.Center.Y + nextHalfSize);
-                    var child = new Node(index, nextDepth, origin, nextHalfSize, nextPadding);
+                    var center = new Vector2(parent.Center.X + nextHalfSize, parent.Center.Y + nextHalfSize);
+                    var child = new Node(index, nextDepth, center, nextHalfSize, nextPadding);
                     mNodeQueue.Enqueue(child);
                 }
             }

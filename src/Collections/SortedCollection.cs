@@ -501,12 +501,12 @@ namespace Carbon.Core.Collections
             
             CopyToEnsureArrayValid(array, index, mCollection.Count);
 
-            Type arrayType = array.GetType().GetElementType();
+            Type elementType = array.GetType().GetElementType();
 
             // DictionaryEntry is tested first because object.IsAssignableFrom is also true for
             // DictionaryEntry, so reversing the order would send DictionaryEntry[] into the
             // boxed-pair branch.
-            if (kDictionaryEntryType.IsAssignableFrom(arrayType))
+            if (kDictionaryEntryType.IsAssignableFrom(elementType))
             {
                 int i = 0;
                 foreach (KeyValuePair<TKey, TItem> item in mCollection)
@@ -516,7 +516,7 @@ namespace Carbon.Core.Collections
                     i++;
                 }
             }
-            else if (kObjectType.IsAssignableFrom(arrayType))
+            else if (kObjectType.IsAssignableFrom(elementType))
             {
                 int i = 0;
                 foreach (KeyValuePair<TKey, TItem> item in mCollection)

@@ -18,11 +18,11 @@ namespace Carbon.Core.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static SplineID UpdateSplineID(SplineID oldID)
         {
-            string[] splines = oldID.SplineName.Split('_');
+            string[] nameParts = oldID.SplineName.Split('_');
             string name;
-            if (splines.Length > 1)
+            if (nameParts.Length > 1)
             {
-                name = splines[splines.Length - 1];
+                name = nameParts[nameParts.Length - 1];
             }
             else
             {

@@ -7,8 +7,8 @@ namespace Carbon.Core.Events
 {
     public class EventDelegateRegistry<TEvent> : IEventDelegateRegistry where TEvent : EventBase
     {
-        private const int mHandlersEstimate = 10;
-        private readonly List<EventHandler<TEvent>> mHandlers = new List<EventHandler<TEvent>>(mHandlersEstimate);
+        private const int kHandlersEstimate = 10;
+        private readonly List<EventHandler<TEvent>> mHandlers = new List<EventHandler<TEvent>>(kHandlersEstimate);
 
         void IEventDelegateRegistry.Post(EventBase ev)
         {

@@ -14,19 +14,18 @@ namespace Carbon.Core.Grid
 		[ MethodImpl( MethodImplOptions.NoInlining ) ]
 		public SubGrid2( Grid2 parentGrid, GridCellID minCell, GridCellID maxCell )
 		{
-			var wMinCell = parentGrid.GetCellCenterFromCellID( minCell );
-			var wMaxCell = parentGrid.GetCellCenterFromCellID( maxCell );
+			var minCellCenter = parentGrid.GetCellCenterFromCellID( minCell );
+			var maxCellCenter = parentGrid.GetCellCenterFromCellID( maxCell );
 
-			ushort columns = ( ushort )( ( wMaxCell.x - wMinCell.x ) / parentGrid.TileSize + 1 );
-			ushort rows = ( ushort )( ( wMaxCell.y - wMinCell.y ) / parentGrid.TileSize + 1 );
+			ushort columns = ( ushort )( ( maxCellCenter.x - minCellCenter.x ) / parentGrid.TileSize + 1 );
+			ushort rows = ( ushort )( ( maxCellCenter.y - minCellCenter.y ) / parentGrid.TileSize + 1 );
 
 			AssertSubgridFitsInside( parentGrid, minCell, columns, rows );
 
 			mWorldGrid = parentGrid;
 			mBottomLeftCell = minCell;
 			
-			mLocalGrid = new Grid2( columns, rows, ( Grid2Topology
-				) parentGrid.Topology );
+			mLocalGrid = new Grid2( columns, rows, parentGrid.Topology );
 		}
 
 		public int Columns

@@ -50,13 +50,13 @@ namespace Carbon.Core.AppFlow.Events
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static ApplicationPhaseChangedEvent GetEvent(ApplicationPhase oldPhase, ApplicationPhase newPhase,
-            bool errorEncoutered)
+            bool errorEncountered)
         {
             ApplicationPhaseChangedEvent evt = Reserve();
 
             evt.OldPhase = oldPhase;
             evt.NewPhase = newPhase;
-            evt.ErrorEncountered = errorEncoutered;
+            evt.ErrorEncountered = errorEncountered;
 
             return evt;
         }

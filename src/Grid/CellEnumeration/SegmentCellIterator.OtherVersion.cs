@@ -22,7 +22,7 @@ namespace Carbon.Core.Grid.CellEnumeration
             ToCell = FromCell;
 
             mCurrentCell = FromCell;
-            mNextCell = ToCell;
+            mStopCell = ToCell;
         }
     }
 }

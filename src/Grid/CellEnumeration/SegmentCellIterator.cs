@@ -49,7 +49,7 @@ namespace Carbon.Core.Grid.CellEnumeration
         private readonly Real mTestValue;
 
         private GridCellID mCurrentCell;
-        private GridCellID mNextCell;
+        private GridCellID mStopCell;
 
         /// <summary>
         /// The segment's normal drives the neighbour choice and its start point sets the test
@@ -66,7 +66,7 @@ namespace Carbon.Core.Grid.CellEnumeration
             ToCell = gridRect.PointToCellClamp(segment.PointAt(1));
 
             mCurrentCell = FromCell;
-            mNextCell = ToCell;
+            mStopCell = ToCell;
         }
 
         /// <summary>
@@ -117,14 +117,14 @@ namespace Carbon.Core.Grid.CellEnumeration
 
             // Check if intersects.
             bool intersects = RaycastToCell(mTestNormal, mTestValue, mGridRect, next);
-            // A hit always moves the walk, even onto the stop cell; reaching mNextCell returns
+            // A hit always moves the walk, even onto the stop cell; reaching mStopCell returns
             // false with Current already left at that cell.
             if (intersects)
             {
                 mCurrentCell = next;
 
                 // Check if we've hit the destination yet.
-                return (mCurrentCell != mNextCell);
+                return (mCurrentCell != mStopCell);
             }
             else
             {

@@ -44,10 +44,10 @@ namespace Carbon.Core.IO.Streams
 		    private bool mRestoreState;
 
 		    [ MethodImpl( MethodImplOptions.NoInlining ) ]
-		    public TypeSafetyToggle( BinaryStreamWriter reader, bool newState )
+		    public TypeSafetyToggle( BinaryStreamWriter writer, bool newState )
 		    {
-				mWriter = reader;
-				mRestoreState = reader.IsTypeSafe;
+				mWriter = writer;
+				mRestoreState = writer.IsTypeSafe;
 				mWriter.IsTypeSafe = newState;
 		    }
 
@@ -285,7 +285,7 @@ namespace Carbon.Core.IO.Streams
 		{
 			if ( value == null )
 			{
-				WriteInt32( -1 );
+				WriteInt32( kNullValueIndicator );
 			}
 			else
 			{
