@@ -174,8 +174,11 @@ namespace Carbon.Core.AppFlow
                 PopLayerContext(out var poppedContext);
                 mDisruptedLayer = null;
 
-                failureLayer.Uninitialize();
-                failureLayer.Destroy();
+                if (poppedContext.Layer != failureLayer)
+                {
+                    failureLayer.Uninitialize();
+                    failureLayer.Destroy();
+                }
             }
 
             while (mContextStack.Count > 0)

@@ -157,6 +157,14 @@ namespace Carbon.Core.Tests.AppFlow
 
             Assert.Equal(ApplicationPhase.None, ((IApplicationLayerSystem)system).CurrentPhase);
             Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow", "response None True" }, data.Log);
+
+            // Stopped before the retreat: still torn down once.
+            data = new FlowData();
+            system = StartSystem(data, () => new IdleState());
+            system.Update();
+            ((TestLayer)data.Layer).LoseDependency();
+            system.Stop();
+            Assert.Equal(new[] { "teardown Bootflow" }, data.Log);
         }
 
         [Fact]
