@@ -42,7 +42,7 @@ namespace Carbon.Core.Numerics.Q64
             if(forward.IsZero) return Identity;
 
             var normalized = forward.Normalized();
-            var right = normalized.Cross(Vector3.Up);
+            var right = normalized.Cross(Vector3.Up).Normalized();
             var up = right.Cross(normalized).Normalized();
 
             var v11 = right.X;
@@ -202,9 +202,10 @@ namespace Carbon.Core.Numerics.Q64
                if(Real.Abs(cos + Real.One) < Real.EpsilonFarZero) 
                {
                    // half way rotation (angle of pi away)
-                   var ax = projectedU.Y;
-                   var ay = projectedU.Z;
-                   var az = projectedU.X;
+                   var xDominant = Real.Abs(projectedU.X) > Real.Abs(projectedU.Z);
+                   var ax = xDominant ? -projectedU.Y : Real.Zero;
+                   var ay = xDominant ? projectedU.X : -projectedU.Z;
+                   var az = xDominant ? Real.Zero : projectedU.Y;
 
                    var q = new OrientationVector();
                    
@@ -218,7 +219,7 @@ namespace Carbon.Core.Numerics.Q64
                    return q;
                }
 
-               var cp = projectedU.Cross(v);
+               var cp = projectedU.Normalized().Cross(v.Normalized());
 
                var result = FromRawValues(
                    w: cos + Real.One,
@@ -564,6 +565,8 @@ namespace Carbon.Core.Numerics.Q64
         {
             writer.Write(LayerFlag);
             writer.Write(mRadius.mRaw);
+            writer.WriteVector2r(mAxis.From);
+            writer.WriteVector2r(mAxis.To);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -571,6 +574,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             SetLayerFlag(reader.ReadUInt32());
             mRadius.mRaw = reader.ReadInt64();
+            mAxis = new Segment2(reader.ReadVector2r(), reader.ReadVector2r());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
