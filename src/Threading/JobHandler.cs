@@ -200,15 +200,20 @@ namespace Carbon.Core.Threading
                         mEvents[0].Reset();
 
                         // Dispatch the work and remove it from the queue.
-                            
-                        if (this.mDoWorkCallback(mJobState, mPendingWork.Peek(), out var completedWork))
-                            mCompletedWork.Enqueue(completedWork);
-                    
-                        // The item is read with Peek before the callback and removed with Dequeue
-                        // after it, so it stays queued while it runs. If DoWork throws, the item
-                        // stays queued and the gate stays reset.
-                        mPendingWork.Dequeue();
-                        mEvents[0].Set();
+                        try
+                        {
+                            if (this.mDoWorkCallback(mJobState, mPendingWork.Peek(), out var completedWork))
+                                mCompletedWork.Enqueue(completedWork);
+
+                            // The item is read with Peek before the callback and removed with Dequeue
+                            // after it, so it stays queued while it runs. If DoWork throws, the item
+                            // stays queued, the gate is set again and the exception leaves OnTaskUpdate.
+                            mPendingWork.Dequeue();
+                        }
+                        finally
+                        {
+                            mEvents[0].Set();
+                        }
                     }
                     else
                     {

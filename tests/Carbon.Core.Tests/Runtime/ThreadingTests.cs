@@ -94,7 +94,7 @@ namespace Carbon.Core.Tests.Runtime
         {
             var results = new List<int>();
             var jobs = new JobHandler<int, int, object>(1, 8,
-                (object state, int work, out int done) => { done = work * 2; return work != 0; },
+                (object state, int work, out int done) => { done = work * 2; return work < 0 ? throw new InvalidOperationException() : work != 0; },
                 (state, done) => results.Add(done));
             foreach (int work in new[] { 1, 0, 2, 3 })
                 jobs.AddWork(work);
@@ -104,6 +104,9 @@ namespace Carbon.Core.Tests.Runtime
             jobs.ProcessAllCompletedWork();
 
             Assert.Equal(new[] { 2, 4, 6 }, results);
+            jobs.AddWork(-1);
+            Assert.Throws<InvalidOperationException>(jobs.OnTaskUpdate);
+            Assert.True(Task.Run(jobs.CompleteAllWork).Wait(5000));
             Assert.True(Task.Run(jobs.Shutdown).Wait(5000));
         }
     }
