@@ -3,8 +3,8 @@
  * dictionary, as a non-generic IDictionary and by integer position. Every lookup by key goes
  * through GetIndex. That covers Remove, TryGetValue, ContainsKey, IndexOfKey and both key
  * indexers. GetIndex is a linear scan that tests keys with mComparer, so cost grows with Count and
- * the lowest matching position wins. Add checks only for nulls and hands the pair to
- * mCollection.Add without looking for an existing key. Keys and Values are views created on first
+ * the lowest matching position wins. Add checks for nulls and refuses a key that is already
+ * stored before handing the pair to mCollection.Add. Keys and Values are views created on first
  * use that read the owner's list on every call. All enumerators wrap the list's own enumerator and
  * project pairs, keys, values or DictionaryEntry values.
  */
@@ -38,15 +38,15 @@ namespace Carbon.Core.Collections
 
         /// <summary>
         /// Returns Comparer&lt;TKey&gt;.Default only when TKey implements the non-generic
-        /// IComparable, otherwise null. For example, int and string get the default comparer, while
-        /// a type that implements only IComparable&lt;TKey&gt; gets null.
+        /// IComparable or IComparable&lt;TKey&gt;, otherwise null. For example, int, string and a
+        /// type that implements only IComparable&lt;TKey&gt; get the default comparer.
         /// </summary>
         private static IComparer<TKey> DefaultComparer
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                if (typeof(IComparable).IsAssignableFrom(typeof(TKey)))
+                if (typeof(IComparable).IsAssignableFrom(typeof(TKey)) || typeof(IComparable<TKey>).IsAssignableFrom(typeof(TKey)))
                 {
                     return Comparer<TKey>.Default;
                 }
@@ -600,8 +600,12 @@ namespace Carbon.Core.Collections
                 }
             }
 
-            // Existing entries are not searched, so adding a key twice stores two entries, and key
-            // lookups return the one at the lower position.
+            // A key that is already stored is refused, as Dictionary does, rather than stored twice.
+            if (0 <= GetIndex(item.Key))
+            {
+                throw new ArgumentException("An item with the same key has already been added.");
+            }
+
             mCollection.Add(item);
         }
 

@@ -52,12 +52,21 @@ namespace Carbon.Core.Tests.Collections
             Assert.Equal(new[] { "b", "a" }, d.Keys);
             Assert.Equal(3, d["a"]);
             Assert.False(d.TryAdd("a", 9));
+            Assert.Throws<ArgumentException>(() => d.Add("a", 9));
+            Assert.Equal(2, d.Count);
             Assert.True(((System.Collections.IDictionary)d).Contains("b"));
             var entryKeys = new List<object>();
             foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)d)
                 entryKeys.Add(entry.Key);
             Assert.Equal(new object[] { "b", "a" }, entryKeys);
             Assert.Null(((System.Collections.IDictionary)d)["zz"]);
+            var generic = new SortedCollection<GenericOnlyKey, int> { { new GenericOnlyKey(1), 1 } };
+            Assert.True(generic.ContainsKey(new GenericOnlyKey(1)));
+        }
+
+        private readonly record struct GenericOnlyKey(int Id) : IComparable<GenericOnlyKey>
+        {
+            public int CompareTo(GenericOnlyKey other) => Id.CompareTo(other.Id);
         }
 
         [Fact]
