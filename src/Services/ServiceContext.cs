@@ -575,7 +575,7 @@ namespace Carbon.Core.Services
             for (int boundIndex = 0; boundIndex < dependencies.Length; ++boundIndex)
             {
                 BindingInfo prereq = dependencies[boundIndex];
-                var service = GetService(prereq.ServiceType, false);
+                var service = GetService(prereq.ServiceType, true);
                 if (!ReferenceEquals(service, null))
                 {
                     prereq.Unbind(dependent, service);

@@ -99,7 +99,8 @@ namespace Carbon.Core.Tests.Runtime
             Assert.Same(user.Foo, child.GetService<IFoo>());
             parent.TearDownAndUnbind();
 
-            Assert.Equal(new[] { "setup Foo", "bind Child", "setup Child", "post Foo", "teardown Child", "pre Foo", "teardown Foo" }, log);
+            Assert.Equal(new[] { "setup Foo", "bind Child", "setup Child", "post Foo", "teardown Child", "unbind Child", "pre Foo", "teardown Foo" }, log);
+            Assert.Null(user.Foo);
             Assert.Same(user, child.GetService<User>());
             Assert.Null(child.GetService<ServiceTests>(false));
             Assert.ThrowsAny<System.Exception>(() => child.GetService<ServiceTests>());
