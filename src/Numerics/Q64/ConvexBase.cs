@@ -98,7 +98,8 @@ namespace Carbon.Core.Numerics.Q64
                 return true;
             }
 
-            if(RaycastHits(segment.From, Orientation2.BackDirectionOf90AngledPointFrom(segment.To, segment.From), out intersectionPoint))
+            if(RaycastHits(segment.From, segment.Direction, out intersectionPoint) &&
+               segment.From.DistanceToPoint(intersectionPoint) <= segment.From.DistanceToPoint(segment.To))
             {
                 pointOfIntersection = intersectionPoint;
                 return true;

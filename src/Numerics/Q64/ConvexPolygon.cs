@@ -14,6 +14,8 @@ namespace Carbon.Core.Numerics.Q64
 
         private int mExtremeVertexIndex = -1;
 
+        private int mLeftMostVertexIndex = -1;
+
         #region Properties
 
         public int LeftMostIndex
@@ -23,7 +25,7 @@ namespace Carbon.Core.Numerics.Q64
             {
                 Validation.Assert(VertexCount > 0);
 
-                return mExtremeVertexIndex;
+                return mLeftMostVertexIndex;
             }
         }
 
@@ -85,6 +87,9 @@ namespace Carbon.Core.Numerics.Q64
             {
                 polygon.mVertices.Add(points[index]);
             }
+
+            polygon.mLeftMostVertexIndex = polygon.SupportIndex(Orientation2.LocalBack);
+            polygon.RightMostIndex = polygon.SupportIndex(Orientation2.LocalForward);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -111,6 +116,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             mVertices.Clear();
             mExtremeVertexIndex = -1;
+            mLeftMostVertexIndex = -1;
         }
 
         #endregion
@@ -125,6 +131,9 @@ namespace Carbon.Core.Numerics.Q64
             mVertices.Add(rect.MaxMinCorner);
             mVertices.Add(rect.Max);
             mVertices.Add(rect.MinMaxCorner);
+
+            mLeftMostVertexIndex = SupportIndex(Orientation2.LocalBack);
+            RightMostIndex = SupportIndex(Orientation2.LocalForward);
         }
 
         /// <returns>The point that is farthest away from this convex in the given direction.</returns>
@@ -192,6 +201,7 @@ namespace Carbon.Core.Numerics.Q64
             Vector2 firstVertex = mVertices[0];
 
             RightMostIndex = 0;
+            mLeftMostVertexIndex = 0;
 
             Real leftmostX = firstVertex.x;
             Real bottommostY = firstVertex.y;
@@ -205,6 +215,7 @@ namespace Carbon.Core.Numerics.Q64
                 if (vertex.x < leftmostX)
                 {
                     leftmostX = vertex.x;
+                    mLeftMostVertexIndex = i;
                 }
                 else if (vertex.x > rightmostX)
                 {

@@ -118,7 +118,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Vector2 PerpendicularTowards(Vector2 towards)
         {
-            var perp = Math.Approximately(towards.X * X, -towards.Y * Y) ? Vector2.Zero : new Vector2(towards.Y, -towards.X);
+            var perp = Math.Approximately(towards.X * Y, towards.Y * X) ? Vector2.Zero : new Vector2(towards.Y, -towards.X);
             // ReSharper disable once InvertIf
             if (Dot(perp) < Real.Zero)
                 return -perp;

@@ -53,10 +53,8 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj) => obj is Vector2 && Equals((Vector2)obj);
 
-        // ReSharper disable CompareOfFloatsByEqualityOperator
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool IsApproximately(Vector2 other) => X == other.X && Y == other.Y;
-        // ReSharper restore CompareOfFloatsByEqualityOperator
+        public bool IsApproximately(Vector2 other) => Math.Approximately(X, other.X) && Math.Approximately(Y, other.Y);
 
         // ** Methods
 

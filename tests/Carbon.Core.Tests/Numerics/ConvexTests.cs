@@ -101,16 +101,23 @@ namespace Carbon.Core.Tests.Numerics
         {
             ConvexPolygon square = Polygon(0, 0, 2, 0, 2, 2, 0, 2, 1, 1);
             Assert.Equal(4, square.VertexCount);
+            Assert.Equal(2.0, D(square[square.RightMostIndex].x));
             Assert.True(square.ContainsPoint(V(1, 1)));
             Assert.False(square.ContainsPoint(V(3, 1)));
             Near(1, square.DistanceToPoint(V(3, 1)));
             Assert.True(square.IntersectsSegment(new Segment2(V(-1, 1), V(3, 1))));
             Assert.False(square.IntersectsRect(new Rect(V(3, 3), V(4, 4))));
             Assert.True(square.IntersectsRect(new Rect(V(1, 1), V(4, 4))));
+            Assert.Equal(0.0, D(square[square.LeftMostIndex].x));
             Assert.True(square.RaycastHits(V(-2, 1), Orientation2.LocalForward, out Vector2 hit));
             Assert.Equal(V(0, 1), hit);
             Assert.Equal(V(2, 2), square.SupportPoint(Orientation2.FromDirection(V(1, 1))));
             Assert.Equal(2.0, D(square.MaxSupportValue(Orientation2.LocalForward)));
+
+            var box = new ConvexPolygon();
+            box.SetFromRect(new Rect(V(3, 3), V(5, 4)));
+            Assert.Equal(3.0, D(box[box.LeftMostIndex].x));
+            Assert.Equal(5.0, D(box[box.RightMostIndex].x));
         }
 
         [Fact]

@@ -20,6 +20,10 @@ namespace Carbon.Core.Tests.Numerics
             Near(0, rotated.x);
             Near(-1, rotated.y);
             Assert.Equal(25.0, D(Vector2.SqrDistance(V(0, 0), V(3, 4))));
+            Assert.True(V(1, 2).IsApproximately(V(1, 2) + new Vector2(Real.Epsilon, Real.Zero)));
+            Assert.False(V(1, 2).IsApproximately(V(1, 3)));
+            Assert.Equal(V(1, 0), V(1, 0).PerpendicularTowards(V(0, 1)));
+            Assert.Equal(Vector2.Zero, V(1, 0).PerpendicularTowards(V(2, 0)));
 
             var a = new Vector3(1, 0, 0);
             var b = new Vector3(0, 1, 0);
