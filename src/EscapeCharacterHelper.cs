@@ -32,7 +32,12 @@ namespace Carbon.Core
                 var character = input[i];
 
                 if (character == '\\')
+                {
+                    // A backslash that starts no "\n" stays.
+                    if (lastCharBackSlash)
+                        sStringBuilder.Append('\\');
                     lastCharBackSlash = true;
+                }
                 else if (character == 'n' && lastCharBackSlash)
                 {
                     sStringBuilder.Append('\r');
@@ -48,6 +53,10 @@ namespace Carbon.Core
                     lastCharBackSlash = false;
                 }
             }
+
+            // A trailing backslash stays too.
+            if (lastCharBackSlash)
+                sStringBuilder.Append('\\');
 
             return sStringBuilder.ToString();
         }
@@ -126,6 +135,10 @@ namespace Carbon.Core
                         chars[dest++] = c;
                     }
                 }
+
+                // A trailing backslash escapes nothing and stays, as it does in text without escapes.
+                if (charEscaped)
+                    chars[dest] = '\\';
 
                 output = new string(chars);
             }

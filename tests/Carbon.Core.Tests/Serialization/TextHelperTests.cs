@@ -30,12 +30,14 @@ namespace Carbon.Core.Tests.Serialization
         {
             Assert.Equal("axbc", EscapeCharacterHelper.UnEscape("a\\xbc", out var validated));
             Assert.Equal("axbc", validated);
+            Assert.Equal("a\nb\\", EscapeCharacterHelper.UnEscape("a\\nb\\", out _));
         }
 
         [Fact]
         public void ConvertUnixLineEndingsKeepsOtherBackslashes()
         {
             Assert.Equal("a\r\nb\\x", EscapeCharacterHelper.ConvertUnixLineEndings("a\\nb\\x"));
+            Assert.Equal("a\\\\b\\", EscapeCharacterHelper.ConvertUnixLineEndings("a\\\\b\\"));
         }
 
         [Fact]
