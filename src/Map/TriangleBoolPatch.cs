@@ -308,8 +308,8 @@ namespace Carbon.Core.Map
             get
             {
                 // Wrap it to dimensions.
-                xi = (xi >= 0 ? xi : Height+xi) % Height;
-                yi = (yi >= 0 ? yi : Width+yi) % Width;
+                xi = (xi >= 0 ? xi : Width+xi) % Width;
+                yi = (yi >= 0 ? yi : Height+yi) % Height;
                 return mCells[xi * Height + yi];
             }
 
@@ -317,8 +317,8 @@ namespace Carbon.Core.Map
             set
             {
                 // Wrap it to dimensions.
-                xi = (xi >= 0 ? xi : Height+xi) % Height;
-                yi = (yi >= 0 ? yi : Width+yi) % Width;
+                xi = (xi >= 0 ? xi : Width+xi) % Width;
+                yi = (yi >= 0 ? yi : Height+yi) % Height;
                 mCells[xi * Height + yi] = value;
             }
         }
@@ -332,8 +332,8 @@ namespace Carbon.Core.Map
             get
             {
                 // Wrap it to dimensions.
-                xi = (xi >= 0 ? xi : Height+xi) % Height;
-                yi = (yi >= 0 ? yi : Width+yi) % Width;
+                xi = (xi >= 0 ? xi : Width+xi) % Width;
+                yi = (yi >= 0 ? yi : Height+yi) % Height;
                 return mCells[xi * Height + yi].Test(tri);
             }
 
@@ -341,8 +341,8 @@ namespace Carbon.Core.Map
             set
             {
                 // Wrap it to dimensions.
-                xi = (xi >= 0 ? xi : Height+xi) % Height;
-                yi = (yi >= 0 ? yi : Width+yi) % Width;
+                xi = (xi >= 0 ? xi : Width+xi) % Width;
+                yi = (yi >= 0 ? yi : Height+yi) % Height;
                 mCells[xi * Height + yi].Set(value, tri);
             }
         }
@@ -367,12 +367,12 @@ namespace Carbon.Core.Map
         internal override bool Evaluate(int xi, int xf, int yi, int yf)
         {
             // Is in the triangle dictated by the boolean array of the triangles of the grid cell.
-            switch ((Triangles)GetTriangleIndex(xf, yf))
+            switch (GetTriangleIndex(xf, yf))
             {
-                case Triangles.TriangleTop:     return this[xi, yi].All((uint)Triangles.TriangleTop);
-                case Triangles.TriangleBottom:  return this[xi, yi].All((uint)Triangles.TriangleBottom);
-                case Triangles.TriangleRight:   return this[xi, yi].All((uint)Triangles.TriangleRight);
-                case Triangles.TriangleLeft:    return this[xi, yi].All((uint)Triangles.TriangleLeft);
+                case 2: return this[xi, yi].All((uint)Triangles.TriangleTop);
+                case 0: return this[xi, yi].All((uint)Triangles.TriangleBottom);
+                case 1: return this[xi, yi].All((uint)Triangles.TriangleRight);
+                case 3: return this[xi, yi].All((uint)Triangles.TriangleLeft);
             }
 
             return false;
@@ -408,14 +408,14 @@ namespace Carbon.Core.Map
         }
 
         /// <summary>
-        /// Gets the triangle index (0 to 3) of the given fractional cell coordinates.
+        /// Gets the triangle index (0 to 3: bottom, right, top, left) of the given fractional cell coordinates.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] 
         protected int GetTriangleIndex(int xf, int yf)
         {
             int u = xf - kCoordFractionOne / 2;
             int v = yf - kCoordFractionOne / 2;
-            int w = kCoordFractionOne - 1 - v; // Avoids negative progression at diagonals.
+            int w = -1 - v; // Avoids negative progression at diagonals.
             return (u > v && u > w) ? 1 
                  : (u <= v && u <= w) ? 3 
                  : (v <= w ? 0 : 2);
