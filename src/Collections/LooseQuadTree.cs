@@ -215,16 +215,7 @@ namespace Carbon.Core.Collections
             if (!mLooseArea.OverlapsRect(rect))
                 return;
 
-            var maxL = Math.Max(rect.Width, rect.Height);
-
-            if (maxL < mSmallestCellSize)
-                maxL = mSmallestCellSize;
-
-            // We want to grab items that are inside of our loose region only so we
-            // need to adjust our query bounds.
-            var adjusted = maxL + maxL * mLooseness;
-            var adjustedV2 = new Vector2(adjusted, adjusted);
-            rect = new Rect(rect.Center - adjustedV2, rect.Center + adjustedV2);
+            rect = LooseQueryRect(rect);
 
             // Using a breath first search to gather all items
             {
@@ -261,12 +252,7 @@ namespace Carbon.Core.Collections
             if (!mLooseArea.OverlapsRect(rect))
                 return false;
 
-            var maxL = Math.Max(rect.Width, rect.Height);
-            if (maxL < mSmallestCellSize)
-                maxL = mSmallestCellSize;
-            var adjusted = maxL + maxL * mLooseness;
-            var adjustedV2 = new Vector2(adjusted, adjusted);
-            rect = new Rect(rect.Center - adjustedV2, rect.Center + adjustedV2);
+            rect = LooseQueryRect(rect);
 
             // Using a breath first search to look for the item
             {
@@ -307,6 +293,20 @@ namespace Carbon.Core.Collections
             var numChildren = kNumChildren;
             // 1 + 4 + 16 + 64 + 256 + 1024 (+ ...)
             return (Real.IntValue(Math.Pow(Real.FromInt(numChildren), depth)) - 1) / (numChildren - 1);
+        }
+
+        // We want to grab items that are inside of our loose region only so we
+        // need to adjust our query bounds.
+        private Rect LooseQueryRect(Rect rect)
+        {
+            var maxL = Math.Max(rect.Width, rect.Height);
+
+            if (maxL < mSmallestCellSize)
+                maxL = mSmallestCellSize;
+
+            var adjusted = maxL + maxL * mLooseness;
+            var adjustedV2 = new Vector2(adjusted, adjusted);
+            return new Rect(rect.Center - adjustedV2, rect.Center + adjustedV2);
         }
 
         private Collection<T> GetOrAddContent(int nodeIndex)
