@@ -31,13 +31,12 @@ namespace Carbon.Core
             {
                 var character = input[i];
 
+                // A backslash that starts no "\n" stays.
+                if (lastCharBackSlash && character != 'n')
+                    sStringBuilder.Append('\\');
+
                 if (character == '\\')
-                {
-                    // A backslash that starts no "\n" stays.
-                    if (lastCharBackSlash)
-                        sStringBuilder.Append('\\');
                     lastCharBackSlash = true;
-                }
                 else if (character == 'n' && lastCharBackSlash)
                 {
                     sStringBuilder.Append('\r');
@@ -46,9 +45,6 @@ namespace Carbon.Core
                 }
                 else
                 {
-                    // A backslash that starts no "\n" stays.
-                    if (lastCharBackSlash)
-                        sStringBuilder.Append('\\');
                     sStringBuilder.Append(character);
                     lastCharBackSlash = false;
                 }
