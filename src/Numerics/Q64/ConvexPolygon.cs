@@ -14,8 +14,6 @@ namespace Carbon.Core.Numerics.Q64
 
         private int mExtremeVertexIndex = -1;
 
-        private int mLeftMostVertexIndex = -1;
-
         #region Properties
 
         public int LeftMostIndex
@@ -25,7 +23,7 @@ namespace Carbon.Core.Numerics.Q64
             {
                 Validation.Assert(VertexCount > 0);
 
-                return mLeftMostVertexIndex;
+                return SupportIndex(Orientation2.LocalBack);
             }
         }
 
@@ -88,7 +86,6 @@ namespace Carbon.Core.Numerics.Q64
                 polygon.mVertices.Add(points[index]);
             }
 
-            polygon.mLeftMostVertexIndex = polygon.SupportIndex(Orientation2.LocalBack);
             polygon.RightMostIndex = polygon.SupportIndex(Orientation2.LocalForward);
         }
 
@@ -116,7 +113,6 @@ namespace Carbon.Core.Numerics.Q64
         {
             mVertices.Clear();
             mExtremeVertexIndex = -1;
-            mLeftMostVertexIndex = -1;
         }
 
         #endregion
@@ -132,7 +128,6 @@ namespace Carbon.Core.Numerics.Q64
             mVertices.Add(rect.Max);
             mVertices.Add(rect.MinMaxCorner);
 
-            mLeftMostVertexIndex = SupportIndex(Orientation2.LocalBack);
             RightMostIndex = SupportIndex(Orientation2.LocalForward);
         }
 
@@ -201,7 +196,6 @@ namespace Carbon.Core.Numerics.Q64
             Vector2 firstVertex = mVertices[0];
 
             RightMostIndex = 0;
-            mLeftMostVertexIndex = 0;
 
             Real leftmostX = firstVertex.x;
             Real bottommostY = firstVertex.y;
@@ -215,7 +209,6 @@ namespace Carbon.Core.Numerics.Q64
                 if (vertex.x < leftmostX)
                 {
                     leftmostX = vertex.x;
-                    mLeftMostVertexIndex = i;
                 }
                 else if (vertex.x > rightmostX)
                 {
