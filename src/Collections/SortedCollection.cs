@@ -601,7 +601,7 @@ namespace Carbon.Core.Collections
             }
 
             // A key that is already stored is refused, as Dictionary does, rather than stored twice.
-            if (0 <= GetIndex(item.Key))
+            if (ContainsKey(item.Key))
             {
                 throw new ArgumentException("An item with the same key has already been added.");
             }
