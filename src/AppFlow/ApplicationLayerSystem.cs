@@ -438,8 +438,8 @@ namespace Carbon.Core.AppFlow
             if (mClosingLayer.Layer != null)
             {
                 mClosingLayer.Layer.OnDependencyLost -= mLayerDependencyLostHandler;
-                mOpeningLayer.Layer.OnDependencyLost += mLayerDependencyLostHandler;
             }
+            mOpeningLayer.Layer.OnDependencyLost += mLayerDependencyLostHandler;
 
             IMessageEvent msgEvent = ApplicationPhaseClosingEvent.GetEvent();
             SendLayerMessage(msgEvent);

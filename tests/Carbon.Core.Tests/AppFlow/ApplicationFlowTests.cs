@@ -153,10 +153,17 @@ namespace Carbon.Core.Tests.AppFlow
             ((TestLayer)data.Layer).LoseDependency();
             for (int i = 0; i < 3; ++i)
                 system.Update();
+
+            // A layer pushed while none is open is watched for its dependency too.
+            system.Push(() => new TestLayer(ApplicationPhase.Hub, () => new IdleState()));
+            system.Update();
+            ((TestLayer)data.Layer).LoseDependency();
+            for (int i = 0; i < 3; ++i)
+                system.Update();
             system.Stop();
 
             Assert.Equal(ApplicationPhase.None, ((IApplicationLayerSystem)system).CurrentPhase);
-            Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow", "response None True" }, data.Log);
+            Assert.Equal(new[] { "changed None Bootflow", "teardown Bootflow", "response None True", "changed None Hub", "teardown Hub", "response None True" }, data.Log);
 
             // Stopped before the retreat: still torn down once.
             data = new FlowData();
