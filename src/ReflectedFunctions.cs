@@ -275,7 +275,7 @@ namespace Carbon.Core {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Type GetTypeInAllLoadedAssemblies(string typeName) {
             // Throw an exception if the type cannot be found.
-            if (TryGetTypesInAllLoadedAssemblies(t => t.Name == typeName).SingleOrDefault() is Type foundType) return foundType;
+            if (TryGetTypesInAllLoadedAssemblies(t => t.Name == typeName).FirstOrDefault() is Type foundType) return foundType;
 
             throw new TypeLoadException("TypeNotFoundException: Unable to load type. Type Name = '" + typeName + "'");
         }
@@ -441,7 +441,7 @@ namespace Carbon.Core {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static object InvokeInternalMethod(this Type type, string methodName, object obj = null, object[] parameters = null) {
-            return type.InvokeInternalMethod(methodName, parameters?.Select(x => x.GetType()).ToArray() ?? Type.EmptyTypes, parameters, obj);
+            return type.InvokeInternalMethod(methodName, parameters?.Select(x => x?.GetType() ?? typeof(object)).ToArray() ?? Type.EmptyTypes, parameters, obj);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -525,7 +525,7 @@ namespace Carbon.Core {
         public static IEnumerable<Type> FindAllDerivedTypes(Type parentType) {
             var appAssemblies = AppDomain.CurrentDomain.GetAssemblies().ToArray();
             for (var i = 0; i < appAssemblies.Length; i++) {
-                var types = appAssemblies[i].GetTypes();
+                var types = GetTypesInAssembly(appAssemblies[i]).ToArray();
                 for (var j = 0; j < types.Length; j++) {
                     if (types[j].IsSubclassOf(parentType)) {
                         yield return types[j];

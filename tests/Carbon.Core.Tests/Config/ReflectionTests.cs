@@ -20,6 +20,8 @@ namespace Carbon.Core.Tests.Config
             public int Tagged;
 
             public int Plain;
+
+            private static string Describe(object value) => value == null ? "nothing" : value.ToString();
         }
 
         public struct Size { public int Height { get; set; } }
@@ -58,6 +60,8 @@ namespace Carbon.Core.Tests.Config
         {
             Assert.Equal(typeof(ConfigReflectionTestPoco), ReflectionTypeHelpers.GetTypeInAllLoadedAssemblies("ConfigReflectionTestPoco"));
             Assert.Throws<TypeLoadException>(() => ReflectionTypeHelpers.GetTypeInAllLoadedAssemblies("NoSuchConfigReflectionType"));
+            Assert.Equal("Enumerator", ReflectionTypeHelpers.GetTypeInAllLoadedAssemblies("Enumerator").Name);
+            Assert.Equal("nothing", typeof(ConfigReflectionTestPoco).InvokeInternalMethod("Describe", parameters: new object[] { null }));
             Assert.Equal(typeof(Dictionary<string, List<int>>),
                 ReflectionTypeHelpers.TryGetFullNameTypeInAllLoadedAssemblies(typeof(Dictionary<string, List<int>>).AssemblyQualifiedName));
             Assert.Equal(typeof(List<>), ReflectionTypeHelpers.TryGetTypeFromDescriptor(
