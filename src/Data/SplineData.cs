@@ -64,7 +64,7 @@ namespace Carbon.Core.Data
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
-            return CollectionName.GetHashCode() ^ SplineName.GetHashCode();
+            return (CollectionName?.GetHashCode() ?? 0) ^ (SplineName?.GetHashCode() ?? 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -149,6 +149,7 @@ namespace Carbon.Core.Tests.Numerics
             Assert.Equal(V(3, 5), VectorHelper.Flatten(new Vector3(3, 4, 5)));
 
             Assert.Equal("b", SplineID.UpdateSplineID(new SplineID("a_b")).SplineName);
+            Assert.Contains(SplineID.None, new HashSet<SplineID> { new SplineID() });
 
             Assert.Equal(Colour.Red, Colour.FromRGBA(255, 0, 0, 255));
             Assert.Equal("RGBA(0, 255, 255, 255)", Colour.Cyan.ToString());
