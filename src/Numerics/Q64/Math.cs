@@ -363,7 +363,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Real ApproachValueAtRate(Real from, Real to, Real increaseRate, Real decreaseRate, Real t)
         {
-            return ApproachValueAtRate(from,to, from >= to ? increaseRate : decreaseRate,t);
+            return ApproachValueAtRate(from,to, from < to ? increaseRate : decreaseRate,t);
         }
 
         /// <summary>

@@ -348,6 +348,11 @@ namespace Carbon.Core.Numerics.Q64
 		{
 			var distMinMax = MinMaxCorner.Dot(supportDirection);
 			var distMaxMin = MaxMinCorner.Dot(supportDirection);
+			var distMin = mMin.Dot(supportDirection);
+			var distMax = mMax.Dot(supportDirection);
+
+			if (Math.Max(distMin, distMax) > Math.Max(distMinMax, distMaxMin))
+				return distMax >= distMin ? mMax : mMin;
 
 			return
 			   distMinMax >= distMaxMin
@@ -361,6 +366,11 @@ namespace Carbon.Core.Numerics.Q64
 		{
 			var distMinMax = MinMaxCorner.Dot(supportDirection);
 			var distMaxMin = MaxMinCorner.Dot(supportDirection);
+			var distMin = mMin.Dot(supportDirection);
+			var distMax = mMax.Dot(supportDirection);
+
+			if (Math.Min(distMin, distMax) < Math.Min(distMinMax, distMaxMin))
+				return distMin <= distMax ? mMin : mMax;
 
 			return
 			   distMinMax <= distMaxMin

@@ -87,6 +87,8 @@ namespace Carbon.Core.Tests.Numerics
             Assert.False(rect.OverlapsCircle(new Circle(V(4, 4), 2)));
             Assert.Equal(new Rect(V(1, 1), V(2, 2)), rect.Clip(new Rect(V(1, 1), V(5, 5))));
             Assert.Equal(2.0, D(rect.MaxSupportValue(Orientation2.FromDirection(V(1, -1))) * Math.SqrtTwo), 5);
+            Assert.Equal(V(2, 2), rect.MaxSupportCorner(Orientation2.UpRight));
+            Assert.Equal(V(0, 0), rect.MinSupportCorner(Orientation2.UpRight));
             Assert.True(rect.IntersectsLine(V(1, 5), Orientation2.LocalLeft));
             Assert.False(rect.IntersectsLine(V(0, 5), Orientation2.LocalForward));
             Assert.True(rect.IntersectsSegment(new Segment2(V(-1, 1), V(3, 1))));

@@ -89,6 +89,7 @@ namespace Carbon.Core.Tests.Numerics
             Assert.Equal(4.0, D(Math.Round(Real.FromRational(37, 10))));
             Assert.Equal(2.0, D(Math.Clamp(5, 2, 1)));
             Assert.Equal(2.5, D(Math.Lerp(2, 3, Real.Half)));
+            Assert.Equal(2.0, D(Math.ApproachValueAtRate(0, 10, 2, 5, 1)));
             Assert.Equal(1.0, D(Math.Repeat(7, 3)));
             Assert.True(Math.TrySolveQuadraticEquation(1, -3, 2, out Real min, out Real max));
             Near(1, min);
