@@ -67,7 +67,7 @@ namespace Carbon.Core.Collections
             rect = mGridRect.ClampRect(rect);
             GridRect gridRect = mGridRect.CellRectAtWorldRect(rect);
             bool result = false;
-            int capacity = mBuckets.Count;
+            int capacity = gridRect.ColumnCount * gridRect.RowCount;
             for (int i = 0; i < capacity; ++i)
             {
                 Bucket bucket = GetBucketForCell(gridRect.Range.RowColumnToID(i));
@@ -93,7 +93,7 @@ namespace Carbon.Core.Collections
         {
             rect = mGridRect.ClampRect(rect);
             GridRect gridRect = mGridRect.CellRectAtWorldRect(rect);
-            int capacity = mBuckets.Count;
+            int capacity = gridRect.ColumnCount * gridRect.RowCount;
             for (int i = 0; i < capacity; ++i)
             {
                 Bucket bucket = GetBucketForCell(gridRect.Range.RowColumnToID(i));
@@ -119,7 +119,7 @@ namespace Carbon.Core.Collections
             rect = mGridRect.ClampRect(rect);
             GridRect gridRect = mGridRect.CellRectAtWorldRect(rect);
             bool result = false;
-            int capacity = mBuckets.Count;
+            int capacity = gridRect.ColumnCount * gridRect.RowCount;
             for (int i = 0; i < capacity; ++i)
             {
                 Bucket bucket = GetBucketForCell(gridRect.Range.RowColumnToID(i));
@@ -145,7 +145,7 @@ namespace Carbon.Core.Collections
         {
             rect = mGridRect.ClampRect(rect);
             GridRect gridRect = mGridRect.CellRectAtWorldRect(rect);
-            int capacity = mBuckets.Count;
+            int capacity = gridRect.ColumnCount * gridRect.RowCount;
             for (int i = 0; i < capacity; ++i)
             {
                 Bucket bucket = GetBucketForCell(gridRect.Range.RowColumnToID(i));
@@ -169,8 +169,9 @@ namespace Carbon.Core.Collections
         public void GatherItemsNearRect(Collection<T> items, Rect rect)
         {
             rect = mGridRect.ClampRect(rect);
-            var cellRange = mGridRect.CellRectAtWorldRect(rect).Range;
-            int capacity = mBuckets.Count;
+            GridRect gridRect = mGridRect.CellRectAtWorldRect(rect);
+            var cellRange = gridRect.Range;
+            int capacity = gridRect.ColumnCount * gridRect.RowCount;
             for (int i = 0; i < capacity; ++i)
             {
                 Bucket bucket = GetBucketForCell(cellRange.RowColumnToID(i));

@@ -142,7 +142,7 @@ namespace Carbon.Core.Map
             AssertHelper.Assert(this.mHeight >= 0, "Specified height {0} not Positive Number [ >=0 ]", true, this.mHeight);
             AssertHelper.Assert((this.mWidth & 1) == 0 || (this.mWidth == 1), "Specified width {0} not Power-Of-Two", true, this.mWidth);
             AssertHelper.Assert((this.mHeight & 1) == 0 || (this.mHeight == 1), "Specified height {0} not Power-Of-Two", true, this.mHeight);
-            this.mPatchSize          = Math.Max(Math.Max(2, this.mWidth), this.mHeight);
+            this.mPatchSize          = Math.Max(2, Math.Min(this.mWidth, this.mHeight));
             this.mPatchSizeLog2      = (int)Math.Log2(this.mPatchSize);
             this.mPatchSizeMask      = this.mPatchSize - 1;
             int tilesPerRow          = this.mWidth / this.mPatchSize;

@@ -69,7 +69,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool PointIntersectsObstacles(Vector2 point)
         {
-            if (mSemiplanes.Any(sp => sp.GetSide(point) == Semiplane.Side.Inside))
+            if (mSemiplanes.All(sp => sp.GetSide(point) == Semiplane.Side.Inside))
             {
                 return false;
             }
@@ -80,7 +80,7 @@ namespace Carbon.Core.Numerics.Q64
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SegmentIntersectsObstacles(Segment2 segment)
         {
-            if (mSemiplanes.Any(sp => sp.GetSide(segment.A) == Semiplane.Side.Inside && sp.GetSide(segment.B) == Semiplane.Side.Inside))
+            if (mSemiplanes.All(sp => sp.GetSide(segment.A) == Semiplane.Side.Inside && sp.GetSide(segment.B) == Semiplane.Side.Inside))
             {
                 return false;
             }
@@ -93,7 +93,7 @@ namespace Carbon.Core.Numerics.Q64
         {
             intersectionPoint = Vector2.Zero;
 
-            if (mSemiplanes.Any(sp => sp.GetSide(segment.A) == Semiplane.Side.Inside && sp.GetSide(segment.B) == Semiplane.Side.Inside))
+            if (mSemiplanes.All(sp => sp.GetSide(segment.A) == Semiplane.Side.Inside && sp.GetSide(segment.B) == Semiplane.Side.Inside))
             {
                 return false;
             }

@@ -665,7 +665,7 @@ namespace Carbon.Core.Numerics.Q64
                    Vector2.TranslateByOrientation(Center, Radius, Orientation2.Up);
             }
             else
-                intersection = intersection + Center;
+                intersection = intersection.Normalized * Radius + Center;
 
             return intersection;
         }
